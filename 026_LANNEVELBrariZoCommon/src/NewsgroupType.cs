@@ -1,0 +1,15 @@
+namespace LANNEVEL.BrariZo.Common {
+    /// <summary>
+    /// Specifies the type of <code>Newsgroup</code>
+    /// </summary>
+    public enum NewsgroupType {
+        /// <summary>
+        /// Values are implicit and start at zero, so inserting a member renumbers the ones after
+        /// it.
+        /// </summary>
+        Forum,
+        Blog,
+        MediaLibrary,
+        Binaries
+    }
+}

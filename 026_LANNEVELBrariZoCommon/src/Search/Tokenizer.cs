@@ -1,0 +1,128 @@
+using System;
+
+using Lucene.Net.Analysis;
+
+using System.IO;
+using System.Text.RegularExpressions;
+
+namespace LANNEVEL.BrariZo.Common.Search
+{
+    /// <summary>
+    /// This custom tokenizer implementation does not use a DFA since it doesn't need to. It simply
+    /// uses a regular espression value applied to a line at a time to parse the line into tokens.
+    /// </summary>
+    class Tokenizer : TokenStream
+    {
+        #region Constructors/Destructors
+        static Tokenizer()
+        {
+            // A token is one run of word characters, optionally followed by one dash or apostrophe
+            // and another run. For example "don't" and "e-mail" are single tokens, while "a-b-c"
+            // gives "a-b" then "c".
+            _oRegex = new Regex(@"(\w+)([-']\w+)?", RegexOptions.Compiled);
+        }
+
+        /// <summary>
+        /// Creates a new tokenizer
+        /// </summary>
+        /// <param name="reader">The source text to tokenize</param>
+        public Tokenizer(TextReader reader)
+        {
+            _oReader = reader;
+        }
+
+        /// <summary>
+        /// Closes the <see cref="TextReader"/> that is being tokenized
+        /// </summary>
+        public override void Close()
+        {
+            base.Close();
+            _oReader.Close();
+        }
+        #endregion
+
+
+        #region Variables/Properties
+        /// <summary>
+        /// This is where the next line tokenized is retrieved from
+        /// </summary>
+        TextReader _oReader;
+
+        /// <summary>
+        /// This is the line of text returned from the reader that is being tokenized
+        /// </summary>
+        string _strCurrentLine;
+
+        /// <summary>
+        /// This is the position in the current string at which to apply the next token matching 
+        /// attempt
+        /// </summary>
+        int _iCurrentIndex;
+
+        /// <summary>
+        /// This is the starting position of the current line in the underlying string.
+        /// </summary>
+        int _iPos;
+        #endregion
+
+
+        #region Parsing
+        /// <summary>
+        /// This regex is used to return all alpha-numeric characters next to eachother. It is
+        /// possible to have one dash or apostrophe within the group of characters, but no other
+        /// special characters are allowed.
+        /// </summary>
+        static Regex _oRegex;
+
+        /// <summary>
+        /// This method tokenizes the underlying <see cref="TextReader"/> using the regular
+        /// expression <see cref="_oRegex"/>
+        /// </summary>
+        /// <returns>The next token tokenized</returns>
+        public override Token Next()
+        {
+            // A new line is read when none has been read yet or the current one is used up.
+            if (_strCurrentLine == null || _iCurrentIndex >= _strCurrentLine.Length)
+            {
+                if (_strCurrentLine != null)
+                {
+                    // Offsets run across the whole input, so the finished line's length is added
+                    // before the next is read. ReadLine drops line terminators, so they are not
+                    // counted.
+                    _iPos += _strCurrentLine.Length;
+                }
+
+                _strCurrentLine = _oReader.ReadLine();
+
+                if (_strCurrentLine == null)
+                {
+                    return null;
+                }
+
+                _iCurrentIndex = 0;
+            }
+
+            Match oTokenMatch = _oRegex.Match(_strCurrentLine, _iCurrentIndex);
+
+            // If the match isn't successful then we skip to the next line and try again
+            if (!oTokenMatch.Success)
+            {
+                _iCurrentIndex = _strCurrentLine.Length;
+                // Recursion moves to the next line; a long run of lines without tokens recurses
+                // once per line.
+                return Next();
+            }
+
+            string strToken = oTokenMatch.Value;
+            // For example, with 12 characters of earlier lines and a match at index 3 of length 5,
+            // the token spans offsets 15 to 20.
+            int iStart = _iPos + oTokenMatch.Index;
+            int iStop = iStart + oTokenMatch.Length;
+
+            _iCurrentIndex = iStop;
+
+            return new Token(strToken, iStart, iStop);
+        }
+        #endregion
+    }
+}

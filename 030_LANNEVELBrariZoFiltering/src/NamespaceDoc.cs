@@ -1,0 +1,9 @@
+namespace LANNEVEL.BrariZo.Filtering
+{
+	/// <summary>
+	/// NNTP filtering
+	/// </summary>
+	public class NamespaceDoc
+	{
+	}
+}
