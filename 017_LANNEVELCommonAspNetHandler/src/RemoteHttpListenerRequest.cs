@@ -39,7 +39,7 @@ namespace LANNEVEL.Common.AspNetHandler
             }
         }
 
-        public Encoding ContentEncoding
+        public System.Text.Encoding ContentEncoding
         {
             get
             {

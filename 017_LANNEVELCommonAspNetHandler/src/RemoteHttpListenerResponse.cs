@@ -60,7 +60,7 @@ namespace LANNEVEL.Common.AspNetHandler
             this._oContext.Response.Close( responseEntity, willBlock );
         }
 
-        public Encoding ContentEncoding
+        public System.Text.Encoding ContentEncoding
         {
             get
             {

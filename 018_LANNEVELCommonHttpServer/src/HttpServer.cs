@@ -106,7 +106,7 @@ namespace LANNEVEL.Common.HttpServer
 		private ReadData NewConnection(TcpConnection connection)
 		{
 			ReadData d=new ReadData();
-			d.Type=ReadType.Delimited;
+			d.Type=ReadType.Terminator;
 			d.Terminator=new byte[]{13,10,13,10};
 			return d;
 		}
@@ -130,11 +130,11 @@ namespace LANNEVEL.Common.HttpServer
 					if (!TryParseLength(sLength,out iLength))
 						return new ReadData()
 							{
-								Type=ReadType.EndOfData,
+								Type=ReadType.Disconnect,
 							};
 					return new ReadData()
 						{
-							Type=ReadType.ReadCount,
+							Type=ReadType.ByteCount,
 							ByteCount=iLength,
 							State=request
 						};
@@ -142,7 +142,7 @@ namespace LANNEVEL.Common.HttpServer
 				else if (request.Chunked)
 				{
 					ReadData d=new ReadData();
-					d.Type=ReadType.Delimited;
+					d.Type=ReadType.Terminator;
 					d.Terminator=new byte[]{13,10};
 					d.State=request;
 					return d;
@@ -155,7 +155,7 @@ namespace LANNEVEL.Common.HttpServer
 				{
 					if (request.NextChunkSize==0)
 					{
-						string sChunkSize=Encoding.UTF8.GetString(data);
+						string sChunkSize=System.Text.Encoding.UTF8.GetString(data);
 						if (sChunkSize.EndsWith("\r\n"))
 							sChunkSize=sChunkSize.Substring(0,sChunkSize.Length-2);
 
@@ -163,14 +163,14 @@ namespace LANNEVEL.Common.HttpServer
 						if (!TryParseLength(sChunkSize,out iSize))
 							return new ReadData()
 								{
-									Type=ReadType.EndOfData,
+									Type=ReadType.Disconnect,
 								};
 						request.NextChunkSize=iSize;
 
 						if (iSize>0)
 							return new ReadData()
 							                           	{
-							                           		Type=ReadType.ReadCount,
+							                           		Type=ReadType.ByteCount,
 															ByteCount=iSize+2,
 							                           		State=request
 							                           	};
@@ -179,7 +179,7 @@ namespace LANNEVEL.Common.HttpServer
 					{
 						request.AddChunk(data);
 						ReadData d=new ReadData();
-						d.Type=ReadType.Delimited;
+						d.Type=ReadType.Terminator;
 						d.Terminator=new byte[]{13,10};
 						d.State=request;
 						return d;
@@ -237,13 +237,13 @@ namespace LANNEVEL.Common.HttpServer
 			if (request.KeepAlive)
 				return new ReadData()
 				                       	{
-				                       		Type=ReadType.Delimited,
+				                       		Type=ReadType.Terminator,
 				                       		Terminator=new byte[]{13,10,13,10}
 				                       	};
 			else
 				return new ReadData()
 				                       	{
-				                       		Type=ReadType.EndOfData,
+				                       		Type=ReadType.Disconnect,
 				                       	};
 		}
 
@@ -268,10 +268,10 @@ namespace LANNEVEL.Common.HttpServer
 
 			sServerChallenge+="\r\n\r\n";
 
-			connection.Write(Encoding.ASCII.GetBytes(sServerChallenge));
+			connection.Write(System.Text.Encoding.ASCII.GetBytes(sServerChallenge));
 
 			ReadData oRead=new ReadData();
-			oRead.Type=ReadType.Delimited;
+			oRead.Type=ReadType.Terminator;
 			oRead.Terminator=new byte[]{13,10,13,10};
 			return oRead;
 		}
@@ -307,7 +307,7 @@ namespace LANNEVEL.Common.HttpServer
 
 		private void ParseHeaders(byte[] headers)
 		{
-			string sHeaders=Encoding.UTF8.GetString(headers);
+			string sHeaders=System.Text.Encoding.UTF8.GetString(headers);
 			if (sHeaders.EndsWith("\r\n\r\n"))
 				sHeaders=sHeaders.Substring(0,sHeaders.Length-4);
 
@@ -416,7 +416,7 @@ namespace LANNEVEL.Common.HttpServer
 
 		public void SendData(string data)
 		{
-			SendData(Encoding.UTF8.GetBytes(data));
+			SendData(System.Text.Encoding.UTF8.GetBytes(data));
 		}
 
 		public void SendData(byte[] data)

@@ -137,9 +137,9 @@ namespace LANNEVEL.Common.SmtpServer
 
         private LANNEVEL.Common.TcpServer.ReadData NewConnection(LANNEVEL.Common.TcpServer.TcpConnection connection)
         {
-            connection.Write(Encoding.ASCII.GetBytes("220 " + _strDomain + " " + Hello + "\r\n"));
+            connection.Write(System.Text.Encoding.ASCII.GetBytes("220 " + _strDomain + " " + Hello + "\r\n"));
             LANNEVEL.Common.TcpServer.ReadData oReadData;
-            oReadData.Type = LANNEVEL.Common.TcpServer.ReadType.Delimiter;
+            oReadData.Type = LANNEVEL.Common.TcpServer.ReadType.Terminator;
             oReadData.Terminator = new byte[] { 13, 10 };
             oReadData.State = new SmtpState(this);
             oReadData.ByteCount = 0;
@@ -150,18 +150,18 @@ namespace LANNEVEL.Common.SmtpServer
         {
             SmtpState oState = (SmtpState)state;
             string strMessage = oState.AcceptCommand(data) + "\r\n";
-            connection.Write(Encoding.ASCII.GetBytes(strMessage));
+            connection.Write(System.Text.Encoding.ASCII.GetBytes(strMessage));
 
             LANNEVEL.Common.TcpServer.ReadData oReadData;
             if (oState.CurrentState == global::LANNEVEL.Common.SmtpServer.State.Closed)
             {
-                oReadData.Type = LANNEVEL.Common.TcpServer.ReadType.Close;
+                oReadData.Type = LANNEVEL.Common.TcpServer.ReadType.Disconnect;
                 oReadData.Terminator = null;
             }
             else
             {
-                oReadData.Type = LANNEVEL.Common.TcpServer.ReadType.Delimiter;
-                oReadData.Terminator = Encoding.ASCII.GetBytes(oState.NextCommandTerminator);
+                oReadData.Type = LANNEVEL.Common.TcpServer.ReadType.Terminator;
+                oReadData.Terminator = System.Text.Encoding.ASCII.GetBytes(oState.NextCommandTerminator);
             }
             oReadData.State = state;
             oReadData.ByteCount = 0;

@@ -95,7 +95,7 @@ namespace LANNEVEL.Common.SmtpServer
 
         internal string AcceptCommand(byte[] command)
         {
-            string strCommand = Encoding.UTF8.GetString(command);
+            string strCommand = System.Text.Encoding.UTF8.GetString(command);
             strCommand = strCommand.Substring(0, strCommand.Length - NextCommandTerminator.Length);
             string strCommandCompare = strCommand.ToUpper(CultureInfo.InvariantCulture);
             if (!IsKnownCommand(strCommandCompare))

@@ -56,7 +56,7 @@ namespace LANNEVEL.Common.Collections
             }
 
             using (MemoryStream oMemoryStream = new MemoryStream())
-            using (BinaryWriter oWriter = new BinaryWriter(oMemoryStream, Encoding.UTF8))
+            using (BinaryWriter oWriter = new BinaryWriter(oMemoryStream, System.Text.Encoding.UTF8))
             {
                 // The block size 1000 appears again in iNextBlock below, and the two must stay
                 // equal.
@@ -270,7 +270,7 @@ namespace LANNEVEL.Common.Collections
                 _iObjectIndex = 0;
                 
                 _oStream = new MemoryStream(_oSource._oData);
-                _oReader = new BinaryReader(_oStream, Encoding.UTF8);
+                _oReader = new BinaryReader(_oStream, System.Text.Encoding.UTF8);
             }
 
             /// <summary>

@@ -120,7 +120,7 @@ namespace LANNEVEL.Common.IO
             }
             else
             {
-                return Encoding.UTF8.GetString(aline);
+                return System.Text.Encoding.UTF8.GetString(aline);
             }
         }
 
