@@ -70,7 +70,7 @@ public class Newsgroups_EditNewsgroup : System.Web.UI.Page
         // A status or type with no matching case leaves every radio button in that set unchecked.
         switch (group.Status)
         {
-            case GroupStatus.Tagged:
+            case GroupStatus.Moderated:
                 moderatedRadioButton.Checked = true;
                 break;
 
@@ -126,7 +126,7 @@ public class Newsgroups_EditNewsgroup : System.Web.UI.Page
         // Any status that is neither moderated nor archived is saved as Active.
         if (moderatedRadioButton.Checked)
         {
-            group.Status = GroupStatus.Tagged;
+            group.Status = GroupStatus.Moderated;
         }
         else if (archivedRadioButton.Checked)
         {

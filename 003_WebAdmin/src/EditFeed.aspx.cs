@@ -254,7 +254,7 @@ public partial class Blogging_EditFeed : Page, ICallbackEventHandler
 		bloggingService.UpdateFeed(blogFeed);
 
         CoreService.Current.NewsgroupCache.Add(NewsgroupSelector.Wildmat, NameTextBox.Text,
-            GroupStatus.PostingControl | GroupStatus.Enabled);
+            GroupStatus.PostingControl | GroupStatus.Active);
 
 		Response.Redirect(ResolveClientUrl(@"~/Blogging/FeedList.aspx"), true);
 	}

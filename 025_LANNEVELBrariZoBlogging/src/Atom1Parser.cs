@@ -50,7 +50,7 @@ namespace LANNEVEL.BrariZo.Blogging {
 			try {
 				return Atom1.Atom1.Parse(node, Feed.BlogFeed.Newsgroup, _oDefaultAuthor);
 			} catch (Exception ex) {
-				CoreService.Current.LogError(string.Format("Error retrieving blog posts from {0} - {1}", Feed.BlogFeed.Name, ex.Message), EventLogEntryType.Error, (FailureTypes) BrariZoService.Blogging, FailureCategories.General);
+				CoreService.Current.LogError(string.Format("Error retrieving blog posts from {0} - {1}", Feed.BlogFeed.Name, ex.Message), EventLogEntryType.Error, FailureTypes.BlogError, FailureCategories.General);
 			}
 			return null;
 		}

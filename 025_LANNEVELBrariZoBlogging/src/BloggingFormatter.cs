@@ -33,7 +33,7 @@ namespace LANNEVEL.BrariZo.Blogging {
             if(session.CurrentResponse.ResponseCode != ResponseCode.GroupSelected) {
                 // Only Unauthorized maps to 401; every other failure to select the group becomes
                 // 500.
-                context.Response.StatusCode = (session.CurrentResponse.ResponseCode == ResponseCode.Unauthorized ? 401 : 500);
+                context.Response.StatusCode = (session.CurrentResponse.ResponseCode == ResponseCode.AuthRequired ? 401 : 500);
                 return;
             }
 

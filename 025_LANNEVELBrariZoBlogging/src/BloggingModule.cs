@@ -49,7 +49,7 @@ namespace LANNEVEL.BrariZo.Blogging {
 		public void BeforeExecuteCommand(ConnectionData connection) {
 			// Acts only on a posted article whose command is still unhandled, so each post is
 			// forwarded once before the core handles it.
-			if (connection.CurrentCommand.PostedArticle != null && connection.CurrentResponse.ResponseCode == ResponseCodes.CommandNotRecognized) {
+			if (connection.CurrentCommand.PostedArticle != null && connection.CurrentResponse.ResponseCode == ResponseCode.BadCommand) {
 				// Send off this article to any feeds we have
 				foreach (BlogFeed oFeed in BloggingSettings.Feeds) {
 					// Articles arriving on the pull feed's own connection are not sent back, so a

@@ -24,6 +24,20 @@ namespace LANNEVEL.BrariZo.Common
 		/// <summary>
 		/// Occurs when there was a client error, such as when a download is interrupted
 		/// </summary>
-		ClientError = 3
+		ClientError = 3,
+
+		/// <summary>
+		/// Errors of the blogging module, the database and its host
+		/// </summary>
+		Blog = 4,
+		Database = 5,
+		Host = 6,
+
+		/// <summary>
+		/// Other names of the values above that the modules use
+		/// </summary>
+		FeedErrors = FeedError,
+		General = SystemError,
+		Operational = SystemError
 	}
 }

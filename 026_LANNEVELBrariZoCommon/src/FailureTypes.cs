@@ -210,6 +210,27 @@ namespace LANNEVEL.BrariZo.Common
 		/// number: 41 and above are unused here.
 		/// </summary>
 		MissingControlGroup = 38,
-		CouldNotCreateNewsgroup = 39
+		CouldNotCreateNewsgroup = 39,
+
+		/// <summary>
+		/// Other names of the values above that the modules use
+		/// </summary>
+		Database = DatabaseError,
+		Blog = BlogError,
+		BloggingFailures = BlogError,
+		MailBodyNotFound = BodyNotFound,
+
+		/// <summary>
+		/// Errors of the filtering rules, the database and its LAFS body store, and the TradIndex
+		/// history and folders, and of the access monitor
+		/// </summary>
+		Filtering = 41,
+		DatabaseMaintenance = 42,
+		LAFSError = 43,
+		MissingDatabaseData = 44,
+		FolderMoved = 45,
+		HistoryRebuildStarted = 46,
+		HistoryRebuildFinished = 47,
+		Monitor = 48
 	}
 }

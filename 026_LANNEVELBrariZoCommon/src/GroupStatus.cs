@@ -19,6 +19,16 @@ namespace LANNEVEL.BrariZo.Common
 		/// The newsgroup will be deleted during the next expiry cycle if there
 		/// are no outstanding articles in the group.
 		/// </summary>
-		Archived = 'n'
+		Archived = 'n',
+
+		/// <summary>
+		/// The status read from storage could not be understood
+		/// </summary>
+		Unknown = '?',
+
+		/// <summary>
+		/// Another name of Active that the wizard and the news feeds use
+		/// </summary>
+		Allowed = Active
 	}
 }

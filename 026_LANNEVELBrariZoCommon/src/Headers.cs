@@ -163,5 +163,35 @@ namespace LANNEVEL.BrariZo.Common {
         /// </summary>
         [System.ComponentModel.Description("Approved")]
         Approved,
+        [System.ComponentModel.Description("Bytes")]
+        Bytes,
+        [System.ComponentModel.Description("Lines")]
+        Lines,
+        [System.ComponentModel.Description("Organization")]
+        Organization,
+        [System.ComponentModel.Description("Sender")]
+        Sender,
+        [System.ComponentModel.Description("Distribution")]
+        Distribution,
+        [System.ComponentModel.Description("Expires")]
+        Expiration,
+        [System.ComponentModel.Description("Followup-To")]
+        FollowUpTo,
+        [System.ComponentModel.Description("Content-Type")]
+        Content_Type,
+        [System.ComponentModel.Description("Content-Transfer-Encoding")]
+        Content_Transfer_Encoding,
+        [System.ComponentModel.Description("Content-Language")]
+        Content_Language,
+        [System.ComponentModel.Description("MIME-Version")]
+        MIME_Version,
+        [System.ComponentModel.Description("X-Mailer")]
+        X_Mailer,
+        [System.ComponentModel.Description("X-MimeOLE")]
+        X_MimeOLE,
+        [System.ComponentModel.Description("X-Newsreader")]
+        X_Newsreader,
+        [System.ComponentModel.Description("X-Original-Trace")]
+        X_Original_Trace,
     }
 }

@@ -1,6 +1,6 @@
 using System;
 
-using LANNEVEL.BrariZo.Common.Collections;
+using LANNEVEL.Common.Collections;
 
 namespace LANNEVEL.BrariZo.Common
 {

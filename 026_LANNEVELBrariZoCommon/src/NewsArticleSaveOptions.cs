@@ -26,6 +26,15 @@ namespace LANNEVEL.BrariZo.Common {
         /// <summary>
         /// Regardless of configuration settings, always save to database.
         /// </summary>
-        ForceBodyInDatabase = 0x8
+        ForceBodyInDatabase = 0x8,
+        /// <summary>
+        /// Options of the news feeds and the upgrade tool
+        /// </summary>
+        ChangeXref = 0x10,
+        ExpandMimeHeaders = 0x20,
+        IncompleteArticle = 0x40,
+        ValidateHeaders = 0x80,
+        ValidateLargestPostSize = 0x100,
+        ValidateNewsgroups = 0x200
     };
 }

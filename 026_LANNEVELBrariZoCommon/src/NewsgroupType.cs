@@ -10,6 +10,18 @@ namespace LANNEVEL.BrariZo.Common {
         Forum,
         Blog,
         MediaLibrary,
-        Binaries
+        Binaries,
+        /// <summary>
+        /// Other kinds of group that the web, gallery, moderation and set-up code name
+        /// </summary>
+        GalleryIndex,
+        Unknown,
+        DOCM,
+        DOCP,
+        DOCR,
+        DOCU,
+        Group,
+        Moderated,
+        Usenet
     }
 }

@@ -1,7 +1,7 @@
 using System.Collections;
 using System;
 
-using LANNEVEL.BrariZo.Common.Collections;
+using LANNEVEL.Common.Collections;
 
 namespace LANNEVEL.BrariZo.Common
 {

@@ -185,6 +185,20 @@ namespace LANNEVEL.BrariZo.Common {
         PermissionDenied = 502,
 
         [Description("Program fault - command not performed")]
-        InternalError = 503
+        InternalError = 503,
+
+        /// <summary>
+        /// Other names of the codes above that the modules use; an alias takes no Description,
+        /// since ResponseData's table holds one text per value.
+        /// </summary>
+        CommandSyntaxError = SyntaxError,
+        ListFollows = NewsgroupList,
+        NoGroupSelected = NoCurrentNewsgroup,
+        ArticleIDRequestText = ArticleSelected,
+        NoSuchArticle = BadArticleNumber,
+        ArticleTransferredOk = ArticleTransfered,
+        TakeThisOk = ArticleStreamed,
+        ArticlePostedOk = ArticlePosted,
+        ArticleReceived = ArticlePosted
     }
 }

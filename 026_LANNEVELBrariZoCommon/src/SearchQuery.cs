@@ -3,7 +3,7 @@ using System.Collections;
 using System.Resources;
 using System.Runtime.Remoting.Lifetime;
 
-using LANNEVEL.BrariZo.Common.Collections;
+using LANNEVEL.Common.Collections;
 using LANNEVEL.BrariZo.Common.Search;
 
 using Lucene.Net;

@@ -11,6 +11,11 @@ namespace LANNEVEL.BrariZo.Common {
         /// <summary>
         /// Most recent started threads on top
         /// </summary>
-        RecentStartFirst
+        RecentStartFirst,
+
+        /// <summary>
+        /// Oldest thread on top
+        /// </summary>
+        Date
     }
 }

@@ -2,7 +2,7 @@ using System.Collections;
 using System;
 using System.IO;
 
-using LANNEVEL.BrariZo.Common.Collections;
+using LANNEVEL.Common.Collections;
 
 namespace LANNEVEL.BrariZo.Common
 {

@@ -76,7 +76,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 			// if no other module has already filled it in.
 			if(response.ResponseCode == ResponseCode.SyntaxError)
 			{
-				response.ResponseCode = ResponseCode.PostingAllowed;
+				response.ResponseCode = ResponseCode.ServerReady;
 				if(connection.VirtualServer != null)
 				{
 					response.ResponseLine = String.Format("{0} news server (BrariZo {1}) ready - posting allowed", connection.VirtualServer.Name, _strVersion);
@@ -221,7 +221,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 		private void ProcessCommandMode(ConnectionData connection)
 		{
 			// Any MODE argument (READER, STREAM or none) gets the same posting-allowed reply.
-			connection.CurrentResponse.ResponseCode = ResponseCode.PostingAllowed;
+			connection.CurrentResponse.ResponseCode = ResponseCode.ServerReady;
 		}
 
 
@@ -231,7 +231,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 		/// <param name="connection">Connection information.</param>
 		private void ProcessCommandSlave(ConnectionData connection)
 		{
-			connection.CurrentResponse.ResponseCode = ResponseCode.SlaveAcknowledged;
+			connection.CurrentResponse.ResponseCode = ResponseCode.SlaveNoted;
 		}
 
 
@@ -327,7 +327,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 				connection.CurrentResponse.ResponseLine = String.Format("{0} {1} {2} {3} group selected", group.ArticleCount, group.FirstMessageID, group.LastMessageID, strName);
 				connection.CurrentGroup = group;
 			}
-			else connection.CurrentResponse.ResponseCode = ResponseCode.NoSuchNewsgroup;
+			else connection.CurrentResponse.ResponseCode = ResponseCode.BadNewsgroup;
 		}
 
 
@@ -356,7 +356,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 				byte[]			data;
 				int				offset;
 
-				connection.CurrentResponse.ResponseCode = ResponseCode.OverviewFollows;
+				connection.CurrentResponse.ResponseCode = ResponseCode.OverviewRetrieved;
 				if(connection.CurrentCommand.Parameters.Count == 1)
 				{
 					// A malformed range throws FormatException, which the catch below reports as a
@@ -416,7 +416,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 				}
 				// The streaming flag is set only if nothing changed the code while the lines were
 				// being sent.
-				if(connection.CurrentResponse.ResponseCode == ResponseCode.OverviewFollows)
+				if(connection.CurrentResponse.ResponseCode == ResponseCode.OverviewRetrieved)
 				{
 					connection.CurrentResponse.SentLineByLine = true;
 				}
@@ -489,7 +489,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 				}
 				range = new ArticleRange(connection.CurrentGroup, connection.CurrentMessage);
 			}
-			connection.CurrentResponse.ResponseCode = ResponseCode.HeaderFollows;
+			connection.CurrentResponse.ResponseCode = ResponseCode.HeadRetrieved;
 			connection.CurrentResponse.ResponseLine = String.Format("{0} data follows", strHeader);
 			if(range == null)
 			{
@@ -597,7 +597,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 					}
 				}
 			}
-			if(connection.CurrentResponse.ResponseCode == ResponseCode.HeaderFollows)
+			if(connection.CurrentResponse.ResponseCode == ResponseCode.HeadRetrieved)
 			{
 				connection.CurrentResponse.SentLineByLine = true;
 			}
@@ -616,7 +616,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 			index = 0; id = "";
 			if(this.SelectArticle(connection, true, true, ref index, ref id))
 			{
-				connection.CurrentResponse.ResponseCode = ResponseCode.ArticleFollows;
+				connection.CurrentResponse.ResponseCode = ResponseCode.ArticleRetrieved;
 				connection.CurrentResponse.ResponseLine = String.Format("{0} {1} article retrieved - head and body follow", index, id);
 			}
 		}
@@ -634,7 +634,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 			index = 0; id = "";
 			if(this.SelectArticle(connection, true, false, ref index, ref id))
 			{
-				connection.CurrentResponse.ResponseCode = ResponseCode.HeadFollows;
+				connection.CurrentResponse.ResponseCode = ResponseCode.HeadRetrieved;
 				connection.CurrentResponse.ResponseLine = String.Format("{0} {1} article retrieved - head follows", index, id);
 			}
 		}
@@ -652,7 +652,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 			index = 0; id = "";
 			if(this.SelectArticle(connection, false, true, ref index, ref id))
 			{
-				connection.CurrentResponse.ResponseCode = ResponseCode.BodyFollows;
+				connection.CurrentResponse.ResponseCode = ResponseCode.BodyRetrieved;
 				connection.CurrentResponse.ResponseLine = String.Format("{0} {1} article retrieved - body follows", index, id);
 			}
 		}
@@ -809,7 +809,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 					// UTC+2 becomes 10:00.
 					pubDateTime -= TimeZone.CurrentTimeZone.GetUtcOffset(pubDateTime);
 				}
-				connection.CurrentResponse.ResponseCode = ResponseCode.ListNewGroupsFollows;
+				connection.CurrentResponse.ResponseCode = ResponseCode.NewNewsgroups;
 				foreach(Newsgroup group in connection.VirtualServer.Newsgroups)
 				{
 					// Only groups created strictly after the given moment are listed. The line
@@ -819,7 +819,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 						connection.CurrentResponse.SendResponseLine(Encoding.UTF8.GetBytes(String.Format("{0} {1} {2} {3}", group.Name, group.LastMessageID, group.FirstMessageID, (char)group.Status)));
 					}
 				}
-				if(connection.CurrentResponse.ResponseCode == ResponseCode.ListNewGroupsFollows)
+				if(connection.CurrentResponse.ResponseCode == ResponseCode.NewNewsgroups)
 				{
 					connection.CurrentResponse.SentLineByLine = true;
 				}
@@ -865,7 +865,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 				{
 					subDateTime -= TimeZone.CurrentTimeZone.GetUtcOffset(subDateTime);
 				}
-				connection.CurrentResponse.ResponseCode = ResponseCode.ListNewIDsFollow;
+				connection.CurrentResponse.ResponseCode = ResponseCode.NewArticles;
 				foreach(Newsgroup group in connection.VirtualServer.Newsgroups)
 				{
 					if(wildMat.Match(group.Name))
@@ -901,7 +901,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 						}
 					}
 				}
-				if(connection.CurrentResponse.ResponseCode == ResponseCode.ListNewIDsFollow)
+				if(connection.CurrentResponse.ResponseCode == ResponseCode.NewArticles)
 				{
 					connection.CurrentResponse.SentLineByLine = true;
 				}
@@ -957,7 +957,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 			catch(Exception exc)
 			{
 				// The exception message becomes the reply text the client sees.
-				connection.CurrentResponse.ResponseCode = ResponseCode.ArticleNotPosted;
+				connection.CurrentResponse.ResponseCode = ResponseCode.PostingFailed;
 				connection.CurrentResponse.ResponseLine = exc.Message;
 				// An exact ArgumentException counts as an expected rejection and is not logged.
 				// Derived types do not match this type test and are logged.
@@ -987,7 +987,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 				group = connection.VirtualServer.Newsgroups[(string)connection.CurrentCommand.Parameters[0]];
 				if(group == null)
 				{
-					connection.CurrentResponse.ResponseCode = ResponseCode.NoSuchNewsgroup;
+					connection.CurrentResponse.ResponseCode = ResponseCode.BadNewsgroup;
 				}
 			}
 			else
@@ -1047,7 +1047,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 		/// <param name="connection">Connection information.</param>
 		private void ProcessCommandHelp(ConnectionData connection)
 		{
-			connection.CurrentResponse.ResponseCode = ResponseCode.HelpTextFollows;
+			connection.CurrentResponse.ResponseCode = ResponseCode.Help;
 			connection.CurrentResponse.ResponseBody = "ARTICLE\tDisplay the current article or specify a different article to display\r\n" + 
 				"BODY\tDisplays the body of the current article or specify a different article to display\r\n" + 
 				"GROUP\tSelect a different group to read\r\n" +
@@ -1161,7 +1161,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 		/// <param name="connection">Connection information.</param>
 		private void ProcessCommandQuit(ConnectionData connection)
 		{
-			connection.CurrentResponse.ResponseCode = ResponseCode.ConnectionClosing;
+			connection.CurrentResponse.ResponseCode = ResponseCode.Closing;
 		}
 
 

@@ -154,7 +154,7 @@ namespace LANNEVEL.BrariZo.Database
                 int start = _oNewsgroupStorage.FindStartMessage(transaction, index);
                 // Passing start as both max and min reads a single thread. The enumerator is not
                 // disposed here, because the loop returns early.
-                ThreadCollection threadColl = new ThreadCollection(_oNewsgroup, ThreadSortOrder.StartMessage, start, start);
+                ThreadCollection threadColl = new ThreadCollection(_oNewsgroup, ThreadSortOrder.RecentStartFirst, start, start);
                 foreach (ThreadOverview ov in threadColl)
                 {
                     return ov;

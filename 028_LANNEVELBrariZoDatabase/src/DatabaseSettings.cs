@@ -1592,7 +1592,7 @@ namespace LANNEVEL.BrariZo.Database
 						(string.Format ("Error performing automatic database maintenance - {0}",
 						oException.Message), EventLogEntryType.Warning,
 						FailureTypes.DatabaseMaintenance,
-						FailureCategories.Unknown);
+						FailureCategories.SystemError);
 				}
 			}
 		}

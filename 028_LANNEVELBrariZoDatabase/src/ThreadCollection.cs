@@ -86,7 +86,7 @@ namespace LANNEVEL.BrariZo.Database
                     string orderString;
                     // With RecentMessage the blocks range over LastReplyID, so threads come back
                     // ordered by their newest reply. Otherwise they range over the start message.
-                    if (_eOrder == ThreadSortOrder.RecentMessage)
+                    if (_eOrder == ThreadSortOrder.RecentRepliesFirst)
                     {
                         orderString = "LastReplyID";
                     }

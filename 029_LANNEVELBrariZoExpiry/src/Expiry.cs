@@ -63,7 +63,7 @@ namespace LANNEVEL.BrariZo.Expiry
 				if (_oExpiryRules.Count == 0)
 					return;
 
-				CoreService.Current.LogError("Beginning expire process", System.Diagnostics.EventLogEntryType.Information, FailureTypes.Expire_Begin, FailureCategories.NNTP_Command);
+				CoreService.Current.LogError("Beginning expire process", System.Diagnostics.EventLogEntryType.Information, FailureTypes.ExpireStart, FailureCategories.ClientError);
 
 				System.DateTime dtStarted = System.DateTime.Now;
 
@@ -157,7 +157,7 @@ namespace LANNEVEL.BrariZo.Expiry
 					}
 				}
 
-				CoreService.Current.LogError(string.Format("Finished expire process - deleted {0} articles in {1}", iDeleted, System.DateTime.Now - dtStarted), System.Diagnostics.EventLogEntryType.Information, FailureTypes.Expire_End, FailureCategories.NNTP_Command);
+				CoreService.Current.LogError(string.Format("Finished expire process - deleted {0} articles in {1}", iDeleted, System.DateTime.Now - dtStarted), System.Diagnostics.EventLogEntryType.Information, FailureTypes.ExpireStop, FailureCategories.ClientError);
 			}
 			catch (Exception ex)
 			{

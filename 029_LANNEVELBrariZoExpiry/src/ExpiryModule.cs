@@ -111,20 +111,20 @@ namespace LANNEVEL.BrariZo.Expiry
 
 						if (System.Collections.CaseInsensitiveComparer.DefaultInvariant.Compare(connection.CurrentCommand.Command, "POST") == 0)
 						{
-							connection.CurrentResponse.ResponseCode = ResponseCode.PostingProhibited;
+							connection.CurrentResponse.ResponseCode = ResponseCode.PostingBlocked;
 						}
 						else if (System.Collections.CaseInsensitiveComparer.DefaultInvariant.Compare(connection.CurrentCommand.Command, "IHAVE") == 0)
 						{
-							connection.CurrentResponse.ResponseCode = ResponseCode.ArticleRejected;
+							connection.CurrentResponse.ResponseCode = ResponseCode.TransferRejected;
 						}
 						else if (System.Collections.CaseInsensitiveComparer.DefaultInvariant.Compare(connection.CurrentCommand.Command, "TAKETHIS") == 0)
 						{
-							connection.CurrentResponse.ResponseCode = ResponseCode.ArticleTransferFail;
+							connection.CurrentResponse.ResponseCode = ResponseCode.TransferFailed;
 						}
 						else
 						{
 							// shouldn't happen anyway!
-							connection.CurrentResponse.ResponseCode = ResponseCode.PostingProhibited;
+							connection.CurrentResponse.ResponseCode = ResponseCode.PostingBlocked;
 						}
 
 						connection.CurrentResponse.ResponseLine = string.Format("Article is too old - maximum age is {0} days", iMaxAge);

@@ -90,7 +90,7 @@ namespace LANNEVEL.BrariZo.Filtering
 			// Filtering only runs for commands carrying an article, when no earlier step has set a
 			// response and the connection's articles are not already approved.
 			if (connection.CurrentCommand.PostedArticle != null &&
-				connection.CurrentResponse.ResponseCode == ResponseCode.CommandNotRecognized && !connection.ArticlesApproved)
+				connection.CurrentResponse.ResponseCode == ResponseCode.BadCommand && !connection.ArticlesApproved)
 			{
 				FilterCollection	filters = this.FilteringSettings.GetFilters(connection.VirtualServer);
 
@@ -114,7 +114,7 @@ namespace LANNEVEL.BrariZo.Filtering
 						// each have their own rejection code, and anything else gets the POST one.
 						if (StringComparer.InvariantCultureIgnoreCase.Compare(connection.CurrentCommand.Command, "POST") == 0)
 						{
-							connection.CurrentResponse.ResponseCode = ResponseCode.PostNotPermitted;
+							connection.CurrentResponse.ResponseCode = ResponseCode.PostingBlocked;
 						}
 						else if (StringComparer.InvariantCultureIgnoreCase.Compare(connection.CurrentCommand.Command, "IHAVE") == 0)
 						{
@@ -122,11 +122,11 @@ namespace LANNEVEL.BrariZo.Filtering
 						}
 						else if (StringComparer.InvariantCultureIgnoreCase.Compare(connection.CurrentCommand.Command, "TAKETHIS") == 0)
 						{
-							connection.CurrentResponse.ResponseCode = ResponseCode.ArticleRejected;
+							connection.CurrentResponse.ResponseCode = ResponseCode.TransferRejected;
 						}
 						else
 						{
-							connection.CurrentResponse.ResponseCode = ResponseCode.PostNotPermitted;
+							connection.CurrentResponse.ResponseCode = ResponseCode.PostingBlocked;
 						}
 						// The filter's message becomes the response line sent to the client.
 						connection.CurrentResponse.ResponseLine = filter.Message;
@@ -158,7 +158,7 @@ namespace LANNEVEL.BrariZo.Filtering
 				// or either transfer command.
 				if (connection.CurrentResponse.ResponseCode == ResponseCode.ArticlePosted ||
 					connection.CurrentResponse.ResponseCode == ResponseCode.ArticleReceived ||
-					connection.CurrentResponse.ResponseCode == ResponseCode.TransferOK)
+					connection.CurrentResponse.ResponseCode == ResponseCode.ArticleTransfered)
 				{
 					FilterCollection	filters = this.FilteringSettings.GetFilters(connection.VirtualServer);
 

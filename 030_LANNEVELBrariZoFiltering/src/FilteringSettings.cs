@@ -593,7 +593,7 @@ namespace LANNEVEL.BrariZo.Filtering
 							string.Format("Error loading filter plugin - {0}", ex.Message),
 							System.Diagnostics.EventLogEntryType.Warning,
 							FailureTypes.Filtering,
-							FailureCategories.Plugins
+							FailureCategories.SystemError
 							);
 					}
 				}

@@ -609,7 +609,7 @@ namespace LANNEVEL.BrariZo.MailGateway
 				if(!pulled)
 				{
 					ResponseData response = CoreService.Current.ConnectUser(connection);
-					if(response.ResponseCode == Response.ServiceDiscontinued)
+					if(response.ResponseCode == ResponseCode.ServerNotReady)
 						throw new ApplicationException(response.ResponseLine);
 				}
 
@@ -619,7 +619,7 @@ namespace LANNEVEL.BrariZo.MailGateway
 				CoreService.Current.ProcessCommand(connection);
 
 				// check response
-				if(connection.CurrentResponse.ResponseCode == Response.ArticlePostedSucceed)
+				if(connection.CurrentResponse.ResponseCode == ResponseCode.ArticlePosted)
 					((LogFile)this.LogFiles.Current).WriteEntry(EventLogEntryType.Information, "Article stored", article);
 				else
 					((LogFile)this.LogFiles.Current).WriteEntry(EventLogEntryType.Warning, string.Format("Article rejected - {0}", connection.CurrentResponse.ResponseLine), article);

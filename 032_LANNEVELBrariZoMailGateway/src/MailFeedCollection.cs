@@ -232,7 +232,7 @@ namespace LANNEVEL.BrariZo.MailGateway
 										try
 										{
 											// check response
-											if(response.ResponseCode == Response.ServiceDiscontinued)
+											if(response.ResponseCode == ResponseCode.ServerNotReady)
 											{
 												// flag processed
 												processed = true;

@@ -465,7 +465,7 @@ namespace LANNEVEL.BrariZo.MailGateway
 							server == null ? "global mailing lists" : "virtual server " + server.Name,
 							e.Message),
 							EventLogEntryType.Error,
-							FailureTypes.GenericFatal,
+							FailureTypes.UnexpectedError,
 							FailureCategories.General);
 					}
 
@@ -656,7 +656,7 @@ namespace LANNEVEL.BrariZo.MailGateway
 						CoreService.Current.LogError(string.Format(
 							"Error sending e-mail notification to {0} - {1}",
 							Notification.Email,
-							e.Message), EventLogEntryType.Warning, FailureTypes.Smtp, FailureCategories.General);
+							e.Message), EventLogEntryType.Warning, FailureTypes.EMailError, FailureCategories.General);
 					}
 				}
 				catch (Exception e)

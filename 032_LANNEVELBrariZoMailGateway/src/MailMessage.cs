@@ -100,9 +100,9 @@ namespace LANNEVEL.BrariZo.MailGateway
 			_oArticle.DeleteHeaderValue(Headers.X_Mailer);
 			_oArticle.DeleteHeaderValue(Headers.X_Original_Trace);
 			_oArticle.DeleteHeaderValue(Headers.X_MimeOLE);
-			_oArticle.DeleteHeaderValue(Headers.X_NNTP_Posting_Host);
+			_oArticle.DeleteHeaderValue(Headers.NNTPPostingHost);
 			_oArticle.DeleteHeaderValue(Headers.X_Newsreader);
-			_oArticle.DeleteHeaderValue(Headers.X_Trace);
+			_oArticle.DeleteHeaderValue(Headers.XTrace);
 
 			return _oArticle;
 		}

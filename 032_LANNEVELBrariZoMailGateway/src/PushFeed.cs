@@ -308,7 +308,7 @@ namespace LANNEVEL.BrariZo.MailGateway
 			{
 				// set list precedence and drop approval header
 				send.SetHeaderValue("Precedence", "list");
-				send.DeleteHeaderValue(Headers.ApprovedBy);
+				send.DeleteHeaderValue(Headers.Approved);
 
 				// replace from
 				if(article.ClientArticle.FromEMail == null || article.ClientArticle.FromEMail == string.Empty)

@@ -53,7 +53,7 @@ namespace LANNEVEL.BrariZo.Moderation
 
         internal override bool IsModerated(ConnectionData oConnection, Newsgroup oNewsgroup)
         {
-            return (oConnection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.Email) ==
+            return (oConnection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.Approved) ==
                     GetModeratorEMail(oNewsgroup));
         }
 
@@ -70,7 +70,7 @@ namespace LANNEVEL.BrariZo.Moderation
             {
                 CoreService.Current.LogError(oExcept.Message,
                     System.Diagnostics.EventLogEntryType.Error,
-                    FailureTypes.ExternEMail, FailureCategories.Configuration);
+                    FailureTypes.EMailError, FailureCategories.ServerAdmin);
             }
 
             return false;

@@ -109,7 +109,7 @@ namespace LANNEVEL.BrariZo.Moderation
                 {
                     CoreService.Current.LogError(oExcept.Message,
                         System.Diagnostics.EventLogEntryType.Error,
-                        FailureTypes.ExternEMail, FailureCategories.Configuration);
+                        FailureTypes.EMailError, FailureCategories.ServerAdmin);
                 }
             }
 

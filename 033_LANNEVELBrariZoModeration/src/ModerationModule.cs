@@ -92,7 +92,7 @@ namespace LANNEVEL.BrariZo.Moderation
         public void BeforeExecuteCommand(ConnectionData connection)
         {
             if ((connection.CurrentCommand.PostedArticle != null) &&
-                (connection.CurrentResponse.ResponseCode == ResponseCode.FailedPosting) &&
+                (connection.CurrentResponse.ResponseCode == ResponseCode.BadCommand) &&
                 (!_oSettings.IsRepostConnection(connection)) &&
                 (StringComparer.InvariantCultureIgnoreCase.Compare(connection.CurrentCommand.Command, "POST") == 0) &&
                 (connection.CurrentCommand.PostedArticle.Newsgroups != null))

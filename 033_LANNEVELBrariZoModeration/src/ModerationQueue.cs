@@ -182,7 +182,7 @@ namespace LANNEVEL.BrariZo.Moderation
             ResponseData oResponse = CoreService.Current.ConnectUser(oConnection);
             try
             {
-                if (oResponse.ResponseCode != ResponseCode.ServiceAvailable)
+                if (oResponse.ResponseCode != ResponseCode.ServerReady)
                 {
                     return false;
                 }

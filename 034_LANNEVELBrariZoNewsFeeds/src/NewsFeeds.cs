@@ -106,7 +106,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds
         {
             // Only commands the core did not recognise get special handling here
 
-            if (connection.CurrentResponse.ResponseCode == ResponseCode.CommandNotRecognized)
+            if (connection.CurrentResponse.ResponseCode == ResponseCode.BadCommand)
             {
                 #region Check if the article is waiting for completion
 
@@ -293,7 +293,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 
                 if (article.MessageID== null)
                 {
-                    connection.CurrentResponse.ResponseCode= ResponseCode.ArticleSentRejectRetry;
+                    connection.CurrentResponse.ResponseCode= ResponseCode.TransferFailed;
                     connection.CurrentResponse.ResponseLine= "missing Message-ID header";
                     return;
                 }
@@ -330,7 +330,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds
                 {
                     NewsArticleSaveOptions options= NewsArticleSaveOptions.ExpandMimeHeaders;
                     if (overwrite)
-                        options|= NewsArticleSaveOptions.OverwriteArticle;
+                        options|= NewsArticleSaveOptions.Overwrite;
                     if (changeXref)
                         options|= NewsArticleSaveOptions.ChangeXref;
                     // A placeholder is saved with the incomplete flag, so it can later be
@@ -350,7 +350,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds
                 }
                 catch (ArgumentException ex)
                 {
-                    connection.CurrentResponse.ResponseCode= ResponseCode.ArticleSentRejectRetry;
+                    connection.CurrentResponse.ResponseCode= ResponseCode.TransferFailed;
                     connection.CurrentResponse.ResponseLine+= " " + ex.Message;
                 }
             }
@@ -364,7 +364,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds
                 if (existing != null && ! existing.Body.StartsWith("\x0001\r\n"))
                     connection.CurrentResponse.ResponseCode= ResponseCode.ArticleNotWanted;
                 else
-                    connection.CurrentResponse.ResponseCode= ResponseCode.SendArticleToTransfer;
+                    connection.CurrentResponse.ResponseCode= ResponseCode.SendArticle;
             }
         }
 
@@ -384,10 +384,10 @@ namespace LANNEVEL.BrariZo.NewsFeeds
             ProcessCommandIHave(connection);
             // Every result other than "send it" becomes "don't send", including a syntax error
             // from the IHAVE handling.
-            if (connection.CurrentResponse.ResponseCode == ResponseCode.SendArticleToTransfer)
-                connection.CurrentResponse.ResponseCode= ResponseCode.CheckSendArticle;
+            if (connection.CurrentResponse.ResponseCode == ResponseCode.SendArticle)
+                connection.CurrentResponse.ResponseCode= ResponseCode.ArticleStreamWanted;
             else
-                connection.CurrentResponse.ResponseCode= ResponseCode.CheckDontSend;
+                connection.CurrentResponse.ResponseCode= ResponseCode.ArticleAlreadyStreamed;
             // CHECK replies must start with the message ID so the peer can match replies that were
             // pipelined.
             connection.CurrentResponse.ResponseLine= connection.CurrentCommand.Parameters[0] + " " + connection.CurrentResponse.ResponseLine;
@@ -413,7 +413,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds
             if (connection.CurrentResponse.ResponseCode == ResponseCode.ArticleTransferredOk)
                 connection.CurrentResponse.ResponseCode= ResponseCode.TakeThisOk;
             else
-                connection.CurrentResponse.ResponseCode= ResponseCode.TRansferFailedPostRejected;
+                connection.CurrentResponse.ResponseCode= ResponseCode.ArticleStreamFailed;
             connection.CurrentResponse.ResponseLine= connection.CurrentCommand.Parameters[0] + " " + response;
         }
         #endregion
@@ -461,7 +461,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 
             // Report failure until a complete article has been found - we may not get the article!
             if (connection.CurrentCommand.Parameters.Count == 0)
-                connection.CurrentResponse.ResponseCode= ResponseCode.InvalidArticleNumber;
+                connection.CurrentResponse.ResponseCode= ResponseCode.BadArticleNumber;
             else
             {
                 try
@@ -470,9 +470,9 @@ namespace LANNEVEL.BrariZo.NewsFeeds
                     // means it was asked for by message ID, and the error code matches the form
                     // used.
                     int.Parse(connection.CurrentCommand.Parameters[0]);
-                    connection.CurrentResponse.ResponseCode= ResponseCode.InvalidArticleNumber;
+                    connection.CurrentResponse.ResponseCode= ResponseCode.BadArticleNumber;
                 }
-                catch (Exception) {connection.CurrentResponse.ResponseCode= ResponseCode.InvalidMessageID;}
+                catch (Exception) {connection.CurrentResponse.ResponseCode= ResponseCode.BadArticle;}
             }
 
             // Make sure we don't send the existing bodt
@@ -649,7 +649,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 
             if (! newgroup && ! rmgroup)
             {
-                CoreService.Current.LogError(String.Format("Article {0} contains unknown control message type '{1}'", article.MessageID, verb), System.Diagnostics.EventLogEntryType.Warning, FailureTypes.UnknownControlMessage, FailureCategories.Security);
+                CoreService.Current.LogError(String.Format("Article {0} contains unknown control message type '{1}'", article.MessageID, verb), System.Diagnostics.EventLogEntryType.Warning, FailureTypes.UnknownControlMessage, FailureCategories.FeedError);
                 return;
             }
 
@@ -811,7 +811,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds
                 results= pgpVerifier.VerifySignature(builder.ToString(), publicKeyRing);
 
                 if (! results)
-                    CoreService.Current.LogError(String.Format("Article {0} contains an invalid PGP signature", _oArticle.MessageID), System.Diagnostics.EventLogEntryType.Warning, FailureTypes.PGPSignInvalid, FailureCategories.Security);
+                    CoreService.Current.LogError(String.Format("Article {0} contains an invalid PGP signature", _oArticle.MessageID), System.Diagnostics.EventLogEntryType.Warning, FailureTypes.BadPGPSignature, FailureCategories.FeedError);
             }
             return results;
         }
@@ -857,16 +857,16 @@ namespace LANNEVEL.BrariZo.NewsFeeds
             switch (status)
             {
                 case "y":
-                    _eStatus= GroupStatus.Normal;
+                    _eStatus= GroupStatus.Active;
                     break;
                 case "m":
                     _eStatus= GroupStatus.Moderated;
                     break;
                 case "n":
-                    _eStatus= GroupStatus.Read;
+                    _eStatus= GroupStatus.Archived;
                     break;
                 default:
-                    _eStatus= GroupStatus.Normal;
+                    _eStatus= GroupStatus.Active;
                     break;
             }
 

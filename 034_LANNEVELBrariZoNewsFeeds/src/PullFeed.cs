@@ -445,7 +445,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds {
                                     try {
                                         vs.Newsgroups.Add(ng);
                                     } catch (Exception e) {
-                                        CoreService.Current.LogError("Could not add newsgroup " + ng.Name + " to virtual server " + vs.Name + " - " + e.Message, EventLogEntryType.Error, FailureTypes.NewsgroupCreate, FailureCategories.NewsFeed);
+                                        CoreService.Current.LogError("Could not add newsgroup " + ng.Name + " to virtual server " + vs.Name + " - " + e.Message, EventLogEntryType.Error, FailureTypes.CouldNotCreateNewsgroup, FailureCategories.FeedError);
                                     }
                                 }
                             }

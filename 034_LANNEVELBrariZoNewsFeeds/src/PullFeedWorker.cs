@@ -408,7 +408,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 											}
 											catch(Exception e)
 											{
-												CoreService.Current.LogError(string.Format("Could not add newsgroup {0} to virtual server {1} - {2}", newsgroup.Name, server.Name, e.Message), EventLogEntryType.Error, FailureTypes.GroupAlreadyExists, FailureCategories.Newsgroup);
+												CoreService.Current.LogError(string.Format("Could not add newsgroup {0} to virtual server {1} - {2}", newsgroup.Name, server.Name, e.Message), EventLogEntryType.Error, FailureTypes.CouldNotCreateNewsgroup, FailureCategories.FeedError);
 											}
 										}
 										((PullFeed)_oFeed).AddGroup(new GroupDetails(name, 0, DateTime.Now, true, status));

@@ -253,7 +253,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 			RenameHeader(article, Headers.FollowUpTo);
 			RenameHeader(article, Headers.Expiration);
 			RenameHeader(article, Headers.References);
-			RenameHeader(article, Headers.NewsGroups);
+			RenameHeader(article, Headers.Newsgroups);
 			RenameHeader(article, Headers.From);
 			RenameHeader(article, Headers.Subject);
 		}

@@ -134,7 +134,7 @@ namespace LANNEVEL.BrariZo.NNTP
                     {
                         CoreService.Current.LogError(String.Format("Unable to listen for NNTP connections to virtual server {0} - {1}", 
                                                                    server.Name, oException.Message),
-                                                      EventLogEntryType.Error, FailureTypes.RegistryUpdateFail, FailureCategories.Addressing);
+                                                      EventLogEntryType.Error, FailureTypes.BindError, FailureCategories.ServerAdmin);
                     }
 
                     _oRunningServers.Add(server, oTcpServer);
@@ -258,7 +258,7 @@ namespace LANNEVEL.BrariZo.NNTP
                     ResponseData    oResponse = CoreService.Current.ConnectUser(oConnection);
                     SendResponse(client, oResponse);
 
-                    if (oResponse.ResponseCode == ResponseCode.ServiceNotAvailable)
+                    if (oResponse.ResponseCode == ResponseCode.ServerNotReady)
                     {
                         // Server has closed connection.
                     }
@@ -374,15 +374,15 @@ namespace LANNEVEL.BrariZo.NNTP
             {
                 // The command is kept pending so that the next block, read up to the article
                 // terminator, is attached to it as the article.
-                case ResponseCode.ReadyToRecieveArticle:
-                case ResponseCode.ReadyToPostArticle:
+                case ResponseCode.SendArticle:
+                case ResponseCode.PostArticle:
                     // POST or IHAVE.
                     oReturn.Terminator = _oArticleTerminator;
                     break;
                 
                 // After QUIT, the read type switches to Delimited, unlike the FixedByte reads used
                 // for commands.
-                case ResponseCode.ClosingService:
+                case ResponseCode.Closing:
                     // QUIT.
                     oReturn.Type = ReadType.Delimited;
                     break;

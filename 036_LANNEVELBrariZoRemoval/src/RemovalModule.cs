@@ -142,9 +142,9 @@ namespace LANNEVEL.BrariZo.Removal {
 				connection.CurrentResponse.ResponseCode == 500 && connection.UserNameValid &&
 				CaseInsensitiveComparer.DefaultInvariant.Compare(connection.CurrentCommand.Command, "POST") == 0) {
 				string control = connection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.Control);
-				string xCancel = connection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.XCancel);
-				string xReplaces = connection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.XReplaces);
-				string xSupersedes = connection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.XSupersedes);
+				string xCancel = connection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.Cancel);
+				string xReplaces = connection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.Replaces);
+				string xSupersedes = connection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.Supersedes);
 				if (control != null) {
 					string[] parts = control.Split(' ', '\t');
 					if (parts.Length == 2) {
@@ -196,9 +196,9 @@ namespace LANNEVEL.BrariZo.Removal {
 				if (connection.CurrentResponse.ResponseCode == 240 || connection.CurrentResponse.ResponseCode == 239 ||
 					connection.CurrentResponse.ResponseCode == 235) {
 					string control = connection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.Control);
-					string xCancel = connection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.XCancel);
-					string xReplaces = connection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.XReplaces);
-					string xSupersedes = connection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.XSupersedes);
+					string xCancel = connection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.Cancel);
+					string xReplaces = connection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.Replaces);
+					string xSupersedes = connection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.Supersedes);
 					if (control != null) {
 						string[] parts = control.Split(' ', '\t');
 						if (parts.Length == 2) {

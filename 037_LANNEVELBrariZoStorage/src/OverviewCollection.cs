@@ -111,7 +111,7 @@ namespace LANNEVEL.BrariZo.Storage
 						_oCurrent.LastReply = oTemp.Overview;
 					}
 
-					if(_oOwner._eOrder == ThreadSortOrder.DateDescending)
+					if(_oOwner._eOrder == ThreadSortOrder.RecentRepliesFirst)
 					{
 						_iNext = oRecord.PrevSiblingByDate;
 					}
@@ -212,7 +212,7 @@ namespace LANNEVEL.BrariZo.Storage
 			{
 				switch(_eOrder)
 				{
-					case ThreadSortOrder.DateDescending:
+					case ThreadSortOrder.RecentRepliesFirst:
 						if(_bFirst)
 						{
 							// The first step starts at the newest thread recorded in the file
@@ -226,7 +226,7 @@ namespace LANNEVEL.BrariZo.Storage
 							_lPos = ((OldOverviewPageHeader) _oCurrentPage.PageHeader).PrevSiblingByDate;
 						}
 						break;
-					case ThreadSortOrder.IDDescending:
+					case ThreadSortOrder.RecentStartFirst:
 						if(_bFirst)
 						{
 							_lPos = ((OldOverviewFileHeader)_oIndex.PagedFileHeader).LastThreadPage;

@@ -162,7 +162,7 @@ namespace LANNEVEL.BrariZo.Storage
 						{
 							#region Rebuild the history index file
 							{
-								CoreService.Current.LogError("Rebuilding history file", EventLogEntryType.Warning, FailureTypes.HistoryRebuildStarted, FailureCategories.Network);
+								CoreService.Current.LogError("Rebuilding history file", EventLogEntryType.Warning, FailureTypes.HistoryRebuildStarted, FailureCategories.SystemError);
 
 								// Walks every article of every master-list group and appends its
 								// group and index to that message-id's entries, so crossposted
@@ -191,7 +191,7 @@ namespace LANNEVEL.BrariZo.Storage
 									// of waiting up to ten minutes for cleanup.
 									CloseNewsgroup(newsgroup.Name);
 								}
-								CoreService.Current.LogError("Finished rebuilding history file", EventLogEntryType.Information, FailureTypes.HistoryRebuildFinished, FailureCategories.Network);
+								CoreService.Current.LogError("Finished rebuilding history file", EventLogEntryType.Information, FailureTypes.HistoryRebuildFinished, FailureCategories.SystemError);
 							}
 							#endregion
 						}

@@ -68,7 +68,7 @@ namespace LANNEVEL.BrariZo.Storage
 						newsgroup.Substring(0, newsgroup.LastIndexOf('.')), 
 						newsgroup),
 						System.Diagnostics.EventLogEntryType.Warning,
-						FailureTypes.FolderMoved, FailureCategories.Folders);
+						FailureTypes.FolderMoved, FailureCategories.ServerAdmin);
 				}
 				Directory.CreateDirectory(strPath);
 			}

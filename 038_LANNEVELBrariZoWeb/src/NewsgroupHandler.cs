@@ -142,10 +142,10 @@ namespace LANNEVEL.BrariZo.Web
 							ResponseCode iResponseCode = BrariZoSession.Current.CurrentResponse.ResponseCode;
 							switch (iResponseCode)
 							{
-							case ResponseCode.Success_GroupSelected: 
+							case ResponseCode.GroupSelected: 
 								break;
 
-							case ResponseCode.Fail_InvalidGroupName:
+							case ResponseCode.BadNewsgroup:
 								oApplication.Context.Response.StatusCode = (int) System.Net.HttpStatusCode.NotFound;
 								oApplication.CompleteRequest();
 								return;
@@ -169,7 +169,7 @@ namespace LANNEVEL.BrariZo.Web
 							ResponseCode iResponseCode = BrariZoSession.Current.CurrentResponse.ResponseCode;
 							switch (iResponseCode)
 							{
-							case ResponseCode.Success_ArticleRetrieved: 
+							case ResponseCode.ArticleRetrieved: 
 								// The attachment path ends in "/attachments/N", never in the
 								// message number, so the redirect check below does not fire after
 								// an attachment is sent.
@@ -186,7 +186,7 @@ namespace LANNEVEL.BrariZo.Web
 								}
 								break;
 								
-							case ResponseCode.Fail_InvalidArticleNumber:
+							case ResponseCode.BadArticleNumber:
 								oApplication.Context.Response.StatusCode = (int) System.Net.HttpStatusCode.NotFound;
 								oApplication.CompleteRequest();
 								return;

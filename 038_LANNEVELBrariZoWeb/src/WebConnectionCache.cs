@@ -112,7 +112,7 @@ namespace LANNEVEL.BrariZo.Web
 			ResponseData response = CoreService.Current.ConnectUser(newCnn);
 			// RequiredCommandsSent also counts as success; any other reply aborts with the
 			// server's response line.
-			if (response.ResponseCode != BrariZoReplyCodes.OK && response.ResponseCode != BrariZoReplyCodes.RequiredCommandsSent)
+			if (response.ResponseCode != ResponseCode.ServerReady && response.ResponseCode != ResponseCode.ServerReadyReadOnly)
 				throw new ApplicationException(response.ResponseLine);
 
 			_oLock.AcquireWriterLock(-1);

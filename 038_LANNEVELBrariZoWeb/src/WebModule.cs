@@ -137,7 +137,7 @@ namespace LANNEVEL.BrariZo.Web
 					catch (System.Net.Sockets.SocketException err)
 					{
 						CoreService.Current.LogError(String.Format("Unable to listen for HTTP connections to virtual server {0} - {1}", server.Name, err.Message),
-							System.Diagnostics.EventLogEntryType.Error, FailureTypes.Startup, FailureCategories.Socket);
+							System.Diagnostics.EventLogEntryType.Error, FailureTypes.BindError, FailureCategories.ServerAdmin);
 					}
 
 					_oRunningServers.Add(server, oServer);

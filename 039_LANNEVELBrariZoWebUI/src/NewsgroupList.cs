@@ -133,7 +133,7 @@ namespace LANNEVEL.BrariZo.Web.UI
 				foreach (RemoteData data in module.GetAllowedNewsgroups(BrariZoSession.Current, NewsgroupPermission.Read, group.Wildmat).ToArray(NewsgroupDetails.Properties, RemoteArrayMethod.Expression)) {
 					NewsgroupDetails details = new NewsgroupDetails((object[])data.Data);
 					// Only normal newsgroups are shown; other types are dropped even if readable.
-					if (details.Type == NewsgroupType.Normal) {
+					if (details.Type == NewsgroupType.Forum) {
 						newsgroups.Add(details);
 					}
 				}

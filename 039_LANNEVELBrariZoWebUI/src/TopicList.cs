@@ -88,7 +88,7 @@ namespace LANNEVEL.BrariZo.Web.UI
 
 			int nRecStartIndex = _oGrid.DisplayLayout.Pager.PageSize * (_oGrid.DisplayLayout.Pager.CurrentPageIndex - 1);
 			int nTotalRecords;
-			LANNEVEL.BrariZo.Common.ThreadOverview[] results = BrariZoSession.CurrentGroup.GetThreadOverview(LANNEVEL.BrariZo.Common.ThreadSortOrder.RecentlyUpdated, nRecStartIndex, _oGrid.DisplayLayout.Pager.PageSize, out nTotalRecords);
+			LANNEVEL.BrariZo.Common.ThreadOverview[] results = BrariZoSession.CurrentGroup.GetThreadOverview(LANNEVEL.BrariZo.Common.ThreadSortOrder.RecentRepliesFirst, nRecStartIndex, _oGrid.DisplayLayout.Pager.PageSize, out nTotalRecords);
 
 			_oGrid.DisplayLayout.Pager.PageCount = (int)Math.Ceiling((float)nTotalRecords / _oGrid.DisplayLayout.Pager.PageSize);
 

@@ -93,6 +93,11 @@ namespace LANNEVEL.Common.Collections
             _oList.Sort();
         }
 
+        public void Sort(IComparer comparer)
+        {
+            _oList.Sort(comparer);
+        }
+
         public int BinarySearch(object value)
         {
             return _oList.BinarySearch(value);

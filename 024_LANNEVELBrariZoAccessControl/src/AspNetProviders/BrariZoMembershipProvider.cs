@@ -180,7 +180,7 @@ namespace LANNEVEL.BrariZo.AccessControl.AspNetProviders
 					oModule.DeletePrincipal (strToken, VirtualServer.Current);
 
 				// Log exception
-				LANNEVEL.BrariZo.Common.CoreService.Current.LogError (oException.Message, System.Diagnostics.EventLogEntryType.Error, FailureTypes.Monitor, FailureCategories.Module);
+				LANNEVEL.BrariZo.Common.CoreService.Current.LogError (oException.Message, System.Diagnostics.EventLogEntryType.Error, FailureTypes.Monitor, FailureCategories.SystemError);
 				status = MembershipCreateStatus.ProviderError;
 			}
 			return null;

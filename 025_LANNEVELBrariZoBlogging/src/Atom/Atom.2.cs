@@ -55,7 +55,7 @@ namespace LANNEVEL.BrariZo.Blogging.Atom
 				BrariZoSession.Current.CurrentCommand = new CommandData("POST");
 				BrariZoSession.Current.CurrentCommand.PostedArticle = article;
 				CoreService.Current.ProcessCommand(BrariZoSession.Current);
-				if(BrariZoSession.Current.CurrentResponse.ResponseCode != NNTPResponseCode.PostedArticle)
+				if(BrariZoSession.Current.CurrentResponse.ResponseCode != ResponseCode.ArticlePosted)
 				{
 					context.Response.StatusCode = 400;
 					context.Response.Status = BrariZoSession.Current.CurrentResponse.ResponseLine;

@@ -80,7 +80,7 @@ namespace LANNEVEL.BrariZo.Blogging.Atom1 {
                     session.CurrentCommand.PostedArticle = article;
 
                     CoreService.Current.ProcessCommand(session);
-                    if(session.CurrentResponse.ResponseCode != ResponseCode.PostedOK) {
+                    if(session.CurrentResponse.ResponseCode != ResponseCode.ArticlePosted) {
                         context.Response.StatusCode = 400;
                         // The rejection line from the news server becomes the HTTP status text.
                         context.Response.Status = session.CurrentResponse.ResponseLine;

@@ -150,7 +150,7 @@ namespace LANNEVEL.BrariZo.Blogging.RSS {
 				BrariZoSession.Current.CurrentCommand = new CommandData("POST");
 				BrariZoSession.Current.CurrentCommand.PostedArticle = oArticle;
 				CoreService.Current.ProcessCommand(BrariZoSession.Current);
-				if (BrariZoSession.Current.CurrentResponse.ResponseCode != ResponseCodes.PostSuccessful) {
+				if (BrariZoSession.Current.CurrentResponse.ResponseCode != ResponseCode.ArticlePosted) {
 					// Failed to post article
 					context.Response.StatusCode = 400;
 					context.Response.Status = BrariZoSession.Current.CurrentResponse.ResponseLine;

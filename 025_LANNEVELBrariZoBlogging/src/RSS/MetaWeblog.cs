@@ -127,7 +127,7 @@ namespace LANNEVEL.BrariZo.Blogging.RSS
 
       CoreService.Current.ProcessCommand(BrariZoSession.Current);
 
-      if (BrariZoSession.Current.CurrentResponse.ResponseCode == ResponseCodes.TransferSuccessful)
+      if (BrariZoSession.Current.CurrentResponse.ResponseCode == ResponseCode.ArticlePosted)
         return oArticle.MessageID;
       else
         throw new XmlRpcFaultException((int)BrariZoSession.Current.CurrentResponse.ResponseCode, BrariZoSession.Current.CurrentResponse.ResponseLine);
@@ -154,7 +154,7 @@ namespace LANNEVEL.BrariZo.Blogging.RSS
 
       CoreService.Current.ProcessCommand(BrariZoSession.Current);
 
-      if (BrariZoSession.Current.CurrentResponse.ResponseCode == ResponseCodes.MessageTextFollows)
+      if (BrariZoSession.Current.CurrentResponse.ResponseCode == ResponseCode.ArticleRetrieved)
       {
         NewsArticle article = BrariZoSession.Current.VirtualServer.Articles[postid];
 
@@ -200,7 +200,7 @@ namespace LANNEVEL.BrariZo.Blogging.RSS
 
       CoreService.Current.ProcessCommand(BrariZoSession.Current);
 
-      if (BrariZoSession.Current.CurrentResponse.ResponseCode == ResponseCodes.Groups)
+      if (BrariZoSession.Current.CurrentResponse.ResponseCode == ResponseCode.NewsgroupList)
         return (BlogDetails[])details.ToArray(typeof(BlogDetails));
       else
         throw new XmlRpcFaultException((int)BrariZoSession.Current.CurrentResponse.ResponseCode, BrariZoSession.Current.CurrentResponse.ResponseLine);
