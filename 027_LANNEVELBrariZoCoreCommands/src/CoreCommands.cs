@@ -72,9 +72,9 @@ namespace LANNEVEL.BrariZo.CoreCommands
 		/// <param name="response">The response.</param>
 		public void UserConnected(ConnectionData connection, ResponseData response)
 		{
-			// SyntaxError works as the "nothing has answered yet" marker. The greeting is set only
-			// if no other module has already filled it in.
-			if(response.ResponseCode == ResponseCode.SyntaxError)
+			// BadCommand, the code every response starts with, works as the "nothing has answered
+			// yet" marker. The greeting is set only if no other module has already filled it in.
+			if(response.ResponseCode == ResponseCode.BadCommand)
 			{
 				response.ResponseCode = ResponseCode.ServerReady;
 				if(connection.VirtualServer != null)
@@ -106,7 +106,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 		{
 			// Only commands that no earlier module answered get processed here. If a response code
 			// is already set, it is left untouched.
-			if(connection.CurrentResponse.ResponseCode != ResponseCode.SyntaxError) return;
+			if(connection.CurrentResponse.ResponseCode != ResponseCode.BadCommand) return;
 
 			this.ProcessCommand(connection);
 		}
@@ -861,7 +861,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 			try
 			{
 				subDateTime = DateTime.ParseExact(String.Format("{0} {1}", datePart, timePart), "yyMMdd HHmmss", CultureInfo.InvariantCulture);
-				if(utc)
+				if(utc == false)
 				{
 					subDateTime -= TimeZone.CurrentTimeZone.GetUtcOffset(subDateTime);
 				}
@@ -928,7 +928,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 			// with the received article attached.
 			if(connection.CurrentCommand.PostedArticle == null)
 			{
-				connection.CurrentResponse.ResponseCode = ResponseCode.SendArticle;
+				connection.CurrentResponse.ResponseCode = ResponseCode.PostArticle;
 				return;
 			}
 			// A Path header naming the poster is added only to unapproved articles, and only when

@@ -240,11 +240,11 @@ namespace LANNEVEL.BrariZo.NNTP
         //
         private ReadData NewConnection(TcpConnection client)
         {
-            // The default of one delimited line with no further reads applies whenever the
-            // greeting fails or the service refuses the client.
+            // The default of a disconnect with no further reads applies whenever the greeting
+            // fails or the service refuses the client.
             ReadData    oReturn;
             oReturn.State = null;
-            oReturn.Type = ReadType.Delimited;
+            oReturn.Type = ReadType.Disconnect;
             oReturn.Terminator = _oLineTerminator;
             oReturn.ByteCount = 0;
 
@@ -266,7 +266,7 @@ namespace LANNEVEL.BrariZo.NNTP
                     {
                         // Command reading continues only after a greeting other than
                         // ServiceNotAvailable.
-                        oReturn.Type = ReadType.FixedByte;
+                        oReturn.Type = ReadType.Terminator;
                     }
                 }
                 catch (IOException)
@@ -294,7 +294,7 @@ namespace LANNEVEL.BrariZo.NNTP
         {
             ReadData        oReturn;
             oReturn.State = null;
-            oReturn.Type = ReadType.FixedByte;
+            oReturn.Type = ReadType.Terminator;
             oReturn.Terminator = _oLineTerminator;
             oReturn.ByteCount = 0;
 
@@ -380,11 +380,11 @@ namespace LANNEVEL.BrariZo.NNTP
                     oReturn.Terminator = _oArticleTerminator;
                     break;
                 
-                // After QUIT, the read type switches to Delimited, unlike the FixedByte reads used
-                // for commands.
+                // After QUIT, the read type switches to Disconnect, unlike the Terminator reads
+                // used for commands.
                 case ResponseCode.Closing:
                     // QUIT.
-                    oReturn.Type = ReadType.Delimited;
+                    oReturn.Type = ReadType.Disconnect;
                     break;
                 
                 default:
