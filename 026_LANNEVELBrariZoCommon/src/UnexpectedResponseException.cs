@@ -14,6 +14,13 @@ namespace LANNEVEL.BrariZo.Common
             _oData = response;
         }
 
+        /// <summary>
+        /// For a reply that could not be read as a response; Response is then null.
+        /// </summary>
+        public UnexpectedResponseException(string message) : base(message)
+        {
+        }
+
         public ResponseData Response
         {
             get
