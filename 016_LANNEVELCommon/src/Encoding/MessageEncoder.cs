@@ -94,7 +94,10 @@ namespace LANNEVEL.Common.Encoding
 					{
 						result.Append(between);
 					}
-					if (isAddress && decoded.IndexOfAny(ADDRESS_SPECIALS.ToCharArray()) != -1)
+					// A word already inside a quoted string (an odd number of quotes before it) is not
+					// quoted again.
+					bool insideQuotes = value.Substring(0, match.Index).Split('"').Length % 2 == 0;
+					if (isAddress && !insideQuotes && decoded.IndexOfAny(ADDRESS_SPECIALS.ToCharArray()) != -1)
 					{
 						decoded = "\"" + decoded.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
 					}

@@ -96,7 +96,9 @@ namespace LANNEVEL.Common.MIME
 				return;
 			}
 
-			// The first mailbox ends at a comma outside quotes, brackets and comments.
+			// Decoded in address form, a name holding a comma comes back quoted. The first mailbox
+			// ends at a comma outside quotes, brackets and comments.
+			address = MessageEncoder.UnescapeHeader(address, true);
 			bool quoted = false;
 			int depth = 0;
 			int end = address.Length;
@@ -124,7 +126,7 @@ namespace LANNEVEL.Common.MIME
 					end = i;
 				}
 			}
-			string mailbox = MessageEncoder.UnescapeHeader(address.Substring(0, end), false).Trim();
+			string mailbox = address.Substring(0, end).Trim();
 
 			int open = mailbox.LastIndexOf('<');
 			int close = open == -1 ? -1 : mailbox.IndexOf('>', open);
