@@ -10,6 +10,8 @@ using Lucene.Net.Analysis;
 using Lucene.Net.Documents;
 using Lucene.Net.Search;
 using Lucene.Net.Search.Highlight;
+using Lucene.Net.Store;
+using Lucene.Net.Util;
 
 using ArrayList = System.Collections.ArrayList;
 using Directory = System.IO.Directory;
@@ -293,32 +295,32 @@ namespace LANNEVEL.BrariZo.Common
 			Document oDocument = new Document ();
 
 			if (article.Subject != null)
-				oDocument.Add (Field.Text (FIELD_SUBJECT, article.ClientArticle.Subject));
+				oDocument.Add (new TextField (FIELD_SUBJECT, article.ClientArticle.Subject, Field.Store.YES));
 
 			if (article.From != null)
-				oDocument.Add (Field.Text (FIELD_AUTHOR, article.ClientArticle.From));
+				oDocument.Add (new TextField (FIELD_AUTHOR, article.ClientArticle.From, Field.Store.YES));
 
 			if (strText != null)
-				oDocument.Add (Field.Text (FIELD_BODY, strText));
+				oDocument.Add (new TextField (FIELD_BODY, strText, Field.Store.YES));
 			else if (strHtml != null)
-				oDocument.Add (Field.Text (FIELD_BODY, StripHtml (strHtml)));
+				oDocument.Add (new TextField (FIELD_BODY, StripHtml (strHtml), Field.Store.YES));
 
 			if (strAttachments != null)
-				oDocument.Add (Field.Text (FIELD_ATTACHMENTS, strAttachments));
+				oDocument.Add (new TextField (FIELD_ATTACHMENTS, strAttachments, Field.Store.YES));
 
 			if (article.Date != null)
 			{
 				// The yyyyMMdd keyword form sorts and compares as text in date order, for example
 				// 20240105.
-				oDocument.Add (Field.Keyword (FIELD_DATE, article.ClientArticle.Date.UtcDateTime.ToString ("yyyyMMdd")));
+				oDocument.Add (new StringField (FIELD_DATE, article.ClientArticle.Date.UtcDateTime.ToString ("yyyyMMdd"), Field.Store.YES));
 
 				// do this one seperately because I don't want it to be tokenized, it's only used for storage.
-				oDocument.Add (Field.UnIndexed (FIELD_DATE_TEXT, article.Date));
+				oDocument.Add (new StoredField (FIELD_DATE_TEXT, article.Date));
 			}
 
 			if (article.MessageID != null)
 			{
-				oDocument.Add (Field.Keyword (FIELD_MESSAGEID, article.ClientArticle.MessageID));
+				oDocument.Add (new StringField (FIELD_MESSAGEID, article.ClientArticle.MessageID, Field.Store.YES));
 			}
 
 			Writer oIndexWriter = writer;
@@ -396,7 +398,7 @@ namespace LANNEVEL.BrariZo.Common
 
 
 		#region Deleting
-		private ReaderWriterLock CompactLock
+		internal ReaderWriterLock CompactLock
 		{
 			get { return _oCompactLock; }
 		}
@@ -408,31 +410,12 @@ namespace LANNEVEL.BrariZo.Common
 
 		internal void DeleteArticle(Newsgroup newsgroup, string messageID)
 		{
-			IndexReader oReader = GetIndexReader (newsgroup);
-
-			// The scan is linear over every document, and only the first document with the
-			// matching message ID is deleted.
-			int iMaxDoc = oReader.MaxDoc ();
-
-			for (int i = 0; i < iMaxDoc; i++)
+			// Lucene's readers are read-only, so the writer deletes every document whose message
+			// ID term matches.
+			using (Writer oIndexWriter = GetIndexDetails (newsgroup).GetWriter ())
 			{
-				try
-				{
-					if (!oReader.IsDeleted (i))
-					{
-						if (oReader.Document (i).GetField (FIELD_MESSAGEID).StringValue() == messageID)
-						{
-							oReader.Delete (i);
-							break;
-						}
-					}
-				}
-				catch (ArgumentException)
-				{
-				}
+				oIndexWriter.DeleteDocuments (new Term (FIELD_MESSAGEID, messageID));
 			}
-
-			oReader.Close ();
 		}
 
 		private IndexReader GetIndexReader(Newsgroup newsgroup)
@@ -484,29 +467,21 @@ namespace LANNEVEL.BrariZo.Common
 			try
 			{
 				ArrayList oReaders = new ArrayList ();
-				ArrayList oSearchers = new ArrayList ();
 
 				foreach (Newsgroup oNewsgroup in query.Newsgroups)
 				{
 					IndexReader oReader = GetIndexReader (oNewsgroup);
 
 					oReaders.Add (oReader);
-
-					oSearchers.Add (new IndexSearcher (oReader));
 				}
 
-				MultiSearcher oSearcher = new MultiSearcher ((Searchable [])oSearchers.ToArray (typeof (Searchable)));
+				// One searcher spans the readers of all the newsgroups.
+				IndexSearcher oSearcher = new IndexSearcher (new MultiReader ((IndexReader [])oReaders.ToArray (typeof (IndexReader))));
 
-				Hits oResultsHits = oSearcher.Search (query.Query);
+				TopDocs oResultsHits = oSearcher.Search (query.Query, Math.Max (1, CommonSettings.Current.MaxSearchResults));
 
-				// Searchers are closed before hits are read. Hits loads documents through the
-				// still-open readers, which are closed only after the loop.
-				oSearcher.Close ();
-
-				foreach (IndexSearcher oSearchCloser in oSearchers)
-				{
-					oSearchCloser.Close ();
-				}
+				// Documents are loaded through the still-open readers, which are closed only after
+				// the loop.
 
 				ArrayList oResults = new ArrayList ();
 
@@ -520,25 +495,25 @@ namespace LANNEVEL.BrariZo.Common
 						new QueryScorer (query.Query));
 				}
 
-				// Results are capped at MaxSearchResults, and Hits returns them by descending
+				// Results are capped at MaxSearchResults, and TopDocs holds them by descending
 				// score.
-				for (int i = 0; i < oResultsHits.Length() && i < CommonSettings.Current.MaxSearchResults; i++)
+				for (int i = 0; i < oResultsHits.ScoreDocs.Length && i < CommonSettings.Current.MaxSearchResults; i++)
 				{
-					Document oResult = oResultsHits.Doc (i);
+					Document oResult = oSearcher.Doc (oResultsHits.ScoreDocs [i].Doc);
 					SearchResult info;
 
 					info.MessageID = oResult.Get (FIELD_MESSAGEID);
 					info.Subject = oResult.Get (FIELD_SUBJECT);
 					info.Author = oResult.Get (FIELD_AUTHOR);
 					info.Date = oResult.Get (FIELD_DATE_TEXT);
-					info.MatchRating = oResultsHits.Score (i);
+					info.MatchRating = oResultsHits.ScoreDocs [i].Score;
 
 					if (highlight)
 					{
 						string strBody = oResult.Get (FIELD_BODY);
 						// The highlight is up to three body fragments joined with "...". A new
 						// analyzer is built for each result.
-						info.Highlight = oHighlighter.GetBestFragments (new Search.Analyzer (CommonSettings.Current.CommonWords).TokenStream (new StringReader (strBody)), strBody, 3, "...");
+						info.Highlight = oHighlighter.GetBestFragments (new Search.Analyzer (CommonSettings.Current.CommonWords).GetTokenStream (FIELD_BODY, new StringReader (strBody)), strBody, 3, "...");
 					}
 					else
 					{
@@ -548,10 +523,8 @@ namespace LANNEVEL.BrariZo.Common
 					oResults.Add (info);
 				}
 
-				foreach (IndexReader oReader in oReaders)
-				{
-					oReader.Close ();
-				}
+				// Closing the searcher's reader closes the newsgroups' readers with it.
+				oSearcher.IndexReader.Dispose ();
 
 				return (SearchResult [])oResults.ToArray (typeof (SearchResult));
 			}
@@ -754,24 +727,29 @@ namespace LANNEVEL.BrariZo.Common
 				// only one writer per index exists at a time. Dispose must run on the same thread
 				// that created the writer.
 				Monitor.Enter (_oIndex);
-				// The final false opens an existing index instead of creating a new one.
-				_oIndexWriter = new IndexWriter(index.Path, new Search.Analyzer (CommonSettings.Current.CommonWords), false);
+				// APPEND opens an existing index instead of creating a new one.
+				_oIndexWriter = new IndexWriter(FSDirectory.Open (index.Path), new IndexWriterConfig (LuceneVersion.LUCENE_48, new Search.Analyzer (CommonSettings.Current.CommonWords)) { OpenMode = OpenMode.APPEND });
 			}
 
 			public void Dispose()
 			{
-				_oIndexWriter.Close ();
+				_oIndexWriter.Dispose ();
 				Monitor.Exit (_oIndex);
 			}
 
 			public void Optimize()
 			{
-				_oIndexWriter.Optimize ();
+				_oIndexWriter.ForceMerge (1);
 			}
 
 			public void AddDocument (Document document)
 			{
 				_oIndexWriter.AddDocument(document, new Search.Analyzer (CommonSettings.Current.CommonWords));
+			}
+
+			public void DeleteDocuments (Term term)
+			{
+				_oIndexWriter.DeleteDocuments(term);
 			}
 		}
 
@@ -784,12 +762,12 @@ namespace LANNEVEL.BrariZo.Common
 				_strPath = path;
 
 				// ensure that the database is initialized and ready to read/write to
-				if (!IndexReader.IndexExists (path))
+				if (!DirectoryReader.IndexExists (FSDirectory.Open (path)))
 				{
-					// Creating and closing a writer with create set to true produces an empty
-					// index that readers can open.
-					IndexWriter iw = new IndexWriter (path, new Search.Analyzer (CommonSettings.Current.CommonWords), true);
-					iw.Close ();
+					// Creating and closing a writer in CREATE mode produces an empty index that
+					// readers can open.
+					IndexWriter iw = new IndexWriter (FSDirectory.Open (path), new IndexWriterConfig (LuceneVersion.LUCENE_48, new Search.Analyzer (CommonSettings.Current.CommonWords)) { OpenMode = OpenMode.CREATE });
+					iw.Dispose ();
 				}
 			}
 
@@ -800,7 +778,7 @@ namespace LANNEVEL.BrariZo.Common
 
 			public IndexReader GetReader()
 			{
-				return IndexReader.Open (Path);
+				return DirectoryReader.Open (FSDirectory.Open (Path));
 			}
 
 			public Writer GetWriter()
@@ -898,7 +876,8 @@ namespace LANNEVEL.BrariZo.Common
 			// newsgroup name.
 			SearchEngine.Current.RegisterDatabase (newsgroup, strPath);
 
-			if (!bExists)
+			// A full rebuild holds the writer lock on this thread and indexes the newsgroup itself.
+			if (!bExists && !SearchEngine.Current.CompactLock.IsWriterLockHeld)
 			{
 				SearchEngine.Current.Rebuild (null, newsgroup);
 			}

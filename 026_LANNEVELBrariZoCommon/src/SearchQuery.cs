@@ -3,15 +3,16 @@ using System.Collections;
 using System.Resources;
 using System.Runtime.Remoting.Lifetime;
 
-using LANNEVEL.BrariZo.Common.Collections;
+using LANNEVEL.Common.Collections;
 using LANNEVEL.BrariZo.Common.Search;
 
 using Lucene.Net;
 using Lucene.Net.Analysis;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
-using Lucene.Net.QueryParsers;
+using Lucene.Net.QueryParsers.Classic;
 using Lucene.Net.Search;
+using Lucene.Net.Util;
 
 namespace LANNEVEL.BrariZo.Common
 {
@@ -35,9 +36,9 @@ namespace LANNEVEL.BrariZo.Common
 			{
 				// This parser form searches all four fields. Newsgroups stay unset, so Valid is
 				// false until a newsgroup list is supplied some other way.
-				_oQuery = Lucene.Net.QueryParsers.MultiFieldQueryParser.Parse(search, new string[] { "subject", "author", "body", "attachments" }, new LANNEVEL.BrariZo.Common.Search.Analyzer(CommonSettings.Current.CommonWords));
+				_oQuery = Lucene.Net.QueryParsers.Classic.MultiFieldQueryParser.Parse(LuceneVersion.LUCENE_48, search, new string[] { "subject", "author", "body", "attachments" }, new Occur[] { Occur.SHOULD, Occur.SHOULD, Occur.SHOULD, Occur.SHOULD }, new LANNEVEL.BrariZo.Common.Search.Analyzer(CommonSettings.Current.CommonWords));
 			}
-			catch (Lucene.Net.QueryParsers.ParseException ex)
+			catch (Lucene.Net.QueryParsers.Classic.ParseException ex)
 			{
 				// Parse errors are rethrown as FormatException so callers need no reference to
 				// Lucene types.
@@ -128,8 +129,8 @@ namespace LANNEVEL.BrariZo.Common
 			BooleanQuery query = new BooleanQuery();
 			// Both clauses are optional (not required, not prohibited), so a match in either field
 			// is enough.
-			query.Add(QueryParser.Parse(search, "body", new LANNEVEL.BrariZo.Common.Search.Analyzer(CommonSettings.Current.CommonWords)), false, false);
-			query.Add(QueryParser.Parse(search, "subject", new LANNEVEL.BrariZo.Common.Search.Analyzer(CommonSettings.Current.CommonWords)), false, false);
+			query.Add(new QueryParser(LuceneVersion.LUCENE_48, "body", new LANNEVEL.BrariZo.Common.Search.Analyzer(CommonSettings.Current.CommonWords)).Parse(search), Occur.SHOULD);
+			query.Add(new QueryParser(LuceneVersion.LUCENE_48, "subject", new LANNEVEL.BrariZo.Common.Search.Analyzer(CommonSettings.Current.CommonWords)).Parse(search), Occur.SHOULD);
 			UseQuery(query);
 		}
 
@@ -151,23 +152,23 @@ namespace LANNEVEL.BrariZo.Common
 		/// <param name="after"></param>
 		public void SearchDate(DateTime after, DateTime before)
 		{
-			Term afterTerm = null;
-			Term beforeTerm = null;
-			// DateTime.MinValue means open-ended; a null bound makes RangeQuery unbounded on that
-			// side.
+			string afterTerm = null;
+			string beforeTerm = null;
+			// DateTime.MinValue means open-ended; a null bound makes TermRangeQuery unbounded on
+			// that side.
 			if (after != DateTime.MinValue)
 			{
 				// yyyyMMdd sorts as text in date order, for example 20070315 < 20070401. The time
 				// of day is dropped.
-				afterTerm = new Term("date", after.ToString("yyyyMMdd"));
+				afterTerm = after.ToString("yyyyMMdd");
 			}
 			if (before != DateTime.MinValue)
 			{
-				beforeTerm = new Term("date", before.ToString("yyyyMMdd"));
+				beforeTerm = before.ToString("yyyyMMdd");
 			}
 			// Inclusive bounds, so articles on both end dates match. Passing MinValue for both
 			// leaves the range unbounded on both ends.
-			RangeQuery query = new RangeQuery(afterTerm, beforeTerm, true);
+			TermRangeQuery query = TermRangeQuery.NewStringRange("date", afterTerm, beforeTerm, true, true);
 
 			UseQuery(query);
 		}
@@ -204,7 +205,7 @@ namespace LANNEVEL.BrariZo.Common
 		{
 			try
 			{
-				Query query = QueryParser.Parse(search, field, new LANNEVEL.BrariZo.Common.Search.Analyzer(CommonSettings.Current.CommonWords));
+				Query query = new QueryParser(LuceneVersion.LUCENE_48, field, new LANNEVEL.BrariZo.Common.Search.Analyzer(CommonSettings.Current.CommonWords)).Parse(search);
 
 				UseQuery(query);
 			}
@@ -221,8 +222,8 @@ namespace LANNEVEL.BrariZo.Common
 				// add to stack
 				BooleanQuery wrapper = new BooleanQuery();
 				// Both clauses are required, so each added criterion narrows the result (AND).
-				wrapper.Add(_oQuery, true, false);
-				wrapper.Add(query, true, false);
+				wrapper.Add(_oQuery, Occur.MUST);
+				wrapper.Add(query, Occur.MUST);
 				_oQuery = wrapper;
 			}
 			else

@@ -1,10 +1,12 @@
 using System.IO;
 using Lucene.Net.Analysis;
+using Lucene.Net.Analysis.Core;
 using Lucene.Net.Analysis.Standard;
+using Lucene.Net.Util;
 
 namespace LANNEVEL.BrariZo.Common.Search
 {
-	class Analyzer: StandardAnalyzer
+	class Analyzer: Lucene.Net.Analysis.Analyzer
 	{
 		private string[] _oStopWords;
 
@@ -14,17 +16,18 @@ namespace LANNEVEL.BrariZo.Common.Search
 		}
 
 		/// <summary>
-		/// Builds a new pipeline on each call: tokenize, standard filter, lowercase, then stop
-		/// words. Lowercasing runs before stop-word removal, so stop words only match in lowercase.
+		/// Builds a new pipeline for each analyzer and thread (Lucene reuses it after that):
+		/// tokenize, standard filter, lowercase, then stop words. Lowercasing runs before stop-word
+		/// removal, so stop words only match in lowercase.
 		/// </summary>
-		public override TokenStream TokenStream(string fieldName, TextReader reader)
+		protected override TokenStreamComponents CreateComponents(string fieldName, TextReader reader)
 		{
 			TokenStream ts;
-			ts = new Tokenizer(reader);
-			ts = new StandardFilter(ts);
-			ts = new LowerCaseFilter(ts);
-			ts = new StopFilter(ts, _oStopWords);
-			return ts;
+			Tokenizer source = new Tokenizer(reader);
+			ts = new StandardFilter(LuceneVersion.LUCENE_48, source);
+			ts = new LowerCaseFilter(LuceneVersion.LUCENE_48, ts);
+			ts = new StopFilter(LuceneVersion.LUCENE_48, ts, StopFilter.MakeStopSet(LuceneVersion.LUCENE_48, _oStopWords));
+			return new TokenStreamComponents(source, ts);
 		}
 	}
 }

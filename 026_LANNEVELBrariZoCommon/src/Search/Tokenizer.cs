@@ -1,6 +1,7 @@
 using System;
 
 using Lucene.Net.Analysis;
+using Lucene.Net.Analysis.TokenAttributes;
 
 using System.IO;
 using System.Text.RegularExpressions;
@@ -11,7 +12,7 @@ namespace LANNEVEL.BrariZo.Common.Search
     /// This custom tokenizer implementation does not use a DFA since it doesn't need to. It simply
     /// uses a regular espression value applied to a line at a time to parse the line into tokens.
     /// </summary>
-    class Tokenizer : TokenStream
+    class Tokenizer : Lucene.Net.Analysis.Tokenizer
     {
         #region Constructors/Destructors
         static Tokenizer()
@@ -26,18 +27,23 @@ namespace LANNEVEL.BrariZo.Common.Search
         /// Creates a new tokenizer
         /// </summary>
         /// <param name="reader">The source text to tokenize</param>
-        public Tokenizer(TextReader reader)
+        public Tokenizer(TextReader reader) : base(reader)
         {
-            _oReader = reader;
+            _oTermAtt = AddAttribute<ICharTermAttribute>();
+            _oOffsetAtt = AddAttribute<IOffsetAttribute>();
         }
 
         /// <summary>
-        /// Closes the <see cref="TextReader"/> that is being tokenized
+        /// Starts on the <see cref="TextReader"/> to tokenize; Lucene's Tokenizer closes it on
+        /// Dispose
         /// </summary>
-        public override void Close()
+        public override void Reset()
         {
-            base.Close();
-            _oReader.Close();
+            base.Reset();
+            _oReader = m_input;
+            _strCurrentLine = null;
+            _iCurrentIndex = 0;
+            _iPos = 0;
         }
         #endregion
 
@@ -47,6 +53,12 @@ namespace LANNEVEL.BrariZo.Common.Search
         /// This is where the next line tokenized is retrieved from
         /// </summary>
         TextReader _oReader;
+
+        /// <summary>
+        /// These receive the text and offsets of each token
+        /// </summary>
+        ICharTermAttribute _oTermAtt;
+        IOffsetAttribute _oOffsetAtt;
 
         /// <summary>
         /// This is the line of text returned from the reader that is being tokenized
@@ -78,9 +90,11 @@ namespace LANNEVEL.BrariZo.Common.Search
         /// This method tokenizes the underlying <see cref="TextReader"/> using the regular
         /// expression <see cref="_oRegex"/>
         /// </summary>
-        /// <returns>The next token tokenized</returns>
-        public override Token Next()
+        /// <returns>Whether a next token was tokenized</returns>
+        public sealed override bool IncrementToken()
         {
+            ClearAttributes();
+
             // A new line is read when none has been read yet or the current one is used up.
             if (_strCurrentLine == null || _iCurrentIndex >= _strCurrentLine.Length)
             {
@@ -96,7 +110,7 @@ namespace LANNEVEL.BrariZo.Common.Search
 
                 if (_strCurrentLine == null)
                 {
-                    return null;
+                    return false;
                 }
 
                 _iCurrentIndex = 0;
@@ -110,7 +124,7 @@ namespace LANNEVEL.BrariZo.Common.Search
                 _iCurrentIndex = _strCurrentLine.Length;
                 // Recursion moves to the next line; a long run of lines without tokens recurses
                 // once per line.
-                return Next();
+                return IncrementToken();
             }
 
             string strToken = oTokenMatch.Value;
@@ -119,9 +133,12 @@ namespace LANNEVEL.BrariZo.Common.Search
             int iStart = _iPos + oTokenMatch.Index;
             int iStop = iStart + oTokenMatch.Length;
 
-            _iCurrentIndex = iStop;
+            // The next match starts in the current line, after this token.
+            _iCurrentIndex = oTokenMatch.Index + oTokenMatch.Length;
 
-            return new Token(strToken, iStart, iStop);
+            _oTermAtt.SetEmpty().Append(strToken);
+            _oOffsetAtt.SetOffset(iStart, iStop);
+            return true;
         }
         #endregion
     }
