@@ -10,7 +10,7 @@ using System.Web.UI.Design;
 
 namespace Infragistics.WebUI.UltraWebGrid
 {
-    internal class RenderDHTMLGrid : Infragistics.WebUI.UltraWebGrid.GridRendererBase
+    internal partial class RenderDHTMLGrid : Infragistics.WebUI.UltraWebGrid.GridRendererBase
 	{
 		internal bool useFixedHeaders = false;
         private String resolvedItemClassName = null;
