@@ -11,6 +11,7 @@ using Infragistics.WebUI;
 using Infragistics.WebUI.Shared;
 using Infragistics.WebUI.UltraControlResources;
 using Infragistics.WebUI.Design;
+using Style = Infragistics.WebUI.Shared.Style;
 
 #endregion
 
