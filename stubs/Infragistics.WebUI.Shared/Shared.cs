@@ -40,6 +40,14 @@ namespace Infragistics.WebUI.Shared
 	/// <summary>A web style with the vendor's additions: text alignment and dirty tracking.</summary>
 	public class Style : System.Web.UI.WebControls.Style
 	{
+		public Style()
+		{
+		}
+
+		public Style(StateBag bag) : base(bag)
+		{
+		}
+
 		public HorizontalAlign TextAlign
 		{
 			get { object o = ViewState["TextAlign"]; return o == null ? HorizontalAlign.NotSet : (HorizontalAlign)o; }
@@ -142,6 +150,10 @@ namespace Infragistics.WebUI.Shared
 		{
 		}
 
+		public void AddInclusion(string link)
+		{
+		}
+
 		public void RegisterControl(Control control)
 		{
 		}
@@ -186,9 +198,18 @@ namespace Infragistics.WebUI.Shared
 			set { ViewState["BrowserTarget"] = value; }
 		}
 
+		[PersistenceMode(PersistenceMode.InnerProperty), TemplateInstance(TemplateInstance.Single)]
+		public virtual ITemplate Template { get; set; }
+
+		/// <summary>The control's own style, as the vendor's style type.</summary>
 		public new Style Style
 		{
-			get { return null; }
+			get { return (Style)ControlStyle; }
+		}
+
+		protected override System.Web.UI.WebControls.Style CreateControlStyle()
+		{
+			return new Style(ViewState);
 		}
 
 		protected bool IsDesignMode
