@@ -143,7 +143,7 @@ namespace Infragistics.WebUI.UltraWebGrid
 				return;
 			foreach (object item in data)
 			{
-				if (band.Columns.Count == 0)
+				if (band.Columns.Count == 0 && layout.AutoGenerateColumns)
 					foreach (PropertyDescriptor property in TypeDescriptor.GetProperties(item))
 					{
 						UltraGridColumn column = new UltraGridColumn();
@@ -569,7 +569,7 @@ namespace Infragistics.WebUI.UltraWebGrid
 
 		private void RenderPager(HtmlTextWriter writer, UltraGridBand band)
 		{
-			GridPager pager = layout.Pager;
+			Pager pager = layout.Pager;
 			if (!pager.AllowPaging || pager.PageCount <= 1)
 				return;
 			writer.RenderBeginTag(HtmlTextWriterTag.Tr);

@@ -110,11 +110,11 @@ namespace Infragistics.WebUI.UltraWebGrid
 
 	/// <summary>Paging: the page links post back and raise PageIndexChanged; pages count from 1.</summary>
 	[TypeConverter(typeof(ExpandableObjectConverter))]
-	public class GridPager
+	public class Pager
 	{
 		private UltraWebGrid grid;
 
-		internal GridPager(UltraWebGrid grid)
+		internal Pager(UltraWebGrid grid)
 		{
 			this.grid = grid;
 		}
@@ -146,7 +146,7 @@ namespace Infragistics.WebUI.UltraWebGrid
 		internal UltraGridLayout(UltraWebGrid grid)
 		{
 			this.grid = grid;
-			Pager = new GridPager(grid);
+			Pager = new Pager(grid);
 			ImageUrls = new ImageUrls();
 			ImageUrls.grid = grid;
 		}
@@ -168,18 +168,32 @@ namespace Infragistics.WebUI.UltraWebGrid
 		public int RowsRange { get; set; }
 		public string GroupByRowDescriptionMaskDefault { get; set; }
 
-		[PersistenceMode(PersistenceMode.InnerProperty)] public GridItemStyle HeaderStyleDefault { get; } = new GridItemStyle();
+		public bool AutoGenerateColumns { get; set; } = true;
+		public int CellPaddingDefault { get; set; }
+		public int CellSpacingDefault { get; set; }
+		public ShowMarginInfo ColFootersVisibleDefault { get; set; }
+		public ShowMarginInfo ColHeadersVisibleDefault { get; set; }
+		public Unit ColWidthDefault { get; set; }
+		public UltraGridLines GridLinesDefault { get; set; }
+		public HeaderClickAction HeaderClickActionDefault { get; set; }
+		public string JavaScriptFileName { get; set; }
+		public AllowSizing RowSizingDefault { get; set; }
+		public StationaryMargins StationaryMargins { get; set; }
+
+		[PersistenceMode(PersistenceMode.InnerProperty)] public GridItemStyle HeaderStyleDefault { get; set; } = new GridItemStyle();
 		[PersistenceMode(PersistenceMode.InnerProperty)] public GridItemStyle SelectedHeaderStyleDefault { get; } = new GridItemStyle();
-		[PersistenceMode(PersistenceMode.InnerProperty)] public GridItemStyle RowStyleDefault { get; } = new GridItemStyle();
-		[PersistenceMode(PersistenceMode.InnerProperty)] public GridItemStyle SelectedRowStyleDefault { get; } = new GridItemStyle();
-		[PersistenceMode(PersistenceMode.InnerProperty)] public GridItemStyle RowSelectorStyleDefault { get; } = new GridItemStyle();
+		[PersistenceMode(PersistenceMode.InnerProperty)] public GridItemStyle RowStyleDefault { get; set; } = new GridItemStyle();
+		[PersistenceMode(PersistenceMode.InnerProperty)] public GridItemStyle SelectedRowStyleDefault { get; set; } = new GridItemStyle();
+		[PersistenceMode(PersistenceMode.InnerProperty)] public GridItemStyle RowSelectorStyleDefault { get; set; } = new GridItemStyle();
 		[PersistenceMode(PersistenceMode.InnerProperty)] public GridItemStyle EditCellStyleDefault { get; } = new GridItemStyle();
 		[PersistenceMode(PersistenceMode.InnerProperty)] public GridItemStyle GroupByRowStyleDefault { get; } = new GridItemStyle();
-		[PersistenceMode(PersistenceMode.InnerProperty)] public GridItemStyle FrameStyle { get; } = new GridItemStyle();
+		[PersistenceMode(PersistenceMode.InnerProperty)] public GridItemStyle FrameStyle { get; set; } = new GridItemStyle();
+		[PersistenceMode(PersistenceMode.InnerProperty)] public GridItemStyle FooterStyleDefault { get; set; } = new GridItemStyle();
+		[PersistenceMode(PersistenceMode.InnerProperty)] public GridItemStyle RowAlternateStyleDefault { get; set; } = new GridItemStyle();
 		[PersistenceMode(PersistenceMode.InnerProperty)] public ActivationObject ActivationObject { get; } = new ActivationObject();
 		[PersistenceMode(PersistenceMode.InnerProperty)] public GroupByBox GroupByBox { get; } = new GroupByBox();
-		[PersistenceMode(PersistenceMode.InnerProperty)] public GridPager Pager { get; private set; }
-		[PersistenceMode(PersistenceMode.InnerProperty)] public ImageUrls ImageUrls { get; private set; }
+		[PersistenceMode(PersistenceMode.InnerProperty)] public Pager Pager { get; private set; }
+		[PersistenceMode(PersistenceMode.InnerProperty)] public ImageUrls ImageUrls { get; set; }
 	}
 
 	[TypeConverter(typeof(ExpandableObjectConverter))]
