@@ -51,6 +51,13 @@ namespace Infragistics.WebUI.UltraWebGrid
 		public string CustomRules { get; set; }
 		public bool Wrap { get; set; } = true;
 
+		/// <summary>The text alignment of the cells.</summary>
+		public HorizontalAlign HorizontalAlign
+		{
+			get { return TextAlign; }
+			set { TextAlign = value; }
+		}
+
 		[PersistenceMode(PersistenceMode.InnerProperty), DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		public BorderDetails BorderDetails { get { return borderDetails; } }
 
