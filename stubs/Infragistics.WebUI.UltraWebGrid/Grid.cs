@@ -131,6 +131,24 @@ namespace Infragistics.WebUI.UltraWebGrid
 			base.DataBind();
 		}
 
+		/// <summary>The keys of the columns made from the bound data's properties, kept for postbacks.</summary>
+		private string[] AutoColumns
+		{
+			get { return (string[])ViewState["AutoColumns"]; }
+			set { ViewState["AutoColumns"] = value; }
+		}
+
+		private static void AddColumns(UltraGridBand band, string[] keys)
+		{
+			foreach (string key in keys)
+			{
+				UltraGridColumn column = new UltraGridColumn();
+				column.Key = column.BaseColumnName = key;
+				column.Header.Caption = key;
+				band.Columns.Add(column);
+			}
+		}
+
 		protected override void PerformDataBinding(IEnumerable data)
 		{
 			base.PerformDataBinding(data);
@@ -144,13 +162,13 @@ namespace Infragistics.WebUI.UltraWebGrid
 			foreach (object item in data)
 			{
 				if (band.Columns.Count == 0 && layout.AutoGenerateColumns)
+				{
+					ArrayList keys = new ArrayList();
 					foreach (PropertyDescriptor property in TypeDescriptor.GetProperties(item))
-					{
-						UltraGridColumn column = new UltraGridColumn();
-						column.Key = column.BaseColumnName = property.Name;
-						column.Header.Caption = property.Name;
-						band.Columns.Add(column);
-					}
+						keys.Add(property.Name);
+					AutoColumns = (string[])keys.ToArray(typeof(string));
+					AddColumns(band, AutoColumns);
+				}
 				UltraGridRow row = new UltraGridRow();
 				PropertyDescriptorCollection properties = TypeDescriptor.GetProperties(item);
 				foreach (UltraGridColumn column in band.Columns)
@@ -189,6 +207,8 @@ namespace Infragistics.WebUI.UltraWebGrid
 		{
 			object[] state = (object[])savedState;
 			base.LoadViewState(state[0]);
+			if (AutoColumns != null && Band(0).Columns.Count == 0)
+				AddColumns(Band(0), AutoColumns);
 			rows.Load((object[])state[1]);
 		}
 
