@@ -189,11 +189,9 @@ namespace Infragistics.WebUI.UltraWebGrid
 		protected override void OnPreRender(EventArgs e)
 		{
 			base.OnPreRender(e);
+			// Registers __doPostBack, which the delete, sort and page links call.
 			if (Page != null)
-			{
-				Page.RegisterRequiresPostBack(this);
 				Page.ClientScript.GetPostBackEventReference(this, string.Empty);
-			}
 		}
 
 		// --- view state: the rows and their cells ---

@@ -148,17 +148,12 @@ namespace Infragistics.WebUI.UltraWebGrid
 	[TypeConverter(typeof(ExpandableObjectConverter))]
 	public class UltraGridLayout
 	{
-		private UltraWebGrid grid;
-
 		internal UltraGridLayout(UltraWebGrid grid)
 		{
-			this.grid = grid;
 			Pager = new Pager(grid);
 			ImageUrls = new ImageUrls();
 			ImageUrls.grid = grid;
 		}
-
-		public UltraWebGrid Grid { get { return grid; } }
 
 		public AllowSizing AllowColSizingDefault { get; set; }
 		public AllowColumnMoving AllowColumnMovingDefault { get; set; }
