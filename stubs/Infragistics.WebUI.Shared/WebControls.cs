@@ -76,12 +76,7 @@ namespace Infragistics.WebUI.WebControls
 
 		protected override void LoadViewState(object savedState)
 		{
-			object[] state = savedState as object[];
-			if (state == null)
-			{
-				base.LoadViewState(savedState);
-				return;
-			}
+			object[] state = (object[])savedState;
 			base.LoadViewState(state[0]);
 			Hashtable subStates = (Hashtable)state[1];
 			foreach (DictionaryEntry entry in subStates)
@@ -101,8 +96,7 @@ namespace Infragistics.WebUI.WebControls
 				if (s != null)
 					subStates[entry.Key] = s;
 			}
-			object own = base.SaveViewState();
-			return subStates.Count == 0 ? own : new object[] { own, subStates };
+			return new object[] { base.SaveViewState(), subStates };
 		}
 	}
 

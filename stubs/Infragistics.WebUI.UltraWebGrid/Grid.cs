@@ -30,6 +30,7 @@ namespace Infragistics.WebUI.UltraWebGrid
 		private UltraGridLayout layout;
 		private ArrayList changedCells = new ArrayList();
 		private ArrayList addedRows = new ArrayList();
+		private bool bound;
 
 		public UltraWebGrid()
 		{
@@ -120,7 +121,7 @@ namespace Infragistics.WebUI.UltraWebGrid
 		{
 			base.OnLoad(e);
 			// With no rows of its own yet, the grid asks its owner for data and binds itself.
-			if (!Page.IsPostBack && InitializeDataSource != null)
+			if (!Page.IsPostBack && InitializeDataSource != null && !bound)
 				DataBind();
 		}
 
@@ -152,6 +153,7 @@ namespace Infragistics.WebUI.UltraWebGrid
 		protected override void PerformDataBinding(IEnumerable data)
 		{
 			base.PerformDataBinding(data);
+			bound = true;
 			rows.Clear();
 			UltraGridBand band = Band(0);
 			if (InitializeBand != null)
