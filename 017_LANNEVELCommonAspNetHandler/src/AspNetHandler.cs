@@ -162,6 +162,9 @@ namespace LANNEVEL.Common.AspNetHandler
                 HttpWorkerRequest wr = new WorkerRequest( this, request, this._strServerHeader );
 
                 this.ProcessRequest( wr );
+                // The runtime may end the request on another thread; the server must not read the
+                // connection's next request before this response is out.
+                ( (WorkerRequest)wr ).WaitForEnd();
             }
         }
 

@@ -1,0 +1,23 @@
+namespace LANNEVEL.Common.Scripting
+{
+    /// <summary>
+    /// Name and description of one plug-in type, as the admin sites list them.
+    /// </summary>
+    public class PluginDetails
+    {
+        private string _strName;
+        private string _strDescription;
+
+        public string Name
+        {
+            get { return _strName; }
+            set { _strName = value; }
+        }
+
+        public string Description
+        {
+            get { return _strDescription; }
+            set { _strDescription = value; }
+        }
+    }
+}
