@@ -143,7 +143,7 @@ namespace LANNEVEL.Common.AspNetHandler
             }
         }
 
-        public void Handler_ReloadRequired( object sender, EventArgs e )
+        private void Handler_ReloadRequired( object sender, EventArgs e )
         {
             _oHandler = null;
         }

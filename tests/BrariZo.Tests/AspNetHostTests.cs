@@ -1,8 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using EndPoint = LANNEVEL.Common.TcpServer.EndPoint;
 using LANNEVEL.Common.AspNetHandler;
 using Xunit;
@@ -11,7 +13,7 @@ namespace BrariZo.Tests
 {
     public class AspNetHostTests
     {
-        private const string Page =
+        private const string PostBackPage =
             "<%@ Page Language=\"C#\" %>\n" +
             "<script runat=\"server\">\n" +
             "void Page_Load(object sender, EventArgs e) { if (IsPostBack) Message.Text = \"Hello \" + Name.Text; }\n" +
@@ -19,20 +21,42 @@ namespace BrariZo.Tests
             "<html><body><form runat=\"server\"><asp:TextBox id=\"Name\" runat=\"server\" />" +
             "<asp:Button id=\"Go\" runat=\"server\" Text=\"Go\" /><asp:Label id=\"Message\" runat=\"server\" Text=\"Nobody\" /></form></body></html>\n";
 
+        private const string SettingPage = "<%@ Page Language=\"C#\" %>[<%= ConfigurationManager.AppSettings[\"Greeting\"] %>]";
+
+        private const string Config = "<configuration><appSettings><add key=\"Greeting\" value=\"{0}\" /></appSettings></configuration>";
+
+        private string _sError;
+
         /// <summary>
         /// A site folder with one page, and in its bin/ the assemblies the hosted domain loads.
         /// </summary>
-        private static string MakeSite()
+        private static string MakeSite(string page)
         {
             string sSite = Path.Combine(Path.GetTempPath(), "site" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(sSite, "bin"));
-            File.WriteAllText(Path.Combine(sSite, "Default.aspx"), Page);
-            string sOut = AppDomain.CurrentDomain.BaseDirectory;
-            foreach (string sFile in Directory.GetFiles(sOut, "LANNEVEL.Common*.dll"))
+            File.WriteAllText(Path.Combine(sSite, "Default.aspx"), page);
+            foreach (string sFile in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "LANNEVEL.Common*.dll"))
             {
                 File.Copy(sFile, Path.Combine(sSite, "bin", Path.GetFileName(sFile)));
             }
             return sSite;
+        }
+
+        private IpAspNetServer Serve(string site, int port)
+        {
+            IpAspNetServer oServer = new IpAspNetServer();
+            oServer.ServerHeader = "Test";
+            oServer.UnhandledException = delegate(object sender, UnhandledExceptionEventArgs e) { _sError = e.ExceptionObject.ToString(); };
+            EndPoint oEndPoint = new EndPoint();
+            oEndPoint.IPAddress = "127.0.0.1";
+            oEndPoint.Port = port;
+            oServer.BindTo(oEndPoint);
+            SimpleIpAspNetModule oModule = new SimpleIpAspNetModule();
+            oModule.VirtualDir = "/";
+            oModule.Path = site;
+            oServer.AddModule(oModule);
+            oServer.Start();
+            return oServer;
         }
 
         private static string Fetch(string url, string form)
@@ -67,28 +91,45 @@ namespace BrariZo.Tests
         public void PageIsServedAndPostedBack()
         {
             int iPort = Loopback.FreePort();
-            IpAspNetServer oServer = new IpAspNetServer();
-            oServer.ServerHeader = "Test";
-            string sError = null;
-            oServer.UnhandledException = delegate(object sender, UnhandledExceptionEventArgs e) { sError = e.ExceptionObject.ToString(); };
-            EndPoint oEndPoint = new EndPoint();
-            oEndPoint.IPAddress = "127.0.0.1";
-            oEndPoint.Port = iPort;
-            oServer.BindTo(oEndPoint);
-            SimpleIpAspNetModule oModule = new SimpleIpAspNetModule();
-            oModule.VirtualDir = "/";
-            oModule.Path = MakeSite();
-            oServer.AddModule(oModule);
-            oServer.Start();
+            IpAspNetServer oServer = Serve(MakeSite(PostBackPage), iPort);
             try
             {
                 string sUrl = "http://127.0.0.1:" + iPort + "/";
                 string sPage = Fetch(sUrl, null);
-                Assert.Null(sError);
+                Assert.Null(_sError);
                 Assert.Contains("Nobody", sPage);
 
                 string sForm = Field(sPage, "__VIEWSTATE") + Field(sPage, "__EVENTVALIDATION") + "Name=World&Go=Go";
                 Assert.Contains("Hello World", Fetch(sUrl + "Default.aspx", sForm));
+            }
+            finally
+            {
+                oServer.Stop();
+            }
+        }
+
+        [Fact]
+        public void SiteIsServedAgainAfterItsDomainReloads()
+        {
+            int iPort = Loopback.FreePort();
+            string sSite = MakeSite(SettingPage);
+            File.WriteAllText(Path.Combine(sSite, "web.config"), string.Format(Config, "one"));
+            IpAspNetServer oServer = Serve(sSite, iPort);
+            try
+            {
+                string sUrl = "http://127.0.0.1:" + iPort + "/Default.aspx";
+                Assert.Equal("[one]", Fetch(sUrl, null));
+
+                // A changed web.config unloads the site's domain; the next requests get a new one.
+                File.WriteAllText(Path.Combine(sSite, "web.config"), string.Format(Config, "two"));
+                Stopwatch oWatch = Stopwatch.StartNew();
+                string sPage;
+                while ((sPage = Fetch(sUrl, null)) != "[two]" && oWatch.Elapsed < TimeSpan.FromSeconds(30))
+                {
+                    Thread.Sleep(250);
+                }
+                Assert.Equal("[two]", sPage);
+                Assert.Null(_sError);
             }
             finally
             {
