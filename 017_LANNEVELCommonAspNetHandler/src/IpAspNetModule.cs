@@ -77,7 +77,8 @@ namespace LANNEVEL.Common.AspNetHandler
             T oHandler = (T)ApplicationHost.CreateApplicationHost( typeof( T ), _strVirtualDir, _strPath );
             oHandler.AppPath = _strVirtualDir;
             oHandler.PhysicalPath = _strPath;
-            oHandler.AssemblyPath = System.IO.Path.Combine( _strPath, "bin" );
+            // Assemblies the site's bin/ lacks are loaded from the program's own folder.
+            oHandler.AssemblyPath = AppDomain.CurrentDomain.BaseDirectory;
             oHandler.ServerHeader = _strServerHeader;
             foreach ( KeyValuePair<PropertyInfo, object> oStatic in _oStatics )
             {

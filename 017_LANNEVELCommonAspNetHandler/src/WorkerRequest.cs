@@ -41,7 +41,7 @@ namespace LANNEVEL.Common.AspNetHandler
 
         public override string GetUriPath()
         {
-            return (string)_oFields["UriPath"];
+            return Uri.UnescapeDataString( (string)_oFields["UriPath"] );
         }
 
         public override string GetQueryString()
