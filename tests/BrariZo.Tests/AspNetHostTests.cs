@@ -91,7 +91,8 @@ namespace BrariZo.Tests
         public void PageIsServedAndPostedBack()
         {
             int iPort = Loopback.FreePort();
-            IpAspNetServer oServer = Serve(MakeSite(PostBackPage), iPort);
+            string sSite = MakeSite(PostBackPage);
+            IpAspNetServer oServer = Serve(sSite, iPort);
             try
             {
                 string sUrl = "http://127.0.0.1:" + iPort + "/";
@@ -105,6 +106,7 @@ namespace BrariZo.Tests
             finally
             {
                 oServer.Stop();
+                Directory.Delete(sSite, true);
             }
         }
 
@@ -134,6 +136,7 @@ namespace BrariZo.Tests
             finally
             {
                 oServer.Stop();
+                Directory.Delete(sSite, true);
             }
         }
     }
