@@ -298,6 +298,8 @@ namespace LANNEVEL.BrariZo.Web
 					// is wrongly set (for example for old cross-page login link). We fix this by
 					// clearing this flag (_pageFlags[8] / PageFlags.IsCrossPagePostBack).
 					System.Reflection.FieldInfo oInfoFlags = typeof (System.Web.UI.Page).GetField ("_pageFlags", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+					// Mono's Page has no such field, and its flag is not set wrongly there.
+					if (oInfoFlags == null) return;
 					object oPageFlagsCollection = oInfoFlags.GetValue(oPage);
 					System.Reflection.MethodInfo oClearMethodInfo = oInfoFlags.FieldType.GetMethod("Clear", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 					// 8 is the flag position named in the comment above.

@@ -126,7 +126,7 @@ namespace LANNEVEL.BrariZo.Web
 					{
 						_oInfragisticsHandler = new SimpleIpAspNetModule();
 						_oInfragisticsHandler.VirtualDir = "/ig_common/";
-						_oInfragisticsHandler.Path = Path.Combine(Modules.InstallPath, "ig_common") + "\\";
+						_oInfragisticsHandler.Path = Path.Combine(Modules.InstallPath, "ig_common") + Path.DirectorySeparatorChar;
 					}
 					oServer.AddModule(_oInfragisticsHandler);
 
