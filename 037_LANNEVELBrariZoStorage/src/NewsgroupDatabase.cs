@@ -25,6 +25,9 @@ namespace LANNEVEL.BrariZo.Storage
 		const int CACHE_SIZE	= 32;
 		const int NODE_SIZE		= 512;
 
+		// Group folders differ by letter case only where the file system does: not on Windows.
+		static readonly StringComparer FolderNameComparer = Path.DirectorySeparatorChar == '\\' ? StringComparer.InvariantCultureIgnoreCase : StringComparer.Ordinal;
+
 		public NewsgroupDatabase(TradIndex storage, string filename)
 		{
 			_oStorage = storage;
@@ -151,7 +154,7 @@ namespace LANNEVEL.BrariZo.Storage
 			}
 
 			return new Newsgroup(_oStorage, id, name, description, 
-				articles, firstmessage, created, status, lastmessageid, lastmessage, friendlyname, grouptype);
+				firstmessage, lastmessageid, created, status, articles, lastmessage, friendlyname, grouptype);
 		}
 
 		private void RenameNewsgroup(string oldName, Newsgroup newsgroup)
@@ -159,9 +162,9 @@ namespace LANNEVEL.BrariZo.Storage
 			string oldPath = ((TradIndexSettings)_oStorage.Settings).Locations.GetNewsgroupPath(oldName);
 			string newPath = ((TradIndexSettings)_oStorage.Settings).Locations.GetNewsgroupPath(newsgroup.Name);
 
-			// Files are only moved when the name changes beyond letter case, since case-only
-			// renames map to the same folder.
-			if (StringComparer.InvariantCultureIgnoreCase.Compare(oldName, newsgroup.Name) != 0)
+			// Files are only moved when the folder name changes: on Windows not for a case-only
+			// rename, which maps to the same folder.
+			if (FolderNameComparer.Compare(oldName, newsgroup.Name) != 0)
 			{
 				// move the files to the new location
 				foreach (string fileName in Directory.GetFiles(oldPath))
@@ -311,9 +314,9 @@ namespace LANNEVEL.BrariZo.Storage
 				if (_oTree.ContainsKey(key))
 				{
 					Newsgroup groupOld = ReadNewsgroup(newsgroup.ID, _oTree[key]);
-					// Renames compare names ignoring case. The old group is closed before the tree
-					// is rewritten, then files and lookups move afterwards.
-					if (StringComparer.InvariantCultureIgnoreCase.Compare(newsgroup.Name, groupOld.Name) != 0)
+					// Renames compare names as folder names (FolderNameComparer). The old group is
+					// closed before the tree is rewritten, then files and lookups move afterwards.
+					if (FolderNameComparer.Compare(newsgroup.Name, groupOld.Name) != 0)
 					{
 						// Close so it reopens with a different name
 						strOldName = groupOld.Name;

@@ -271,7 +271,7 @@ namespace LANNEVEL.BrariZo.Storage
 				}
 			}
 
-			return new Newsgroup(_oStorage, id, name, strDescription, lastMessageID, firstMessage, DateTime.FromBinary(created), (GroupStatus)status, articles, DateTime.FromBinary(lastMessageDate), strFriendlyName, (NewsgroupType)type);
+			return new Newsgroup(_oStorage, id, name, strDescription, firstMessage, lastMessageID, DateTime.FromBinary(created), (GroupStatus)status, articles, DateTime.FromBinary(lastMessageDate), strFriendlyName, (NewsgroupType)type);
 		}
 
 		#region IDisposable Members

@@ -42,7 +42,7 @@ namespace LANNEVEL.BrariZo.Storage
 		private void CountChildrenWorker(LANNEVEL.Common.Storage.Page root, long rootPageNum, ref int mostRecentChildIndex, ref long mostRecentChild, ref int childCount)
 		{
 			//Recursively counts all the children of the specified page
-			long nextPageNum = root.PageHeader.FirstChildPage;
+			long nextPageNum = ((OldOverviewPageHeader)root.PageHeader).FirstChildPage;
 			// Both 0 and -1 are treated as no page here.
 			while (nextPageNum != -1 && nextPageNum != 0) 
 			{
@@ -50,7 +50,7 @@ namespace LANNEVEL.BrariZo.Storage
 				++childCount;
 				// Every descendant is rewritten to point at the given root, so this also repairs
 				// thread membership.
-				next.PageHeader.ThreadPage = rootPageNum;
+				((OldOverviewPageHeader)next.PageHeader).ThreadPage = rootPageNum;
 				next.Write();
 
 				//Check if this is the latest child
@@ -62,7 +62,7 @@ namespace LANNEVEL.BrariZo.Storage
 				}
 
 				CountChildrenWorker(next, rootPageNum, ref mostRecentChildIndex, ref mostRecentChild, ref childCount);
-				nextPageNum = next.PageHeader.NextSiblingPage;
+				nextPageNum = ((OldOverviewPageHeader)next.PageHeader).NextSiblingPage;
 			}
 		}
 
@@ -97,7 +97,7 @@ namespace LANNEVEL.BrariZo.Storage
 
 			// For a new thread, head starts as the last top-level thread so the new root is
 			// appended as its next sibling.
-			long head = m_oIndex.PagedFileHeader.LastThreadPage;
+			long head = ((OldOverviewFileHeader)m_oIndex.PagedFileHeader).LastThreadPage;
 			long parent = -1;
 			long thread = -1;
 
@@ -129,17 +129,17 @@ namespace LANNEVEL.BrariZo.Storage
 					if (found)
 					{
 						LANNEVEL.Common.Storage.Page page = m_oIndex.GetPage(parent);
-						if (page.PageHeader.FirstChildPage > -1)
+						if (((OldOverviewPageHeader)page.PageHeader).FirstChildPage > -1)
 						{
 							// The new reply is appended after the parent's last child, so head
 							// walks to the end of the sibling list.
-							head = page.PageHeader.FirstChildPage;
+							head = ((OldOverviewPageHeader)page.PageHeader).FirstChildPage;
 							LANNEVEL.Common.Storage.Page child = m_oIndex.GetPage(head);
 							
 							//Move to the end of the list
-							while (child.PageHeader.NextSiblingPage > -1)
+							while (((OldOverviewPageHeader)child.PageHeader).NextSiblingPage > -1)
 							{
-								head = child.PageHeader.NextSiblingPage;
+								head = ((OldOverviewPageHeader)child.PageHeader).NextSiblingPage;
 								child = m_oIndex.GetPage(head);
 							}
 						}
@@ -152,7 +152,7 @@ namespace LANNEVEL.BrariZo.Storage
 						
 						// A reply joins its parent's thread, so its thread root is inherited
 						// rather than recalculated.
-						thread = page.PageHeader.ThreadPage;
+						thread = ((OldOverviewPageHeader)page.PageHeader).ThreadPage;
 						break;
 					}		
 				}
@@ -181,7 +181,7 @@ namespace LANNEVEL.BrariZo.Storage
 				{
 					thread = newPage;
 					//Update the thread count
-					m_oIndex.PagedFileHeader.ThreadCount++;
+					((OldOverviewFileHeader)m_oIndex.PagedFileHeader).ThreadCount++;
 				}
 
 				//Update the fields on the thread
@@ -191,46 +191,46 @@ namespace LANNEVEL.BrariZo.Storage
 				// initial values.
 				if (thread != newPage)
 				{
-					++threadPage.PageHeader.NumDecendents;
+					++((OldOverviewPageHeader)threadPage.PageHeader).NumDecendents;
 
 					//Update the thread most recent child
-					threadPage.PageHeader.MostRecentChild = newPage;
+					((OldOverviewPageHeader)threadPage.PageHeader).MostRecentChild = newPage;
 
 					//Unlink this post from the previous sort by date
-					if (thread != m_oIndex.PagedFileHeader.LastThreadByDate)
+					if (thread != ((OldOverviewFileHeader)m_oIndex.PagedFileHeader).LastThreadByDate)
 					{
-						long prev = threadPage.PageHeader.PrevSiblingByDate;
-						long next2 = threadPage.PageHeader.NextSiblingByDate;
+						long prev = ((OldOverviewPageHeader)threadPage.PageHeader).PrevSiblingByDate;
+						long next2 = ((OldOverviewPageHeader)threadPage.PageHeader).NextSiblingByDate;
 						
 						if (prev != -1)
 						{
 							LANNEVEL.Common.Storage.Page prevPage = m_oIndex.GetPage(prev);
-							prevPage.PageHeader.NextSiblingByDate = next2;
+							((OldOverviewPageHeader)prevPage.PageHeader).NextSiblingByDate = next2;
 							prevPage.Write();
 						}
 				
 						if (next2 != -1)
 						{
 							LANNEVEL.Common.Storage.Page nextPage = m_oIndex.GetPage(next2);
-							nextPage.PageHeader.PrevSiblingByDate = prev;
+							((OldOverviewPageHeader)nextPage.PageHeader).PrevSiblingByDate = prev;
 							nextPage.Write();
 						}
 					}
 				}
 
 				//Update the new thread to the head of sort by date (after all this)
-				if (thread != m_oIndex.PagedFileHeader.LastThreadByDate)
+				if (thread != ((OldOverviewFileHeader)m_oIndex.PagedFileHeader).LastThreadByDate)
 				{
-					if (m_oIndex.PagedFileHeader.LastThreadByDate != -1)
+					if (((OldOverviewFileHeader)m_oIndex.PagedFileHeader).LastThreadByDate != -1)
 					{
-						LANNEVEL.Common.Storage.Page oldLastThreadByDate = m_oIndex.GetPage(m_oIndex.PagedFileHeader.LastThreadByDate);
-						oldLastThreadByDate.PageHeader.NextSiblingByDate = thread;
+						LANNEVEL.Common.Storage.Page oldLastThreadByDate = m_oIndex.GetPage(((OldOverviewFileHeader)m_oIndex.PagedFileHeader).LastThreadByDate);
+						((OldOverviewPageHeader)oldLastThreadByDate.PageHeader).NextSiblingByDate = thread;
 						oldLastThreadByDate.Write();
 					}
 						
-					threadPage.PageHeader.PrevSiblingByDate = m_oIndex.PagedFileHeader.LastThreadByDate;
-					threadPage.PageHeader.NextSiblingByDate = -1;
-					m_oIndex.PagedFileHeader.LastThreadByDate = thread;
+					((OldOverviewPageHeader)threadPage.PageHeader).PrevSiblingByDate = ((OldOverviewFileHeader)m_oIndex.PagedFileHeader).LastThreadByDate;
+					((OldOverviewPageHeader)threadPage.PageHeader).NextSiblingByDate = -1;
+					((OldOverviewFileHeader)m_oIndex.PagedFileHeader).LastThreadByDate = thread;
 				}
 
 				//Write back the thread changes
@@ -238,18 +238,18 @@ namespace LANNEVEL.BrariZo.Storage
 
 				//Add the reference
 				LANNEVEL.Common.Storage.Page newPage2 = m_oIndex.GetPage(newPage);
-				newPage2.PageHeader.NextSiblingPage = next;
-				newPage2.PageHeader.PrevSiblingPage = head;
-				newPage2.PageHeader.FirstChildPage = firstChild;
-				newPage2.PageHeader.ParentPage = parent;
-				newPage2.PageHeader.ThreadPage = thread;
-				newPage2.PageHeader.MostRecentChild = mostRecentChild;
+				((OldOverviewPageHeader)newPage2.PageHeader).NextSiblingPage = next;
+				((OldOverviewPageHeader)newPage2.PageHeader).PrevSiblingPage = head;
+				((OldOverviewPageHeader)newPage2.PageHeader).FirstChildPage = firstChild;
+				((OldOverviewPageHeader)newPage2.PageHeader).ParentPage = parent;
+				((OldOverviewPageHeader)newPage2.PageHeader).ThreadPage = thread;
+				((OldOverviewPageHeader)newPage2.PageHeader).MostRecentChild = mostRecentChild;
 
 				//Link the reference in
 				if (head > -1)
 				{
 					LANNEVEL.Common.Storage.Page headPage = m_oIndex.GetPage(head);
-					headPage.PageHeader.NextSiblingPage = newPage;
+					((OldOverviewPageHeader)headPage.PageHeader).NextSiblingPage = newPage;
 					headPage.Write();
 				}
 				else
@@ -257,7 +257,7 @@ namespace LANNEVEL.BrariZo.Storage
 					if (parent > -1)
 					{
 						LANNEVEL.Common.Storage.Page parentPage = m_oIndex.GetPage(parent);
-						parentPage.PageHeader.FirstChildPage = newPage;
+						((OldOverviewPageHeader)parentPage.PageHeader).FirstChildPage = newPage;
 						parentPage.Write();
 					}
 				}
@@ -268,7 +268,7 @@ namespace LANNEVEL.BrariZo.Storage
 				// Only top-level posts move the last thread pointer; replies never do.
 				if (parent == -1)
 				{
-					m_oIndex.PagedFileHeader.LastThreadPage = newPage;
+					((OldOverviewFileHeader)m_oIndex.PagedFileHeader).LastThreadPage = newPage;
 				}			
 			}
 			finally
@@ -305,7 +305,7 @@ namespace LANNEVEL.BrariZo.Storage
 			ThreadOverview v = new ThreadOverview();
 			v.StartMessage = LoadRecord(startPage);
 			
-			long recentChild = startPage.PageHeader.MostRecentChild;
+			long recentChild = ((OldOverviewPageHeader)startPage.PageHeader).MostRecentChild;
 			
 			// Both 0 and -1 mean the thread has no replies; LastReply is then an empty Overview.
 			if (recentChild != 0 && recentChild != -1)
@@ -318,7 +318,7 @@ namespace LANNEVEL.BrariZo.Storage
 				v.LastReply = new Overview();
 			}
 
-			v.NumReplies = startPage.PageHeader.NumDecendents;
+			v.NumReplies = ((OldOverviewPageHeader)startPage.PageHeader).NumDecendents;
 			return v;
 		}
 
@@ -329,13 +329,13 @@ namespace LANNEVEL.BrariZo.Storage
 
 		public int ThreadCount
 		{
-			get { return m_oIndex.PagedFileHeader.ThreadCount; }
+			get { return ((OldOverviewFileHeader)m_oIndex.PagedFileHeader).ThreadCount; }
 		}
 
 		public ThreadOverview GetThreadFromArticle(int index)
 		{
 			LANNEVEL.Common.Storage.Page page = GetPage(index);
-			LANNEVEL.Common.Storage.Page threadPage = m_oIndex.GetPage(page.PageHeader.ThreadPage);
+			LANNEVEL.Common.Storage.Page threadPage = m_oIndex.GetPage(((OldOverviewPageHeader)page.PageHeader).ThreadPage);
 			return LoadThread(threadPage);
 		}
 
@@ -356,12 +356,12 @@ namespace LANNEVEL.BrariZo.Storage
 			if (pageNum != -1)
 			{
 				LANNEVEL.Common.Storage.Page page = m_oIndex.GetPage(pageNum);
-				long firstChildPage = page.PageHeader.FirstChildPage;
-				long prevPage = page.PageHeader.PrevSiblingPage;
-				long nextPage = page.PageHeader.NextSiblingPage;
-				long prevDatePage = page.PageHeader.PrevSiblingByDate;
-				long nextDatePage = page.PageHeader.NextSiblingByDate;
-				long parentPage = page.PageHeader.ParentPage;
+				long firstChildPage = ((OldOverviewPageHeader)page.PageHeader).FirstChildPage;
+				long prevPage = ((OldOverviewPageHeader)page.PageHeader).PrevSiblingPage;
+				long nextPage = ((OldOverviewPageHeader)page.PageHeader).NextSiblingPage;
+				long prevDatePage = ((OldOverviewPageHeader)page.PageHeader).PrevSiblingByDate;
+				long nextDatePage = ((OldOverviewPageHeader)page.PageHeader).NextSiblingByDate;
+				long parentPage = ((OldOverviewPageHeader)page.PageHeader).ParentPage;
 
 				// The children are spliced in between the deleted page and its next sibling in
 				// both the sibling list and the date list, after which they stand in the deleted
@@ -369,26 +369,26 @@ namespace LANNEVEL.BrariZo.Storage
 				if (firstChildPage != -1)
 				{
 					//Link the next page and the last child
-					page.PageHeader.NextSiblingPage = firstChildPage;
-					page.PageHeader.NextSiblingByDate = firstChildPage;
-					page.PageHeader.FirstChildPage = -1;
+					((OldOverviewPageHeader)page.PageHeader).NextSiblingPage = firstChildPage;
+					((OldOverviewPageHeader)page.PageHeader).NextSiblingByDate = firstChildPage;
+					((OldOverviewPageHeader)page.PageHeader).FirstChildPage = -1;
 
 					//Link the last child to the next page					
 					LANNEVEL.Common.Storage.Page childPage = m_oIndex.GetPage(firstChildPage);
-					while (childPage.PageHeader.NextSiblingPage != -1 && childPage.PageHeader.NextSiblingPage != 0)
+					while (((OldOverviewPageHeader)childPage.PageHeader).NextSiblingPage != -1 && ((OldOverviewPageHeader)childPage.PageHeader).NextSiblingPage != 0)
 					{
-						childPage = m_oIndex.GetPage(childPage.PageHeader.NextSiblingPage);
+						childPage = m_oIndex.GetPage(((OldOverviewPageHeader)childPage.PageHeader).NextSiblingPage);
 					}
-					childPage.PageHeader.NextSiblingPage = nextPage;
+					((OldOverviewPageHeader)childPage.PageHeader).NextSiblingPage = nextPage;
 					childPage.Write();
 
 					//Link the last child to the next page (sort by date)					
 					childPage = m_oIndex.GetPage(firstChildPage);
-					while (childPage.PageHeader.NextSiblingByDate != -1 && childPage.PageHeader.NextSiblingByDate != 0)
+					while (((OldOverviewPageHeader)childPage.PageHeader).NextSiblingByDate != -1 && ((OldOverviewPageHeader)childPage.PageHeader).NextSiblingByDate != 0)
 					{
-						childPage = m_oIndex.GetPage(childPage.PageHeader.NextSiblingByDate);
+						childPage = m_oIndex.GetPage(((OldOverviewPageHeader)childPage.PageHeader).NextSiblingByDate);
 					}
-					childPage.PageHeader.NextSiblingByDate = nextPage;
+					((OldOverviewPageHeader)childPage.PageHeader).NextSiblingByDate = nextPage;
 					childPage.Write();
 
 					nextPage = firstChildPage;
@@ -400,35 +400,35 @@ namespace LANNEVEL.BrariZo.Storage
 				if (parentPage != -1)
 				{
 					LANNEVEL.Common.Storage.Page parent = m_oIndex.GetPage(parentPage);
-					parent.PageHeader.FirstChildPage = nextPage;
+					((OldOverviewPageHeader)parent.PageHeader).FirstChildPage = nextPage;
 					parent.Write();
 				}
 
 				if (prevPage != -1)
 				{
 					LANNEVEL.Common.Storage.Page prev = m_oIndex.GetPage(prevPage);
-					prev.PageHeader.NextSiblingPage = nextPage;
+					((OldOverviewPageHeader)prev.PageHeader).NextSiblingPage = nextPage;
 					prev.Write();
 				}
 				if (nextPage != -1)
 				{
 					LANNEVEL.Common.Storage.Page next = m_oIndex.GetPage(nextPage);
-					next.PageHeader.PrevSiblingPage = prevPage;
+					((OldOverviewPageHeader)next.PageHeader).PrevSiblingPage = prevPage;
 					// The page taking the deleted page's place inherits its parent.
-					next.PageHeader.ParentPage = parentPage;
+					((OldOverviewPageHeader)next.PageHeader).ParentPage = parentPage;
 					next.Write();
 				}
 
 				if (prevDatePage != -1)
 				{
 					LANNEVEL.Common.Storage.Page prev = m_oIndex.GetPage(prevDatePage);
-					prev.PageHeader.NextSiblingByDate = nextDatePage;
+					((OldOverviewPageHeader)prev.PageHeader).NextSiblingByDate = nextDatePage;
 					prev.Write();
 				}
 				if (nextDatePage != -1)
 				{
 					LANNEVEL.Common.Storage.Page next = m_oIndex.GetPage(nextDatePage);
-					next.PageHeader.PrevSiblingByDate = prevDatePage;
+					((OldOverviewPageHeader)next.PageHeader).PrevSiblingByDate = prevDatePage;
 					next.Write();
 				}
 
@@ -437,21 +437,21 @@ namespace LANNEVEL.BrariZo.Storage
 				if (parentPage == -1)
 				{
 					//Update the counts
-					m_oIndex.PagedFileHeader.ThreadCount--;
-					if (pageNum == m_oIndex.PagedFileHeader.LastThreadPage)
+					((OldOverviewFileHeader)m_oIndex.PagedFileHeader).ThreadCount--;
+					if (pageNum == ((OldOverviewFileHeader)m_oIndex.PagedFileHeader).LastThreadPage)
 					{
-						m_oIndex.PagedFileHeader.LastThreadPage = prevPage;
+						((OldOverviewFileHeader)m_oIndex.PagedFileHeader).LastThreadPage = prevPage;
 					}
-					if (pageNum == m_oIndex.PagedFileHeader.LastThreadByDate)
+					if (pageNum == ((OldOverviewFileHeader)m_oIndex.PagedFileHeader).LastThreadByDate)
 					{
-						m_oIndex.PagedFileHeader.LastThreadByDate = prevDatePage;
+						((OldOverviewFileHeader)m_oIndex.PagedFileHeader).LastThreadByDate = prevDatePage;
 					}
 				}
 				else
 				{
 					// Deleting a reply lowers the descendant count of its thread root.
-					LANNEVEL.Common.Storage.Page threadP = m_oIndex.GetPage(page.PageHeader.ThreadPage);
-					threadP.PageHeader.NumDecendents--;
+					LANNEVEL.Common.Storage.Page threadP = m_oIndex.GetPage(((OldOverviewPageHeader)page.PageHeader).ThreadPage);
+					((OldOverviewPageHeader)threadP.PageHeader).NumDecendents--;
 					threadP.Write();
 				}
 

@@ -65,7 +65,7 @@ namespace LANNEVEL.BrariZo.Storage
 			{
 				if (_oWildmat == null)
 				{
-					_oWildmat = Wildmat.Compile(Wildmat);
+					_oWildmat = Common.Wildmat.Compile(Wildmat);
 				}
 				return _oWildmat;
 			}

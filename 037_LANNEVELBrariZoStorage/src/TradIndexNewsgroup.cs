@@ -161,14 +161,14 @@ namespace LANNEVEL.BrariZo.Storage
 			if (!token.Existing)
 			{
 				Overview overview;
-				overview.MessageID = Overview.MakeSafeOverviewData(article.GetSingleHeader(Headers.MessageIDHeader));
-				overview.Subject = Overview.MakeSafeOverviewData(article.GetSingleHeader(Headers.SubjectHeader));
-				overview.Author = Overview.MakeSafeOverviewData(article.GetSingleHeader(Headers.AuthorHeader));
-				overview.Date = Overview.MakeSafeOverviewData(article.GetSingleHeader(Headers.DateHeader));
+				overview.MessageID = Overview.MakeSafeOverviewData(article.GetSingleHeader(Headers.MessageID));
+				overview.Subject = Overview.MakeSafeOverviewData(article.GetSingleHeader(Headers.Subject));
+				overview.Author = Overview.MakeSafeOverviewData(article.GetSingleHeader(Headers.From));
+				overview.Date = Overview.MakeSafeOverviewData(article.GetSingleHeader(Headers.Date));
 				overview.Lines = article.BodyLines;
 				overview.Bytes = article.BodyBytes;
 				overview.Index = index;
-				overview.References = Overview.MakeSafeOverviewData(article.GetSingleHeader(Headers.ReferencesHeader));
+				overview.References = Overview.MakeSafeOverviewData(article.GetSingleHeader(Headers.References));
 
 				using(IOverviewStorage oW = OpenOverview())
 				{

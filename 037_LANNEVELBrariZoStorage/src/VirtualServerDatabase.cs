@@ -29,10 +29,10 @@ namespace LANNEVEL.BrariZo.Storage
 			// After the move above the file exists only when both parts of a new store are
 			// present, so the old-format case always initializes.
 			if(File.Exists(filename)) {
-				_oTree = Common.Serialization.BplusTreeBytes.ReOpen(filename, sNewFile);
+				_oTree = LANNEVEL.Common.Serialization.BplusTreeBytes.ReOpen(filename, sNewFile);
 			} else {
 				_oTree =
-					Common.Serialization.BplusTreeBytes.Initialize(filename, sNewFile, 8/*key length*/,
+					LANNEVEL.Common.Serialization.BplusTreeBytes.Initialize(filename, sNewFile, 8/*key length*/,
 					System.Globalization.CultureInfo.InvariantCulture.LCID, 32, (uint)512);
 			}
 			// Conversion runs through Update, so each server keeps the ID it had in the old store
@@ -48,7 +48,7 @@ namespace LANNEVEL.BrariZo.Storage
 		}
 
 		private System.Threading.ReaderWriterLock _oLock;
-		private Common.Serialization.BplusTreeBytes _oTree;
+		private LANNEVEL.Common.Serialization.BplusTreeBytes _oTree;
 
 		/// <summary>
 		/// Returns the lowest free ID starting at 1, so deleted IDs are reused; cost grows with the
