@@ -215,7 +215,7 @@ namespace LANNEVEL.Common.Collections
         }
     }
 
-    public class RemoteCollection<T> : RemoteCollection
+    public class RemoteCollection<T> : RemoteCollection, IList<T>
     {
         public new T this[int index]
         {
@@ -252,6 +252,49 @@ namespace LANNEVEL.Common.Collections
             foreach (T oValue in values)
             {
                 Add(oValue);
+            }
+        }
+
+        int IList<T>.IndexOf(T item)
+        {
+            return IndexOf(item);
+        }
+
+        void IList<T>.Insert(int index, T item)
+        {
+            Insert(index, item);
+        }
+
+        void ICollection<T>.Add(T item)
+        {
+            Add(item);
+        }
+
+        bool ICollection<T>.Contains(T item)
+        {
+            return Contains(item);
+        }
+
+        void ICollection<T>.CopyTo(T[] array, int index)
+        {
+            CopyTo(array, index);
+        }
+
+        bool ICollection<T>.Remove(T item)
+        {
+            if (!Contains(item))
+            {
+                return false;
+            }
+            Remove(item);
+            return true;
+        }
+
+        IEnumerator<T> IEnumerable<T>.GetEnumerator()
+        {
+            foreach (object oItem in this)
+            {
+                yield return (T)oItem;
             }
         }
     }
