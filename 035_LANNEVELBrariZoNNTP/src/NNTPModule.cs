@@ -134,7 +134,7 @@ namespace LANNEVEL.BrariZo.NNTP
                     {
                         CoreService.Current.LogError(String.Format("Unable to listen for NNTP connections to virtual server {0} - {1}", 
                                                                    server.Name, oException.Message),
-                                                      EventLogEntryType.Error, FailureTypes.RegistryUpdateFail, FailureCategories.Addressing);
+                                                      EventLogEntryType.Error, FailureTypes.BindError, FailureCategories.ServerAdmin);
                     }
 
                     _oRunningServers.Add(server, oTcpServer);
@@ -240,11 +240,11 @@ namespace LANNEVEL.BrariZo.NNTP
         //
         private ReadData NewConnection(TcpConnection client)
         {
-            // The default of one delimited line with no further reads applies whenever the
-            // greeting fails or the service refuses the client.
+            // The default of a disconnect with no further reads applies whenever the greeting
+            // fails or the service refuses the client.
             ReadData    oReturn;
             oReturn.State = null;
-            oReturn.Type = ReadType.Delimited;
+            oReturn.Type = ReadType.Disconnect;
             oReturn.Terminator = _oLineTerminator;
             oReturn.ByteCount = 0;
 
@@ -258,7 +258,7 @@ namespace LANNEVEL.BrariZo.NNTP
                     ResponseData    oResponse = CoreService.Current.ConnectUser(oConnection);
                     SendResponse(client, oResponse);
 
-                    if (oResponse.ResponseCode == ResponseCode.ServiceNotAvailable)
+                    if (oResponse.ResponseCode == ResponseCode.ServerNotReady)
                     {
                         // Server has closed connection.
                     }
@@ -266,7 +266,7 @@ namespace LANNEVEL.BrariZo.NNTP
                     {
                         // Command reading continues only after a greeting other than
                         // ServiceNotAvailable.
-                        oReturn.Type = ReadType.FixedByte;
+                        oReturn.Type = ReadType.Terminator;
                     }
                 }
                 catch (IOException)
@@ -294,7 +294,7 @@ namespace LANNEVEL.BrariZo.NNTP
         {
             ReadData        oReturn;
             oReturn.State = null;
-            oReturn.Type = ReadType.FixedByte;
+            oReturn.Type = ReadType.Terminator;
             oReturn.Terminator = _oLineTerminator;
             oReturn.ByteCount = 0;
 
@@ -374,17 +374,17 @@ namespace LANNEVEL.BrariZo.NNTP
             {
                 // The command is kept pending so that the next block, read up to the article
                 // terminator, is attached to it as the article.
-                case ResponseCode.ReadyToRecieveArticle:
-                case ResponseCode.ReadyToPostArticle:
+                case ResponseCode.SendArticle:
+                case ResponseCode.PostArticle:
                     // POST or IHAVE.
                     oReturn.Terminator = _oArticleTerminator;
                     break;
                 
-                // After QUIT, the read type switches to Delimited, unlike the FixedByte reads used
-                // for commands.
-                case ResponseCode.ClosingService:
+                // After QUIT, the read type switches to Disconnect, unlike the Terminator reads
+                // used for commands.
+                case ResponseCode.Closing:
                     // QUIT.
-                    oReturn.Type = ReadType.Delimited;
+                    oReturn.Type = ReadType.Disconnect;
                     break;
                 
                 default:
