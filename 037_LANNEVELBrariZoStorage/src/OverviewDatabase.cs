@@ -234,10 +234,10 @@ namespace LANNEVEL.BrariZo.Storage
 
 		public IEnumerable<ThreadOverview> GetThreads(ThreadSortOrder order)
 		{
-			// Date order walks from the thread with the latest reply. Any other order walks from
-			// the thread started last.
+			// Recent-replies order walks from the thread with the latest reply, as ThreadCollection
+			// then follows the by-date links. Any other order walks from the thread started last.
 			return new ThreadCollection(this, _oLock, order,
-				order == ThreadSortOrder.Date ? _iLastThreadByReplyDate : _iLastThreadByStartDate);
+				order == ThreadSortOrder.RecentRepliesFirst ? _iLastThreadByReplyDate : _iLastThreadByStartDate);
 		}
 
 		public int ThreadCount

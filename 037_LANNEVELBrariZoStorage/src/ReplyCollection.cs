@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
 using LANNEVEL.BrariZo.Common;
+using LANNEVEL.Common.Storage;
 using LANNEVEL.Common.Threading;
 
 namespace LANNEVEL.BrariZo.Storage
