@@ -7,7 +7,8 @@ namespace LANNEVEL.BrariZo.AccessControl
 	using System.Data;
 	using System.Text;
 	using System.Threading;
-	using System.Data.SQLite;
+	using SQLiteConnection = Mono.Data.Sqlite.SqliteConnection;
+	using SQLiteCommand = Mono.Data.Sqlite.SqliteCommand;
 	using System.Collections;
 	using System.Collections.Generic;
 
