@@ -30,7 +30,7 @@ namespace BrariZo.Tests
         /// <summary>
         /// A site folder with one page, and in its bin/ the assemblies the hosted domain loads.
         /// </summary>
-        private static string MakeSite(string page)
+        internal static string MakeSite(string page)
         {
             string sSite = Path.Combine(Path.GetTempPath(), "site" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(sSite, "bin"));
@@ -59,7 +59,7 @@ namespace BrariZo.Tests
             return oServer;
         }
 
-        private static string Fetch(string url, string form)
+        internal static string Fetch(string url, string form)
         {
             HttpWebRequest oRequest = (HttpWebRequest)WebRequest.Create(url);
             oRequest.Timeout = oRequest.ReadWriteTimeout = 60000;
