@@ -301,6 +301,16 @@ namespace LANNEVEL.BrariZo.Storage
 
 		public void Dispose()
 		{
+			// Open group handles hold their overview files, which a storage opened again on the
+			// same folder must be able to open.
+			lock(_oNewsgroupDetails)
+			{
+				foreach(TradIndexNewsgroup oNewsgroup in _oNewsgroupDetails.Values)
+				{
+					oNewsgroup.Dispose();
+				}
+				_oNewsgroupDetails.Clear();
+			}
 			if (_oArticleLookup != null)
 			{
 				_oArticleLookup.Dispose();

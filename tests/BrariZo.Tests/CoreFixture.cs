@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using LANNEVEL.BrariZo.Common;
 using LANNEVEL.BrariZo.CoreCommands;
+using LANNEVEL.BrariZo.Storage;
 using Microsoft.Win32;
 using Xunit;
 
@@ -11,8 +12,8 @@ namespace BrariZo.Tests
 {
     /// <summary>
     /// Starts the core as the service's start does: the registry key, the performance-counter
-    /// categories in this process (Mono keeps them per process), CoreService.Current, a storage
-    /// holding one virtual server, and CoreCommands.
+    /// categories in this process (Mono keeps them per process), CoreService.Current, the TradIndex
+    /// storage under the install folder holding one virtual server, and CoreCommands.
     /// </summary>
     public class CoreFixture : IDisposable
     {
@@ -40,9 +41,26 @@ namespace BrariZo.Tests
             }
 
             AppDomain.CurrentDomain.UnhandledException += CoreService.Current.LogUnhandledException;
-            Server = new VirtualServer(1, "test", Path.Combine(strRoot, "Settings", "test"), null, TimeZone.CurrentTimeZone.StandardName);
-            CoreService.Current.Storage = new MemoryStorage(Server);
+            Start();
+            Server = new VirtualServer(0, "test", Path.Combine(strRoot, "Settings", "test"), null, TimeZone.CurrentTimeZone.StandardName);
+            CoreService.Current.VirtualServerCache.Add(Server);
+            Server.Start();
+        }
+
+        /// <summary>
+        /// The start's storage and core steps: the storage types, the selected one (else the
+        /// first), then CoreCommands. Server is the virtual server the storage holds.
+        /// </summary>
+        public void Start()
+        {
+            CoreService.Current.AddModule(typeof(TradIndex));
+            CoreService.Current.StorageModule = Modules.SelectedStorageType;
+            if (CoreService.Current.Storage == null)
+            {
+                CoreService.Current.StorageModule = CoreService.Current.StorageModules[0].FullName;
+            }
             CoreService.Current.AddModule(typeof(CoreCommands));
+            Server = CoreService.Current.VirtualServerCache[1];
         }
 
         public void Dispose()
@@ -55,67 +73,5 @@ namespace BrariZo.Tests
     [CollectionDefinition("Core")]
     public class CoreCollection : ICollectionFixture<CoreFixture>
     {
-    }
-
-    /// <summary>
-    /// The storage under test: virtual servers and newsgroup lists in memory, no articles.
-    /// </summary>
-    public class MemoryStorage : IStorage
-    {
-        private ServerList _oServers = new ServerList();
-        private GroupList _oGroups = new GroupList();
-        private Dictionary<VirtualServer, GroupList> _oServerGroups = new Dictionary<VirtualServer, GroupList>();
-
-        public MemoryStorage(VirtualServer server)
-        {
-            _oServers.Add(server);
-        }
-
-        public ModuleSettings Settings { get; set; }
-        public IVirtualServerList VirtualServerList { get { return _oServers; } }
-        public INewsgroupList MasterNewsgroupList { get { return _oGroups; } }
-        public IArticleIndexLookup ArticleLookup { get { throw new NotSupportedException(); } }
-
-        public INewsgroupList GetVirtualServerNewsgroupList(VirtualServer server)
-        {
-            lock (_oServerGroups)
-            {
-                if (!_oServerGroups.ContainsKey(server))
-                {
-                    _oServerGroups[server] = new GroupList();
-                }
-                return _oServerGroups[server];
-            }
-        }
-
-        public INewsgroupStorage Open(Newsgroup newsgroup) { throw new NotSupportedException(); }
-        public void Delete(string messageid) { throw new NotSupportedException(); }
-        public NewsArticle Load(string messageid) { throw new NotSupportedException(); }
-        public IStorageToken Save(NewsArticle article, bool unique) { throw new NotSupportedException(); }
-        public void Saved(IStorageToken token) { throw new NotSupportedException(); }
-        public void Dispose() { }
-
-        private class ServerList : List<VirtualServer>, IVirtualServerList
-        {
-            public void Delete(VirtualServer server) { Remove(server); }
-            public void Update(VirtualServer server) { }
-            public void Dispose() { }
-        }
-
-        private class GroupList : List<Newsgroup>, INewsgroupList
-        {
-            void INewsgroupList.Add(Newsgroup newsgroup)
-            {
-                if (newsgroup.ID == 0)
-                {
-                    newsgroup.ID = Count + 1;
-                }
-                Add(newsgroup);
-            }
-
-            public void Delete(Newsgroup newsgroup) { Remove(newsgroup); }
-            public void Update(Newsgroup newsgroup) { }
-            public void Dispose() { }
-        }
     }
 }

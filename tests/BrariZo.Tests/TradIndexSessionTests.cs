@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using LANNEVEL.BrariZo.Common;
+using LANNEVEL.BrariZo.NNTP;
+using LANNEVEL.BrariZo.Storage;
+using Xunit;
+
+namespace BrariZo.Tests
+{
+    [Collection("Core")]
+    public class TradIndexSessionTests
+    {
+        private const string GROUP = "tradindex.session";
+        private const string FIRST = "<1.session@example.org>";
+        private const string REPLY = "<2.session@example.org>";
+
+        private readonly CoreFixture _oCore;
+        private StreamReader _oReader;
+        private StreamWriter _oWriter;
+
+        public TradIndexSessionTests(CoreFixture core)
+        {
+            _oCore = core;
+        }
+
+        /// <summary>
+        /// Newsreader access is not a Basic module, so it is created behind the licence check and
+        /// given its settings and hooks as CoreService.AddModule would.
+        /// </summary>
+        private NNTPModule StartNewsreader(int port)
+        {
+            NNTPModule oModule = new NNTPModule();
+            ServerEndPoint oEndPoint = new ServerEndPoint();
+            oEndPoint.Server = _oCore.Server.ID;
+            oEndPoint.EndPoints.Add("127.0.0.1", port, false);
+            oModule.Settings[_oCore.Server] = oEndPoint;
+            oModule.Settings.Load();
+            oModule.ServerStarted(_oCore.Server);
+            return oModule;
+        }
+
+        private TcpClient Connect(int port)
+        {
+            TcpClient oClient = Loopback.Connect(port);
+            _oReader = new StreamReader(oClient.GetStream(), Encoding.UTF8);
+            _oWriter = new StreamWriter(oClient.GetStream(), new UTF8Encoding(false));
+            _oWriter.NewLine = "\r\n";
+            _oWriter.AutoFlush = true;
+            Assert.StartsWith("200 ", _oReader.ReadLine());
+            return oClient;
+        }
+
+        private string Send(string line)
+        {
+            _oWriter.WriteLine(line);
+            return _oReader.ReadLine();
+        }
+
+        /// <summary>
+        /// The lines of a multi-line answer, up to the "." line.
+        /// </summary>
+        private List<string> Block()
+        {
+            List<string> oLines = new List<string>();
+            string strLine;
+            while ((strLine = _oReader.ReadLine()) != ".")
+            {
+                oLines.Add(strLine);
+            }
+            return oLines;
+        }
+
+        private void Post(string messageId, string references, string subject)
+        {
+            Assert.StartsWith("340 ", Send("POST"));
+            string strDate = DateTime.UtcNow.ToString("ddd, dd MMM yyyy HH:mm:ss +0000", CultureInfo.InvariantCulture);
+            _oWriter.Write("From: Ann <ann@example.org>\r\nNewsgroups: " + GROUP + "\r\nSubject: " + subject +
+                "\r\nMessage-ID: " + messageId + "\r\nDate: " + strDate + "\r\n" +
+                (references == null ? "" : "References: " + references + "\r\n") +
+                "\r\nBody of " + subject + "\r\n.\r\n");
+            Assert.StartsWith("240 ", _oReader.ReadLine());
+        }
+
+        [Fact]
+        public void NewsreaderSessionOnTradIndexSurvivesARestart()
+        {
+            Assert.IsType<TradIndex>(CoreService.Current.Storage);
+            _oCore.Server.Newsgroups.Add(CoreService.Current.NewsgroupCache.Add(GROUP, "Session test", GroupStatus.Active));
+            string strSince = DateTime.UtcNow.AddDays(-1).ToString("yyMMdd HHmmss", CultureInfo.InvariantCulture) + " GMT";
+
+            int iPort = Loopback.FreePort();
+            NNTPModule oModule = StartNewsreader(iPort);
+            try
+            {
+                using (Connect(iPort))
+                {
+                    Post(FIRST, null, "Hello");
+                    Post(REPLY, FIRST, "Re: Hello");
+
+                    Assert.StartsWith("215 ", Send("LIST"));
+                    Assert.Equal(new[] { GROUP + " 2 1 y" }, Block());
+                    Assert.StartsWith("411 ", Send("GROUP no.such.group"));
+                    Assert.StartsWith("211 2 1 2 " + GROUP, Send("GROUP " + GROUP));
+                    Assert.StartsWith("211 ", Send("LISTGROUP " + GROUP));
+                    Assert.Equal(new[] { "1", "2" }, Block());
+
+                    Assert.StartsWith("224 ", Send("XOVER 1-2"));
+                    List<string> oOverview = Block();
+                    Assert.Equal(2, oOverview.Count);
+                    Assert.StartsWith("1\tHello\tAnn <ann@example.org>\t", oOverview[0]);
+                    string[] oFields = oOverview[1].Split('\t');
+                    Assert.Equal(new[] { "2", "Re: Hello", REPLY, FIRST }, new[] { oFields[0], oFields[1], oFields[4], oFields[5] });
+                    Assert.StartsWith("221 ", Send("XHDR Subject 1-2"));
+                    Assert.Equal(new[] { "1 Hello", "2 Re: Hello" }, Block());
+
+                    Assert.StartsWith("220 1 " + FIRST, Send("ARTICLE 1"));
+                    List<string> oArticle = Block();
+                    Assert.Contains("Subject: Hello", oArticle);
+                    Assert.Equal("Body of Hello", oArticle[oArticle.Count - 1]);
+                    Assert.StartsWith("221 2 " + REPLY, Send("HEAD 2"));
+                    List<string> oHead = Block();
+                    Assert.Contains("References: " + FIRST, oHead);
+                    Assert.DoesNotContain("Body of Re: Hello", oHead);
+                    Assert.StartsWith("222 1 " + FIRST, Send("BODY 1"));
+                    Assert.Equal(new[] { "Body of Hello" }, Block());
+                    Assert.StartsWith("222 ", Send("BODY " + REPLY));
+                    Assert.Equal(new[] { "Body of Re: Hello" }, Block());
+                    Assert.StartsWith("223 2 " + REPLY, Send("STAT 2"));
+                    Assert.Matches("^223 [0-9]+ " + FIRST, Send("STAT " + FIRST));
+
+                    Assert.StartsWith("421 ", Send("NEXT"));
+                    Assert.StartsWith("223 1 " + FIRST, Send("LAST"));
+                    Assert.StartsWith("422 ", Send("LAST"));
+                    Assert.StartsWith("223 2 " + REPLY, Send("NEXT"));
+                    Assert.StartsWith("423 ", Send("ARTICLE 3"));
+                    Assert.Matches("^4(23|30) ", Send("ARTICLE <none@example.org>"));
+
+                    Assert.StartsWith("231 ", Send("NEWGROUPS " + strSince));
+                    Assert.Equal(new[] { GROUP + " 2 1 y" }, Block());
+                    Assert.StartsWith("230 ", Send("NEWNEWS tradindex.* " + strSince));
+                    Assert.Equal(new[] { FIRST, REPLY }, Block());
+                    Assert.StartsWith("205 ", Send("QUIT"));
+                }
+            }
+            finally
+            {
+                oModule.ServerStopped(_oCore.Server);
+            }
+
+            CoreService.Shutdown();
+            _oCore.Start();
+
+            iPort = Loopback.FreePort();
+            oModule = StartNewsreader(iPort);
+            try
+            {
+                using (Connect(iPort))
+                {
+                    Assert.StartsWith("211 2 1 2 " + GROUP, Send("GROUP " + GROUP));
+                    Assert.StartsWith("224 ", Send("XOVER 1-2"));
+                    List<string> oOverview = Block();
+                    Assert.Equal(2, oOverview.Count);
+                    Assert.StartsWith("2\tRe: Hello\t", oOverview[1]);
+                    Assert.StartsWith("220 1 " + FIRST, Send("ARTICLE 1"));
+                    List<string> oArticle = Block();
+                    Assert.Equal("Body of Hello", oArticle[oArticle.Count - 1]);
+                    Assert.Matches("^220 [0-9]+ " + REPLY, Send("ARTICLE " + REPLY));
+                    Assert.Contains("References: " + FIRST, Block());
+                    Assert.StartsWith("205 ", Send("QUIT"));
+                }
+            }
+            finally
+            {
+                oModule.ServerStopped(_oCore.Server);
+            }
+        }
+    }
+}
