@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using LANNEVEL.BrariZo.Common;
@@ -83,6 +84,26 @@ namespace BrariZo.Tests
                 (references == null ? "" : "References: " + references + "\r\n") +
                 "\r\nBody of " + subject + "\r\n.\r\n");
             Assert.StartsWith("240 ", _oReader.ReadLine());
+        }
+
+        [Fact]
+        public void ThreadsByRecentReplyStartWithTheThreadRepliedToLast()
+        {
+            Newsgroup oGroup = CoreService.Current.NewsgroupCache.Add("tradindex.threads", "Thread order", GroupStatus.Active);
+            foreach (string strHeaders in new[] { "Message-ID: <a.threads@example.org>", "Message-ID: <b.threads@example.org>",
+                "Message-ID: <c.threads@example.org>\r\nReferences: <a.threads@example.org>" })
+            {
+                new NewsArticle(CoreService.Current.VirtualServerCache.MainServer, "From: ann@example.org\r\nSubject: Thread\r\n" +
+                    "Newsgroups: tradindex.threads\r\n" + strHeaders + "\r\n\r\nText\r\n").Save(ConnectionData.CreateInternalConnection());
+            }
+
+            int iTotal;
+            ThreadOverview[] oThreads = oGroup.GetThreadOverview(ThreadSortOrder.RecentRepliesFirst, 0, 10, out iTotal);
+            Assert.Equal(2, iTotal);
+            Assert.Equal(new[] { "<a.threads@example.org>", "<b.threads@example.org>" }, oThreads.Select(t => Encoding.UTF8.GetString(t.StartMessage.MessageID)));
+            Assert.Equal(1, oThreads[0].NumReplies);
+            oThreads = oGroup.GetThreadOverview(ThreadSortOrder.RecentStartFirst, 0, 10, out iTotal);
+            Assert.Equal(new[] { "<b.threads@example.org>", "<a.threads@example.org>" }, oThreads.Select(t => Encoding.UTF8.GetString(t.StartMessage.MessageID)));
         }
 
         [Fact]
