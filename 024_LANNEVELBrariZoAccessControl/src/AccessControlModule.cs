@@ -349,7 +349,14 @@ namespace LANNEVEL.BrariZo.AccessControl {
 
 				case "XOVER":
 				case "XHDR":
-					if(connection.CurrentGroup != null && !HasGenericNewsgroupPermission(connection, NewsgroupPermission.Read, connection.CurrentGroup)) {
+					if(strCommand == "XHDR" && oCommand.Parameters.Count == 2 && oCommand.Parameters[1].StartsWith("<")) {
+						// By message-id the article's own groups count, not the current one.
+						NewsArticle oArticle=connection.VirtualServer.Articles[oCommand.Parameters[1]];
+						if(oArticle != null && !IsGrantedOnAny(connection, oArticle, NewsgroupPermission.Read)) {
+							Refuse(connection);
+						}
+					}
+					else if(connection.CurrentGroup != null && !HasGenericNewsgroupPermission(connection, NewsgroupPermission.Read, connection.CurrentGroup)) {
 						Refuse(connection);
 					}
 					break;

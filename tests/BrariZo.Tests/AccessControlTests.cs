@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -49,6 +51,7 @@ namespace BrariZo.Tests
             _oAnn.Username = "ann";
             _oAnn.SetPassword("secret");
             _oAnn.EnableMetaData = true;
+            _oAnn.EMailAddress = "ann@example.org";
             _oSetting.UserDatabase.Add(_oAnn);
 
             AddPermission("Public", "acl.public");
@@ -107,6 +110,18 @@ namespace BrariZo.Tests
             {
                 _oCore.Server.Newsgroups.Add(CoreService.Current.NewsgroupCache.Add(strName, strName, GroupStatus.Active));
             }
+            // Ann's avatar, from which her posts get an X-Face.
+            string strAvatar = Path.Combine(_oCore.Server.VirtualPath, "avatar.png");
+            using (Bitmap oAvatar = new Bitmap(48, 48))
+            {
+                using (Graphics oGraphics = Graphics.FromImage(oAvatar))
+                {
+                    oGraphics.FillEllipse(Brushes.Black, 8, 8, 32, 32);
+                }
+                oAvatar.Save(strAvatar, ImageFormat.Png);
+            }
+            _oAnn.AvatarUrl = new Uri(strAvatar).AbsoluteUri;
+            _oAnn.Save();
             // Newsreader access is not Basic: it is created behind the licence check and given its
             // settings and hooks as AddModule would.
             int iPort = Loopback.FreePort();
@@ -140,12 +155,15 @@ namespace BrariZo.Tests
                         "Message-ID: <1.acl@example.org>\r\nDate: " + DateTime.UtcNow.ToString("r") + "\r\n\r\nText\r\n.\r\n");
                     Assert.StartsWith("240 ", _oReader.ReadLine());
                     Assert.StartsWith("221 ", Send("HEAD <1.acl@example.org>"));
-                    Assert.Contains(AccessControlModule.USER_METADATA_HEADER + ": " + _oAnn.ID, Block());
+                    List<string> oHead = Block();
+                    Assert.Contains(AccessControlModule.USER_METADATA_HEADER + ": " + _oAnn.ID, oHead);
+                    Assert.Contains(oHead, l => l.StartsWith("X-Face: "));
                 }
                 // Fetched by message-id, a Staff article is withdrawn from an anonymous reader.
                 using (Connect(iPort))
                 {
                     Assert.StartsWith("480 ", Send("HEAD <1.acl@example.org>"));
+                    Assert.StartsWith("480 ", Send("XHDR Subject <1.acl@example.org>"));
                 }
             }
             finally
@@ -153,6 +171,30 @@ namespace BrariZo.Tests
                 oModule.ServerStopped(_oCore.Server);
             }
             Assert.Equal(1, _oSetting.UserDatabase[_oAnn.ID].NumberOfPosts);
+        }
+
+        [Fact]
+        public void PasswordIsChangedWithTheOldOneAndResetByEMailAddress()
+        {
+            AccessControlModule oModule = AccessControlModule.Current;
+            Assert.False(oModule.ChangePassword("ann", "wrong", "changed", _oCore.Server));
+            Assert.True(oModule.ChangePassword("ann", "secret", "changed", _oCore.Server));
+            Assert.Equal(PersistentPrincipal.EncryptPassword("changed"), ((GenericPrincipal)_oSetting.UserDatabase[_oAnn.ID]).Password);
+            Assert.False(oModule.ResetPassword("bob@example.org", "reset", _oCore.Server));
+            Assert.True(oModule.ResetPassword("ANN@example.org", "reset", _oCore.Server));
+            Assert.Equal(PersistentPrincipal.EncryptPassword("reset"), ((GenericPrincipal)_oSetting.UserDatabase[_oAnn.ID]).Password);
+        }
+
+        [Fact]
+        public void SignupWaitsInThePendingQueueAndRefusesATakenName()
+        {
+            AccessControlModule oModule = AccessControlModule.Current;
+            Assert.Throws<ArgumentException>(() => oModule.CreatePrincipal("ann", "pw", "other@example.org", _oCore.Server));
+            string[] oTokens = oModule.CreatePrincipal("bob", "pw", "bob@example.org", _oCore.Server);
+            Assert.Empty(oModule.GetPrincipalsFromUsername(_oCore.Server, "bob"));
+            Assert.Throws<ArgumentException>(() => oModule.CreatePrincipal("bob", "pw", "bob@example.org", _oCore.Server));
+            oModule.DeletePrincipal(oTokens[0], _oCore.Server);
+            Assert.Null(_oSetting.PrincipalModerationQueue[new Guid(oTokens[0])]);
         }
 
         [Fact]
