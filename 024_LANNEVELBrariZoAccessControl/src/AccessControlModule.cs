@@ -22,7 +22,7 @@ namespace LANNEVEL.BrariZo.AccessControl {
 	/// </remarks>
 	[BrariZoModule("Access Control", "Controls who may read, post to and see your newsgroups", 5, 0, 2, 1, true)]
 	public class AccessControlModule:MarshalByRefObject, IModuleServer {
-		public const string USER_METADATA_HEADER="X-BrariZo-UserMetaData";
+		private const string USER_METADATA_HEADER="X-BrariZo-UserMetaData";
 
 		private static AccessControlModule _oCurrent;
 		private static List<string> _oCustomPermissions=new List<string>();

@@ -156,7 +156,7 @@ namespace BrariZo.Tests
                     Assert.StartsWith("240 ", _oReader.ReadLine());
                     Assert.StartsWith("221 ", Send("HEAD <1.acl@example.org>"));
                     List<string> oHead = Block();
-                    Assert.Contains(AccessControlModule.USER_METADATA_HEADER + ": " + _oAnn.ID, oHead);
+                    Assert.Contains("X-BrariZo-UserMetaData: " + _oAnn.ID, oHead);
                     Assert.Contains(oHead, l => l.StartsWith("X-Face: "));
                 }
                 // Fetched by message-id, a Staff article is withdrawn from an anonymous reader.
