@@ -20,7 +20,8 @@ namespace LANNEVEL.Common.Threading
 
             public void Run(object unused)
             {
-                if (Interlocked.CompareExchange(ref Running, 1, 0) != 0)
+                // A tick already queued when the task was unregistered does not run it.
+                if (!_oTasks.Contains(this) || Interlocked.CompareExchange(ref Running, 1, 0) != 0)
                 {
                     return;
                 }
