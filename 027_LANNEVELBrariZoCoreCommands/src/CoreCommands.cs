@@ -746,7 +746,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 					article = connection.VirtualServer.Articles[id];
 					if(article == null)
 					{
-						connection.CurrentResponse.ResponseCode = ResponseCode.NoSuchArticle;
+						connection.CurrentResponse.ResponseCode = ResponseCode.BadArticle;
 						return(false);
 					}
 				}
@@ -758,7 +758,7 @@ namespace LANNEVEL.BrariZo.CoreCommands
 				article = connection.VirtualServer.Articles[id];
 				if(article == null)
 				{
-					connection.CurrentResponse.ResponseCode = ResponseCode.NoSuchArticle;
+					connection.CurrentResponse.ResponseCode = ResponseCode.BadArticle;
 					return(false);
 				}
 			}

@@ -158,6 +158,7 @@ namespace BrariZo.Tests
                     Assert.StartsWith("422 ", Send("LAST"));
                     Assert.StartsWith("223 2 " + REPLY, Send("NEXT"));
                     Assert.StartsWith("423 ", Send("ARTICLE 3"));
+                    Assert.StartsWith("430 ", Send("STAT <missing@example.invalid>"));
                     Assert.Matches("^4(23|30) ", Send("ARTICLE <none@example.org>"));
 
                     Assert.StartsWith("231 ", Send("NEWGROUPS " + strSince));
