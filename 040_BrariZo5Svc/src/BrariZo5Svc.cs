@@ -1,0 +1,164 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.ServiceProcess;
+using Microsoft.Win32;
+
+using LANNEVEL.BrariZo.Common;
+using LANNEVEL.BrariZo.CoreCommands;
+using LANNEVEL.BrariZo.Web;
+using LANNEVEL.Common.AspNetHandler;
+using LANNEVEL.Common.TcpServer;
+
+namespace BrariZo5Svc
+{
+	/// <summary>
+	/// The BrariZo 5 service: starts the core with its storage and modules, and serves the host
+	/// admin site at "/" and each virtual server's admin site at "/~name/" on the admin end points.
+	/// On Linux it runs under Mono's mono-service.
+	/// </summary>
+	public class BrariZo5Svc : ServiceBase
+	{
+		private IpAspNetServer _oAdminServer;
+
+		public BrariZo5Svc()
+		{
+			ServiceName = "BrariZo5Svc";
+		}
+
+		public static void Main()
+		{
+			ServiceBase.Run(new BrariZo5Svc());
+		}
+
+		protected override void OnStart(string[] args)
+		{
+			string strInstallPath = Path.GetDirectoryName(typeof(BrariZo5Svc).Assembly.Location);
+
+			if (Registry.LocalMachine.OpenSubKey(@"Software\BrariZo5") == null)
+			{
+				Registry.LocalMachine.CreateSubKey(@"Software\BrariZo5").Close();
+				Modules.InstallPath = strInstallPath;
+			}
+
+			CreateCounters();
+
+			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CoreService.Current.LogUnhandledException);
+
+			AddModules(typeof(IStorage));
+			CoreService.Current.StorageModule = Modules.SelectedStorageType;
+			if (CoreService.Current.Storage == null)
+			{
+				CoreService.Current.StorageModule = CoreService.Current.StorageModules[0].FullName;
+			}
+
+			CoreService.Current.AddModule(typeof(CoreCommands));
+			AddModules(typeof(IModuleServer));
+			CoreService.Current.AddModule(typeof(WebModule));
+
+			StartAdminSites(strInstallPath);
+		}
+
+		protected override void OnStop()
+		{
+			_oAdminServer.Stop();
+			CoreService.Shutdown();
+		}
+
+		/// <summary>
+		/// Mono keeps performance counter categories per process, so they are made here, as
+		/// InstallUtil installperf makes them.
+		/// </summary>
+		private static void CreateCounters()
+		{
+			if (!PerformanceCounterCategory.Exists("BrariZo Clients"))
+			{
+				CounterCreationDataCollection ccdc = new CounterCreationDataCollection();
+				ccdc.Add(new CounterCreationData("Connected clients", "Number of currently connected clients", PerformanceCounterType.NumberOfItems32));
+				ccdc.Add(new CounterCreationData("New clients/sec", "Number of clients connecting per second", PerformanceCounterType.RateOfCountsPerSecond32));
+				ccdc.Add(new CounterCreationData("Articles read/sec", "Number of articles per second read by clients", PerformanceCounterType.RateOfCountsPerSecond32));
+				ccdc.Add(new CounterCreationData("Articles posted/sec", "Number of articles per second posted by clients", PerformanceCounterType.RateOfCountsPerSecond32));
+				PerformanceCounterCategory.Create("BrariZo Clients", "Provides information about clients connected to the server", PerformanceCounterCategoryType.SingleInstance, ccdc);
+			}
+
+			if (!PerformanceCounterCategory.Exists("BrariZo Feeds"))
+			{
+				CounterCreationDataCollection ccdc = new CounterCreationDataCollection();
+				ccdc.Add(new CounterCreationData("Pull feed bytes/sec", "Number of bytes per second transferred through a pull feed", PerformanceCounterType.RateOfCountsPerSecond32));
+				ccdc.Add(new CounterCreationData("Pull feed articles/sec", "Number of articles per second transferred through a pull feed", PerformanceCounterType.RateOfCountsPerSecond32));
+				ccdc.Add(new CounterCreationData("Push feed bytes/sec", "Number of bytes per second transferred through a push feed", PerformanceCounterType.RateOfCountsPerSecond32));
+				ccdc.Add(new CounterCreationData("Push feed articles/sec", "Number of articles per second transferred through a push feed", PerformanceCounterType.RateOfCountsPerSecond32));
+				PerformanceCounterCategory.Create("BrariZo Feeds", "Provides throughput information about news feeds", PerformanceCounterCategoryType.MultiInstance, ccdc);
+			}
+		}
+
+		/// <summary>
+		/// Adds the first exported type of the given kind with one module attribute of each
+		/// registered module; a module that fails to load is logged.
+		/// </summary>
+		private static void AddModules(Type kind)
+		{
+			foreach (string strFilename in Modules.ModuleList)
+			{
+				try
+				{
+					foreach (Type oType in Assembly.LoadFrom(strFilename).GetExportedTypes())
+					{
+						if (kind.IsAssignableFrom(oType) && oType.GetCustomAttributes(typeof(BrariZoModuleAttribute), false).Length == 1)
+						{
+							CoreService.Current.AddModule(oType);
+							break;
+						}
+					}
+				}
+				catch (Exception e)
+				{
+					CoreService.Current.LogError(String.Format("Could not load module {0} - {1}", strFilename, e.Message),
+						EventLogEntryType.Error, FailureTypes.ModuleLoadError, FailureCategories.SystemError);
+				}
+			}
+		}
+
+		/// <summary>
+		/// As WebModule.ServerStarted does for a virtual server's web site.
+		/// </summary>
+		private void StartAdminSites(string installPath)
+		{
+			_oAdminServer = new IpAspNetServer();
+			_oAdminServer.ServerHeader = "BrariZo " + FileVersionInfo.GetVersionInfo(typeof(CoreService).Assembly.Location).FileVersion;
+			_oAdminServer.UnhandledException = new UnhandledExceptionEventHandler(CoreService.Current.LogUnhandledException);
+			_oAdminServer.MaxBuffer = CommonSettings.Current.MaxArticleSize;
+			_oAdminServer.Certificate = CommonSettings.Current.AdminSslCertificate;
+
+			foreach (EndPoint oEndPoint in CommonSettings.Current.AdminEndPoints)
+			{
+				_oAdminServer.BindTo(oEndPoint);
+			}
+
+			foreach (VirtualServer oServer in CoreService.Current.VirtualServerCache)
+			{
+				VirtualServerAspNetModule oServerAdmin = new VirtualServerAspNetModule();
+				oServerAdmin.VirtualDir = "/~" + oServer.Name + "/";
+				oServerAdmin.Path = Path.Combine(installPath, "ServerAdmin");
+				oServerAdmin.VirtualServer = oServer;
+				SetStatics(oServerAdmin);
+				_oAdminServer.AddModule(oServerAdmin);
+			}
+
+			IpAspNetModule<LANNEVEL.BrariZo.Common.AspNetHandler> oHostAdmin = new IpAspNetModule<LANNEVEL.BrariZo.Common.AspNetHandler>();
+			oHostAdmin.VirtualDir = "/";
+			oHostAdmin.Path = Path.Combine(installPath, "WebAdmin");
+			SetStatics(oHostAdmin);
+			_oAdminServer.AddModule(oHostAdmin);
+
+			_oAdminServer.Start();
+		}
+
+		private static void SetStatics<T>(IpAspNetModule<T> module) where T : LANNEVEL.Common.AspNetHandler.AspNetHandler
+		{
+			module.SetStatic(typeof(CoreService).GetProperty("Current"), CoreService.Current);
+			module.SetStatic(typeof(CommonSettings).GetProperty("Current"), CommonSettings.Current);
+		}
+	}
+}
