@@ -142,10 +142,10 @@ namespace LANNEVEL.BrariZo.Web
 							ResponseCode iResponseCode = BrariZoSession.Current.CurrentResponse.ResponseCode;
 							switch (iResponseCode)
 							{
-							case ResponseCode.Success_GroupSelected: 
+							case ResponseCode.GroupSelected: 
 								break;
 
-							case ResponseCode.Fail_InvalidGroupName:
+							case ResponseCode.BadNewsgroup:
 								oApplication.Context.Response.StatusCode = (int) System.Net.HttpStatusCode.NotFound;
 								oApplication.CompleteRequest();
 								return;
@@ -169,7 +169,7 @@ namespace LANNEVEL.BrariZo.Web
 							ResponseCode iResponseCode = BrariZoSession.Current.CurrentResponse.ResponseCode;
 							switch (iResponseCode)
 							{
-							case ResponseCode.Success_ArticleRetrieved: 
+							case ResponseCode.ArticleRetrieved: 
 								// The attachment path ends in "/attachments/N", never in the
 								// message number, so the redirect check below does not fire after
 								// an attachment is sent.
@@ -186,7 +186,7 @@ namespace LANNEVEL.BrariZo.Web
 								}
 								break;
 								
-							case ResponseCode.Fail_InvalidArticleNumber:
+							case ResponseCode.BadArticleNumber:
 								oApplication.Context.Response.StatusCode = (int) System.Net.HttpStatusCode.NotFound;
 								oApplication.CompleteRequest();
 								return;
@@ -298,6 +298,8 @@ namespace LANNEVEL.BrariZo.Web
 					// is wrongly set (for example for old cross-page login link). We fix this by
 					// clearing this flag (_pageFlags[8] / PageFlags.IsCrossPagePostBack).
 					System.Reflection.FieldInfo oInfoFlags = typeof (System.Web.UI.Page).GetField ("_pageFlags", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+					// Mono's Page has no such field, and its flag is not set wrongly there.
+					if (oInfoFlags == null) return;
 					object oPageFlagsCollection = oInfoFlags.GetValue(oPage);
 					System.Reflection.MethodInfo oClearMethodInfo = oInfoFlags.FieldType.GetMethod("Clear", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 					// 8 is the flag position named in the comment above.
