@@ -9,6 +9,7 @@ namespace InstallUtil
 	using LANNEVEL.BrariZo.Common;
 	using LANNEVEL.BrariZo.Web;
 	using GacUtilW;
+	using Module = LANNEVEL.BrariZo.Common.Module;
 	using System.Windows.Forms;
 
 	/// <summary>
@@ -33,6 +34,7 @@ namespace InstallUtil
 					// Commands that take a value consume the following argument, so the loop
 					// resumes after it.
 					string arg = args[++i];
+					Modules.CreateBaseKey(Path.GetDirectoryName(typeof(Program).Assembly.Location));
 					try
 					{
 						Assembly assembly = Assembly.LoadFrom(arg);

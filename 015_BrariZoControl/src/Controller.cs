@@ -9,11 +9,12 @@ using System.IO;
 using System.Windows.Forms;
 using System.Reflection;
 using System.Security.Principal;
-using LANNEVEL.BrariZo.Common.CommonSettings;
+using static LANNEVEL.BrariZo.Common.CommonSettings;
 using System.Xml.Serialization;
 using BrariZoControl.Properties;
 using System.Threading;
 using LANNEVEL.Common.Collections;
+using Module = LANNEVEL.BrariZo.Common.Module;
 
 namespace BrariZoControl
 {
@@ -79,6 +80,7 @@ namespace BrariZoControl
                         else if (param == "install")
                         {
                             install = true;
+                            Modules.CreateBaseKey(Path.GetDirectoryName(typeof(Controller).Assembly.Location));
                         }
                         else if (install == true)
                         {

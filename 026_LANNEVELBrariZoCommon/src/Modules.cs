@@ -71,6 +71,19 @@ namespace LANNEVEL.BrariZo.Common
 		/// <summary>
 		/// The installation path where the BrariZo is installed.
 		/// </summary>
+		/// <summary>
+		/// Creates the base key with the install path when it is missing, as the Windows installer
+		/// did; the module lists and settings are kept under it.
+		/// </summary>
+		public static void CreateBaseKey(string installPath)
+		{
+			if (Registry.LocalMachine.OpenSubKey (BASE_REGISTRY_KEY) == null)
+			{
+				Registry.LocalMachine.CreateSubKey (BASE_REGISTRY_KEY).Close ();
+				InstallPath = installPath;
+			}
+		}
+
 		public static string InstallPath
 		{
 			get

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.ServiceProcess;
-using Microsoft.Win32;
 
 using LANNEVEL.BrariZo.Common;
 using LANNEVEL.BrariZo.CoreCommands;
@@ -36,11 +35,7 @@ namespace BrariZo5Svc
 		{
 			string strInstallPath = Path.GetDirectoryName(typeof(BrariZo5Svc).Assembly.Location);
 
-			if (Registry.LocalMachine.OpenSubKey(@"Software\BrariZo5") == null)
-			{
-				Registry.LocalMachine.CreateSubKey(@"Software\BrariZo5").Close();
-				Modules.InstallPath = strInstallPath;
-			}
+			Modules.CreateBaseKey(strInstallPath);
 
 			CreateCounters();
 
