@@ -20,6 +20,7 @@ namespace BrariZo5Svc
 	public class BrariZo5Svc : ServiceBase
 	{
 		private IpAspNetServer _oAdminServer;
+		private string _strInstallPath = Path.GetDirectoryName(typeof(BrariZo5Svc).Assembly.Location);
 
 		public BrariZo5Svc()
 		{
@@ -33,9 +34,7 @@ namespace BrariZo5Svc
 
 		protected override void OnStart(string[] args)
 		{
-			string strInstallPath = Path.GetDirectoryName(typeof(BrariZo5Svc).Assembly.Location);
-
-			Modules.CreateBaseKey(strInstallPath);
+			Modules.CreateBaseKey(_strInstallPath);
 
 			CreateCounters();
 
@@ -52,7 +51,7 @@ namespace BrariZo5Svc
 			AddModules(typeof(IModuleServer));
 			CoreService.Current.AddModule(typeof(WebModule));
 
-			StartAdminSites(strInstallPath);
+			StartAdminSites();
 		}
 
 		protected override void OnStop()
@@ -118,7 +117,7 @@ namespace BrariZo5Svc
 		/// <summary>
 		/// As WebModule.ServerStarted does for a virtual server's web site.
 		/// </summary>
-		private void StartAdminSites(string installPath)
+		private void StartAdminSites()
 		{
 			_oAdminServer = new IpAspNetServer();
 			_oAdminServer.ServerHeader = "BrariZo " + FileVersionInfo.GetVersionInfo(typeof(CoreService).Assembly.Location).FileVersion;
@@ -133,21 +132,27 @@ namespace BrariZo5Svc
 
 			foreach (VirtualServer oServer in CoreService.Current.VirtualServerCache)
 			{
-				VirtualServerAspNetModule oServerAdmin = new VirtualServerAspNetModule();
-				oServerAdmin.VirtualDir = "/~" + oServer.Name + "/";
-				oServerAdmin.Path = Path.Combine(installPath, "ServerAdmin");
-				oServerAdmin.VirtualServer = oServer;
-				SetStatics(oServerAdmin);
-				_oAdminServer.AddModule(oServerAdmin);
+				AddServerAdmin(oServer);
 			}
+			CoreService.Current.VirtualServerCache.ServerAdded += delegate(object sender, VirtualServerEventArgs e) { AddServerAdmin(e.Server); };
 
 			IpAspNetModule<LANNEVEL.BrariZo.Common.AspNetHandler> oHostAdmin = new IpAspNetModule<LANNEVEL.BrariZo.Common.AspNetHandler>();
 			oHostAdmin.VirtualDir = "/";
-			oHostAdmin.Path = Path.Combine(installPath, "WebAdmin");
+			oHostAdmin.Path = Path.Combine(_strInstallPath, "WebAdmin");
 			SetStatics(oHostAdmin);
 			_oAdminServer.AddModule(oHostAdmin);
 
 			_oAdminServer.Start();
+		}
+
+		private void AddServerAdmin(VirtualServer server)
+		{
+			VirtualServerAspNetModule oServerAdmin = new VirtualServerAspNetModule();
+			oServerAdmin.VirtualDir = "/~" + server.Name + "/";
+			oServerAdmin.Path = Path.Combine(_strInstallPath, "ServerAdmin");
+			oServerAdmin.VirtualServer = server;
+			SetStatics(oServerAdmin);
+			_oAdminServer.AddModule(oServerAdmin);
 		}
 
 		private static void SetStatics<T>(IpAspNetModule<T> module) where T : LANNEVEL.Common.AspNetHandler.AspNetHandler
