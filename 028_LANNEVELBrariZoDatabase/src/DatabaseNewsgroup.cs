@@ -96,7 +96,7 @@ namespace LANNEVEL.BrariZo.Database
 			{
 				dbtoken.Transaction.ExecuteNonQuery("INSERT INTO GroupMessages (GroupID, MessageID, ID) VALUES (?, ?, ?)",
 					pGID, pMessageID, pID);
-				((DatabaseNewsgroupList)_oStorage.MasterNewsgroupList).IncrementThreadCount(_oNewsgroup);
+				((DatabaseNewsgroupList)_oStorage.MasterNewsgroupList).IncrementThreadCount(_oNewsgroup, dbtoken.Transaction);
 				// A new thread starts with zero replies and lists itself as its own last reply, so
 				// the thread join in ThreadCollection still finds a row.
 				dbtoken.Transaction.ExecuteNonQuery("INSERT INTO GroupThreads (GroupID, StartMessageID, ReplyCount, LastReplyID) VALUES (?, ?, 0, ?)", pGID, pID, pID);
@@ -214,7 +214,7 @@ namespace LANNEVEL.BrariZo.Database
                 transaction.ExecuteNonQuery("DELETE FROM GroupMessages WHERE GroupID = ? AND ID = ?", pGID, pSID);
                 if (startGroup)
                 {
-                    ((DatabaseNewsgroupList)_oStorage.MasterNewsgroupList).DecrementThreadCount(_oNewsgroup);
+                    ((DatabaseNewsgroupList)_oStorage.MasterNewsgroupList).DecrementThreadCount(_oNewsgroup, transaction);
     
                     transaction.ExecuteNonQuery("DELETE FROM GroupThreads WHERE GroupID = ? AND StartMessageID = ?",
                         pGID, pSID);

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using LANNEVEL.Common;
-using LANNEVEL.Common.Streams;
 using LANNEVEL.BrariZo.Common;
 
 namespace LANNEVEL.BrariZo.Database
@@ -219,7 +218,7 @@ namespace LANNEVEL.BrariZo.Database
             return iThreadCount;
         }
 
-        public Int32 IncrementThreadCount(Newsgroup newsgroup)
+        public Int32 IncrementThreadCount(Newsgroup newsgroup, BrariZoTransaction oTransaction)
         {
             // The lock is on the newsgroup object, so calls on different instances of the same
             // group do not block each other.
@@ -230,20 +229,17 @@ namespace LANNEVEL.BrariZo.Database
                 // The cache is updated before the database write, so a failed update leaves the
                 // cache one ahead of the stored value.
                 _oThreadCount[newsgroup] = iThreadCount;
-                using(BrariZoTransaction oTransaction = new BrariZoTransaction())
-                {
-                    // Update thread count in database
-                    ParameterSettings paramThreadCount = DatabaseFunctions.CreateParam("Groups.ThreadCount", iThreadCount);
-                    ParameterSettings paramID = DatabaseFunctions.CreateParam("Groups.ID", newsgroup.ID);
-                    oTransaction.ExecuteNonQuery(
-                        "UPDATE Groups SET ThreadCount = ? WHERE ID = ?", paramThreadCount, paramID);
-                    oTransaction.Commit();
-                }
+                // Update thread count in database, in the caller's transaction: a second
+                // connection would wait on the lock that transaction holds.
+                ParameterSettings paramThreadCount = DatabaseFunctions.CreateParam("Groups.ThreadCount", iThreadCount);
+                ParameterSettings paramID = DatabaseFunctions.CreateParam("Groups.ID", newsgroup.ID);
+                oTransaction.ExecuteNonQuery(
+                    "UPDATE Groups SET ThreadCount = ? WHERE ID = ?", paramThreadCount, paramID);
                 return iThreadCount;
             }
         }
 
-        public Int32 DecrementThreadCount(Newsgroup newsgroup)
+        public Int32 DecrementThreadCount(Newsgroup newsgroup, BrariZoTransaction oTransaction)
         {
             lock(newsgroup)
             {
@@ -251,15 +247,12 @@ namespace LANNEVEL.BrariZo.Database
                 // There is no lower bound, so repeated decrements can store a negative count.
                 iThreadCount--;
                 _oThreadCount[newsgroup] = iThreadCount;
-                using(BrariZoTransaction oTransaction = new BrariZoTransaction())
-                {
-                    // Update thread count in database
-                    ParameterSettings paramThreadCount = DatabaseFunctions.CreateParam("Groups.ThreadCount", iThreadCount);
-                    ParameterSettings paramID = DatabaseFunctions.CreateParam("Groups.ID", newsgroup.ID);
-                    oTransaction.ExecuteNonQuery(
-                        "UPDATE Groups SET ThreadCount = ? WHERE ID = ?", paramThreadCount, paramID);
-                    oTransaction.Commit();
-                }
+                // Update thread count in database, in the caller's transaction: a second
+                // connection would wait on the lock that transaction holds.
+                ParameterSettings paramThreadCount = DatabaseFunctions.CreateParam("Groups.ThreadCount", iThreadCount);
+                ParameterSettings paramID = DatabaseFunctions.CreateParam("Groups.ID", newsgroup.ID);
+                oTransaction.ExecuteNonQuery(
+                    "UPDATE Groups SET ThreadCount = ? WHERE ID = ?", paramThreadCount, paramID);
                 return iThreadCount;
             }
         }

@@ -1505,7 +1505,7 @@ namespace LANNEVEL.BrariZo.Database
 						// column is added.
 						transaction.ExecuteNonQuery
 							("UPDATE Groups SET GroupType = " + ((int)
-							MpNewsgroupDisplayType.WebForum).ToString(), null);
+							NewsgroupType.Forum).ToString(), null);
 						
 						if (bSuccessful)
 						{

@@ -1,5 +1,4 @@
 using System.Data;
-using LANNEVEL.Common.Data;
 
 namespace LANNEVEL.BrariZo.Database {
     
