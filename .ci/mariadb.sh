@@ -1,7 +1,6 @@
 #!/usr/bin/env bash
 # Installs (when missing) and starts Debian's MariaDB server for the Database module's tests, and
-# creates their empty database and user. The tests read the connection string from
-# BRARIZO_TEST_MYSQL, which .ci/run exports after calling this script.
+# creates their database and user (brarizo_test, brarizo/brarizo on 127.0.0.1).
 set -eu
 export DEBIAN_FRONTEND=noninteractive
 if ! command -v mariadbd >/dev/null 2>&1; then

@@ -19,7 +19,7 @@ namespace BrariZo.Tests
     {
         private string _strRoot;
 
-        public VirtualServer Server { get; private set; }
+        public VirtualServer Server { get; set; }
 
         public CoreFixture()
         {

@@ -110,6 +110,15 @@ namespace BrariZo.Tests
         public void NewsreaderSessionOnTradIndexSurvivesARestart()
         {
             Assert.IsType<TradIndex>(CoreService.Current.Storage);
+            SessionSurvivesARestart(_oCore.Start);
+        }
+
+        /// <summary>
+        /// The whole session on the selected storage, then CoreService.Shutdown and restart (which
+        /// starts the core again and sets the fixture's Server), then the articles read back.
+        /// </summary>
+        internal void SessionSurvivesARestart(Action restart)
+        {
             _oCore.Server.Newsgroups.Add(CoreService.Current.NewsgroupCache.Add(GROUP, "Session test", GroupStatus.Active));
             string strSince = DateTime.UtcNow.AddDays(-1).ToString("yyMMdd HHmmss", CultureInfo.InvariantCulture) + " GMT";
 
@@ -173,7 +182,7 @@ namespace BrariZo.Tests
             }
 
             CoreService.Shutdown();
-            _oCore.Start();
+            restart();
 
             iPort = Loopback.FreePort();
             oModule = StartNewsreader(iPort);
