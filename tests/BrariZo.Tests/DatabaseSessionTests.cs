@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using LANNEVEL.BrariZo.Common;
 using LANNEVEL.BrariZo.CoreCommands;
@@ -38,6 +39,18 @@ namespace BrariZo.Tests
             {
                 _oCore.Server = oServer;
             }
+        }
+
+        /// <summary>
+        /// Without a Database.xml the module keeps its TurboDB default, whose licence is refused:
+        /// the load fails (the start logs it) and the storage in use stays.
+        /// </summary>
+        [Fact]
+        public void TheTurboDBDefaultFailsToLoad()
+        {
+            Exception oError = Record.Exception(() => CoreService.Current.AddModule(typeof(DatabaseStorage)));
+            Assert.IsType<LicenseException>(oError.GetBaseException());
+            Assert.IsType<TradIndex>(CoreService.Current.Storage);
         }
 
         [Fact]
