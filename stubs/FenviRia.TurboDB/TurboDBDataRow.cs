@@ -8,10 +8,9 @@ namespace FenviRia.TurboDB
 {
 	internal sealed class TurboDBDataRow
 	{
-		private TurboDBRecordSet recordSet;
 		private bool updated;
 
-		public TurboDBDataRow(TurboDBRecordSet recordSet) { this.recordSet = recordSet; }
+		public TurboDBDataRow(TurboDBRecordSet recordSet) { }
 
 		public bool Updated { get { return updated; } }
 		public bool Modified { get { return false; } }
@@ -57,9 +56,7 @@ namespace FenviRia.TurboDB
 
 	public class TurboDBRecordSetView
 	{
-		public TurboDBRecordSetView(TurboDBRecordSet recordSet) { RecordSet = recordSet; }
-
-		public TurboDBRecordSet RecordSet { get; private set; }
+		public TurboDBRecordSet RecordSet { get; set; }
 
 		internal void SyncRecordSet(int position) { throw TurboDBEngine.NotAvailable(); }
 	}

@@ -1,7 +1,7 @@
 // Stands in for the vendor's TurboDBEngine (FenviRia.TurboDB), the entry points into the native
 // TurboDB engine that part 001's files call, and its engine enums and structures. The native engine
-// is not part of this build: every entry point throws a TurboDBException saying so, which the
-// callers in 001 and 028 pass on as a failed open. Only the members 001 calls are declared.
+// is not part of this build: every entry point throws a TurboDBException saying so. (The licence
+// provider refuses first, so 001's connection is not even created.) Only the members 001 calls.
 using System;
 using System.Text;
 

@@ -10,7 +10,7 @@ namespace FenviRia.TurboDB
 
 	public enum TurboDBRecordAction { Insert, Update, Delete }
 
-	public enum TurboDBFlushMode { Fast, Secure }
+	public enum TurboDBFlushMode { Secure }
 
 	public delegate void TurboDBInfoMessageEventHandler(object sender, TurboDBInfoMessageEventArgs e);
 	public delegate void TurboDBPasswordNeededEventHandler(object sender, TurboDBPasswordNeededEventArgs e);
@@ -21,29 +21,16 @@ namespace FenviRia.TurboDB
 
 	public class TurboDBInfoMessageEventArgs : EventArgs
 	{
-		public TurboDBInfoMessageEventArgs(short errorCode, string errorMessage, short reasonCode, string reasonMessage)
-		{
-			ErrorCode = errorCode;
-			ErrorMessage = errorMessage;
-			ReasonCode = reasonCode;
-			ReasonMessage = reasonMessage;
-		}
-
-		public short ErrorCode { get; private set; }
-		public string ErrorMessage { get; private set; }
-		public short ReasonCode { get; private set; }
-		public string ReasonMessage { get; private set; }
+		public TurboDBInfoMessageEventArgs(short errorCode, string errorMessage, short reasonCode, string reasonMessage) { }
 	}
 
 	public class TurboDBPasswordNeededEventArgs : EventArgs
 	{
 		public TurboDBPasswordNeededEventArgs(string tableName)
 		{
-			TableName = tableName;
 			Password = "";
 		}
 
-		public string TableName { get; private set; }
 		public string Password { get; set; }
 		public int Key { get; set; }
 		public bool Retry { get; set; }
@@ -53,8 +40,6 @@ namespace FenviRia.TurboDB
 
 	public class TurboDBRecordChangeEventArgs : EventArgs
 	{
-		public TurboDBRecordChangeEventArgs(TurboDBRecordAction action) { Action = action; }
-
-		public TurboDBRecordAction Action { get; private set; }
+		public TurboDBRecordChangeEventArgs(TurboDBRecordAction action) { }
 	}
 }
