@@ -119,7 +119,7 @@ namespace LANNEVEL.BrariZo.Expiry
 						}
 						else if (System.Collections.CaseInsensitiveComparer.DefaultInvariant.Compare(connection.CurrentCommand.Command, "TAKETHIS") == 0)
 						{
-							connection.CurrentResponse.ResponseCode = ResponseCode.TransferFailed;
+							connection.CurrentResponse.ResponseCode = ResponseCode.ArticleStreamFailed;
 						}
 						else
 						{

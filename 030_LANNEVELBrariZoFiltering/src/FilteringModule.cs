@@ -122,7 +122,7 @@ namespace LANNEVEL.BrariZo.Filtering
 						}
 						else if (StringComparer.InvariantCultureIgnoreCase.Compare(connection.CurrentCommand.Command, "TAKETHIS") == 0)
 						{
-							connection.CurrentResponse.ResponseCode = ResponseCode.TransferRejected;
+							connection.CurrentResponse.ResponseCode = ResponseCode.ArticleStreamFailed;
 						}
 						else
 						{
@@ -157,7 +157,7 @@ namespace LANNEVEL.BrariZo.Filtering
 				// Rules are only told about articles the server actually accepted, through posting
 				// or either transfer command.
 				if (connection.CurrentResponse.ResponseCode == ResponseCode.ArticlePosted ||
-					connection.CurrentResponse.ResponseCode == ResponseCode.ArticleReceived ||
+					connection.CurrentResponse.ResponseCode == ResponseCode.ArticleStreamed ||
 					connection.CurrentResponse.ResponseCode == ResponseCode.ArticleTransfered)
 				{
 					FilterCollection	filters = this.FilteringSettings.GetFilters(connection.VirtualServer);
