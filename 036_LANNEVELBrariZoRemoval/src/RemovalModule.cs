@@ -139,7 +139,7 @@ namespace LANNEVEL.BrariZo.Removal {
 
 		public void BeforeExecuteCommand(ConnectionData connection) {
 			if (connection.CurrentCommand.PostedArticle != null &&
-				connection.CurrentResponse.ResponseCode == 500 && connection.UserNameValid &&
+				connection.CurrentResponse.ResponseCode == ResponseCode.BadCommand && connection.UserNameValid &&
 				CaseInsensitiveComparer.DefaultInvariant.Compare(connection.CurrentCommand.Command, "POST") == 0) {
 				string control = connection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.Control);
 				string xCancel = connection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.Cancel);
@@ -193,8 +193,8 @@ namespace LANNEVEL.BrariZo.Removal {
 
 		public void AfterExecuteCommand(ConnectionData connection) {
 			if (connection.CurrentCommand.PostedArticle != null) {
-				if (connection.CurrentResponse.ResponseCode == 240 || connection.CurrentResponse.ResponseCode == 239 ||
-					connection.CurrentResponse.ResponseCode == 235) {
+				if (connection.CurrentResponse.ResponseCode == ResponseCode.ArticlePosted || connection.CurrentResponse.ResponseCode == ResponseCode.ArticleStreamed ||
+					connection.CurrentResponse.ResponseCode == ResponseCode.ArticleTransfered) {
 					string control = connection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.Control);
 					string xCancel = connection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.Cancel);
 					string xReplaces = connection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.Replaces);
