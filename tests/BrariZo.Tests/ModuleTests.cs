@@ -5,20 +5,23 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using LANNEVEL.BrariZo.AccessControl;
 using LANNEVEL.BrariZo.Common;
 using LANNEVEL.BrariZo.Expiry;
 using LANNEVEL.BrariZo.Filtering;
 using LANNEVEL.BrariZo.Logging;
+using LANNEVEL.BrariZo.Removal;
 using LANNEVEL.Common.Scripting;
 using Xunit;
 
 namespace BrariZo.Tests
 {
     /// <summary>
-    /// The plug-in modules Expiry, Filtering and Activity logging on the core and its TradIndex
+    /// The plug-in modules Expiry, Filtering, Activity logging and Removal on the core and its TradIndex
     /// storage. None is Basic, so each is created behind the licence check and joined as
     /// CoreService.AddModule would: its settings, Load, ServerStarted for the running server; its
     /// Before hook runs ahead of CoreCommands and its After hook after it, as their priorities say.
+    /// (The Before hooks of Basic modules in CoreService run after the module's here.)
     /// </summary>
     [Collection("Core")]
     public class ModuleTests
@@ -238,6 +241,65 @@ namespace BrariZo.Tests
             finally
             {
                 oModule.ServerStopped(_oCore.Server);
+            }
+        }
+
+        /// <summary>
+        /// Access Control is Basic and loaded by AddModule, with a default group for everyone that
+        /// may read and post, and the user ann; it is removed again for the other core tests.
+        /// </summary>
+        [Fact]
+        public void CancelWithTheCancelKeyRemovesItsArticleAndOneWithoutIsRefused()
+        {
+            CoreService.Current.AddModule(typeof(AccessControlModule));
+            AccessControlSettings.ServerSetting oAccess = (AccessControlSettings.ServerSetting)CoreService.Current.GetModuleSettings(typeof(AccessControlModule))[_oCore.Server];
+            DefaultGroup oEveryone = oAccess.CreateGroup();
+            oEveryone.Name = "Everyone";
+            oEveryone.Default = true;
+            oAccess.Groups.Add(oEveryone);
+            oAccess.UserDatabase.Add(oAccess.CreateGenericPrincipal());
+            GenericPrincipal oAnn = oAccess.CreateGenericPrincipal();
+            oAnn.Username = "ann";
+            oAnn.SetPassword("secret");
+            oAccess.UserDatabase.Add(oAnn);
+            DefaultPermission oPermission = oAccess.CreatePermission();
+            oPermission.Read = oPermission.Post = oPermission.Reply = true;
+            oPermission.Wildmat = "removal.*";
+            oPermission.Roles.Add("Everyone");
+            oAccess.Permissions.Add(oPermission);
+            oAccess.Load();
+            Group("removal.test");
+
+            RemovalModule oModule = Join<RemovalModule>();
+            try
+            {
+                ConnectionData oAnnConnection = Connect(oModule);
+                Assert.Equal(ResponseCode.AuthIncomplete, Run(oModule, oAnnConnection, "AUTHINFO USER ann", null).ResponseCode);
+                Assert.Equal(ResponseCode.AuthAccepted, Run(oModule, oAnnConnection, "AUTHINFO PASS secret", null).ResponseCode);
+                Assert.Equal(ResponseCode.ArticlePosted, Run(oModule, oAnnConnection, "POST",
+                    Article("<kept.removal@example.org>", "removal.test", "Hello", DateTime.UtcNow, "", "Text")).ResponseCode);
+
+                ConnectionData oOther = Connect(oModule);
+                ResponseData oRefused = Run(oModule, oOther, "POST",
+                    Article("<cancel1.removal@example.org>", "removal.test", "cmsg cancel", DateTime.UtcNow, "Control: cancel <kept.removal@example.org>\r\n", "Cancel"));
+                Assert.Null(oOther.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.CancelKey));
+                Assert.Equal("You do not have permission to delete this article", oRefused.ResponseLine);
+                Assert.NotNull(CoreService.Current.Storage.Load("<kept.removal@example.org>"));
+                Disconnect(oModule, oOther);
+
+                ResponseData oDeleted = Run(oModule, oAnnConnection, "POST",
+                    Article("<cancel2.removal@example.org>", "removal.test", "cmsg cancel", DateTime.UtcNow, "Control: cancel <kept.removal@example.org>\r\n", "Cancel"));
+                Assert.StartsWith("sha1:", oAnnConnection.CurrentCommand.PostedArticle.GetSingleHeaderString(Headers.CancelKey));
+                Assert.Equal("Article deleted successfully", oDeleted.ResponseLine);
+                Assert.Null(CoreService.Current.Storage.Load("<kept.removal@example.org>"));
+                Disconnect(oModule, oAnnConnection);
+            }
+            finally
+            {
+                oModule.ServerStopped(_oCore.Server);
+                CoreService.Current.DeleteModule(typeof(AccessControlModule));
+                File.Delete(Path.Combine(_oCore.Server.VirtualPath, "Users.idx"));
+                File.Delete(Path.Combine(_oCore.Server.VirtualPath, "PendingUsers.idx"));
             }
         }
     }
