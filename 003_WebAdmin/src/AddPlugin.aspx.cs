@@ -8,6 +8,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Reflection;
 using System.Collections.Generic;
+using WebAdmin;
 
 public partial class Users_AddPlugin : System.Web.UI.Page
 {

@@ -103,7 +103,7 @@ public partial class ConfigWizard_Default : System.Web.UI.Page
             bool restart = false;
             // The wizard only runs against a fresh install: if any virtual server other than the
             // main one already exists, finishing does nothing.
-            foreach (VirtualServer server in CoreService.Current.VirtualServerCache)
+            foreach (LANNEVEL.BrariZo.Common.VirtualServer server in CoreService.Current.VirtualServerCache)
             {
                 if (server != CoreService.Current.VirtualServerCache.MainServer)
                 {
@@ -148,7 +148,7 @@ public partial class ConfigWizard_Default : System.Web.UI.Page
             }
 
             // Configure Virtual Server
-            VirtualServer server1 = CoreService.Current.VirtualServerCache.CreateNew();
+            LANNEVEL.BrariZo.Common.VirtualServer server1 = CoreService.Current.VirtualServerCache.CreateNew();
             server1.Name = this.ServerNameTextBox.Text;
             server1.TimeZoneName = System.TimeZone.CurrentTimeZone.StandardName;
             CoreService.Current.VirtualServerCache.Add(server1);
@@ -284,7 +284,7 @@ public partial class ConfigWizard_Default : System.Web.UI.Page
                 // applied.
                 NewsgroupType type = (NewsgroupType)row.Cells.FromKey("Type").Value;
 
-                Newsgroup newsgroup = CoreService.Current.NewsgroupCache.Add(name, friendlyName, GroupStatus.Allowed, friendlyName);
+                LANNEVEL.BrariZo.Common.Newsgroup newsgroup = CoreService.Current.NewsgroupCache.Add(name, friendlyName, GroupStatus.Allowed, friendlyName);
                 newsgroup.Type = type;
                 server1.Newsgroups.Add(newsgroup);
             }

@@ -7,6 +7,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Collections.Generic;
 using Infragistics.WebUI.UltraWebGrid;
+using WebAdmin;
 
 public partial class Users_EditPermission : System.Web.UI.Page
 {

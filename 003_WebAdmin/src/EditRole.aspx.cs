@@ -9,6 +9,7 @@ using Infragistics.WebUI.UltraWebGrid;
 using LANNEVEL.BrariZo.Common;
 using LANNEVEL.BrariZo.Database;
 using LANNEVEL.BrariZo.Web.UI;
+using WebAdmin;
 
 #endregion
 

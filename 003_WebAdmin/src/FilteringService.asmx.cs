@@ -6,7 +6,7 @@ using LANNEVEL.Common;
 using LANNEVEL.Common.Collections;
 using LANNEVEL.Common.Scripting;
 using LANNEVEL.BrariZo.Filtering;
-using LANNEVEL.BrariZo.Filtering.FilteringSettings;
+using static LANNEVEL.BrariZo.Filtering.FilteringSettings;
 using LANNEVEL.BrariZo.Common;
 
 /// <summary>

@@ -6,6 +6,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using Infragistics.WebUI.UltraWebGrid;
+using WebAdmin;
 
 public partial class Users_RoleList : System.Web.UI.Page
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.Services;
 using Microsoft.Web.Services3;
-using Microsoft.Web.Services3.Design;
 
 using LANNEVEL.BrariZo.NewsFeeds;
 using Wildmat = LANNEVEL.BrariZo.Common.Wildmat;

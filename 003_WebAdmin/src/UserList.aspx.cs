@@ -1,6 +1,7 @@
 using System;
 using Infragistics.WebUI.UltraWebGrid;
 using LANNEVEL.BrariZo.AccessControl;
+using WebAdmin;
 
 public partial class Users_UserList : System.Web.UI.Page
 {

@@ -7,6 +7,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 
 using Infragistics.WebUI.UltraWebGrid;
+using WebAdmin;
 
 public partial class Users_Plugins : System.Web.UI.Page
 {

@@ -110,6 +110,20 @@ namespace LANNEVEL.BrariZo.Common
 		public string Name
 		{
 			get {return _strName;}
+			set
+			{
+				// A rename moves the group under its new name in the caches and tells each cached
+				// item, then the storage renames it when the group is saved.
+				string from = _strName;
+				if (from == value)
+					return;
+				_strName = value;
+				if (NewsgroupCache.Current != null)
+					NewsgroupCache.Current.ChangedName(from, value);
+				foreach (Type type in new ArrayList(_oCachedObjects.Keys))
+					_oCachedObjects[type] = NewsgroupCache.GetCacheFactory(type).NewsgroupRenamed(_oCachedObjects[type], this, from, value);
+				Modified();
+			}
 		}
 
 		public string Description

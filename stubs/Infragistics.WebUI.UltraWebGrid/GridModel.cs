@@ -671,6 +671,12 @@ namespace Infragistics.WebUI.UltraWebGrid
 		}
 
 		public UltraGridCell Cell { get; private set; }
+
+		/// <summary>The cell's new value.</summary>
+		public object Data
+		{
+			get { return Cell.Value; }
+		}
 	}
 
 	public class BandEventArgs : UltraGridEventArgs
