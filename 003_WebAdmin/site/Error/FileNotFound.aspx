@@ -1,0 +1,4 @@
+<%@ Page Language="C#" MasterPageFile="~/admin.master" Inherits="Error_FileNotFound" Title="File not found" %>
+<asp:Content ContentPlaceHolderID="BodyPlaceHolder" runat="server">
+<p>The page was not found.</p>
+</asp:Content>

@@ -1,0 +1,4 @@
+<%@ Page Language="C#" MasterPageFile="~/admin.master" Inherits="Error_NoAccess" Title="No access" %>
+<asp:Content ContentPlaceHolderID="BodyPlaceHolder" runat="server">
+<p>You have no access to this page.</p>
+</asp:Content>

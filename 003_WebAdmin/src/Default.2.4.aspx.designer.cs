@@ -1,0 +1,4 @@
+public partial class Default
+{
+    protected global::System.Web.UI.WebControls.DataList LinkRepeater;
+}

@@ -1,0 +1,4 @@
+public partial class NewsFeeds_Default
+{
+    protected global::System.Web.UI.WebControls.TextBox XrefMasterTextBox;
+}

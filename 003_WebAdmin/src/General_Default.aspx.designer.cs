@@ -1,0 +1,4 @@
+public partial class General_Default
+{
+    protected global::System.Web.UI.WebControls.DataList LinkRepeater;
+}

@@ -1,0 +1,5 @@
+public partial class login
+{
+    protected global::System.Web.UI.WebControls.Literal Reason;
+    protected global::InformationPanel AdminInformationPanel;
+}
