@@ -175,6 +175,16 @@ public partial class ConfigWizard_Default : System.Web.UI.Page
                 admin.Enabled = true;
                 settings.UserDatabase.Add(admin);
 
+                // The host admin site logs in against the main server's users, where the same
+                // administrator joins the host's Administrators group.
+                AccessControlSettings.ServerSetting hostSettings = (AccessControlSettings.ServerSetting)accessSettings[CoreService.Current.VirtualServerCache.MainServer];
+                GenericPrincipal hostAdmin = hostSettings.CreateGenericPrincipal();
+                CreateGroup(hostSettings, hostAdmin, "Administrators");
+                hostAdmin.Username = AdminUsernameTextBox.Text;
+                hostAdmin.SetPassword(AdminPasswordTextBox.Text);
+                hostAdmin.Enabled = true;
+                hostSettings.UserDatabase.Add(hostAdmin);
+
                 // Create anonymous user
                 GenericPrincipal anon = settings.CreateGenericPrincipal();
                 anon.Enabled = true;

@@ -33,7 +33,11 @@ public class HostSiteMapProvider : SiteMapProvider
 
         foreach (ModuleSettings setting in CoreService.Current.GetModuleSettings())
         {
-            string[] strSiteMapRoots = setting.HostAdminSiteMapRoots;
+            string[] strSiteMapRoots;
+            // A module whose fragment is a hidden resource (its .resx is missing) is skipped; its
+            // pages stay reachable by URL.
+            try { strSiteMapRoots = setting.HostAdminSiteMapRoots; }
+            catch (System.Resources.MissingManifestResourceException) { continue; }
 
             if (strSiteMapRoots != null)
             {

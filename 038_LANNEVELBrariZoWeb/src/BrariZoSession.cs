@@ -160,8 +160,11 @@ namespace LANNEVEL.BrariZo.Web
 			context.PostAuthorizeRequest += new EventHandler(AuthorizeRequest);
 			context.PreRequestHandlerExecute += new EventHandler(PreRequestHandlerExecute);
 
+			// Mono fills HttpApplication.Modules only after every module's Init, so there the session
+			// module is not found and idle connections are left to WebConnectionCache's own expiry.
 			SessionStateModule module = (SessionStateModule)context.Modules["Session"];
-			module.End += new EventHandler(SessionEnd);
+			if (module != null)
+				module.End += new EventHandler(SessionEnd);
 		}
 
 		private void BeginRequest(object sender, EventArgs e)

@@ -200,7 +200,17 @@ namespace Infragistics.WebUI.UltraWebGrid
 
 		protected override object SaveViewState()
 		{
-			return new object[] { base.SaveViewState(), rows.Save() };
+			// The columns' default values and value lists set in code are kept too.
+			ColumnsCollection columns = Band(0).Columns;
+			object[] columnState = new object[columns.Count];
+			for (int i = 0; i < columns.Count; i++)
+			{
+				ArrayList items = new ArrayList();
+				foreach (ValueListItem item in columns[i].ValueList.ValueListItems)
+					items.Add(new object[] { item.DataValue, item.DisplayText });
+				columnState[i] = new object[] { columns[i].DefaultValue, items.ToArray() };
+			}
+			return new object[] { base.SaveViewState(), rows.Save(), columnState };
 		}
 
 		protected override void LoadViewState(object savedState)
@@ -210,6 +220,16 @@ namespace Infragistics.WebUI.UltraWebGrid
 			if (AutoColumns != null && Band(0).Columns.Count == 0)
 				AddColumns(Band(0), AutoColumns);
 			rows.Load((object[])state[1]);
+			object[] columnState = (object[])state[2];
+			for (int i = 0; i < columnState.Length && i < Band(0).Columns.Count; i++)
+			{
+				UltraGridColumn column = Band(0).Columns[i];
+				object[] saved = (object[])columnState[i];
+				column.DefaultValue = saved[0];
+				if (column.ValueList.ValueListItems.Count == 0)
+					foreach (object[] item in (object[])saved[1])
+						column.ValueList.ValueListItems.Add(item[0], (string)item[1]);
+			}
 		}
 
 		// --- postback ---
@@ -531,6 +551,13 @@ namespace Infragistics.WebUI.UltraWebGrid
 			if (column != null && column.ValueList.ValueListItems.Count > 0)
 			{
 				writer.RenderBeginTag(HtmlTextWriterTag.Select);
+				// An empty choice first, so that an untouched add-new row adds nothing.
+				if (cell.Value == null)
+				{
+					writer.AddAttribute(HtmlTextWriterAttribute.Value, string.Empty);
+					writer.RenderBeginTag(HtmlTextWriterTag.Option);
+					writer.RenderEndTag();
+				}
 				foreach (ValueListItem item in column.ValueList.ValueListItems)
 				{
 					string value = Convert.ToString(item.DataValue);

@@ -9,22 +9,6 @@
 <p>Message storage folder <uc:DirectoryBrowser ID="MessageStorageDirectoryBrowser" runat="server" /></p>
 <p>Settings folder <uc:DirectoryBrowser ID="SettingsStorageDirectoryBrowser" runat="server" /></p>
 </asp:WizardStep>
-<asp:WizardStep runat="server" Title="E-mail">
-<p>SMTP server <asp:TextBox ID="SMTPServerTextBox" runat="server" /></p>
-<asp:RequiredFieldValidator ID="SMTPServerRequiredFieldValidator" runat="server" ControlToValidate="SMTPServerTextBox" ErrorMessage="Required" />
-<p>E-mail address <asp:TextBox ID="EmailAddressTextBox" runat="server" /></p>
-<asp:RequiredFieldValidator ID="EmailAddressRequiredFieldValidator" runat="server" ControlToValidate="EmailAddressTextBox" ErrorMessage="Required" />
-<p>SMTP user name <asp:TextBox ID="SMTPUsernameTextBox" runat="server" /></p>
-<p>SMTP password <asp:TextBox ID="SMTPPasswordTextBox" runat="server" TextMode="Password" /></p>
-
-</asp:WizardStep>
-<asp:WizardStep runat="server" Title="Administrator">
-<p>Administrator user name <asp:TextBox ID="AdminUsernameTextBox" runat="server" /></p>
-<asp:RequiredFieldValidator ID="AdminUsernameRequiredFieldValidator" runat="server" ControlToValidate="AdminUsernameTextBox" ErrorMessage="Required" />
-<p>Administrator password <asp:TextBox ID="AdminPasswordTextBox" runat="server" TextMode="Password" /></p>
-<asp:RequiredFieldValidator ID="AdminPasswordRequiredFieldValidator" runat="server" ControlToValidate="AdminPasswordTextBox" ErrorMessage="Required" />
-
-</asp:WizardStep>
 <asp:WizardStep runat="server" Title="Bindings">
 <p>IP address <asp:DropDownList ID="IPAddressDropDownList" runat="server" /></p>
 <p>NNTP port <asp:TextBox ID="NNTPPortTextBox" runat="server" Text="119" /></p>
@@ -43,6 +27,20 @@
 </igtbl:UltraWebGrid>
 <asp:RequiredFieldValidator ID="NewsgroupNameRequiredFieldValidator" runat="server" ControlToValidate="ServerNameTextBox" Enabled="false" />
 <asp:RegularExpressionValidator ID="NewsgroupNameRegularExpressionValidator" runat="server" ControlToValidate="ServerNameTextBox" Enabled="false" />
+</asp:WizardStep>
+<asp:WizardStep runat="server" Title="E-mail and administrator">
+<p>SMTP server <asp:TextBox ID="SMTPServerTextBox" runat="server" /></p>
+<asp:RequiredFieldValidator ID="SMTPServerRequiredFieldValidator" runat="server" ControlToValidate="SMTPServerTextBox" ErrorMessage="Required" />
+<p>E-mail address <asp:TextBox ID="EmailAddressTextBox" runat="server" /></p>
+<asp:RequiredFieldValidator ID="EmailAddressRequiredFieldValidator" runat="server" ControlToValidate="EmailAddressTextBox" ErrorMessage="Required" />
+<p>SMTP user name <asp:TextBox ID="SMTPUsernameTextBox" runat="server" /></p>
+<p>SMTP password <asp:TextBox ID="SMTPPasswordTextBox" runat="server" TextMode="Password" /></p>
+
+<p>Administrator user name <asp:TextBox ID="AdminUsernameTextBox" runat="server" /></p>
+<asp:RequiredFieldValidator ID="AdminUsernameRequiredFieldValidator" runat="server" ControlToValidate="AdminUsernameTextBox" ErrorMessage="Required" />
+<p>Administrator password <asp:TextBox ID="AdminPasswordTextBox" runat="server" TextMode="Password" /></p>
+<asp:RequiredFieldValidator ID="AdminPasswordRequiredFieldValidator" runat="server" ControlToValidate="AdminPasswordTextBox" ErrorMessage="Required" />
+
 </asp:WizardStep>
 <asp:WizardStep runat="server" Title="Finished" StepType="Complete">
 <p>The server is set up. Newsreaders: <asp:HyperLink ID="NewsreaderLink" runat="server" /></p>
