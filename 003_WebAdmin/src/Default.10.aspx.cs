@@ -17,7 +17,9 @@ public class Users_Default : System.Web.UI.Page
 		if( ! this.Page.IsPostBack )
 		{
 			// Lists the child pages of this page's site map node.
-			LinkRepeater.DataSource		= System.Web.SiteMap.CurrentNode.ChildNodes;
+			// The section's node comes from a module's site-map fragment, a hidden resource that may
+			// be missing; the list is then empty.
+			LinkRepeater.DataSource		= System.Web.SiteMap.CurrentNode == null ? null : System.Web.SiteMap.CurrentNode.ChildNodes;
 			LinkRepeater.DataBind();
 		}
 	}

@@ -13,7 +13,9 @@ public partial class General_Default : System.Web.UI.Page
 		if (!Page.IsPostBack)
 		{
 			// Bind the link repeater to the child nodes
-			LinkRepeater.DataSource = System.Web.SiteMap.CurrentNode.ChildNodes;
+			// The section's node comes from a module's site-map fragment, a hidden resource that may
+			// be missing; the list is then empty.
+			LinkRepeater.DataSource = System.Web.SiteMap.CurrentNode == null ? null : System.Web.SiteMap.CurrentNode.ChildNodes;
 			LinkRepeater.DataBind();
 		}
 	}

@@ -6,6 +6,7 @@ namespace LANNEVEL.Common.Globalization
     /// <summary>
     /// Coordinated Universal Time: no offset and no daylight time.
     /// </summary>
+    [Serializable]
     public class UtcTimeZone : TimeZone
     {
         public override string StandardName

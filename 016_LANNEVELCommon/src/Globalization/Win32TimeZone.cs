@@ -7,6 +7,7 @@ namespace LANNEVEL.Common.Globalization
     /// One of the system's time zones. Its StandardName is the zone's id, which names one zone
     /// only (the zone abbreviations that Linux gives are shared by several zones).
     /// </summary>
+    [Serializable]
     public class Win32TimeZone : TimeZone
     {
         private TimeZoneInfo _oZone;
