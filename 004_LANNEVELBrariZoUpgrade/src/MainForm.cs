@@ -12,6 +12,7 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Serialization;
 using LANNEVEL.BrariZo.Common;
+using LANNEVEL.BrariZo.Database;
 using LANNEVEL.BrariZo.Storage;
 using LANNEVEL.BrariZo.Upgrade.Converters;
 using Microsoft.Win32;
@@ -826,6 +827,35 @@ namespace LANNEVEL.BrariZo.Upgrade
 			NewsgroupCache.Startup();
 
 			Log("Finished moving data to TradIndex storage");
+		}
+
+		/// <summary>
+		/// Keeps the version 4 database: version 4 lets go of it, and the version 5 Database
+		/// storage opens it with the same connection, which brings its tables up to date, and
+		/// saves that connection for the service. Servers keep their IDs in the same database.
+		/// </summary>
+		private void UpgradeDatabase()
+		{
+			Log("Upgrading existing database for use by BrariZo 5");
+
+			object oDatabaseSettingsV4 = _oDatabaseTypeV4.GetProperty("Settings").GetValue(_oDatabaseModuleV4, null);
+			StopV4();
+
+			DatabaseStorage storage = new DatabaseStorage();
+			DatabaseSettings settings = (DatabaseSettings)storage.Settings;
+			settings.ConnectionType = (string)_oDatabaseSettingsTypeV4.GetProperty("ConnectionType").GetValue(oDatabaseSettingsV4, null);
+			settings.ConnectionString = (string)_oDatabaseSettingsTypeV4.GetProperty("ConnectionString").GetValue(oDatabaseSettingsV4, null);
+
+			storage.Settings.Load();
+
+			CoreService.Current.Storage = storage;
+			CoreService.Current.QuickSaveSettings(typeof(DatabaseStorage), storage.Settings, null);
+
+			_oVirtualServerIDMappings = new Dictionary<int, int>();
+			foreach (VirtualServer virtualServer in CoreService.Current.VirtualServerCache)
+				_oVirtualServerIDMappings[virtualServer.ID] = virtualServer.ID;
+
+			Log("Finished upgrading database");
 		}
 
 		/// <summary>
