@@ -6,7 +6,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
+using LANNEVEL.BrariZo.Database;
 using Mono.Data.Sqlite;
+using MySql.Data.MySqlClient;
 using Xunit;
 
 namespace BrariZo.Tests
@@ -16,7 +18,9 @@ namespace BrariZo.Tests
     /// plainest stand-in of a BrariZo 4 install: a folder with its settings files, the registry key
     /// that points at it, and one tiny assembly holding the version 4 types the wizard reflects
     /// on (two virtual servers, no newsgroups). A driver clicks the wizard's own buttons.
+    /// In the Core collection: the database test shares brarizo_test with DatabaseSessionTests.
     /// </summary>
+    [Collection("Core")]
     public class UpgradeWizardTests : IDisposable
     {
         private readonly string _strRoot = Path.Combine(Path.GetTempPath(), "brarizo-upgrade-" + Guid.NewGuid().ToString("N"));
@@ -75,7 +79,8 @@ namespace LANNEVEL.BrariZo.Common {
 
         /// <summary>
         /// Runs the wizard's own Main with a timer that clicks Next whenever it is enabled (not
-        /// starting the service at Finish) and OK in the mailing-list dialog.
+        /// starting the service at Finish) and OK in the mailing-list dialog; with a second
+        /// argument it keeps the database instead of copying to TradIndex.
         /// </summary>
         private const string DRIVER = @"
 using System;
@@ -98,6 +103,7 @@ static class Driver {
         if (form.GetType().Name != ""MainForm"") continue;
         Button next = (Button)Field(form, ""nextButton"");
         if (!next.Enabled) return;
+        if (args.Length > 1) ((CheckBox)Field(form, ""tradIndexCheckBox"")).Checked = false;
         if (next.Text == ""Finish"") ((CheckBox)Field(form, ""startBrariZo5CheckBox"")).Checked = false;
         next.PerformClick();
         return;
@@ -160,7 +166,7 @@ static class Driver {
             return oUsers;
         }
 
-        private string RunWizard()
+        private string RunWizard(string driverArguments)
         {
             int iDisplay = 100 + new Random().Next(800);
             while (File.Exists("/tmp/.X" + iDisplay + "-lock"))
@@ -172,7 +178,7 @@ static class Driver {
                     for (int i = 0; i < 100 && !File.Exists("/tmp/.X11-unix/X" + iDisplay); i++)
                         Thread.Sleep(100);
 
-                    ProcessStartInfo oStart = new ProcessStartInfo("mono", "\"" + Path.Combine(App, "Driver.exe") + "\" \"" + Path.Combine(App, "LANNEVEL.BrariZo.Upgrade.exe") + "\"");
+                    ProcessStartInfo oStart = new ProcessStartInfo("mono", "\"" + Path.Combine(App, "Driver.exe") + "\" \"" + Path.Combine(App, "LANNEVEL.BrariZo.Upgrade.exe") + "\" " + driverArguments);
                     oStart.UseShellExecute = false;
                     oStart.WorkingDirectory = _strRoot;
                     oStart.EnvironmentVariables["DISPLAY"] = ":" + iDisplay;
@@ -194,8 +200,11 @@ static class Driver {
             return File.Exists(strLog) ? File.ReadAllText(strLog) : "";
         }
 
-        [Fact]
-        public void WizardMovesSettingsAndUsersPerVirtualServerAndDisablesTheOldService()
+        /// <summary>
+        /// The stand-in BrariZo 4 install: its assembly, settings files (users ann on news.one
+        /// and bob on news.two, a global mailing list) and registry keys, and the driver.
+        /// </summary>
+        private void InstallV4(string connectionType, string connectionString)
         {
             Compile(V4.Replace("ONEROOT", OneRoot), Path.Combine(Old, "LANNEVEL.BrariZo.Common.dll"));
             File.Copy(Path.Combine(Old, "LANNEVEL.BrariZo.Common.dll"), Path.Combine(Old, "LANNEVEL.BrariZo.Database.dll"));
@@ -203,7 +212,7 @@ static class Driver {
             File.Copy(Path.Combine(App, "LANNEVEL.BrariZo.Upgrade.exe.config"), Path.Combine(App, "Driver.exe.config"));
 
             File.WriteAllText(Path.Combine(Old, "Database Access.xml"),
-                "<DatabaseSettings><ConnectionType>none</ConnectionType><ConnectionString>none</ConnectionString></DatabaseSettings>");
+                "<DatabaseSettings><ConnectionType>" + connectionType + "</ConnectionType><ConnectionString>" + connectionString + "</ConnectionString></DatabaseSettings>");
             string strXsi = "xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance'";
             File.WriteAllText(Path.Combine(Old, "Access Control.xml"),
                 "<AccessControlSettings " + strXsi + "><GeneralSettings><Groups /><Permissions /></GeneralSettings><ServerSettings>" +
@@ -217,8 +226,13 @@ static class Driver {
                 "<MailGatewaySettings><GlobalLists><Feeds><MailFeed><Name>list</Name></MailFeed></Feeds></GlobalLists><Settings /></MailGatewaySettings>");
             WriteRegistryValue(@"software\brarizo4\database access", "", Path.Combine(Old, "LANNEVEL.BrariZo.Database.dll"));
             WriteRegistryValue(@"software\brarizo5", "Install Path", App);
+        }
 
-            string strLog = RunWizard();
+        [Fact]
+        public void WizardMovesSettingsAndUsersPerVirtualServerAndDisablesTheOldService()
+        {
+            InstallV4("none", "none");
+            string strLog = RunWizard("");
 
             Assert.Contains("Disabled BrariZo 4 Service", strLog);
             // Each server keeps its own users, in its own root (news.two's given by the wizard).
@@ -232,6 +246,45 @@ static class Driver {
             Assert.Contains("<Name>list</Name>", File.ReadAllText(Path.Combine(OneRoot, "Mail Gateway.xml")));
             XElement oService = XElement.Load(Path.Combine(_strRoot, "registry", "LocalMachine", "system", "currentcontrolset", "services", "brarizo4svc", "values.xml"));
             Assert.Contains(oService.Elements("value"), v => (string)v.Attribute("name") == "Start" && v.Value == "4");
+        }
+    
+        /// <summary>
+        /// Keeping the database: the servers in it keep their IDs, so the settings split by
+        /// BrariZo 4 ID and the users reach them, and the service is given the same connection.
+        /// </summary>
+        [Fact]
+        public void KeepingTheDatabaseKeepsItsServersAndGivesTheServiceItsConnection()
+        {
+            const string MYSQL = "MySql.Data.MySqlClient.MySqlConnection, MySql.Data";
+            const string DATABASE = "Server=127.0.0.1;Port=3306;Uid=brarizo;Pwd=brarizo;Database=brarizo_test";
+            using (MySqlConnection oConnection = new MySqlConnection("Server=127.0.0.1;Port=3306;Uid=brarizo;Pwd=brarizo"))
+            {
+                oConnection.Open();
+                new MySqlCommand("DROP DATABASE IF EXISTS brarizo_test; CREATE DATABASE brarizo_test", oConnection).ExecuteNonQuery();
+            }
+            // The database the old install used, with its two servers.
+            DatabaseStorage oStorage = new DatabaseStorage();
+            DatabaseSettings oSettings = (DatabaseSettings)oStorage.Settings;
+            oSettings.ConnectionType = MYSQL;
+            oSettings.ConnectionString = DATABASE;
+            ((DatabaseSettings.Settings)oSettings.GlobalSettings).Load(false);
+            oSettings.GlobalSettings.Save();
+            using (MySqlConnection oConnection = new MySqlConnection(DATABASE))
+            {
+                oConnection.Open();
+                MySqlCommand oCommand = new MySqlCommand("INSERT INTO Servers (ID, Name, VirtualPath, Newsgroups, TimeZoneName) VALUES (1, 'news.one', @one, '*', @zone), (2, 'news.two', @two, '*', @zone)", oConnection);
+                oCommand.Parameters.AddWithValue("@one", OneRoot);
+                oCommand.Parameters.AddWithValue("@two", Path.Combine(App, "Settings", "news.two"));
+                oCommand.Parameters.AddWithValue("@zone", TimeZone.CurrentTimeZone.StandardName);
+                oCommand.ExecuteNonQuery();
+            }
+            InstallV4(MYSQL, DATABASE);
+
+            string strLog = RunWizard("keepdatabase");
+
+            Assert.Contains("Finished upgrading database", strLog);
+            Assert.Equal(new[] { "ann" }, Users(OneRoot));
+            Assert.Contains(DATABASE, File.ReadAllText(Path.Combine(App, "Database.xml")));
         }
     }
 }
