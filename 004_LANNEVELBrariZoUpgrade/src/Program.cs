@@ -24,7 +24,6 @@ namespace LANNEVEL.BrariZo.Upgrade
 				PerformanceCounterCategory.Create("BrariZo Clients", "Provides information about clients connected to the server", PerformanceCounterCategoryType.SingleInstance, ccdc);
 			}
 
-			Application.EnableVisualStyles();
 			Application.Run(new MainForm(args));
 		}
 	}

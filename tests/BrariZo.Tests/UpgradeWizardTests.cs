@@ -193,7 +193,9 @@ static class Driver {
                 }
                 finally
                 {
-                    oXvfb.Kill();
+                    // SIGTERM, so that Xvfb removes its lock file.
+                    Process.Start("kill", oXvfb.Id.ToString()).WaitForExit();
+                    oXvfb.WaitForExit(5000);
                 }
             }
             string strLog = Path.Combine(_strRoot, "Upgrade.log");
