@@ -81,6 +81,22 @@ namespace BrariZo.Tests
             }
         }
 
+        /// <summary>
+        /// A request that the unloading domain was still serving may fail; the next one is served
+        /// by the new domain.
+        /// </summary>
+        private static string FetchDuringReload(string url)
+        {
+            try
+            {
+                return Fetch(url, null);
+            }
+            catch (WebException)
+            {
+                return null;
+            }
+        }
+
         private static string Field(string page, string name)
         {
             Match oMatch = Regex.Match(page, "name=\"" + name + "\"[^>]*value=\"([^\"]*)\"");
@@ -126,7 +142,7 @@ namespace BrariZo.Tests
                 File.WriteAllText(Path.Combine(sSite, "web.config"), string.Format(Config, "two"));
                 Stopwatch oWatch = Stopwatch.StartNew();
                 string sPage;
-                while ((sPage = Fetch(sUrl, null)) != "[two]" && oWatch.Elapsed < TimeSpan.FromSeconds(30))
+                while ((sPage = FetchDuringReload(sUrl)) != "[two]" && oWatch.Elapsed < TimeSpan.FromSeconds(30))
                 {
                     Thread.Sleep(250);
                 }
