@@ -75,6 +75,8 @@ namespace LANNEVEL.BrariZo.Database
 				
 				oTransaction.ExecuteNonQuery(
                     "DELETE FROM Groups WHERE ID = ?", paramID);
+
+				oTransaction.Commit();
 			}
 		}
 
