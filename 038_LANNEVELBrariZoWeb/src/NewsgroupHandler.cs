@@ -38,15 +38,15 @@ namespace LANNEVEL.BrariZo.Web
 			_oNewsgroupHandlers = new Dictionary<NewsgroupType, string>();
 			_oMessageHandlers = new Dictionary<NewsgroupType, string>();
 			NameValueCollection oConfig = (NameValueCollection) WebConfigurationManager.GetSection ("lannevel.brarizo.newsgrouphandlers");
-			GetNewsgroupHandler(oConfig, NewsgroupType.DOCM);
-			GetNewsgroupHandler(oConfig, NewsgroupType.DOCP);
-			GetNewsgroupHandler(oConfig, NewsgroupType.DOCR);
-			GetNewsgroupHandler(oConfig, NewsgroupType.DOCU);
+			GetNewsgroupHandler(oConfig, NewsgroupType.Forum);
+			GetNewsgroupHandler(oConfig, NewsgroupType.Blog);
+			GetNewsgroupHandler(oConfig, NewsgroupType.MediaLibrary);
+			GetNewsgroupHandler(oConfig, NewsgroupType.Binaries);
 			oConfig = (NameValueCollection) WebConfigurationManager.GetSection ("lannevel.brarizo.messagehandlers");
-			GetMessageHandler(oConfig, NewsgroupType.DOCM);
-			GetMessageHandler(oConfig, NewsgroupType.DOCP);
-			GetMessageHandler(oConfig, NewsgroupType.DOCR);
-			GetMessageHandler(oConfig, NewsgroupType.DOCU);
+			GetMessageHandler(oConfig, NewsgroupType.Forum);
+			GetMessageHandler(oConfig, NewsgroupType.Blog);
+			GetMessageHandler(oConfig, NewsgroupType.MediaLibrary);
+			GetMessageHandler(oConfig, NewsgroupType.Binaries);
 		}
 
 		private static void GetNewsgroupHandler(NameValueCollection config, NewsgroupType type)

@@ -74,7 +74,7 @@ namespace LANNEVEL.BrariZo.Web.UI
 					IThreadedOverviewStorage threadStorage = overviewStorage as IThreadedOverviewStorage;
 					if (threadStorage != null)
 					{
-						ThreadOverview[] threads = threadStorage.GetThreads(ThreadSortOrder.RecentStartFirst);
+						IEnumerable<ThreadOverview> threads = threadStorage.GetThreads(ThreadSortOrder.RecentStartFirst);
 						foreach (ThreadOverview thread in threads)
 						{
 							ThreadOverview threadOverview = thread;

@@ -389,7 +389,7 @@ namespace Infragistics.WebUI.UltraWebGrid
 
 		private void RenderHeader(HtmlTextWriter writer, UltraGridBand band, bool sortable)
 		{
-			if (!band.ColHeadersVisible)
+			if (band.ColHeadersVisible == ShowMarginInfo.No)
 				return;
 			writer.RenderBeginTag(HtmlTextWriterTag.Tr);
 			writer.RenderBeginTag(HtmlTextWriterTag.Th);

@@ -345,7 +345,7 @@ namespace Infragistics.WebUI.UltraWebGrid
 		public ColumnsCollection Columns { get; private set; }
 
 		public int Index { get { return grid == null ? 0 : grid.Bands.IndexOf(this); } }
-		public bool ColHeadersVisible { get; set; } = true;
+		public ShowMarginInfo ColHeadersVisible { get; set; }
 		public IndentationType IndentationType { get; set; }
 		public int Indentation { get; set; }
 		public SelectType SelectTypeRow { get; set; }
