@@ -333,6 +333,36 @@ namespace LANNEVEL.BrariZo.Common
 		#region Threads
 
 		/// <summary>
+		/// The thread replied to (or started) last; an empty overview when the group has none.
+		/// </summary>
+		public ThreadOverview LatestThread
+		{
+			get
+			{
+				int total;
+				ThreadOverview[] threads = GetThreadOverview(ThreadSortOrder.RecentRepliesFirst, 0, 1, out total);
+				return threads.Length == 0 ? new ThreadOverview() : threads[0];
+			}
+		}
+
+		/// <summary>
+		/// The number of threads in the group.
+		/// </summary>
+		public int ThreadCount
+		{
+			get
+			{
+				using (INewsgroupStorage storage = Storage.Open(this))
+				{
+					using (IThreadedOverviewStorage overview = (IThreadedOverviewStorage) storage.OpenOverview())
+					{
+						return overview.ThreadCount;
+					}
+				}
+			}
+		}
+
+		/// <summary>
 		/// Returns count threads from the start given, in the order given; total is the number
 		/// of threads in the group.
 		/// </summary>

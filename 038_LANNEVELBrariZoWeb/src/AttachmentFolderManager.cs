@@ -33,7 +33,9 @@ namespace LANNEVEL.BrariZo.Web
 		/// <param name="context"></param>
 		public void Init(HttpApplication context)
 		{
-			SessionStateModule module = (SessionStateModule)context.Modules["Session"];
+			// Mono keeps the application's module list empty when a module reads it during Init
+			// (Current needs it), and raises End only to global.asax.
+			SessionStateModule module = Type.GetType("Mono.Runtime") != null ? null : (SessionStateModule)context.Modules["Session"];
 			if (module != null)
 			{
 				module.End += new EventHandler(SessionModule_End);				

@@ -160,6 +160,11 @@ namespace LANNEVEL.BrariZo.Web
 			context.PostAuthorizeRequest += new EventHandler(AuthorizeRequest);
 			context.PreRequestHandlerExecute += new EventHandler(PreRequestHandlerExecute);
 
+			// Mono keeps the application's module list empty when a module reads it during Init,
+			// and raises End only to global.asax: there idle connections go by
+			// WebConnectionCache's cleanup.
+			if (Type.GetType("Mono.Runtime") != null)
+				return;
 			SessionStateModule module = (SessionStateModule)context.Modules["Session"];
 			module.End += new EventHandler(SessionEnd);
 		}

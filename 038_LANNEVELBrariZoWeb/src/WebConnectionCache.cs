@@ -107,7 +107,8 @@ namespace LANNEVEL.BrariZo.Web
 		/// <returns>An identifier for the connection</returns>
 		public int CreateConnection(string userAddress, VirtualServer server)
 		{
-			ConnectionData newCnn = new ConnectionData(System.Net.IPAddress.Parse(userAddress), System.Net.IPAddress.Loopback, server);
+			// A parsed loopback address: Mono's IPAddress.Loopback cannot cross to the web domain.
+			ConnectionData newCnn = new ConnectionData(System.Net.IPAddress.Parse(userAddress), System.Net.IPAddress.Parse("127.0.0.1"), server);
 
 			ResponseData response = CoreService.Current.ConnectUser(newCnn);
 			// RequiredCommandsSent also counts as success; any other reply aborts with the

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" %>
+<%@ Page Language="C#" ValidateRequest="false" %>
 <%@ Import Namespace="LANNEVEL.BrariZo.Common" %>
 <%@ Import Namespace="LANNEVEL.BrariZo.Web" %>
 <%@ Import Namespace="LANNEVEL.BrariZo.Web.UI" %>
