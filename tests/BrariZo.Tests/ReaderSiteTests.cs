@@ -83,13 +83,7 @@ namespace BrariZo.Tests
                     oBody.Write(aForm, 0, aForm.Length);
                 }
             }
-            HttpWebResponse oResp;
-            try { oResp = (HttpWebResponse)oRequest.GetResponse(); }
-            catch (WebException e)
-            {
-                throw new Exception(url + " " + (e.Response == null ? "" : new StreamReader(e.Response.GetResponseStream()).ReadToEnd()), e);
-            }
-            using (HttpWebResponse oResponse = oResp)
+            using (HttpWebResponse oResponse = (HttpWebResponse)oRequest.GetResponse())
             using (MemoryStream oBody = new MemoryStream())
             {
                 oResponse.GetResponseStream().CopyTo(oBody);
@@ -190,9 +184,9 @@ namespace BrariZo.Tests
 
                     Assert.Contains("Talk about the web", Page(strUrl));
                     string strTopics = Page(strUrl + "web.talk");
-                    Assert.Contains("Opening words", strTopics);
-                    File.WriteAllText("/tmp/w12-topics.html", strTopics + Page(strUrl + "Dbg.aspx"));
-                    string strThread = Page(strUrl + "web.talk/1");
+                    string strLink = Regex.Match(strTopics, "<a href=\"([^\"]*)\">Opening words</a>").Groups[1].Value;
+                    Assert.Equal("web.talk/1/Opening-words.html", strLink);
+                    string strThread = Page(strUrl + strLink);
                     Assert.Contains("First body", strThread);
                     Assert.Contains("Second body", strThread);
 
