@@ -204,6 +204,10 @@ namespace BrariZo.Tests
                     {
                         Assert.Equal("image/jpeg", strType);
                     }
+                    string strSound = Regex.Match(strPost, "href=\"([^\"]*CaptchaSound.ashx[^\"]*)\"").Groups[1].Value;
+                    byte[] aSound = Request(new Uri(new Uri(strUrl + "Post.aspx"), WebUtility.HtmlDecode(strSound)).AbsoluteUri, null, out strType);
+                    Assert.Equal("audio/x-wav", strType);
+                    Assert.Equal("RIFF", Encoding.ASCII.GetString(aSound, 0, 4));
                     strPost = Page(strUrl + "Post.aspx?group=web.talk", Form(strPost, "From", "Bob <bob@example.org>", "Subject", "Guessed",
                         "Article$ArticleTextBox", "No captcha", "CaptchaText", "wrong", "Send", "Post"));
                     Assert.Contains("do not match", strPost);
