@@ -160,11 +160,13 @@ namespace LANNEVEL.BrariZo.Web
 			context.PostAuthorizeRequest += new EventHandler(AuthorizeRequest);
 			context.PreRequestHandlerExecute += new EventHandler(PreRequestHandlerExecute);
 
-			// Mono fills HttpApplication.Modules only after every module's Init, so there the session
-			// module is not found and idle connections are left to WebConnectionCache's own expiry.
+			// Mono keeps the application's module list empty when a module reads it during Init,
+			// and raises End only to global.asax: there idle connections go by
+			// WebConnectionCache's cleanup.
+			if (Type.GetType("Mono.Runtime") != null)
+				return;
 			SessionStateModule module = (SessionStateModule)context.Modules["Session"];
-			if (module != null)
-				module.End += new EventHandler(SessionEnd);
+			module.End += new EventHandler(SessionEnd);
 		}
 
 		private void BeginRequest(object sender, EventArgs e)
