@@ -24,7 +24,7 @@ namespace LANNEVEL.BrariZo.Blogging {
             string newsgroup = fullPath.Substring(fullPath.IndexOf('/', 1) + 1);
 
             // Load newsgroup
-            BrariZoSession session = BrariZoSession.Current;
+            ConnectionData session = BrariZoSession.Current;
             // The group is selected through the GROUP command, so the command's own access rules
             // apply. CurrentGroup is read only after a GroupSelected response.
             session.CurrentCommand = new CommandData(String.Format("GROUP {0}", newsgroup));

@@ -148,7 +148,7 @@ namespace LANNEVEL.BrariZo.Moderation
                                     }
                                     if (oRule.PerformModeration(connection, oNewsgroup))
                                     {
-                                        connection.CurrentResponse.ResponseCode = ResponseCode.ArticleReceived;
+                                        connection.CurrentResponse.ResponseCode = ResponseCode.ArticlePosted;
                                         connection.CurrentResponse.ResponseCode = (ResponseCode)
                                             MODERATED_TEMP_RESULT;
                                         break;
@@ -168,7 +168,7 @@ namespace LANNEVEL.BrariZo.Moderation
             if (connection.CurrentResponse.ResponseCode == (ResponseCode) MODERATED_TEMP_RESULT)
             {
                 string strResponse = connection.CurrentResponse.ResponseLine;
-                connection.CurrentResponse.ResponseCode = ResponseCode.ArticleReceived;
+                connection.CurrentResponse.ResponseCode = ResponseCode.ArticlePosted;
                 connection.CurrentResponse.ResponseLine = strResponse + " - awaiting moderator approval";
             }
         }

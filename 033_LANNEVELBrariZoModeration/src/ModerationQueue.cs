@@ -197,7 +197,7 @@ namespace LANNEVEL.BrariZo.Moderation
 
                 CoreService.Current.ProcessCommand(oConnection);
 
-                if (oConnection.CurrentResponse.ResponseCode != ResponseCode.ArticleReceived)
+                if (oConnection.CurrentResponse.ResponseCode != ResponseCode.ArticlePosted)
                 {
                     return false;
                 }

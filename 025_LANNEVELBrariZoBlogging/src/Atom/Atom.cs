@@ -181,4 +181,38 @@ namespace LANNEVEL.BrariZo.Blogging.Atom {
         [System.Xml.Serialization.XmlElementAttribute("content")]
         public contentType[] content;
     }
+
+    [XmlType(Namespace="http://purl.org/atom/ns#")]
+    public enum contentTypeMode {
+        
+        xml,
+        
+        escaped,
+        
+        base64,
+    }
+    
+    [XmlType(Namespace="http://purl.org/atom/ns#")]
+    public enum linkTypeRel {
+        
+        alternate,
+        
+        start,
+        
+        next,
+        
+        prev,
+        
+        /// <summary>
+        /// XmlEnum keeps the dotted names, which are not valid C# identifiers.
+        /// </summary>
+        [XmlEnum("service.edit")]
+        serviceedit,
+        
+        [XmlEnum("service.post")]
+        servicepost,
+        
+        [XmlEnum("service.feed")]
+        servicefeed,
+    }
 }

@@ -75,7 +75,7 @@ namespace LANNEVEL.BrariZo.Blogging.Atom1 {
 
                     // Post message
                     NewsArticle article = Atom1.Parse(postDoc, group.Name, null);
-                    BrariZoSession session = BrariZoSession.Current;
+                    ConnectionData session = BrariZoSession.Current;
                     session.CurrentCommand = new CommandData("POST");
                     session.CurrentCommand.PostedArticle = article;
 
