@@ -7,8 +7,10 @@ namespace LANNEVEL.Common.Net
 {
     /// <summary>
     /// A date and time together with the offset of its time zone from UTC, read from and written
-    /// as an RFC 822/1036 date ("Sun, 13 Dec 2026 10:20:05 +0100").
+    /// as an RFC 822/1036 date ("Sun, 13 Dec 2026 10:20:05 +0100"). Serializable, since an article
+    /// made in a web site's domain hands its date to the core's.
     /// </summary>
+    [Serializable]
     public class DateTimeTZ
     {
         private static readonly string[] Months = { "JAN", "FEB", "MAR", "APR", "MAY", "JUN", "JUL", "AUG", "SEP", "OCT", "NOV", "DEC" };

@@ -1,0 +1,265 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Xml;
+using LANNEVEL.BrariZo.Blogging;
+using LANNEVEL.BrariZo.Common;
+using LANNEVEL.BrariZo.Web;
+using Xunit;
+
+namespace BrariZo.Tests
+{
+    /// <summary>
+    /// Blogging is not Basic: it is created behind the licence check and joined as
+    /// CoreService.AddModule would (settings, Load, ServerStarted, its Before hook ahead of the
+    /// core's). Its feed handlers read its settings through CoreService.GetModuleSettings, which
+    /// finds the modules AddModule lists after the check, so the module is listed there too and
+    /// taken out again with DeleteModule.
+    /// </summary>
+    [Collection("Core")]
+    public class BloggingTests
+    {
+        private const string HANDLERS =
+            "<configuration><system.web><httpHandlers>" +
+            "<add verb=\"*\" path=\"rss/*\" type=\"LANNEVEL.BrariZo.Blogging.RSS.RSS, LANNEVEL.BrariZo.Blogging\" />" +
+            "<add verb=\"*\" path=\"atom1.0/*\" type=\"LANNEVEL.BrariZo.Blogging.Atom1.Atom1, LANNEVEL.BrariZo.Blogging\" />" +
+            "<add verb=\"*\" path=\"metaweblog.api/*\" type=\"LANNEVEL.BrariZo.Blogging.RSS.MetaWeblog, LANNEVEL.BrariZo.Blogging\" />" +
+            "</httpHandlers></system.web></configuration>";
+
+        private const string RSS_DOCUMENT =
+            "<?xml version=\"1.0\"?><rss version=\"2.0\"><channel><title>Far blog</title>" +
+            "<item><title>First item</title><guid>http://blog.example/1</guid><pubDate>Sun, 13 Dec 2026 09:00:00 GMT</pubDate><description>One</description></item>" +
+            "<item><title>Second item</title><link>http://blog.example/2</link><description>Two</description></item>" +
+            "</channel></rss>";
+
+        private readonly CoreFixture _oCore;
+
+        public BloggingTests(CoreFixture core)
+        {
+            _oCore = core;
+        }
+
+        private BloggingModule Join(BlogFeed feed)
+        {
+            BloggingModule oModule = new BloggingModule();
+            oModule.BloggingSettings.Feeds.Add(feed);
+            oModule.Settings.Load();
+            IList<IModuleServer> oModules = (IList<IModuleServer>)typeof(CoreService)
+                .GetField("_oModules", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CoreService.Current);
+            lock (oModules)
+            {
+                oModules.Add(oModule);
+            }
+            oModule.ServerStarted(_oCore.Server);
+            return oModule;
+        }
+
+        private void Leave(BloggingModule module)
+        {
+            module.ServerStopped(_oCore.Server);
+            CoreService.Current.DeleteModule(typeof(BloggingModule));
+        }
+
+        /// <summary>
+        /// A blog's web server on 127.0.0.1: answers each request with reply(path) and keeps the
+        /// path, X-WSSE header and body of each.
+        /// </summary>
+        private sealed class BlogServer : IDisposable
+        {
+            private readonly HttpListener _oListener = new HttpListener();
+            private readonly Func<string, string> _oReply;
+            public readonly List<string[]> Requests = new List<string[]>();
+            public readonly string Url;
+
+            public BlogServer(Func<string, string> reply)
+            {
+                _oReply = reply;
+                Url = "http://127.0.0.1:" + Loopback.FreePort() + "/";
+                _oListener.Prefixes.Add(Url);
+                _oListener.Start();
+                _oListener.BeginGetContext(Answer, null);
+            }
+
+            private void Answer(IAsyncResult result)
+            {
+                HttpListenerContext oContext;
+                try
+                {
+                    oContext = _oListener.EndGetContext(result);
+                    _oListener.BeginGetContext(Answer, null);
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                using (StreamReader oReader = new StreamReader(oContext.Request.InputStream))
+                {
+                    lock (Requests)
+                    {
+                        Requests.Add(new[] { oContext.Request.Url.AbsolutePath, oContext.Request.Headers["X-WSSE"], oReader.ReadToEnd() });
+                    }
+                }
+                byte[] aReply = Encoding.UTF8.GetBytes(_oReply(oContext.Request.Url.AbsolutePath));
+                oContext.Response.ContentType = "text/xml; charset=utf-8";
+                oContext.Response.OutputStream.Write(aReply, 0, aReply.Length);
+                oContext.Response.Close();
+            }
+
+            public void Dispose()
+            {
+                _oListener.Close();
+            }
+        }
+
+        private static string[] Titles(string url, string path, string ns)
+        {
+            XmlDocument oDocument = new XmlDocument();
+            oDocument.LoadXml(AspNetHostTests.Fetch(url, null));
+            XmlNamespaceManager oNamespaces = new XmlNamespaceManager(oDocument.NameTable);
+            oNamespaces.AddNamespace("a", ns);
+            return oDocument.SelectNodes(path, oNamespaces).Cast<XmlNode>().Select(n => n.InnerText).ToArray();
+        }
+
+        [Fact]
+        public void PulledItemsAndAMetaWeblogPostAreListedInTheGroupsRssAndAtomFeeds()
+        {
+            const string GROUP = "blog.pulled";
+            _oCore.Server.Newsgroups.Add(CoreService.Current.NewsgroupCache.Add(GROUP, "Pulled blog", GroupStatus.Active));
+            Newsgroup oGroup = _oCore.Server.Newsgroups[GROUP];
+            using (BlogServer oBlog = new BlogServer(path => RSS_DOCUMENT))
+            {
+                BlogFeed oFeed = new BlogFeed();
+                oFeed.Name = "Far blog";
+                oFeed.Newsgroup = GROUP;
+                oFeed.PullFeed.Url = oBlog.Url + "feed.rss";
+                oFeed.PullFeed.Format = BlogFeedFormat.RSS;
+                BloggingModule oModule = Join(oFeed);
+
+                // The web site, served by the Web module, maps the feed handlers.
+                int iPort = Loopback.FreePort();
+                string strSite = CoreService.Current.VirtualServerCache.ResolveVirtualPath(_oCore.Server, "(root)\\Blog Site");
+                Directory.Move(AspNetHostTests.MakeSite(""), strSite);
+                File.WriteAllText(Path.Combine(strSite, "web.config"), HANDLERS);
+                File.Copy(typeof(VirtualServer).Assembly.Location, Path.Combine(strSite, "bin", "LANNEVEL.BrariZo.Common.dll"));
+                WebModule oWeb = new WebModule();
+                WebServerSettings oSettings = new WebServerSettings();
+                oSettings.Server = _oCore.Server.ID;
+                oSettings.EndPoints.Add("127.0.0.1", iPort, false);
+                oSettings.TemplatePath = "(root)\\Blog Site";
+                oWeb.WebSettings[_oCore.Server] = oSettings;
+                oWeb.ServerStarted(_oCore.Server);
+                string strUrl = "http://127.0.0.1:" + iPort + "/";
+                try
+                {
+                    Stopwatch oWatch = Stopwatch.StartNew();
+                    while (oGroup.ArticleCount < 2 && oWatch.Elapsed < TimeSpan.FromSeconds(20))
+                    {
+                        Thread.Sleep(100);
+                    }
+                    Assert.Equal(2, oGroup.ArticleCount);
+
+                    string strCall = "<?xml version=\"1.0\"?><methodCall><methodName>metaWeblog.newPost</methodName><params>" +
+                        "<param><value>" + GROUP + "</value></param><param><value><string>ann</string></value></param>" +
+                        "<param><value><string>secret</string></value></param><param><value><struct>" +
+                        "<member><name>title</name><value><string>Posted by XML-RPC</string></value></member>" +
+                        "<member><name>description</name><value><string>Hello</string></value></member>" +
+                        "</struct></value></param><param><value><boolean>1</boolean></value></param></params></methodCall>";
+                    HttpWebRequest oRequest = (HttpWebRequest)WebRequest.Create(strUrl + "metaweblog.api/" + GROUP);
+                    oRequest.Timeout = oRequest.ReadWriteTimeout = 60000;
+                    oRequest.Method = "POST";
+                    oRequest.ContentType = "text/xml";
+                    byte[] aCall = Encoding.UTF8.GetBytes(strCall);
+                    using (Stream oBody = oRequest.GetRequestStream())
+                    {
+                        oBody.Write(aCall, 0, aCall.Length);
+                    }
+                    XmlDocument oResponse = new XmlDocument();
+                    using (WebResponse oAnswer = oRequest.GetResponse())
+                    {
+                        oResponse.Load(oAnswer.GetResponseStream());
+                    }
+                    string strId = oResponse.SelectSingleNode("/methodResponse/params/param/value/string").InnerText;
+                    Assert.Equal("Posted by XML-RPC", CoreService.Current.Storage.Load(strId).Subject);
+
+                    string[] oExpected = { "First item", "Second item", "Posted by XML-RPC" };
+                    Assert.Equal(oExpected, Titles(strUrl + "rss/" + GROUP, "/rss/channel/item/title", ""));
+                    Assert.Equal(oExpected, Titles(strUrl + "atom1.0/" + GROUP, "/a:feed/a:entry/a:title", "http://www.w3.org/2005/Atom"));
+                }
+                finally
+                {
+                    oWeb.ServerStopped(_oCore.Server);
+                    Leave(oModule);
+                    Directory.Delete(strSite, true);
+                }
+                Assert.Equal("/feed.rss", oBlog.Requests[0][0]);
+            }
+        }
+
+        [Fact]
+        public void PostedArticleIsPushedToBlogsOverTheAtomApiAndXmlRpc()
+        {
+            const string GROUP = "blog.pushed";
+            _oCore.Server.Newsgroups.Add(CoreService.Current.NewsgroupCache.Add(GROUP, "Pushed blog", GroupStatus.Active));
+            using (BlogServer oBlog = new BlogServer(path => path == "/atom"
+                ? "<entry><id>tag:blog.example,2026:7</id></entry>"
+                : "<?xml version=\"1.0\"?><methodResponse><params><param><value><string>7</string></value></param></params></methodResponse>"))
+            {
+                BlogFeed oAtom = new BlogFeed();
+                oAtom.Name = "Atom blog";
+                oAtom.Newsgroup = GROUP;
+                oAtom.PushFeed.Url = oBlog.Url + "atom";
+                oAtom.PushFeed.Format = BlogFeedAPI.Atom;
+                oAtom.PushFeed.Username = "ann";
+                oAtom.PushFeed.Password = "secret";
+                BloggingModule oModule = Join(oAtom);
+                BlogFeed oBlogger = new BlogFeed();
+                oBlogger.Name = "Blogger blog";
+                oBlogger.Newsgroup = GROUP;
+                oBlogger.PushFeed.Url = oBlog.Url + "xmlrpc";
+                oBlogger.PushFeed.Format = BlogFeedAPI.Blogger;
+                oBlogger.PushFeed.BlogID = "42";
+                oModule.BloggingSettings.Feeds.Add(oBlogger);
+                try
+                {
+                    ConnectionData oConnection = new ConnectionData(IPAddress.Loopback, IPAddress.Loopback, _oCore.Server);
+                    CoreService.Current.ConnectUser(oConnection);
+                    oConnection.CurrentCommand = new CommandData("POST");
+                    oConnection.CurrentCommand.PostedArticle = new NewsArticle(_oCore.Server,
+                        "From: Ann <ann@example.org>\r\nNewsgroups: " + GROUP + "\r\nSubject: Pushed post\r\n" +
+                        "Message-ID: <push.blogging@example.org>\r\nDate: " + DateTime.UtcNow.ToString("r") + "\r\n\r\nPushed text\r\n");
+                    oModule.BeforeExecuteCommand(oConnection);
+                    CoreService.Current.ProcessCommand(oConnection);
+                    oModule.AfterExecuteCommand(oConnection);
+                    Assert.Equal(ResponseCode.ArticlePosted, oConnection.CurrentResponse.ResponseCode);
+                    CoreService.Current.DisconnectUser(oConnection);
+
+                    // The Atom API's reply names the entry, which becomes the article's Message-ID.
+                    string strId = oConnection.CurrentCommand.PostedArticle.MessageID;
+                    Assert.NotEqual("<push.blogging@example.org>", strId);
+                    Assert.NotNull(CoreService.Current.Storage.Load(strId));
+                }
+                finally
+                {
+                    Leave(oModule);
+                }
+
+                Assert.Equal(2, oBlog.Requests.Count);
+                Assert.Equal("/atom", oBlog.Requests[0][0]);
+                Assert.StartsWith("UsernameToken Username=\"ann\", PasswordDigest=\"", oBlog.Requests[0][1]);
+                Assert.Contains("Pushed post", oBlog.Requests[0][2]);
+                Assert.Equal("/xmlrpc", oBlog.Requests[1][0]);
+                XmlDocument oCall = new XmlDocument();
+                oCall.LoadXml(oBlog.Requests[1][2]);
+                Assert.Equal("blogger.newPost", oCall.SelectSingleNode("/methodCall/methodName").InnerText);
+                Assert.Equal(new[] { "", "42", "", "", "Pushed text\r\n", "Pushed post", "1" },
+                    oCall.SelectNodes("/methodCall/params/param/value/*").Cast<XmlNode>().Select(n => n.InnerText).ToArray());
+            }
+        }
+    }
+}
