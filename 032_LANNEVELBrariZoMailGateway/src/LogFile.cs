@@ -15,6 +15,11 @@ namespace LANNEVEL.BrariZo.MailGateway
 		#endregion
 
 		#region Internal Methods
+		internal void WriteEntry(EventLogEntryType severity, string message)
+		{
+			WriteEntry(severity, message, (NewsArticle)null);
+		}
+
 		/// <summary>
 		/// A null article writes an empty message ID column.
 		/// </summary>

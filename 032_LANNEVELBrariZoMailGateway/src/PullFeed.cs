@@ -100,7 +100,7 @@ namespace LANNEVEL.BrariZo.MailGateway
 
 						// The message is deleted only after injection returns, so a failed
 						// injection leaves it on the server for the next run.
-						MailFeed.InjectArticle(message, true);
+						MailFeed.InjectArticle(message, true, null);
 
 						message.Delete();
 					}

@@ -302,7 +302,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds {
 
                     TcpClient client = new TcpClient();
                     try {
-                        _oFeed.NewsFeed.ConnectToServer(client, null, out _oReader, out _oWriter);
+                        _oFeed.NewsFeed.ConnectToServer(client, null, ref _oReader, ref _oWriter);
                         // DATE is sent before LIST. The server's own clock, returned with code 111
                         // as yyyyMMddHHmmss, becomes LastNewGroupsCheck. For example
                         // "20240101120000" parses to 12:00:00 on that day. If the reply cannot be
@@ -313,7 +313,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds {
                         string tsResponse = _oReader.ReadStringLine();
                         int iCode = 0;
                         string tsMessage = string.Empty;
-                        _oFeed.NewsFeed.ParseResponseLine(tsResponse, out iCode, out tsMessage);
+                        _oFeed.NewsFeed.ParseResponseLine(tsResponse, ref iCode, ref tsMessage);
 
                         // 215 means the group list follows, one group per line, ending with a line
                         // holding a single ".". For any other code the current list is left
@@ -380,7 +380,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds {
                 string resp = _oReader.ReadStringLine();
                 int resultCode = 0;
                 string message = string.Empty;
-                _oFeed.NewsFeed.ParseResponseLine(resp, out resultCode, out message);
+                _oFeed.NewsFeed.ParseResponseLine(resp, ref resultCode, ref message);
                 if (resultCode == 111) {
                     try {
                         _oFeed.LastNewGroupsCheck = DateTime.ParseExact(message, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
@@ -507,7 +507,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds {
                             if (group != null && group != client.CurrentGroup) {
                                 client.Writer.WriteLine("GROUP {0}", group);
                                 line = client.Reader.ReadStringLine();
-                                NewsFeed.ParseResponseLine(line, out resultCode, out message);
+                                NewsFeed.ParseResponseLine(line, ref resultCode, ref message);
 
                                 if (resultCode == 211) {
                                     client.CurrentGroup = group;
@@ -519,7 +519,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds {
                             if (group == null || group == client.CurrentGroup) {
                                 client.Writer.WriteLine("ARTICLE {0}", id);
                                 line = client.Reader.ReadStringLine();
-                                NewsFeed.ParseResponseLine(line, out resultCode, out message);
+                                NewsFeed.ParseResponseLine(line, ref resultCode, ref message);
 
                                 // 220 means the full article follows. NewsArticle reads it
                                 // straight from the connection's reader, so the reader is left at
@@ -529,10 +529,10 @@ namespace LANNEVEL.BrariZo.NewsFeeds {
                                     ArticlesCounter.Increment();
                                     return ret;
                                 } else {
-                                    NewsFeed.LogFiles.Current.WriteEntry(EventLogEntryType.Warning, string.Format("Could not retrieve complete contents of article {0}:{1} - {2}", group, id, message), null);
+                                    ((LogFile)NewsFeed.LogFiles.Current).WriteEntry(EventLogEntryType.Warning, string.Format("Could not retrieve complete contents of article {0}:{1} - {2}", group, id, message), null);
                                 }
                             } else {
-                                NewsFeed.LogFiles.Current.WriteEntry(EventLogEntryType.Warning, string.Format("Could not select group {0} to retrieve complete contents of article {0}:{1} - {2}", group, id, message), null);
+                                ((LogFile)NewsFeed.LogFiles.Current).WriteEntry(EventLogEntryType.Warning, string.Format("Could not select group {0} to retrieve complete contents of article {0}:{1} - {2}", group, id, message), null);
                             }
 
                             break;
@@ -577,7 +577,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds {
                 try {
                     _oClient.GetStream();
                 } catch (InvalidOperationException) {
-                    _oFeed.ConnectToServer(_oClient, _oCounter, out _oReader, out _oWriter);
+                    _oFeed.ConnectToServer(_oClient, _oCounter, ref _oReader, ref _oWriter);
                     _strCurrentGroup = null;
                 }
             }

@@ -722,7 +722,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 				}
 
 				string articleCommand = "HEAD";
-				if(((PullFeed)_oFeed).Method == PullFeed.PullMethod.FullMessage)
+				if(((PullFeed)_oFeed).Method == PullFeed.PullMethod.EntireArticle)
 				{
 					articleCommand = "ARTICLE";
 				}
@@ -739,7 +739,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 					try
 					{
 						NewsArticle article = new NewsArticle(CoreService.Current.VirtualServerCache.MainServer, _oReader);
-						if(((PullFeed)_oFeed).Method != PullFeed.PullMethod.FullMessage)
+						if(((PullFeed)_oFeed).Method != PullFeed.PullMethod.EntireArticle)
 						{
 							// In header-only modes the body is replaced with the same stub format
 							// used by the overview pull.
@@ -773,7 +773,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 
 						CoreService.Current.ProcessCommand(_oConnection);
 
-						if(_oConnection.CurrentResponse.ResponseCode != 239)
+						if(_oConnection.CurrentResponse.ResponseCode != ResponseCode.ArticleStreamed)
 						{
 							((LogFile)_oFeed.NewsFeed.LogFiles.Current).WriteEntry(EventLogEntryType.Warning, string.Format("Downloaded article was rejected - {0}", _oConnection.CurrentResponse.ResponseLine), article);
 						}
