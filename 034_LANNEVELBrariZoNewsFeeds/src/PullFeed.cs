@@ -621,8 +621,6 @@ namespace LANNEVEL.BrariZo.NewsFeeds {
             private string _strCurrentGroup;
         }
 
-        private PerformanceCounter _oBytesCounter;
-        private PerformanceCounter _oArticlesCounter;
         private ArrayList _oOverwriteConnections;
         private Semaphore _oOverwriteSemaphore;
         private Queue _oOverwriteClients;

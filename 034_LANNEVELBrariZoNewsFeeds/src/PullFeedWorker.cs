@@ -143,6 +143,9 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 			_iGroupOffset = groupOffset;
 			_oConnection = ConnectionData.CreateInternalConnection();
 			_oStopped = new ManualResetEvent(true);
+			// As in PushFeedWorker: the base constructor's Start runs before these fields are set,
+			// so the task, whose first run comes at once, is registered only now.
+			Start();
 		}
 
 		/// <summary>
@@ -151,8 +154,11 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 		public override void Start()
 		{
 			base.Start();
-			_bStop = false;
-			_oThread = Scheduler.RegisterTask(new WaitCallback(Feed), null, new ConstantPeriodSchedule(TimeSpan.FromMinutes(((PullFeed)_oFeed).Interval), true));
+			if(_oStopped != null)
+			{
+				_bStop = false;
+				_oThread = Scheduler.RegisterTask(new WaitCallback(Feed), null, new ConstantPeriodSchedule(TimeSpan.FromMinutes(((PullFeed)_oFeed).Interval), true));
+			}
 		}
 
 		/// <summary>

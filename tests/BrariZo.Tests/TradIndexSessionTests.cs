@@ -32,7 +32,7 @@ namespace BrariZo.Tests
         /// Newsreader access is not a Basic module, so it is created behind the licence check and
         /// given its settings and hooks as CoreService.AddModule would.
         /// </summary>
-        private NNTPModule StartNewsreader(int port)
+        internal NNTPModule StartNewsreader(int port)
         {
             NNTPModule oModule = new NNTPModule();
             ServerEndPoint oEndPoint = new ServerEndPoint();
