@@ -133,7 +133,7 @@ public partial class Blogging_EditFeed : Page, ICallbackEventHandler
 					// RSS 1.0 / RDF
 					namespaceManager.AddNamespace(@"", @"http://purl.org/rss/1.0/");
 
-					strFeedAutoConfigFormat = LANNEVEL.BrariZo.Blogging.BlogFeedFormat.RDFRSS.ToString();
+					strFeedAutoConfigFormat = LANNEVEL.BrariZo.Blogging.BlogFeedFormat.RDF.ToString();
 					strTitle = document.SelectSingleNode(@"/rdf:RDF/rss:channel/rss:title").InnerText;
 					if (document.SelectSingleNode(@"/rdf:RDF/rss:channel/sy:updatePeriod") != null)
 					{
@@ -165,13 +165,13 @@ public partial class Blogging_EditFeed : Page, ICallbackEventHandler
 				else if (document.SelectSingleNode(@"/atom:feed") != null)
 				{
 					// Atom 0.3
-					strFeedAutoConfigFormat = LANNEVEL.BrariZo.Blogging.BlogFeedFormat.Atom03.ToString();
+					strFeedAutoConfigFormat = LANNEVEL.BrariZo.Blogging.BlogFeedFormat.Atom.ToString();
 					strTitle = document.SelectSingleNode(@"/atom:feed/atom:title").InnerText;
 				}
 				else if (document.SelectSingleNode(@"/atom1:feed") != null)
 				{
 					// Atom 1.0
-					strFeedAutoConfigFormat = LANNEVEL.BrariZo.Blogging.BlogFeedFormat.Atom10.ToString();
+					strFeedAutoConfigFormat = LANNEVEL.BrariZo.Blogging.BlogFeedFormat.Atom1.ToString();
 					strTitle = document.SelectSingleNode(@"/atom1:feed/atom1:title").InnerText;
 				}
 				else
@@ -254,7 +254,7 @@ public partial class Blogging_EditFeed : Page, ICallbackEventHandler
 		bloggingService.UpdateFeed(blogFeed);
 
         CoreService.Current.NewsgroupCache.Add(NewsgroupSelector.Wildmat, NameTextBox.Text,
-            GroupStatus.PostingControl | GroupStatus.Active);
+            GroupStatus.Active);
 
 		Response.Redirect(ResolveClientUrl(@"~/Blogging/FeedList.aspx"), true);
 	}

@@ -39,9 +39,9 @@ public partial class NewsFeeds_EditPushFeed : System.Web.UI.Page, ICallbackEvent
                     PushFeed pushFeed = newsFeedsService.GetPushFeed(id);
 
                     // A method other than these two leaves both radio buttons unchecked.
-                    if (pushFeed.Method == PushFeed.PushMethod.IHave)
+                    if (pushFeed.Method == LANNEVEL.BrariZo.NewsFeeds.PushFeed.PushMethod.IHAVE)
                         IHaveRadioButton.Checked = true;
-                    else if (pushFeed.Method == PushFeed.PushMethod.Post)
+                    else if (pushFeed.Method == LANNEVEL.BrariZo.NewsFeeds.PushFeed.PushMethod.POST)
                         PostRadioButton.Checked = true;
                     KeepOriginalHeadersCheckBox.Checked = pushFeed.KeepOriginalHeaders;
                     NumberingServerCheckBox.Checked = pushFeed.NumberingServer;
@@ -77,9 +77,9 @@ public partial class NewsFeeds_EditPushFeed : System.Web.UI.Page, ICallbackEvent
 
                 // With neither button checked the stored method is kept.
                 if (IHaveRadioButton.Checked)
-                    pushFeed.Method = PushFeed.PushMethod.IHave;
+                    pushFeed.Method = LANNEVEL.BrariZo.NewsFeeds.PushFeed.PushMethod.IHAVE;
                 else if (PostRadioButton.Checked)
-                    pushFeed.Method = PushFeed.PushMethod.Post;
+                    pushFeed.Method = LANNEVEL.BrariZo.NewsFeeds.PushFeed.PushMethod.POST;
                 pushFeed.KeepOriginalHeaders = KeepOriginalHeadersCheckBox.Checked;
                 pushFeed.NumberingServer = NumberingServerCheckBox.Checked;
                 pushFeed.Wildmat = WildmatEditor.Wildmat;

@@ -102,10 +102,10 @@ public class NewsFeeds_EditPullFeed : System.Web.UI.Page, System.Web.UI.ICallbac
 
 					switch(feed.Method)
 					{
-						case LANNEVEL.BrariZo.NewsFeeds.PullFeed.PullMethod.Entire:
+						case LANNEVEL.BrariZo.NewsFeeds.PullFeed.PullMethod.EntireArticle:
 							EntireArticleRadioButton.Checked = true;
 							break;
-						case LANNEVEL.BrariZo.NewsFeeds.PullFeed.PullMethod.Overview:
+						case LANNEVEL.BrariZo.NewsFeeds.PullFeed.PullMethod.OverviewOnly:
 							OverviewOnlyRadioButton.Checked = true;
 							break;
 						case LANNEVEL.BrariZo.NewsFeeds.PullFeed.PullMethod.HeadersOnly:
@@ -349,9 +349,9 @@ public class NewsFeeds_EditPullFeed : System.Web.UI.Page, System.Web.UI.ICallbac
 				// When no radio button is checked, the method read from the service is left as it
 				// was.
 				if(EntireArticleRadioButton.Checked == true)
-					feed.Method = LANNEVEL.BrariZo.NewsFeeds.PullFeed.PullMethod.Entire;
+					feed.Method = LANNEVEL.BrariZo.NewsFeeds.PullFeed.PullMethod.EntireArticle;
 				else if(OverviewOnlyRadioButton.Checked == true)
-					feed.Method = LANNEVEL.BrariZo.NewsFeeds.PullFeed.PullMethod.Overview;
+					feed.Method = LANNEVEL.BrariZo.NewsFeeds.PullFeed.PullMethod.OverviewOnly;
 				else if(HeadersOnlyRadioButton.Checked == true)
 					feed.Method = LANNEVEL.BrariZo.NewsFeeds.PullFeed.PullMethod.HeadersOnly;
 				else if(HeadersAndOverviewRadioButton.Checked == true)

@@ -41,7 +41,7 @@ public partial class Users_UserList : System.Web.UI.Page
         User user = proxy.GetUserDetails(id);
 
         // Update the datarow property representing the specified cell
-        LANNEVEL.BrariZo.Web.UI.ObjectBinder.ApplyUpdatedCell(user, e);
+        ObjectBinder.ApplyUpdatedCell(user, e);
 
         // Send the data back to the server to save it in the database
         proxy.UpdateUser(user);

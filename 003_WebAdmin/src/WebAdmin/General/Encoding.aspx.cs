@@ -49,7 +49,7 @@ namespace WebAdmin.General
             DefaultEncoding item = proxy.GetEncoding(id);
             
             // Update the datarow property representing the specified cell
-            LANNEVEL.BrariZo.Web.UI.ObjectBinder.ApplyUpdatedCell(item, e);
+            ObjectBinder.ApplyUpdatedCell(item, e);
 
             // Send the data back to the server to save it in the database
             proxy.UpdateEncoding(item);
