@@ -87,7 +87,7 @@ namespace LANNEVEL.BrariZo.Web.UI
       // one emitted type per AppDomain.
       if (_oWrapperTypes.TryGetValue(selectingMethod, out str))
       {
-        TypeName = str + ", " + _oAssembly.GetName().ToString();
+        TypeName = WrapperTypeName(str);
         return;
       }
       // The type name is the declaring type's full name without dots, plus the method name, plus a
@@ -162,7 +162,17 @@ namespace LANNEVEL.BrariZo.Web.UI
         ilGenerator.Emit(OpCodes.Ret);
       }
       typeBuilder.CreateType();
-      TypeName = str + ", " + _oAssembly.GetName().ToString();
+      TypeName = WrapperTypeName(str);
+    }
+
+    /// <summary>
+    /// Mono's ObjectDataSourceView finds a plain type name in every loaded assembly, the dynamic
+    /// one among them, while an assembly-qualified name goes first to the site's AssemblyResolve
+    /// handlers, where AspNetHandler's throws for a file it does not find.
+    /// </summary>
+    private static string WrapperTypeName(string name)
+    {
+      return Type.GetType("Mono.Runtime") != null ? name : name + ", " + _oAssembly.GetName().ToString();
     }
 
     private static MethodInfo GetMethod(Type type, string methodName, List<string> parameterNames)

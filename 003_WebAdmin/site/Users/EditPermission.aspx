@@ -14,12 +14,20 @@
     <igtbl:UltraGridColumn Key="Description" BaseColumnName="Description" AllowUpdate="No"><Header Caption="Description" /></igtbl:UltraGridColumn>
   </Columns></igtbl:UltraGridBand></Bands>
 </igtbl:UltraWebGrid>
-<asp:ObjectDataSource ID="ObjectDataSource1" runat="server" TypeName="WebAdmin.UsersService" SelectMethod="GetPermissionMemberList">
+<asp:ObjectDataSource ID="ObjectDataSource1" runat="server" TypeName="WebAdmin.UsersService" SelectMethod="GetPermissionMemberList" OnSelecting="IdSelecting">
   <SelectParameters>
     <asp:QueryStringParameter Name="id" QueryStringField="id" DbType="Guid" DefaultValue="00000000-0000-0000-0000-000000000000" />
     <asp:Parameter Name="selectedOnly" Type="Boolean" DefaultValue="false" />
   </SelectParameters>
 </asp:ObjectDataSource>
+<script runat="server">
+    // Mono's data source parameters do not convert text to a Guid, so the query string id is
+    // converted here.
+    void IdSelecting(object sender, ObjectDataSourceSelectingEventArgs e)
+    {
+        e.InputParameters["id"] = new Guid((string)e.InputParameters["id"]);
+    }
+</script>
 <igtbl:UltraWebGrid ID="membersWebGrid" runat="server" DataSourceID="ObjectDataSource1" OnInitializeRow="membersWebGrid_InitializeRow">
   <DisplayLayout AllowUpdateDefault="Yes" />
   <Bands><igtbl:UltraGridBand><Columns>

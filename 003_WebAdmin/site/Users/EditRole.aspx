@@ -5,12 +5,20 @@
 <p><asp:CheckBox ID="defaultCheckBox" runat="server" Text="Default group" /></p>
 <p id="saveRequired" runat="server" visible="false">Save the group before choosing its members.</p>
 <div id="availableMembers" runat="server">
-<bz:ObjectDataSource ID="ObjectDataSource1" runat="server" TypeName="WebAdmin.UsersService" SelectMethod="GetGroupMemberList">
+<bz:ObjectDataSource ID="ObjectDataSource1" runat="server" TypeName="WebAdmin.UsersService" SelectMethod="GetGroupMemberList" OnSelecting="IdSelecting">
   <SelectParameters>
     <asp:QueryStringParameter Name="id" QueryStringField="id" DbType="Guid" DefaultValue="00000000-0000-0000-0000-000000000000" />
     <asp:Parameter Name="selectedOnly" Type="Boolean" DefaultValue="false" />
   </SelectParameters>
 </bz:ObjectDataSource>
+<script runat="server">
+    // Mono's data source parameters do not convert text to a Guid, so the query string id is
+    // converted here.
+    void IdSelecting(object sender, ObjectDataSourceSelectingEventArgs e)
+    {
+        e.InputParameters["id"] = new Guid((string)e.InputParameters["id"]);
+    }
+</script>
 <igtbl:UltraWebGrid ID="membersWebGrid" runat="server" DataSourceID="ObjectDataSource1" OnUpdateCell="UltraWebGrid1_UpdateCell" OnInitializeRow="UltraWebGrid1_InitializeRow">
   <DisplayLayout AllowUpdateDefault="Yes" />
   <Bands><igtbl:UltraGridBand><Columns>

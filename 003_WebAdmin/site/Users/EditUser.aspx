@@ -20,12 +20,20 @@
 <p>Role <asp:TextBox ID="roleTextBox" runat="server" /></p>
 <p>Description <asp:TextBox ID="descriptionTextBox" runat="server" TextMode="MultiLine" /></p>
 <p>Signature <asp:TextBox ID="signatureTextBox" runat="server" TextMode="MultiLine" /></p>
-<asp:ObjectDataSource ID="RolesObjectDataSource" runat="server" TypeName="WebAdmin.UsersService" SelectMethod="GetUserRoleList">
+<asp:ObjectDataSource ID="RolesObjectDataSource" runat="server" TypeName="WebAdmin.UsersService" SelectMethod="GetUserRoleList" OnSelecting="IdSelecting">
   <SelectParameters>
     <asp:QueryStringParameter Name="id" QueryStringField="id" DbType="Guid" DefaultValue="00000000-0000-0000-0000-000000000000" />
     <asp:Parameter Name="selectedOnly" Type="Boolean" DefaultValue="false" />
   </SelectParameters>
 </asp:ObjectDataSource>
+<script runat="server">
+    // Mono's data source parameters do not convert text to a Guid, so the query string id is
+    // converted here.
+    void IdSelecting(object sender, ObjectDataSourceSelectingEventArgs e)
+    {
+        e.InputParameters["id"] = new Guid((string)e.InputParameters["id"]);
+    }
+</script>
 <igtbl:UltraWebGrid ID="RolesUltraWebGrid" runat="server" DataSourceID="RolesObjectDataSource" OnInitializeRow="RolesUltraWebGrid_InitializeRow">
   <DisplayLayout AllowUpdateDefault="Yes" />
   <Bands><igtbl:UltraGridBand><Columns>

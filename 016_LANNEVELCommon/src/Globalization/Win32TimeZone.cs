@@ -10,13 +10,30 @@ namespace LANNEVEL.Common.Globalization
     [Serializable]
     public class Win32TimeZone : TimeZone
     {
+        [NonSerialized]
         private TimeZoneInfo _oZone;
+        private string _strId;
         private int _iIndex;
 
         internal Win32TimeZone(TimeZoneInfo zone, int index)
         {
             _oZone = zone;
+            _strId = zone.Id;
             _iIndex = index;
+        }
+
+        /// <summary>
+        /// Mono does not read back a TimeZoneInfo with its rules in another application domain, so
+        /// a copy finds its zone again by id.
+        /// </summary>
+        private TimeZoneInfo Zone
+        {
+            get
+            {
+                if (_oZone == null)
+                    _oZone = TimeZoneInfo.FindSystemTimeZoneById(_strId);
+                return _oZone;
+            }
         }
 
         /// <summary>
@@ -29,12 +46,12 @@ namespace LANNEVEL.Common.Globalization
 
         public override string StandardName
         {
-            get { return _oZone.Id; }
+            get { return Zone.Id; }
         }
 
         public override string DaylightName
         {
-            get { return _oZone.DaylightName; }
+            get { return Zone.DaylightName; }
         }
 
         /// <summary>
@@ -42,7 +59,7 @@ namespace LANNEVEL.Common.Globalization
         /// </summary>
         public override TimeSpan GetUtcOffset(DateTime time)
         {
-            return _oZone.GetUtcOffset(time.Kind == DateTimeKind.Utc ? time : DateTime.SpecifyKind(time, DateTimeKind.Unspecified));
+            return Zone.GetUtcOffset(time.Kind == DateTimeKind.Utc ? time : DateTime.SpecifyKind(time, DateTimeKind.Unspecified));
         }
 
         /// <summary>
@@ -50,7 +67,7 @@ namespace LANNEVEL.Common.Globalization
         /// </summary>
         public override DateTime ToLocalTime(DateTime time)
         {
-            return TimeZoneInfo.ConvertTimeFromUtc(time.Kind == DateTimeKind.Local ? time.ToUniversalTime() : DateTime.SpecifyKind(time, DateTimeKind.Utc), _oZone);
+            return TimeZoneInfo.ConvertTimeFromUtc(time.Kind == DateTimeKind.Local ? time.ToUniversalTime() : DateTime.SpecifyKind(time, DateTimeKind.Utc), Zone);
         }
 
         /// <summary>
@@ -61,14 +78,14 @@ namespace LANNEVEL.Common.Globalization
             DateTime dtStart = DateTime.MinValue;
             DateTime dtEnd = DateTime.MinValue;
             TimeSpan tsDelta = TimeSpan.Zero;
-            bool bPrevious = _oZone.IsDaylightSavingTime(new DateTime(year, 1, 1));
+            bool bPrevious = Zone.IsDaylightSavingTime(new DateTime(year, 1, 1));
             for (DateTime dt = new DateTime(year, 1, 1); dt.Year == year; dt = dt.AddHours(1))
             {
-                bool bDaylight = _oZone.IsDaylightSavingTime(dt);
+                bool bDaylight = Zone.IsDaylightSavingTime(dt);
                 if (bDaylight && !bPrevious)
                 {
                     dtStart = dt;
-                    tsDelta = _oZone.GetUtcOffset(dt) - _oZone.BaseUtcOffset;
+                    tsDelta = Zone.GetUtcOffset(dt) - Zone.BaseUtcOffset;
                 }
                 else if (!bDaylight && bPrevious)
                 {
@@ -81,8 +98,8 @@ namespace LANNEVEL.Common.Globalization
 
         public override string ToString()
         {
-            TimeSpan ts = _oZone.BaseUtcOffset;
-            return String.Format(CultureInfo.InvariantCulture, "(UTC{0}{1:hh\\:mm}) {2}", ts < TimeSpan.Zero ? "-" : "+", ts, _oZone.Id);
+            TimeSpan ts = Zone.BaseUtcOffset;
+            return String.Format(CultureInfo.InvariantCulture, "(UTC{0}{1:hh\\:mm}) {2}", ts < TimeSpan.Zero ? "-" : "+", ts, Zone.Id);
         }
     }
 }
