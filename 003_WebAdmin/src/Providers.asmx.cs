@@ -63,6 +63,13 @@ public class StorageService: WebService
 
 public class StorageProvider
 {
+	/// <summary>
+	/// The web service's XML serializer needs a parameterless constructor.
+	/// </summary>
+	public StorageProvider()
+	{
+	}
+
 	public StorageProvider(Type type, bool selected)
 	{
 		// Each type must carry BrariZoModuleAttribute; without it the cast yields null and reading

@@ -31,6 +31,7 @@ namespace Infragistics.WebUI.UltraWebGrid
 		private ArrayList changedCells = new ArrayList();
 		private ArrayList addedRows = new ArrayList();
 		private bool bound;
+		private System.Collections.Specialized.NameValueCollection posted;
 
 		public UltraWebGrid()
 		{
@@ -123,6 +124,14 @@ namespace Infragistics.WebUI.UltraWebGrid
 			// With no rows of its own yet, the grid asks its owner for data and binds itself.
 			if (!Page.IsPostBack && InitializeDataSource != null && !bound)
 				DataBind();
+			// A grid bound through a data source control binds again on a postback, to the rows
+			// as the data source gives them, and the posted edits are applied to those.
+			if (posted != null && IsBoundUsingDataSourceID)
+			{
+				changedCells.Clear();
+				DataBind();
+				LoadRows(rows, posted);
+			}
 		}
 
 		public override void DataBind()
@@ -244,6 +253,7 @@ namespace Infragistics.WebUI.UltraWebGrid
 			// The grid's own field tells that its inputs were in the posted form.
 			if (postCollection[UniqueID] == null)
 				return false;
+			posted = postCollection;
 			LoadRows(rows, postCollection);
 			if (IsAddNewAllowed(Band(0)))
 			{

@@ -6,7 +6,7 @@
 <p>User name <asp:TextBox ID="usernameTextBox" runat="server" /></p>
 <p>Password <asp:TextBox ID="passwordTextBox" runat="server" TextMode="Password" /></p>
 
-<p>Address <igtxt:WebMaskEdit ID="netAddressWebMaskEdit" runat="server" /> Mask <igtxt:WebMaskEdit ID="subnetMaskWebMaskEdit" runat="server" /></p>
+<p>Address <igtxt:WebMaskEdit ID="netAddressWebMaskEdit" runat="server" Text="255.255.255.255" /> Mask <igtxt:WebMaskEdit ID="subnetMaskWebMaskEdit" runat="server" Text="0.0.0.0" /></p>
 <p>Host name <asp:TextBox ID="hostNameTextBox" runat="server" /></p>
 <p><asp:CheckBox ID="EnableProfileCheckBox" runat="server" Text="Profile" /></p>
 <p>Display name <asp:TextBox ID="displayNameTextBox" runat="server" /></p>
