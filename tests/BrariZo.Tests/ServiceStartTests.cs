@@ -9,16 +9,16 @@ using Xunit;
 namespace BrariZo.Tests
 {
     /// <summary>
-    /// The programs as the README runs them: a copy of the build output as the install folder,
-    /// with Mono's registry and event log of its own.
+    /// A copy of the build output as the install folder, with Mono's registry and event log of its
+    /// own, where the programs run as the README runs them.
     /// </summary>
-    public class ServiceStartTests : IDisposable
+    public class InstallFolder : IDisposable
     {
-        private readonly string _strRoot = Path.Combine(Path.GetTempPath(), "brarizo-install-" + Guid.NewGuid().ToString("N"));
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "brarizo-install-" + Guid.NewGuid().ToString("N"));
 
-        private string App { get { return Path.Combine(_strRoot, "app"); } }
+        public string App { get { return Path.Combine(Root, "app"); } }
 
-        public ServiceStartTests()
+        public InstallFolder()
         {
             string strOut = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "out"));
             foreach (string strFile in Directory.GetFiles(strOut, "*", SearchOption.AllDirectories))
@@ -31,18 +31,18 @@ namespace BrariZo.Tests
 
         public void Dispose()
         {
-            Directory.Delete(_strRoot, true);
+            Directory.Delete(Root, true);
         }
 
-        private string Run(string program, string arguments)
+        public string Run(string program, string arguments)
         {
             ProcessStartInfo oStart = new ProcessStartInfo("mono", "\"" + Path.Combine(App, program) + "\" " + arguments);
             oStart.UseShellExecute = false;
             oStart.RedirectStandardOutput = true;
             oStart.WorkingDirectory = App;
             oStart.EnvironmentVariables["MONO_IOMAP"] = "all";
-            oStart.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(_strRoot, "registry");
-            oStart.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(_strRoot, "eventlog");
+            oStart.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
+            oStart.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(Root, "eventlog");
             using (Process oProcess = Process.Start(oStart))
             {
                 string strOutput = oProcess.StandardOutput.ReadToEnd();
@@ -51,12 +51,23 @@ namespace BrariZo.Tests
             }
         }
 
-        private XElement RegistryKey(string path)
+        /// <summary>installmodule for each of the named assemblies of the install folder.</summary>
+        public void InstallModules(params string[] assemblies)
         {
-            return XElement.Load(Path.Combine(_strRoot, "registry", "LocalMachine", "software", "brarizo5", path, "values.xml"));
+            string strArguments = "";
+            foreach (string strAssembly in assemblies)
+            {
+                strArguments += " installmodule \"" + Path.Combine(App, strAssembly) + "\"";
+            }
+            Run("InstallUtil.exe", strArguments);
         }
 
-        private static string Value(XElement key, string name)
+        public XElement RegistryKey(string path)
+        {
+            return XElement.Load(Path.Combine(Root, "registry", "LocalMachine", "software", "brarizo5", path, "values.xml"));
+        }
+
+        public static string Value(XElement key, string name)
         {
             foreach (XElement oValue in key.Elements("value"))
             {
@@ -64,6 +75,36 @@ namespace BrariZo.Tests
                     return oValue.Value;
             }
             return null;
+        }
+    }
+
+    /// <summary>
+    /// The programs as the README runs them.
+    /// </summary>
+    public class ServiceStartTests : IDisposable
+    {
+        private readonly InstallFolder _oInstall = new InstallFolder();
+
+        private string App { get { return _oInstall.App; } }
+
+        public void Dispose()
+        {
+            _oInstall.Dispose();
+        }
+
+        private string Run(string program, string arguments)
+        {
+            return _oInstall.Run(program, arguments);
+        }
+
+        private XElement RegistryKey(string path)
+        {
+            return _oInstall.RegistryKey(path);
+        }
+
+        private static string Value(XElement key, string name)
+        {
+            return InstallFolder.Value(key, name);
         }
 
         [Fact]
@@ -110,7 +151,7 @@ namespace BrariZo.Tests
                 Assert.StartsWith("HTTP/1.", strAnswer);
                 Assert.Equal("LANNEVEL.BrariZo.Storage.TradIndex", Value(RegistryKey(""), "Selected Storage Type"));
                 string strLog = "";
-                foreach (string strEntry in Directory.GetFiles(Path.Combine(_strRoot, "eventlog", "BrariZo")))
+                foreach (string strEntry in Directory.GetFiles(Path.Combine(_oInstall.Root, "eventlog", "BrariZo")))
                 {
                     strLog += File.ReadAllText(strEntry);
                 }

@@ -1,0 +1,238 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Web;
+using Xunit;
+
+namespace BrariZo.Tests
+{
+    /// <summary>
+    /// The host admin site as the README starts it: the first-run wizard makes a virtual server and
+    /// its administrator, who logs in, opens every page and runs the jobs whose modules the
+    /// running program loads.
+    /// </summary>
+    public class HostAdminSiteTests : IDisposable
+    {
+        /// <summary>
+        /// Pages of modules that the licence check refuses in the running program (Blogging, Expiry,
+        /// Filtering, Activity logging, News feeds, the Database storage) and the two pages that read
+        /// the licences, which need the maker's signed list of banned licences.
+        /// </summary>
+        private static readonly string[] Refused =
+        {
+            "/Blogging/Default.aspx", "/Blogging/FeedList.aspx", "/Expiry/Default.aspx", "/Filtering/Default.aspx",
+            "/Filtering/EditAction.aspx", "/Filtering/EditRule.aspx", "/Filtering/Plugins.aspx",
+            "/Filtering/ExportActionPlugin.ashx", "/Filtering/ExportRulePlugin.ashx", "/Logging/Default.aspx",
+            "/NewsFeeds/Default.aspx", "/NewsFeeds/EditPullFeed.aspx", "/NewsFeeds/EditPushFeed.aspx",
+            "/Storage/Database.aspx", "/Licenses/Default.aspx", "/Modules/Default.aspx"
+        };
+
+        private readonly InstallFolder _oInstall = new InstallFolder();
+
+        public void Dispose()
+        {
+            _oInstall.Dispose();
+        }
+
+        [Fact]
+        public void WizardAdministratorLogsInOpensEveryPageAndRunsTheJobs()
+        {
+            _oInstall.InstallModules("LANNEVEL.BrariZo.Storage.dll", "LANNEVEL.BrariZo.CoreCommands.dll", "LANNEVEL.BrariZo.AccessControl.dll");
+            _oInstall.Run("BrariZoControl.exe", "start");
+            try
+            {
+                for (int i = 0; i < 120 && !Listening(); i++)
+                {
+                    Thread.Sleep(500);
+                }
+
+                Site oAdmin = new Site();
+                // A fresh install goes to the wizard, which needs no log-in.
+                oAdmin.Get("/");
+                Assert.EndsWith("/ConfigWizard/Default.aspx", oAdmin.Url);
+                oAdmin.Post("StartNextButton", "ServerNameTextBox", "news1");
+                oAdmin.Post("StepNextButton", "NNTPPortTextBox", Loopback.FreePort().ToString(), "HTTPPortTextBox", Loopback.FreePort().ToString());
+                oAdmin.Post("StepNextButton", "NewsgroupsUltraWebGrid$new_0", "test.one", "NewsgroupsUltraWebGrid$new_1", "Test one", "NewsgroupsUltraWebGrid$new_2", "Forum");
+                oAdmin.Post("FinishButton", "SMTPServerTextBox", "127.0.0.1", "AdminUsernameTextBox", "admin", "AdminPasswordTextBox", "secret");
+                Assert.Contains("The server is set up", oAdmin.Body);
+
+                Assert.True(oAdmin.LogIn("admin", "secret"));
+                Assert.False(new Site().LogIn("admin", "wrong"));
+
+                string strSite = Path.Combine(_oInstall.App, "WebAdmin");
+                foreach (string strFile in Directory.GetFiles(strSite, "*.as?x", SearchOption.AllDirectories))
+                {
+                    string strPage = strFile.Substring(strSite.Length).Replace('\\', '/');
+                    if (strPage.EndsWith(".ascx") || strPage.StartsWith("/WebServices/") || strPage == "/logout.aspx" || Array.IndexOf(Refused, strPage) >= 0)
+                        continue;
+                    oAdmin.Get(strPage);
+                    Assert.True(oAdmin.Url.EndsWith(strPage) && !oAdmin.Body.Contains("Error 500"), strPage + " -> " + oAdmin.Url);
+                }
+
+                // A newsgroup added on its page is in the server's list and its event log.
+                oAdmin.Get("/Newsgroups/EditNewsgroup.aspx");
+                oAdmin.Post("saveButton", "nameTextBox", "test.two", "friendlyNameTextBox", "Test two", "descriptionTextBox", "Second group");
+                Assert.Contains("test.two", oAdmin.Get("/Newsgroups/Default.aspx"));
+                Assert.Contains("Created new newsgroup test.two", oAdmin.Get("/EventLog/Default.aspx"));
+
+                // A user added to the Administrators group may log in; a permission for the group
+                // is kept under the group's name.
+                oAdmin.Get("/Users/EditUser.aspx");
+                oAdmin.Post("saveButton", "usernameTextBox", "carol", "passwordTextBox", "pw2", "RolesUltraWebGrid$0_1", "on");
+                Assert.True(new Site().LogIn("carol", "pw2"));
+                oAdmin.Get("/Users/EditPermission.aspx");
+                oAdmin.Post("saveButton", "permissionNameTextBox", "Test groups", "wildmatEditor$wildmatTextBox", "test.*", "readCheckBox", "on", "membersWebGrid$0_1", "on");
+                string strAccess = File.ReadAllText(Path.Combine(_oInstall.App, "Access Control.xml"));
+                Assert.Matches("<Name>Test groups</Name>\\s*<Roles>\\s*<string>Administrators</string>\\s*</Roles>\\s*<Wildmat>test.\\*</Wildmat>\\s*<Read>true</Read>", strAccess);
+
+                // The message store moves to the folder given on the storage page.
+                string strData = Path.Combine(_oInstall.App, "Data2");
+                oAdmin.Get("/Storage/TradIndex.aspx");
+                oAdmin.Post("saveButton", "directoryBrowser$pathTextBox", strData);
+                Assert.Contains("<RootDirectory>" + strData + "</RootDirectory>", File.ReadAllText(Path.Combine(_oInstall.App, "TradIndex.xml")));
+            }
+            finally
+            {
+                _oInstall.Run("BrariZoControl.exe", "stop waitforstop");
+            }
+        }
+
+        private static bool Listening()
+        {
+            try
+            {
+                using (TcpClient oClient = Loopback.Connect(1234))
+                {
+                    return true;
+                }
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// A browser's part: cookies, redirects, and posting a page's form back with some fields set.
+        /// </summary>
+        private class Site
+        {
+            private readonly CookieContainer _oCookies = new CookieContainer();
+
+            public string Url;
+            public string Body;
+
+            public string Get(string path)
+            {
+                return Send(new Uri(new Uri("http://127.0.0.1:1234/"), path.TrimStart('/')).ToString(), null);
+            }
+
+            /// <summary>
+            /// Posts the form of the last page with the named fields (matched by the end of their
+            /// name) set and the named button pressed.
+            /// </summary>
+            public string Post(string button, params string[] values)
+            {
+                Dictionary<string, string> oFields = Fields(Body);
+                List<string> oNames = new List<string>(oFields.Keys);
+                foreach (Match oName in Regex.Matches(Body, "name=\"([^\"]*)\""))
+                {
+                    oNames.Add(HttpUtility.HtmlDecode(oName.Groups[1].Value));
+                }
+                for (int i = 0; i < values.Length; i += 2)
+                {
+                    oFields[oNames.Find(n => n.EndsWith("$" + values[i]) || n == values[i])] = values[i + 1];
+                }
+                oFields[oNames.Find(n => n.EndsWith("$" + button))] = button;
+                StringBuilder oForm = new StringBuilder();
+                foreach (KeyValuePair<string, string> oField in oFields)
+                {
+                    oForm.Append(HttpUtility.UrlEncode(oField.Key)).Append('=').Append(HttpUtility.UrlEncode(oField.Value)).Append('&');
+                }
+                return Send(Url, oForm.ToString());
+            }
+
+            public bool LogIn(string user, string password)
+            {
+                Get("/login.aspx");
+                Post("LoginButton", "UserName", user, "Password", password);
+                return Url.EndsWith("/Default.aspx");
+            }
+
+            private string Send(string url, string form)
+            {
+                HttpWebRequest oRequest = (HttpWebRequest)WebRequest.Create(url);
+                oRequest.CookieContainer = _oCookies;
+                oRequest.Timeout = 120000;
+                if (form != null)
+                {
+                    oRequest.Method = "POST";
+                    oRequest.ContentType = "application/x-www-form-urlencoded";
+                    byte[] arrForm = Encoding.UTF8.GetBytes(form);
+                    using (Stream oStream = oRequest.GetRequestStream())
+                    {
+                        oStream.Write(arrForm, 0, arrForm.Length);
+                    }
+                }
+                HttpWebResponse oResponse;
+                try
+                {
+                    oResponse = (HttpWebResponse)oRequest.GetResponse();
+                }
+                catch (WebException e) when (e.Response != null)
+                {
+                    oResponse = (HttpWebResponse)e.Response;
+                }
+                using (oResponse)
+                using (StreamReader oReader = new StreamReader(oResponse.GetResponseStream()))
+                {
+                    Url = oResponse.ResponseUri.ToString();
+                    Body = oReader.ReadToEnd();
+                }
+                return Body;
+            }
+
+            /// <summary>
+            /// The values a browser would send: inputs (ticked boxes only), selected options and
+            /// text areas.
+            /// </summary>
+            private static Dictionary<string, string> Fields(string html)
+            {
+                Dictionary<string, string> oFields = new Dictionary<string, string>();
+                foreach (Match oInput in Regex.Matches(html, "<input\\b([^>]*)>"))
+                {
+                    string strName = Attribute(oInput.Groups[1].Value, "name");
+                    string strType = Attribute(oInput.Groups[1].Value, "type") ?? "text";
+                    if (strName == null || strType == "submit" || strType == "button" || strType == "image"
+                        || ((strType == "checkbox" || strType == "radio") && !oInput.Groups[1].Value.Contains("checked")))
+                        continue;
+                    oFields[strName] = Attribute(oInput.Groups[1].Value, "value") ?? (strType == "checkbox" ? "on" : "");
+                }
+                foreach (Match oSelect in Regex.Matches(html, "<select\\b[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
+                {
+                    Match oOption = Regex.Match(oSelect.Groups[2].Value, "<option[^>]*selected[^>]*value=\"([^\"]*)\"|<option[^>]*value=\"([^\"]*)\"[^>]*selected");
+                    if (!oOption.Success)
+                        oOption = Regex.Match(oSelect.Groups[2].Value, "<option[^>]*value=\"([^\"]*)\"");
+                    if (oOption.Success)
+                        oFields[HttpUtility.HtmlDecode(oSelect.Groups[1].Value)] = HttpUtility.HtmlDecode(oOption.Groups[1].Success ? oOption.Groups[1].Value : oOption.Groups[2].Value);
+                }
+                foreach (Match oArea in Regex.Matches(html, "<textarea\\b[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
+                {
+                    oFields[HttpUtility.HtmlDecode(oArea.Groups[1].Value)] = HttpUtility.HtmlDecode(oArea.Groups[2].Value);
+                }
+                return oFields;
+            }
+
+            private static string Attribute(string attributes, string name)
+            {
+                Match oMatch = Regex.Match(attributes, "\\b" + name + "=\"([^\"]*)\"");
+                return oMatch.Success ? HttpUtility.HtmlDecode(oMatch.Groups[1].Value) : null;
+            }
+        }
+    }
+}
