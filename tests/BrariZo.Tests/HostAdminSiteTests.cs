@@ -51,16 +51,17 @@ namespace BrariZo.Tests
                     Thread.Sleep(500);
                 }
 
-                Site oAdmin = new Site();
                 // A fresh install goes to the wizard, which needs no log-in.
-                oAdmin.Get("/");
-                Assert.EndsWith("/ConfigWizard/Default.aspx", oAdmin.Url);
-                oAdmin.Post("StartNextButton", "ServerNameTextBox", "news1");
-                oAdmin.Post("StepNextButton", "NNTPPortTextBox", Loopback.FreePort().ToString(), "HTTPPortTextBox", Loopback.FreePort().ToString());
-                oAdmin.Post("StepNextButton", "NewsgroupsUltraWebGrid$new_0", "test.one", "NewsgroupsUltraWebGrid$new_1", "Test one", "NewsgroupsUltraWebGrid$new_2", "Forum");
-                oAdmin.Post("FinishButton", "SMTPServerTextBox", "127.0.0.1", "AdminUsernameTextBox", "admin", "AdminPasswordTextBox", "secret");
-                Assert.Contains("The server is set up", oAdmin.Body);
+                Site oWizard = new Site();
+                oWizard.Get("/Default.aspx");
+                Assert.EndsWith("/ConfigWizard/Default.aspx", oWizard.Url);
+                oWizard.Post("StartNextButton", "ServerNameTextBox", "news1");
+                oWizard.Post("StepNextButton", "NNTPPortTextBox", Loopback.FreePort().ToString(), "HTTPPortTextBox", Loopback.FreePort().ToString());
+                oWizard.Post("StepNextButton", "NewsgroupsUltraWebGrid$new_0", "test.one", "NewsgroupsUltraWebGrid$new_1", "Test one", "NewsgroupsUltraWebGrid$new_2", "Forum");
+                oWizard.Post("FinishButton", "SMTPServerTextBox", "127.0.0.1", "AdminUsernameTextBox", "admin", "AdminPasswordTextBox", "secret");
+                Assert.Contains("The server is set up", oWizard.Body);
 
+                Site oAdmin = new Site();
                 Assert.True(oAdmin.LogIn("admin", "secret"));
                 Assert.False(new Site().LogIn("admin", "wrong"));
 
@@ -68,7 +69,7 @@ namespace BrariZo.Tests
                 foreach (string strFile in Directory.GetFiles(strSite, "*.as?x", SearchOption.AllDirectories))
                 {
                     string strPage = strFile.Substring(strSite.Length).Replace('\\', '/');
-                    if (strPage.EndsWith(".ascx") || strPage.StartsWith("/WebServices/") || strPage == "/logout.aspx" || Array.IndexOf(Refused, strPage) >= 0)
+                    if (strPage.EndsWith(".ascx") || strPage.EndsWith(".asax") || strPage.StartsWith("/WebServices/") || strPage == "/logout.aspx" || Array.IndexOf(Refused, strPage) >= 0)
                         continue;
                     oAdmin.Get(strPage);
                     Assert.True(oAdmin.Url.EndsWith(strPage) && !oAdmin.Body.Contains("Error 500"), strPage + " -> " + oAdmin.Url);
@@ -122,7 +123,7 @@ namespace BrariZo.Tests
         /// </summary>
         private class Site
         {
-            private readonly CookieContainer _oCookies = new CookieContainer();
+            private readonly Dictionary<string, string> _oCookies = new Dictionary<string, string>();
 
             public string Url;
             public string Body;
@@ -161,13 +162,24 @@ namespace BrariZo.Tests
             {
                 Get("/login.aspx");
                 Post("LoginButton", "UserName", user, "Password", password);
-                return Url.EndsWith("/Default.aspx");
+                return Url.EndsWith("/Default.aspx") && Body.Contains("logout.aspx");
             }
 
+            /// <summary>
+            /// Cookies are kept by name and redirects are followed here, so that the cookies they set are
+            /// kept too.
+            /// </summary>
             private string Send(string url, string form)
             {
                 HttpWebRequest oRequest = (HttpWebRequest)WebRequest.Create(url);
-                oRequest.CookieContainer = _oCookies;
+                oRequest.KeepAlive = false;
+                oRequest.AllowAutoRedirect = false;
+                List<string> oSent = new List<string>();
+                foreach (KeyValuePair<string, string> oCookie in _oCookies)
+                {
+                    oSent.Add(oCookie.Key + "=" + oCookie.Value);
+                }
+                oRequest.Headers["Cookie"] = string.Join("; ", oSent);
                 oRequest.Timeout = 120000;
                 if (form != null)
                 {
@@ -193,6 +205,16 @@ namespace BrariZo.Tests
                 {
                     Url = oResponse.ResponseUri.ToString();
                     Body = oReader.ReadToEnd();
+                    // The header joins the cookies with commas; an emptied cookie is a removed one.
+                    foreach (Match oCookie in Regex.Matches(oResponse.Headers["Set-Cookie"] ?? "", "(?:^|,)\\s*([^=;,\\s]+)=([^;]*)"))
+                    {
+                        if (oCookie.Groups[2].Value.Length == 0)
+                            _oCookies.Remove(oCookie.Groups[1].Value);
+                        else
+                            _oCookies[oCookie.Groups[1].Value] = oCookie.Groups[2].Value;
+                    }
+                    if ((int)oResponse.StatusCode / 100 == 3)
+                        return Send(new Uri(oResponse.ResponseUri, oResponse.Headers["Location"]).ToString(), null);
                 }
                 return Body;
             }
