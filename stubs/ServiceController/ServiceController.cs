@@ -1,6 +1,6 @@
 // Stand-in for System.ServiceProcess.ServiceController (Windows service control), which Mono 6.8
 // does not implement. A service named N is the program N.exe beside this assembly, run by Mono's
-// mono-service with the lock file /tmp/N.lock: Start runs it, Stop ends it through the process id
+// mono-service with the lock file N.lock beside it: Start runs it, Stop ends it through the process id
 // in its lock file, and Status says Running while that process lives, else Stopped.
 using System.ComponentModel;
 using System.Diagnostics;
@@ -36,7 +36,7 @@ namespace System.ServiceProcess
 
 		private string LockFile
 		{
-			get { return Path.Combine("/tmp", _strServiceName + ".lock"); }
+			get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _strServiceName + ".lock"); }
 		}
 
 		private Process RunningProcess

@@ -34,20 +34,17 @@ namespace BrariZo.Tests
             Directory.Delete(_strRoot, true);
         }
 
-        private string Run(string program, string arguments)
+        private void Run(string program, string arguments)
         {
             ProcessStartInfo oStart = new ProcessStartInfo("mono", "\"" + Path.Combine(App, program) + "\" " + arguments);
             oStart.UseShellExecute = false;
-            oStart.RedirectStandardOutput = true;
             oStart.WorkingDirectory = App;
             oStart.EnvironmentVariables["MONO_IOMAP"] = "all";
             oStart.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(_strRoot, "registry");
             oStart.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(_strRoot, "eventlog");
             using (Process oProcess = Process.Start(oStart))
             {
-                string strOutput = oProcess.StandardOutput.ReadToEnd();
                 Assert.True(oProcess.WaitForExit(60000));
-                return strOutput;
             }
         }
 
@@ -84,6 +81,9 @@ namespace BrariZo.Tests
         [Fact]
         public void ServiceStartsWithTradIndexAndServesTheAdminEndPoint()
         {
+            // The admin end point comes from "BrariZo Core.xml" in the install folder.
+            int iPort = Loopback.FreePort();
+            File.WriteAllText(Path.Combine(App, "BrariZo Core.xml"), "<Settings><EndPoints><EndPoint><IPAddress>127.0.0.1</IPAddress><Port>" + iPort + "</Port><Ssl>false</Ssl></EndPoint></EndPoints></Settings>");
             Run("InstallUtil.exe", "installmodule \"" + Path.Combine(App, "LANNEVEL.BrariZo.Storage.dll") + "\" installmodule \"" + Path.Combine(App, "LANNEVEL.BrariZo.CoreCommands.dll") + "\"");
             Run("BrariZoControl.exe", "start");
             try
@@ -93,7 +93,7 @@ namespace BrariZo.Tests
                 {
                     try
                     {
-                        using (TcpClient oClient = Loopback.Connect(1234))
+                        using (TcpClient oClient = Loopback.Connect(iPort))
                         {
                             StreamWriter oWriter = new StreamWriter(oClient.GetStream());
                             oWriter.Write("GET / HTTP/1.0\r\nHost: 127.0.0.1\r\n\r\n");
@@ -121,7 +121,7 @@ namespace BrariZo.Tests
             {
                 Run("BrariZoControl.exe", "stop waitforstop");
             }
-            Assert.Throws<SocketException>(() => Loopback.Connect(1234));
+            Assert.Throws<SocketException>(() => Loopback.Connect(iPort));
         }
     }
 }
