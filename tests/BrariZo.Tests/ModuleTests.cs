@@ -98,16 +98,19 @@ namespace BrariZo.Tests
             oModule.ExpirySettings.Rules.Add(new ExpiryRule { Newsgroups = "expiry.*", MaxAge = 5 });
             try
             {
+                ConnectionData oConnection = Connect(oModule);
+                Assert.StartsWith("2 1 2 expiry.test", Run(oModule, oConnection, "GROUP expiry.test", null).ResponseLine);
                 oModule.ExpirySettings.ExpireNow();
                 Stopwatch oWatch = Stopwatch.StartNew();
-                while (CoreService.Current.Storage.Load("<old.expiry@example.org>") != null && oWatch.Elapsed < TimeSpan.FromSeconds(20))
+                string strGroup;
+                while (!(strGroup = Run(oModule, oConnection, "GROUP expiry.test", null).ResponseLine).StartsWith("1 ") && oWatch.Elapsed < TimeSpan.FromSeconds(20))
                 {
                     Thread.Sleep(100);
                 }
+                Assert.StartsWith("1 2 2 expiry.test", strGroup);
                 Assert.Null(CoreService.Current.Storage.Load("<old.expiry@example.org>"));
                 Assert.NotNull(CoreService.Current.Storage.Load("<new.expiry@example.org>"));
 
-                ConnectionData oConnection = Connect(oModule);
                 string strTooOld = Article("<late.expiry@example.org>", "expiry.test", "Late", DateTime.UtcNow.AddDays(-6), "", "Late news");
                 ResponseData oResponse = Run(oModule, oConnection, "POST", strTooOld);
                 Assert.Equal(ResponseCode.PostingBlocked, oResponse.ResponseCode);
