@@ -175,8 +175,8 @@ namespace LANNEVEL.BrariZo.MailGateway
 								// check for automated undelivered messages
 								if(subject.ToUpper().IndexOf("DELAY") == -1 && subject.ToUpper().IndexOf("OUT OF OFFICE") == -1 && subject.ToUpper().IndexOf("OUT OF THE OFFICE") == -1 && subject.ToUpper().IndexOf("AUTOREPLY") == -1 && subject.ToUpper().IndexOf("AUTO REPLY") == -1 && subject.ToUpper().IndexOf("AUTO-REPLY") == -1)
 								{
-									feed.PushFeed.Recipients.Remove(to);
-									feed.PushFeed.DigestRecipients.Remove(to);
+									feed.PushFeed.Recipients.Remove(key);
+									feed.PushFeed.DigestRecipients.Remove(key);
 									((LogFile)feed.LogFiles.Current).WriteEntry(EventLogEntryType.Warning, string.Format("Unsubscribed {0} due to bounced message", to), null);
 								}
 							}

@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using LANNEVEL.BrariZo.Common;
+using LANNEVEL.BrariZo.MailGateway;
+using LANNEVEL.Common.Net;
+using LANNEVEL.Common.SmtpServer;
+using Xunit;
+
+namespace BrariZo.Tests
+{
+    /// <summary>
+    /// Mailing lists of the test server on the core and its TradIndex storage, with peers on
+    /// 127.0.0.1: the module's own SMTP listener, a scripted POP3 server, and 020's SmtpServer as
+    /// the mail sink. One module serves every test, as in the running program, where the first
+    /// module's item factory records the articles that its After hook mails on.
+    /// </summary>
+    [Collection("Core")]
+    public class MailGatewayTests
+    {
+        private static readonly MailGatewayModule _oModule = new MailGatewayModule();
+        private readonly CoreFixture _oCore;
+        private readonly MailGatewaySettings.ServerSetting _oSetting;
+
+        public MailGatewayTests(CoreFixture core)
+        {
+            _oCore = core;
+            _oSetting = (MailGatewaySettings.ServerSetting)_oModule.Settings[_oCore.Server];
+        }
+
+        /// <summary>
+        /// Runs a test with one list of the test server in the settings and the module joined to
+        /// the core; the list is taken out again afterwards.
+        /// </summary>
+        private void WithList(MailFeed feed, int smtpPort, Action test)
+        {
+            _oCore.Server.Newsgroups.Add(CoreService.Current.NewsgroupCache.Add(feed.Newsgroup, "Mail test", GroupStatus.Active));
+            if (smtpPort != 0)
+            {
+                _oSetting.EndPoints.Add("127.0.0.1", smtpPort, false);
+            }
+            _oSetting.Feeds.Add(feed);
+            NewsFeedTests.Join(_oModule, _oCore.Server);
+            try
+            {
+                test();
+            }
+            finally
+            {
+                NewsFeedTests.Leave(_oModule, _oCore.Server);
+                _oSetting.Feeds.Remove(feed);
+                _oSetting.EndPoints.Clear();
+            }
+        }
+
+        private MailFeed List(string name, string group, string address)
+        {
+            MailFeed oFeed = _oSetting.Feeds.CreateNew();
+            oFeed.Name = name;
+            oFeed.Newsgroup = group;
+            oFeed.SmtpReceiveAddress = address;
+            oFeed.SubscriptionRequired = false;
+            return oFeed;
+        }
+
+        private static string Mail(string messageId, string subject)
+        {
+            return "From: Bob <bob@example.org>\r\nTo: list@example.org\r\nSubject: " + subject + "\r\nMessage-ID: " + messageId +
+                "\r\nDate: " + DateTimeTZ.Now + "\r\n\r\nMail body of " + messageId + "\r\n";
+        }
+
+        [Fact]
+        public void MailToTheListAddressBecomesAnArticleAndABounceUnsubscribes()
+        {
+            int iPort = Loopback.FreePort();
+            MailFeed oFeed = List("list", "mail.list", "list@example.org");
+            oFeed.SubjectTag = "[list]";
+            oFeed.PushFeed.Recipients.Add("gone@example.org");
+            WithList(oFeed, iPort, () =>
+            {
+                Smtp oClient = new Smtp("127.0.0.1", iPort, null, null);
+                oClient.SendRaw("bob@example.org", "list@example.org", null, Mail("<1.list@example.org>", "[list] Hello list"));
+                Assert.Throws<System.Net.Mail.SmtpException>(() => oClient.SendRaw("bob@example.org", "other@example.org", null, Mail("<2.list@example.org>", "Hello")));
+
+                oClient.SendRaw("mailer-daemon@example.org", "list+bounce=gone#example.org@example.org", null, Mail("<3.list@example.org>", "Undeliverable"));
+                Assert.False(oFeed.PushFeed.Recipients.Contains("gone@example.org"));
+            });
+
+            NewsArticle oArticle = CoreService.Current.Storage.Load("<1.list@example.org>");
+            Assert.Equal("mail.list", oArticle.Newsgroups);
+            Assert.Equal("Hello list", oArticle.Subject);
+            Assert.Null(CoreService.Current.Storage.Load("<3.list@example.org>"));
+        }
+
+        [Fact]
+        public void APop3MessageBecomesAnArticleAndIsDeleted()
+        {
+            MailFeed oFeed = List("pop3", "mail.pop3", null);
+            using (Pop3Peer oPeer = new Pop3Peer(Mail("<1.pop3@example.org>", "By POP3")))
+            {
+                oFeed.PullFeed.Server = "127.0.0.1";
+                oFeed.PullFeed.Port = oPeer.Port;
+                oFeed.PullFeed.Username = "user";
+                oFeed.PullFeed.Password = "secret";
+                // An interval of 0 makes the one pull come at once.
+                oFeed.PullFeed.Interval = 0;
+                WithList(oFeed, 0, () => NewsFeedTests.WaitFor(() => oPeer.Deleted));
+                Assert.Equal(new[] { "USER user", "PASS secret" }, oPeer.Logon.GetRange(0, 2));
+            }
+            Assert.Equal("By POP3", CoreService.Current.Storage.Load("<1.pop3@example.org>").Subject);
+        }
+
+        [Fact]
+        public void ANewArticleIsMailedToASubscriberWithItsBounceAddress()
+        {
+            int iSink = Loopback.FreePort();
+            List<string> oReceived = new List<string>();
+            SmtpServer oSink = CommonNetTests.StartSmtpServer(iSink, oReceived);
+            CommonSettings.Current.SMTPServer = "127.0.0.1";
+            CommonSettings.Current.SMTPPort = iSink;
+            MailFeed oFeed = List("push", "mail.push", "push@example.org");
+            oFeed.IsMailingList = true;
+            oFeed.PushFeed.Recipients.Add("sub@example.org");
+            try
+            {
+                WithList(oFeed, 0, () =>
+                {
+                    ConnectionData oConnection = new ConnectionData(IPAddress.Loopback, IPAddress.Loopback, _oCore.Server);
+                    CoreService.Current.ConnectUser(oConnection);
+                    oConnection.CurrentCommand = new CommandData("POST");
+                    oConnection.CurrentCommand.PostedArticle = new NewsArticle(oConnection.VirtualServer,
+                        NewsFeedTests.Article("<1.mailing@example.org>", "mail.push", ""));
+                    CoreService.Current.ProcessCommand(oConnection);
+                    Assert.Equal(ResponseCode.ArticlePosted, oConnection.CurrentResponse.ResponseCode);
+                    CoreService.Current.DisconnectUser(oConnection);
+                    NewsFeedTests.WaitFor(() => oReceived.Count > 0);
+                });
+            }
+            finally
+            {
+                oSink.Stop();
+            }
+
+            Assert.Single(oReceived);
+            Assert.StartsWith("push+bounce=sub#example.org@example.org -> sub@example.org\n", oReceived[0]);
+            Assert.Contains("Message-ID: <1.mailing@example.org>\r\n", oReceived[0]);
+            Assert.Contains("List-Post: <mailto:push@example.org>\r\n", oReceived[0]);
+            Assert.Contains("Reply-To: push@example.org\r\n", oReceived[0]);
+        }
+    }
+
+    /// <summary>
+    /// A scripted POP3 server on 127.0.0.1 holding one message until it is deleted; it serves one
+    /// session at a time and keeps the USER and PASS lines.
+    /// </summary>
+    internal class Pop3Peer : IDisposable
+    {
+        private TcpListener _oListener;
+        private string _strMessage;
+
+        public int Port { get; private set; }
+        public bool Deleted { get; private set; }
+        public List<string> Logon = new List<string>();
+
+        public Pop3Peer(string message)
+        {
+            _strMessage = message;
+            _oListener = new TcpListener(IPAddress.Loopback, 0);
+            _oListener.Start();
+            Port = ((IPEndPoint)_oListener.LocalEndpoint).Port;
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        private void Serve()
+        {
+            try
+            {
+                while (true)
+                {
+                    TcpClient oClient = _oListener.AcceptTcpClient();
+                    StreamReader oReader = new StreamReader(oClient.GetStream(), Encoding.UTF8);
+                    StreamWriter oWriter = new StreamWriter(oClient.GetStream(), new UTF8Encoding(false));
+                    oWriter.NewLine = "\r\n";
+                    oWriter.AutoFlush = true;
+                    oWriter.WriteLine("+OK ready");
+                    string strLine;
+                    while ((strLine = oReader.ReadLine()) != null)
+                    {
+                        string strCommand = strLine.Split(' ')[0];
+                        if (strCommand == "USER" || strCommand == "PASS")
+                        {
+                            Logon.Add(strLine);
+                            oWriter.WriteLine("+OK");
+                        }
+                        else if (strCommand == "LIST")
+                        {
+                            oWriter.WriteLine(Deleted ? "+OK 0 messages\r\n." : "+OK 1 message\r\n1 " + _strMessage.Length + "\r\n.");
+                        }
+                        else if (strCommand == "RETR")
+                        {
+                            oWriter.Write("+OK message follows\r\n" + _strMessage + ".\r\n");
+                        }
+                        else if (strCommand == "DELE")
+                        {
+                            Deleted = true;
+                            oWriter.WriteLine("+OK deleted");
+                        }
+                        else
+                        {
+                            oWriter.WriteLine("+OK bye");
+                            break;
+                        }
+                    }
+                    oClient.Close();
+                }
+            }
+            catch (SocketException)
+            {
+            }
+        }
+
+        public void Dispose()
+        {
+            _oListener.Stop();
+        }
+    }
+}
