@@ -114,14 +114,23 @@ namespace BrariZo.Tests
             Assert.Equal("By POP3", CoreService.Current.Storage.Load("<1.pop3@example.org>").Subject);
         }
 
+        /// <summary>
+        /// 020's SmtpServer on 127.0.0.1 as the relay that the core's SMTP settings name.
+        /// </summary>
+        private static SmtpServer Sink(List<string> received)
+        {
+            int iSink = Loopback.FreePort();
+            SmtpServer oSink = CommonNetTests.StartSmtpServer(iSink, received);
+            CommonSettings.Current.SMTPServer = "127.0.0.1";
+            CommonSettings.Current.SMTPPort = iSink;
+            return oSink;
+        }
+
         [Fact]
         public void ANewArticleIsMailedToASubscriberWithItsBounceAddress()
         {
-            int iSink = Loopback.FreePort();
             List<string> oReceived = new List<string>();
-            SmtpServer oSink = CommonNetTests.StartSmtpServer(iSink, oReceived);
-            CommonSettings.Current.SMTPServer = "127.0.0.1";
-            CommonSettings.Current.SMTPPort = iSink;
+            SmtpServer oSink = Sink(oReceived);
             MailFeed oFeed = List("push", "mail.push", "push@example.org");
             oFeed.IsMailingList = true;
             oFeed.PushFeed.Recipients.Add("sub@example.org");
@@ -150,6 +159,68 @@ namespace BrariZo.Tests
             Assert.Contains("Message-ID: <1.mailing@example.org>\r\n", oReceived[0]);
             Assert.Contains("List-Post: <mailto:push@example.org>\r\n", oReceived[0]);
             Assert.Contains("Reply-To: push@example.org\r\n", oReceived[0]);
+        }
+
+        [Fact]
+        public void ADueDigestIsMailedToDigestSubscribers()
+        {
+            List<string> oReceived = new List<string>();
+            SmtpServer oSink = Sink(oReceived);
+            MailFeed oFeed = List("digest", "mail.digest", "digest@example.org");
+            oFeed.PushFeed.DigestRecipients.Add("reader@example.org");
+            oFeed.PushFeed.Digest = "Subject: Earlier post\r\n\r\nEarlier text";
+            oFeed.PushFeed.LastDigestSent = DateTime.Now.AddDays(-2);
+            try
+            {
+                WithList(oFeed, 0, () => NewsFeedTests.WaitFor(() => oReceived.Count > 0));
+            }
+            finally
+            {
+                oSink.Stop();
+            }
+
+            Assert.Single(oReceived);
+            Assert.StartsWith("digest+bounce=reader#example.org@example.org -> reader@example.org\n", oReceived[0]);
+            Assert.Contains("Subject: digest Digest vol 1\r\n", oReceived[0]);
+            Assert.Contains("Content-Type: multipart/digest; boundary=\"boundary\"\r\n", oReceived[0]);
+            Assert.Contains("Earlier text\r\n\r\n--boundary--", oReceived[0]);
+            Assert.Equal(string.Empty, oFeed.PushFeed.Digest);
+        }
+
+        [Fact]
+        public void ASubscriptionIsConfirmedByReplyingWithItsToken()
+        {
+            List<string> oReceived = new List<string>();
+            SmtpServer oSink = Sink(oReceived);
+            int iPort = Loopback.FreePort();
+            MailFeed oFeed = List("join", "mail.join", "join@example.org");
+            oFeed.SubscribeAddress = "join-request@example.org";
+            oFeed.BypassAccessControl = true;
+            oFeed.WelcomeMessage = "Welcome aboard";
+            try
+            {
+                WithList(oFeed, iPort, () =>
+                {
+                    Smtp oClient = new Smtp("127.0.0.1", iPort, null, null);
+                    oClient.SendRaw("carol@example.org", "join-request@example.org", null, Mail("<1.join@example.org>", "subscribe"));
+                    NewsFeedTests.WaitFor(() => oReceived.Count > 0);
+                    string strToken = System.Text.RegularExpressions.Regex.Match(oReceived[0], @"Subject: Confirm join subscription (\[\w+\])").Groups[1].Value;
+                    Assert.NotEmpty(strToken);
+                    Assert.False(oFeed.PushFeed.Recipients.Contains("carol@example.org"));
+
+                    Assert.Throws<System.Net.Mail.SmtpException>(() => oClient.SendRaw("carol@example.org", "join-request@example.org", null, Mail("<2.join@example.org>", "Re: [WRONG]")));
+                    oClient.SendRaw("carol@example.org", "join-request@example.org", null, Mail("<3.join@example.org>", "Re: Confirm join subscription " + strToken));
+                });
+            }
+            finally
+            {
+                oSink.Stop();
+            }
+
+            Assert.True(oFeed.PushFeed.Recipients.Contains("carol@example.org"));
+            Assert.Equal(2, oReceived.Count);
+            Assert.StartsWith("join-request+bounce=carol#example.org@example.org -> carol@example.org\n", oReceived[1]);
+            Assert.Contains("Subject: Welcome to join\r\n", oReceived[1]);
         }
     }
 
