@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using LANNEVEL.BrariZo.Common;
 using LANNEVEL.BrariZo.MailGateway;
+using LANNEVEL.BrariZo.Web;
 using LANNEVEL.Common.Net;
 using LANNEVEL.Common.SmtpServer;
 using Xunit;
@@ -126,6 +127,20 @@ namespace BrariZo.Tests
             return oSink;
         }
 
+        /// <summary>
+        /// A newsreader's POST on the test server, which the core runs through the modules.
+        /// </summary>
+        private void Post(string messageId, string group)
+        {
+            ConnectionData oConnection = new ConnectionData(IPAddress.Loopback, IPAddress.Loopback, _oCore.Server);
+            CoreService.Current.ConnectUser(oConnection);
+            oConnection.CurrentCommand = new CommandData("POST");
+            oConnection.CurrentCommand.PostedArticle = new NewsArticle(oConnection.VirtualServer, NewsFeedTests.Article(messageId, group, ""));
+            CoreService.Current.ProcessCommand(oConnection);
+            Assert.Equal(ResponseCode.ArticlePosted, oConnection.CurrentResponse.ResponseCode);
+            CoreService.Current.DisconnectUser(oConnection);
+        }
+
         [Fact]
         public void ANewArticleIsMailedToASubscriberWithItsBounceAddress()
         {
@@ -138,14 +153,7 @@ namespace BrariZo.Tests
             {
                 WithList(oFeed, 0, () =>
                 {
-                    ConnectionData oConnection = new ConnectionData(IPAddress.Loopback, IPAddress.Loopback, _oCore.Server);
-                    CoreService.Current.ConnectUser(oConnection);
-                    oConnection.CurrentCommand = new CommandData("POST");
-                    oConnection.CurrentCommand.PostedArticle = new NewsArticle(oConnection.VirtualServer,
-                        NewsFeedTests.Article("<1.mailing@example.org>", "mail.push", ""));
-                    CoreService.Current.ProcessCommand(oConnection);
-                    Assert.Equal(ResponseCode.ArticlePosted, oConnection.CurrentResponse.ResponseCode);
-                    CoreService.Current.DisconnectUser(oConnection);
+                    Post("<1.mailing@example.org>", "mail.push");
                     NewsFeedTests.WaitFor(() => oReceived.Count > 0);
                 });
             }
@@ -221,6 +229,43 @@ namespace BrariZo.Tests
             Assert.Equal(2, oReceived.Count);
             Assert.StartsWith("join-request+bounce=carol#example.org@example.org -> carol@example.org\n", oReceived[1]);
             Assert.Contains("Subject: Welcome to join\r\n", oReceived[1]);
+        }
+
+        [Fact]
+        public void AWatcherOfTheGroupIsMailedTheNewArticlesLink()
+        {
+            // The notification reads whether the Web module serves the server over SSL; Web access
+            // is not Basic, so it is joined as AddModule would.
+            WebModule oWeb = new WebModule();
+            NewsFeedTests.Join(oWeb, _oCore.Server);
+            List<string> oReceived = new List<string>();
+            SmtpServer oSink = Sink(oReceived);
+            Notification oNotification = _oSetting.Notifications.CreateNew();
+            oNotification.Email = "watcher@example.org";
+            oNotification.Newsgroup = "mail.notify";
+            oNotification.Enabled = true;
+            _oSetting.Notifications.Add(oNotification);
+            _oSetting.NotifyConfirmHost = "news.example.org";
+            try
+            {
+                WithList(List("notify", "mail.notify", null), 0, () =>
+                {
+                    Post("<1.notify@example.org>", "mail.notify");
+                    NewsFeedTests.WaitFor(() => oReceived.Count > 0);
+                });
+            }
+            finally
+            {
+                _oSetting.Notifications.Remove(oNotification);
+                oSink.Stop();
+                NewsFeedTests.Leave(oWeb, _oCore.Server);
+            }
+
+            Assert.Single(oReceived);
+            Assert.Contains(" -> watcher@example.org\n", oReceived[0]);
+            Assert.Contains("Subject: New article in mail.notify newsgroup\r\n", oReceived[0]);
+            Assert.Contains("http://news.example.org/mail.notify/1/Feed-test.html\r\n", oReceived[0]);
+            Assert.Contains("http://news.example.org/Alerts/Delete.aspx?id=" + oNotification.ID, oReceived[0]);
         }
     }
 
