@@ -774,13 +774,13 @@ namespace LANNEVEL.BrariZo.NewsFeeds
                 string[] split= pgp.Split(' ');
                 string version= split[0];
                 // At least two words are assumed, the version and the comma-separated list of
-                // signed headers. The remaining words are joined with no spaces to form the
-                // signature text.
+                // signed headers. The remaining words are the signature's lines, the last one its
+                // "=" checksum, which the armour needs on lines of their own.
                 string signedHeaders= split[1];
                 pgp= String.Empty;
 
                 for (int c= 2; c < split.Length; c++)
-                    pgp+= split[c];
+                    pgp+= (c > 2 ? "\r\n" : "") + split[c];
 
                 // A clearsigned message is rebuilt from the signed headers in the order given and
                 // then the body, so that the signature can be checked.
@@ -803,7 +803,8 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 
                 builder.Append("-----BEGIN PGP SIGNATURE-----\r\n");
                 builder.AppendFormat("Version: {0}", version);
-                builder.Append("\r\n");
+                // An empty line ends the armour headers.
+                builder.Append("\r\n\r\n");
                 builder.AppendFormat("{0}\r\n", pgp);
                 builder.Append("-----END PGP SIGNATURE-----");
 

@@ -138,7 +138,7 @@ namespace BrariZo.Tests
             Assert.Equal("900150983CD24FB0D6963F7D28E17F72", MD5.HexEncodedHash("abc", System.Text.Encoding.ASCII));
         }
 
-        private static void Gpg(string home, string arguments)
+        internal static void Gpg(string home, string arguments)
         {
             using (System.Diagnostics.Process oGpg = System.Diagnostics.Process.Start("gpg", "--batch --homedir " + home + " --passphrase '' " + arguments))
             {

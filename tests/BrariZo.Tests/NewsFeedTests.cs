@@ -243,9 +243,31 @@ namespace BrariZo.Tests
             Assert.Equal(2, CoreService.Current.NewsgroupCache["feeds.transit"].LastMessageID);
         }
 
-        [Fact]
-        public void NewgroupAndRmgroupApplyThroughTheFirstFilterThatAccepts()
+        /// <summary>
+        /// A newgroup control article with an X-PGP-Sig over its Control and Message-ID headers
+        /// and body, signed in the throwaway key ring in home.
+        /// </summary>
+        private static string SignedNewgroup(string home, string messageId, string group)
         {
+            string strArticle = Article(messageId, "feeds.control", "Control: newgroup " + group + "\r\n");
+            string strText = Path.Combine(home, "signed.txt");
+            File.WriteAllText(strText, "X-Signed-Headers: Control,Message-ID\r\nControl: newgroup " + group + "\r\nMessage-ID: " + messageId +
+                "\r\n\r\n" + new NewsArticle(strArticle).Body + "\r\n");
+            CommonNetTests.Gpg(home, "--yes --armor --textmode --detach-sign --output " + strText + ".asc " + strText);
+            string[] strArmour = File.ReadAllLines(strText + ".asc");
+            int iStart = Array.IndexOf(strArmour, "") + 1;
+            return strArticle.Replace("\r\n\r\n", "\r\nX-PGP-Sig: 1 Control,Message-ID " +
+                string.Join(" ", strArmour, iStart, strArmour.Length - iStart - 1) + "\r\n\r\n");
+        }
+
+        [Fact]
+        public void NewgroupAndRmgroupApplyThroughTheFirstFilterThatAcceptsAndGpgChecksSignatures()
+        {
+            string strHome = Path.Combine(Path.GetTempPath(), "gpg-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(strHome);
+            CommonNetTests.Gpg(strHome, "--quick-gen-key \"Control <control@example.org>\" ed25519 sign never");
+            CommonNetTests.Gpg(strHome, "--armor --output " + strHome + "/ring.asc --export");
+
             NewsFeedsModule oModule = Module(null);
             NewsFeedsSettings.ControlMessageFilters oFilters = ((NewsFeedsSettings)oModule.Settings).ControlFilters;
             ControlMessageFilter oSigned = oFilters.CreateNew();
@@ -253,7 +275,7 @@ namespace BrariZo.Tests
             oSigned.Sender = "*";
             oSigned.NewGroup = true;
             oSigned.RequirePGP = true;
-            oSigned.PGPKeyRing = Path.Combine(Path.GetTempPath(), "no-such-keyring.asc");
+            oSigned.PGPKeyRing = Path.Combine(strHome, "ring.asc");
             oSigned.VirtualServers.Add(_oCore.Server);
             oFilters.Add(oSigned);
             ControlMessageFilter oPlain = oFilters.CreateNew();
@@ -268,20 +290,24 @@ namespace BrariZo.Tests
                 ConnectionData oConnection = ConnectionData.CreateInternalConnection();
                 Run(oConnection, "TAKETHIS <1.control@example.org>", Article("<1.control@example.org>", "feeds.control",
                     "Control: newgroup feeds.created moderated\r\n") + "For your newsgroups file:\r\nfeeds.created\tMade by control (Moderated)\r\n");
-                Run(oConnection, "TAKETHIS <2.control@example.org>", Article("<2.control@example.org>", "feeds.control",
-                    "Control: newgroup feeds.signed.group\r\nX-PGP-Sig: 2.6.2 Subject,Control,Message-ID iQBVAwUBNotasignature\r\n"));
+                Run(oConnection, "TAKETHIS <2.control@example.org>", SignedNewgroup(strHome, "<2.control@example.org>", "feeds.signed.group"));
+                string strForged = SignedNewgroup(strHome, "<3.control@example.org>", "feeds.signed.x").Replace("newgroup feeds.signed.x", "newgroup feeds.signed.forged");
+                Run(oConnection, "TAKETHIS <3.control@example.org>", strForged);
                 Newsgroup oCreated = _oCore.Server.Newsgroups["feeds.created"];
                 Assert.NotNull(oCreated);
                 Assert.Equal(GroupStatus.Moderated, oCreated.Status);
                 Assert.Equal("Made by control", oCreated.Description);
-                Assert.Null(CoreService.Current.NewsgroupCache["feeds.signed.group"]);
+                Assert.NotNull(_oCore.Server.Newsgroups["feeds.signed.group"]);
+                Assert.Null(CoreService.Current.NewsgroupCache["feeds.signed.forged"]);
 
-                Run(oConnection, "TAKETHIS <3.control@example.org>", Article("<3.control@example.org>", "feeds.control", "Subject: cmsg rmgroup feeds.created\r\n"));
+                Run(oConnection, "TAKETHIS <4.control@example.org>", Article("<4.control@example.org>", "feeds.control", "Subject: cmsg rmgroup feeds.created\r\n"));
                 Assert.Null(_oCore.Server.Newsgroups["feeds.created"]);
             }
             finally
             {
                 Leave(oModule, _oCore.Server);
+                Process.Start("gpgconf", "--homedir " + strHome + " --kill gpg-agent").WaitForExit(30000);
+                Directory.Delete(strHome, true);
             }
         }
     }

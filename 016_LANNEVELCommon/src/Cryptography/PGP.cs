@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace LANNEVEL.Common.Cryptography
 {
@@ -32,10 +33,19 @@ namespace LANNEVEL.Common.Cryptography
             Directory.CreateDirectory(strHome);
             try
             {
-                string strMessage = Path.Combine(strHome, "message.asc");
-                File.WriteAllText(strMessage, clearSignedText);
+                // gpg takes a clear-signed text's digest from its "Hash:" armour header, MD5 when
+                // there is none (as in the X-PGP-Sig form), so the text and its signature are
+                // checked as a detached pair, whose digest is the one the signature names.
+                Match oParts = Regex.Match(clearSignedText, @"^-----BEGIN PGP SIGNED MESSAGE-----\r?\n(?:[^\r\n]+\r?\n)*\r?\n(.*?)\r?\n(-----BEGIN PGP SIGNATURE-----.*)$", RegexOptions.Singleline);
+                if (!oParts.Success)
+                {
+                    return false;
+                }
+                string strMessage = Path.Combine(strHome, "message.txt");
+                File.WriteAllText(strMessage, Regex.Replace(oParts.Groups[1].Value, "^- ", "", RegexOptions.Multiline));
+                File.WriteAllText(strMessage + ".asc", oParts.Groups[2].Value);
                 return Run(strHome, "--import \"" + publicKeyRing + "\"") == 0
-                    && Run(strHome, "--verify \"" + strMessage + "\"") == 0;
+                    && Run(strHome, "--verify \"" + strMessage + ".asc\" \"" + strMessage + "\"") == 0;
             }
             finally
             {
