@@ -8,7 +8,8 @@
     if (!IsPostBack && !String.IsNullOrEmpty(strWords))
     {
       Words.Text = strWords;
-      SearchQuery oQuery = new SearchQuery(VirtualServer.Current);
+      // Made by the engine, so that the query lives beside the index in the service's domain.
+      SearchQuery oQuery = CoreService.Current.SearchEngine.CreateQuery(VirtualServer.Current);
       oQuery.SearchBody(strWords);
       Results.Query = oQuery;
     }

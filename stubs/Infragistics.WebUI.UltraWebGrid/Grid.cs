@@ -342,10 +342,10 @@ namespace Infragistics.WebUI.UltraWebGrid
 			UltraGridBand band = cell.Row.Band;
 			AllowUpdate update = column != null && column.AllowUpdate != AllowUpdate.NotSet ? column.AllowUpdate
 				: band != null && band.AllowUpdate != AllowUpdate.NotSet ? band.AllowUpdate : layout.AllowUpdateDefault;
-			// A cell holding markup (the reader controls build theirs so) is shown, as the vendor
-			// grid shows it until edited; an editor would show its tags.
+			// A cell holding markup (the reader controls' links and search highlights) is shown, as
+			// the vendor grid shows it until edited; an editor would show its tags.
 			return update == AllowUpdate.Yes && cell.AllowEditing != AllowEditing.No && cell.TargetURL == null
-				&& (column == null || !column.Hidden) && !(cell.Value is string && ((string)cell.Value).StartsWith("<"));
+				&& (column == null || !column.Hidden) && !(cell.Value is string && System.Text.RegularExpressions.Regex.IsMatch((string)cell.Value, @"<(a|br|img|span)[\s/>]"));
 		}
 
 		// --- rendering ---
