@@ -180,8 +180,10 @@ namespace LANNEVEL.BrariZo.Web
 								// A bare message address such as "/comp.lang/42" or
 								// "/comp.lang/42/" is redirected to "/comp.lang/42/Subject.html"
 								// so the page address carries the subject.
+								// The subject is written as the old-style links write it: Mono refuses a
+								// path holding ':' (any "Re:" subject) as a virtual path.
 								if (oApplication.Context.Request.Url.AbsolutePath.TrimEnd('/').EndsWith("/" + iIndex.ToString())) {
-									oApplication.Context.Response.Redirect(oApplication.Context.Request.Url.AbsolutePath.TrimEnd('/') + "/" + HttpUtility.UrlEncode(BrariZoSession.Current.CurrentResponse.RetrievedArticle.ClientArticle.Subject) + ".html", true);
+									oApplication.Context.Response.Redirect(oApplication.Context.Request.Url.AbsolutePath.TrimEnd('/') + "/" + Regex.Replace(BrariZoSession.Current.CurrentResponse.RetrievedArticle.ClientArticle.Subject, "[^a-zA-Z0-9_-]", "-") + ".html", true);
 									oApplication.CompleteRequest();							
 								}
 								break;

@@ -189,6 +189,8 @@ namespace BrariZo.Tests
                     string strThread = Page(strUrl + strLink);
                     Assert.Contains("First body", strThread);
                     Assert.Contains("Second body", strThread);
+                    // A bare article number is sent on to the readable address of its subject.
+                    Assert.Contains("Second body", Page(strUrl + "web.talk/2"));
                     // A reply found by its words links to the start of its thread.
                     Assert.Contains("<a href=\"web.talk/1/Opening-words.html\">Re: Opening words</a>", Page(strUrl + "Search.aspx?q=body"));
 
