@@ -72,6 +72,7 @@ namespace BrariZo.Tests
             HttpWebRequest oRequest = (HttpWebRequest)WebRequest.Create(url);
             oRequest.Timeout = oRequest.ReadWriteTimeout = 60000;
             oRequest.CookieContainer = _oCookies;
+            // One connection a request: a kept-alive one was seen to fail on its second request.
             oRequest.KeepAlive = false;
             if (form != null)
             {
