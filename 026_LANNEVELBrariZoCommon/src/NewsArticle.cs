@@ -1249,7 +1249,9 @@ namespace LANNEVEL.BrariZo.Common
 			Newsgroups newsgroups=connection.VirtualServer.Newsgroups;
 			IDictionary<Newsgroup,int> dictNewsgroups=new Dictionary<Newsgroup,int>();
 			IList<Newsgroup> oldArticles=new List<Newsgroup>();
-			if ((options & NewsArticleSaveOptions.Import)!=0)
+			// An article from the Xref master (ChangeXref, from the news feeds) keeps the master's
+			// article numbers, as an imported one keeps its own.
+			if ((options & (NewsArticleSaveOptions.Import | NewsArticleSaveOptions.ChangeXref))!=0)
 			{
 				string xref=GetSingleHeaderString(LANNEVEL.BrariZo.Common.Headers.Xref);
 				if (xref==null)

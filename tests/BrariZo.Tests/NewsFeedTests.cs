@@ -199,12 +199,13 @@ namespace BrariZo.Tests
         }
 
         [Fact]
-        public void PeersStreamAndOfferArticlesThroughTheNntpListener()
+        public void PeersStreamAndOfferArticlesThroughTheNntpListenerAndTheXrefMasterNumbersThem()
         {
             Group("feeds.transit");
             int iPort = Loopback.FreePort();
             NNTPModule oListener = new TradIndexSessionTests(_oCore).StartNewsreader(iPort);
             NewsFeedsModule oModule = Module(null);
+            ((NewsFeedsSettings)oModule.Settings).XrefMaster = "master.*";
             Join(oModule, _oCore.Server);
             try
             {
@@ -232,6 +233,9 @@ namespace BrariZo.Tests
                     Assert.StartsWith("335 ", oReader.ReadLine());
                     oWriter.Write(Article("<2.transit@peer.example>", "feeds.transit", "") + ".\r\n");
                     Assert.StartsWith("235 ", oReader.ReadLine());
+
+                    oWriter.Write("TAKETHIS <3.transit@peer.example>\r\n" + Article("<3.transit@peer.example>", "feeds.transit", "Xref: master.example feeds.transit:7\r\n") + ".\r\n");
+                    Assert.StartsWith("239 <3.transit@peer.example>", oReader.ReadLine());
                 }
             }
             finally
@@ -240,7 +244,8 @@ namespace BrariZo.Tests
                 oListener.ServerStopped(_oCore.Server);
             }
             Assert.Equal("peer.example", CoreService.Current.Storage.Load("<1.transit@peer.example>").GetSingleHeaderString(Headers.Path).Split('!')[1]);
-            Assert.Equal(2, CoreService.Current.NewsgroupCache["feeds.transit"].LastMessageID);
+            Assert.Equal("<2.transit@peer.example>", CoreService.Current.NewsgroupCache["feeds.transit"].Articles[2].MessageID);
+            Assert.Equal("<3.transit@peer.example>", CoreService.Current.NewsgroupCache["feeds.transit"].Articles[7].MessageID);
         }
 
         /// <summary>
