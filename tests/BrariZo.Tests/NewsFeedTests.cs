@@ -170,7 +170,7 @@ namespace BrariZo.Tests
         }
 
         [Fact]
-        public void PushFeedOffersOurPostsByIHaveAndSkipsThoseThatCameThroughThePeer()
+        public void PushFeedOffersOurPostsByIHaveRetriesA436AndSkipsThoseThatCameThroughThePeer()
         {
             Group("feeds.push");
             using (NntpPeer oPeer = new NntpPeer(null))
@@ -180,6 +180,8 @@ namespace BrariZo.Tests
                 oFeed.PushFeed.WorkerCount = 1;
                 oFeed.PushFeed.Wildmat = "feeds.push";
                 oFeed.PushFeed.Path = "peer.example";
+                oFeed.PushFeed.RetryDelay = 0;
+                oPeer.Refuse = 1;
                 NewsFeedsModule oModule = Module(oFeed);
                 Join(oModule, _oCore.Server);
                 try
@@ -193,7 +195,8 @@ namespace BrariZo.Tests
                 {
                     Leave(oModule, _oCore.Server);
                 }
-                Assert.Equal(new[] { "<1.push@example.org>" }, oPeer.Offered.ToArray());
+                Assert.Equal(new[] { "<1.push@example.org>", "<1.push@example.org>" }, oPeer.Offered.ToArray());
+                Assert.Single(oPeer.Received);
                 Assert.Contains("Message-ID: <1.push@example.org>", oPeer.Received[0]);
             }
         }
@@ -320,7 +323,7 @@ namespace BrariZo.Tests
     /// <summary>
     /// A scripted NNTP peer on 127.0.0.1: it serves its articles, numbered from 1, in one group by
     /// GROUP, XHDR Message-ID, XOVER and ARTICLE (by number or message-id), and keeps what is
-    /// offered to it by IHAVE.
+    /// offered to it by IHAVE (after answering 436 to the first Refuse of them).
     /// </summary>
     internal class NntpPeer : IDisposable
     {
@@ -331,6 +334,8 @@ namespace BrariZo.Tests
         public int Port { get; private set; }
         public List<string> Offered = new List<string>();
         public List<string> Received = new List<string>();
+        /// <summary>How many of the next articles offered by IHAVE are answered 436.</summary>
+        public int Refuse;
 
         public NntpPeer(string group, params string[] articles)
         {
@@ -421,6 +426,12 @@ namespace BrariZo.Tests
                             while ((strLine = oReader.ReadLine()) != ".")
                             {
                                 oArticle.Append(strLine + "\r\n");
+                            }
+                            if (Refuse > 0)
+                            {
+                                Refuse--;
+                                oWriter.WriteLine("436 try again later");
+                                break;
                             }
                             lock (Received)
                             {
