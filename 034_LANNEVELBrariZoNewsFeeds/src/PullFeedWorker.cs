@@ -143,6 +143,9 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 			_iGroupOffset = groupOffset;
 			_oConnection = ConnectionData.CreateInternalConnection();
 			_oStopped = new ManualResetEvent(true);
+			// As in PushFeedWorker: the base constructor's Start runs before these fields are set,
+			// so the task, whose first run comes at once, is registered only now.
+			Start();
 		}
 
 		/// <summary>
@@ -151,8 +154,11 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 		public override void Start()
 		{
 			base.Start();
-			_bStop = false;
-			_oThread = Scheduler.RegisterTask(new WaitCallback(Feed), null, new ConstantPeriodSchedule(TimeSpan.FromMinutes(((PullFeed)_oFeed).Interval), true));
+			if(_oStopped != null)
+			{
+				_bStop = false;
+				_oThread = Scheduler.RegisterTask(new WaitCallback(Feed), null, new ConstantPeriodSchedule(TimeSpan.FromMinutes(((PullFeed)_oFeed).Interval), true));
+			}
 		}
 
 		/// <summary>
@@ -722,7 +728,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 				}
 
 				string articleCommand = "HEAD";
-				if(((PullFeed)_oFeed).Method == PullFeed.PullMethod.FullMessage)
+				if(((PullFeed)_oFeed).Method == PullFeed.PullMethod.EntireArticle)
 				{
 					articleCommand = "ARTICLE";
 				}
@@ -739,7 +745,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 					try
 					{
 						NewsArticle article = new NewsArticle(CoreService.Current.VirtualServerCache.MainServer, _oReader);
-						if(((PullFeed)_oFeed).Method != PullFeed.PullMethod.FullMessage)
+						if(((PullFeed)_oFeed).Method != PullFeed.PullMethod.EntireArticle)
 						{
 							// In header-only modes the body is replaced with the same stub format
 							// used by the overview pull.
@@ -773,7 +779,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 
 						CoreService.Current.ProcessCommand(_oConnection);
 
-						if(_oConnection.CurrentResponse.ResponseCode != 239)
+						if(_oConnection.CurrentResponse.ResponseCode != ResponseCode.ArticleStreamed)
 						{
 							((LogFile)_oFeed.NewsFeed.LogFiles.Current).WriteEntry(EventLogEntryType.Warning, string.Format("Downloaded article was rejected - {0}", _oConnection.CurrentResponse.ResponseLine), article);
 						}

@@ -38,15 +38,15 @@ namespace LANNEVEL.BrariZo.Web
 			_oNewsgroupHandlers = new Dictionary<NewsgroupType, string>();
 			_oMessageHandlers = new Dictionary<NewsgroupType, string>();
 			NameValueCollection oConfig = (NameValueCollection) WebConfigurationManager.GetSection ("lannevel.brarizo.newsgrouphandlers");
-			GetNewsgroupHandler(oConfig, NewsgroupType.DOCM);
-			GetNewsgroupHandler(oConfig, NewsgroupType.DOCP);
-			GetNewsgroupHandler(oConfig, NewsgroupType.DOCR);
-			GetNewsgroupHandler(oConfig, NewsgroupType.DOCU);
+			GetNewsgroupHandler(oConfig, NewsgroupType.Forum);
+			GetNewsgroupHandler(oConfig, NewsgroupType.Blog);
+			GetNewsgroupHandler(oConfig, NewsgroupType.MediaLibrary);
+			GetNewsgroupHandler(oConfig, NewsgroupType.Binaries);
 			oConfig = (NameValueCollection) WebConfigurationManager.GetSection ("lannevel.brarizo.messagehandlers");
-			GetMessageHandler(oConfig, NewsgroupType.DOCM);
-			GetMessageHandler(oConfig, NewsgroupType.DOCP);
-			GetMessageHandler(oConfig, NewsgroupType.DOCR);
-			GetMessageHandler(oConfig, NewsgroupType.DOCU);
+			GetMessageHandler(oConfig, NewsgroupType.Forum);
+			GetMessageHandler(oConfig, NewsgroupType.Blog);
+			GetMessageHandler(oConfig, NewsgroupType.MediaLibrary);
+			GetMessageHandler(oConfig, NewsgroupType.Binaries);
 		}
 
 		private static void GetNewsgroupHandler(NameValueCollection config, NewsgroupType type)
@@ -180,8 +180,10 @@ namespace LANNEVEL.BrariZo.Web
 								// A bare message address such as "/comp.lang/42" or
 								// "/comp.lang/42/" is redirected to "/comp.lang/42/Subject.html"
 								// so the page address carries the subject.
+								// The subject is written as the old-style links write it: Mono refuses a
+								// path holding ':' (any "Re:" subject) as a virtual path.
 								if (oApplication.Context.Request.Url.AbsolutePath.TrimEnd('/').EndsWith("/" + iIndex.ToString())) {
-									oApplication.Context.Response.Redirect(oApplication.Context.Request.Url.AbsolutePath.TrimEnd('/') + "/" + HttpUtility.UrlEncode(BrariZoSession.Current.CurrentResponse.RetrievedArticle.ClientArticle.Subject) + ".html", true);
+									oApplication.Context.Response.Redirect(oApplication.Context.Request.Url.AbsolutePath.TrimEnd('/') + "/" + Regex.Replace(BrariZoSession.Current.CurrentResponse.RetrievedArticle.ClientArticle.Subject, "[^a-zA-Z0-9_-]", "-") + ".html", true);
 									oApplication.CompleteRequest();							
 								}
 								break;
