@@ -13,7 +13,8 @@
 </script>
 <!DOCTYPE html>
 <html>
-<head><title><%= HttpUtility.HtmlEncode(BrariZoSession.CurrentArticle.ClientArticle.Subject) %></title></head>
+<head><title><%= HttpUtility.HtmlEncode(BrariZoSession.CurrentArticle.ClientArticle.Subject) %></title>
+<style>.quote { border-left: solid 2px gray; padding-left: 1em; }</style></head>
 <body>
 <form id="form1" runat="server">
 <p><a href="/Default.aspx">Forums</a> &gt; <a href="/<%= HttpUtility.UrlEncode(BrariZoSession.CurrentGroup.Name) %>"><%= HttpUtility.HtmlEncode(BrariZoSession.CurrentGroup.Name) %></a></p>
