@@ -6,6 +6,8 @@ using System.Web.Services.Protocols;
 using LANNEVEL.BrariZo.Common;
 using Microsoft.Web.Services3;
 using LANNEVEL.BrariZo.Moderation;
+using LANNEVEL.BrariZo.Web;
+using ThreadOverview = LANNEVEL.BrariZo.Web.ThreadOverview;
 
 /// <summary>
 /// Web service for reading, threading and searching articles and fetching their attachments.

@@ -8,7 +8,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using LANNEVEL.BrariZo.Nntp;
+using LANNEVEL.BrariZo.NNTP;
 using Infragistics.WebUI.UltraWebGrid;
 using System.Collections.Generic;
 
@@ -28,7 +28,7 @@ public class Nntp_Default : System.Web.UI.Page
     {
         if (Page.IsPostBack == false)
         {
-            if (User.IsInRole(@"Host\Administrators"))
+            if (User.IsInRole("Host\0Administrators"))
             {
                 bindingsWebGrid.Visible = true;
 
@@ -90,7 +90,7 @@ public class Nntp_Default : System.Web.UI.Page
     {
         // The role is checked again on save because a postback can come without the grid having
         // been shown.
-        if (User.IsInRole(@"Host\Administrators") == false)
+        if (User.IsInRole("Host\0Administrators") == false)
         {
             return;
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Infragistics.WebUI.UltraWebGrid;
+using Infragistics.WebUI.Shared;
 using LANNEVEL.BrariZo.Common;
 using LANNEVEL.BrariZo.Web.UI;
 

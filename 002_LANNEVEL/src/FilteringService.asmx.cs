@@ -130,7 +130,7 @@ public class FilteringService : System.Web.Services.WebService {
     public string GetRuleDescription(FilterItem rule)
     {
         SerializedRule newRule = UpdateRule(rule);
-        Rule testRule = (Rule)newRule.Create();
+        LANNEVEL.BrariZo.Filtering.Rule testRule = (LANNEVEL.BrariZo.Filtering.Rule)newRule.Create();
         return testRule.ToString();
     }
 
@@ -247,7 +247,7 @@ public class FilteringService : System.Web.Services.WebService {
     [WebMethod]
     public FilterItem CreateRule(string type)
     {
-        Rule rule = GetGlobalSettings().CreateRule(type);
+        LANNEVEL.BrariZo.Filtering.Rule rule = GetGlobalSettings().CreateRule(type);
         return new FilterItem(rule.Serialize(), rule.ToString());
     }
 

@@ -97,7 +97,7 @@ public class LoggingService : System.Web.Services.WebService
             RemoteCollection oEntries = oLogFile.GetContents(start, count);
             // Field names are listed in the order read by index below; the list and the indexes
             // must change together.
-            RemoteData[] oData = oEntries.ToArray(
+            SerializedRemoteCollection oData = oEntries.ToArray(
                 new string[] { 
                     "Date", "Severity", "Type", "IPAddress", "Host", 
                     "Command", "MessageID", "Response" 

@@ -9,6 +9,7 @@ using LANNEVEL.Common.Collections;
 using LANNEVEL.BrariZo.Moderation;
 using Microsoft.Web.Services3;
 using LANNEVEL.Common;
+using LANNEVEL.BrariZo.Web;
 
 /// <summary>
 /// Web service for the moderation rules and queue of the current virtual server; each call reads

@@ -18,7 +18,7 @@ public class Notifications_Default : System.Web.UI.Page
 	protected TextBox FromNameTextBox;
 	protected TextBox NotifyHostTextBox;
 	protected Infragistics.WebUI.UltraWebGrid.UltraWebGrid UltraWebGrid;
-	protected ObjectDataSource ObjectDataSource;
+	protected LANNEVEL.BrariZo.Web.UI.ObjectDataSource ObjectDataSource;
 	protected Button saveButton;
 
 	protected void Page_Load(object sender, EventArgs e)

@@ -6,6 +6,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using Infragistics.WebUI.UltraWebGrid;
+using LANNEVEL.BrariZo.Web;
 
 public partial class Moderation_Queue : System.Web.UI.Page, ICallbackEventHandler
 {

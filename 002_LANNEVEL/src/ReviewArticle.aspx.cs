@@ -11,6 +11,7 @@ using LANNEVEL.BrariZo.CoreCommands;
 using LANNEVEL.BrariZo.Removal;
 using LANNEVEL.BrariZo.Moderation;
 using LANNEVEL.BrariZo.Web.UI;
+using LANNEVEL.BrariZo.Web;
 
 public partial class Moderation_ReviewArticle : System.Web.UI.Page
 {

@@ -3,6 +3,7 @@ using Infragistics.WebUI.UltraWebGrid;
 using LANNEVEL.BrariZo.Common;
 using System.Web.UI.WebControls;
 using System.Web.UI;
+using LANNEVEL.BrariZo.Web;
 
 /// <summary>
 /// Page for adding or editing a user account, its network restrictions, its profile and its group

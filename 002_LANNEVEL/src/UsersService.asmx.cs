@@ -11,6 +11,7 @@ using Microsoft.Web.Services3;
 using LANNEVEL.Common.Collections;
 using LANNEVEL.BrariZo.AccessControl;
 using LANNEVEL.BrariZo.Common;
+using LANNEVEL.BrariZo.Web;
 
 	[WebService(Namespace = "http://www.zenbera.co.uk/brarizo/webservices/server")]
 	[WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
@@ -24,6 +25,11 @@ using LANNEVEL.BrariZo.Common;
             // Settings are saved per virtual server for the access control module. Every setter
             // below changes the in-memory value first and then calls this to persist it.
             CoreService.Current.SaveSettings(typeof(AccessControlModule), VirtualServer.Current);
+        }
+
+        private AccessControlSettings.ServerSetting GetSettings()
+        {
+            return (AccessControlSettings.ServerSetting)CoreService.Current.GetModuleSettings(typeof(AccessControlModule))[VirtualServer.Current];
         }
         
         [WebMethod]

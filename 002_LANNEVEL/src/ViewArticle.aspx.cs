@@ -5,6 +5,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using LANNEVEL.BrariZo.Removal;
 using LANNEVEL.BrariZo.Web.UI;
+using LANNEVEL.BrariZo.Web;
 
 /// <summary>
 /// Shows one article and lets the user delete it, or add or remove its newsgroups through client

@@ -50,8 +50,8 @@ public class admin : System.Web.UI.MasterPage
             TitleImage.Src = "~/Images/LogoSmall.png";
         }
 
-        LANNEVEL.BrariZo.Web.UI.ServerDetailsService serverDetailsService =
-            new LANNEVEL.BrariZo.Web.UI.ServerDetailsService();
+        ServerDetailsService serverDetailsService =
+            new ServerDetailsService();
         bool serverRunning = serverDetailsService.GetServerStatus();
 
         if (serverRunning)
@@ -75,7 +75,7 @@ public class admin : System.Web.UI.MasterPage
         Anonymous.Visible = false;
         Authenticated.Visible = true;
 
-        if (Page.User.IsInRole(@"Host\Administrators"))
+        if (Page.User.IsInRole("Host\0Administrators"))
         {
             HostAdmin.Visible = true;
         }

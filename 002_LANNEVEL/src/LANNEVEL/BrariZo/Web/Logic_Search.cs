@@ -38,7 +38,7 @@ namespace LANNEVEL.BrariZo.Web
 		/// Missing headers become empty strings, a missing date stays null and missing References
 		/// become an empty array, so callers only need to null-check Date.
 		/// </summary>
-		public ArticleOverview(Overview overview, Newsgroup newsgroup)
+		public ArticleOverview(Overview overview, N.Newsgroup newsgroup)
 		{
 			_strMessageID = overview.MessageID == null ? "" : Overview.GetHeaderString(overview.MessageID, newsgroup.Name, true);
 			_strSubject   = overview.Subject   == null ? "" : Overview.GetHeaderString(overview.Subject,   newsgroup.Name, true);
@@ -126,7 +126,7 @@ namespace LANNEVEL.BrariZo.Web
 		private ArticleOverview _oLastReply = null;
 		private int _iReplyCount = 0;
 
-		public ThreadOverview(LANNEVEL.BrariZo.Common.ThreadOverview overview, Newsgroup newsgroup)
+		public ThreadOverview(LANNEVEL.BrariZo.Common.ThreadOverview overview, N.Newsgroup newsgroup)
 		{
 			_oStartMessage = new ArticleOverview(overview.StartMessage, newsgroup);
 			// LastReply is always converted, so the source overview must supply one even when

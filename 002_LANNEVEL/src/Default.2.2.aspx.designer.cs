@@ -1,0 +1,4 @@
+public partial class Error_Default
+{
+    protected global::System.Web.UI.HtmlControls.HtmlAnchor SupportLink;
+}

@@ -1,0 +1,6 @@
+public partial class Web_IpAddress
+{
+    protected global::Infragistics.WebUI.UltraWebGrid.UltraWebGrid bindingsWebGrid;
+    protected global::System.Web.UI.HtmlControls.HtmlGenericControl hostAdmin;
+    protected global::System.Web.UI.HtmlControls.HtmlGenericControl serverAdmin;
+}
