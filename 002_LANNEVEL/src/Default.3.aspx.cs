@@ -17,7 +17,7 @@ public class Web_Default : System.Web.UI.Page
     {
         if (!Page.IsPostBack)
         {
-            LinkRepeater.DataSource = SiteMap.CurrentNode.ChildNodes;
+            LinkRepeater.DataSource = SiteMap.CurrentNode?.ChildNodes;
             LinkRepeater.DataBind();
             
             WebInterfaceService oService = new WebInterfaceService();

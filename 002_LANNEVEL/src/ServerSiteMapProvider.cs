@@ -29,7 +29,10 @@ public class ServerSiteMapProvider : SiteMapProvider
         ModuleSettings[] settings = CoreService.Current.GetModuleSettings();
         foreach (ModuleSettings setting in settings)
         {
-            string[] moduleSettings = setting.ServerAdminSiteMapRoots;
+            string[] moduleSettings;
+            // A module whose site-map fragment resource is missing adds no nodes.
+            try { moduleSettings = setting.ServerAdminSiteMapRoots; }
+            catch (System.Resources.MissingManifestResourceException) { continue; }
             if (moduleSettings != null)
             {
                 foreach (string module in moduleSettings)

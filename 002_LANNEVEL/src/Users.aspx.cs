@@ -25,7 +25,7 @@ public class Users_Default : System.Web.UI.Page
 		// administrator just posted.
 		if (!Page.IsPostBack)
 		{
-			LinkRepeater.DataSource = System.Web.SiteMap.CurrentNode.ChildNodes;
+			LinkRepeater.DataSource = System.Web.SiteMap.CurrentNode?.ChildNodes;
 			LinkRepeater.DataBind();
 
 			UsersService s = new UsersService();

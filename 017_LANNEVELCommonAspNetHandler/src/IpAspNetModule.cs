@@ -74,7 +74,8 @@ namespace LANNEVEL.Common.AspNetHandler
         /// </summary>
         protected virtual void SetupHandler()
         {
-            T oHandler = (T)ApplicationHost.CreateApplicationHost( typeof( T ), _strVirtualDir, _strPath );
+            // The domain's application path has no trailing slash ("/~name"), as GetAppPath gives it.
+            T oHandler = (T)ApplicationHost.CreateApplicationHost( typeof( T ), _strVirtualDir.Length > 1 ? _strVirtualDir.TrimEnd( '/' ) : _strVirtualDir, _strPath );
             oHandler.AppPath = _strVirtualDir;
             oHandler.PhysicalPath = _strPath;
             // Assemblies the site's bin/ lacks are loaded from the program's own folder.

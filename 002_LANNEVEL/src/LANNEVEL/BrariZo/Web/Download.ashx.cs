@@ -57,11 +57,8 @@ namespace LANNEVEL.BrariZo.Web
 
 				// The stream must stay open while the file is written, which is why this call sits
 				// inside the using block.
-				context.Response.WriteFile(
-					((System.IO.FileStream)stream).SafeFileHandle.DangerousGetHandle(),
-					0,
-					lngFileSize
-				);
+				// Mono would own (and finalize) a bare file handle, so the bytes are copied instead.
+				context.Response.BinaryWrite(new System.IO.BinaryReader(stream).ReadBytes((int)lngFileSize));
 			}
 		}
 
