@@ -5,7 +5,7 @@ using LANNEVEL.BrariZo.Common;
 using LANNEVEL.BrariZo.Filtering;
 using LANNEVEL.BrariZo.Logging;
 using LANNEVEL.BrariZo.AccessControl;
-//SCRATCH using LANNEVEL.BrariZo.MailGateway;
+using LANNEVEL.BrariZo.MailGateway;
 using LANNEVEL.BrariZo.Moderation;
 using LANNEVEL.BrariZo.NNTP;
 using LANNEVEL.BrariZo.CoreCommands;
@@ -14,7 +14,7 @@ using LANNEVEL.Common.Collections;
 using A = LANNEVEL.Common.MIME;
 using LANNEVEL.Common.Scripting;
 using N = LANNEVEL.BrariZo.Common;
-//SCRATCH using M = LANNEVEL.BrariZo.MailGateway;
+using M = LANNEVEL.BrariZo.MailGateway;
 using LANNEVEL.Common.TCPServer;
 namespace LANNEVEL.BrariZo.Web
 {
