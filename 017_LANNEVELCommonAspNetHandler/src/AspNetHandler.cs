@@ -242,9 +242,10 @@ namespace LANNEVEL.Common.AspNetHandler
 
             AssemblyName assemblyName = new AssemblyName( args.Name );
 
-            // LoadFile throws if the file is missing, and that error reaches the caller of the
-            // resolve.
-            return Assembly.LoadFile( Path.Combine( this.AssemblyPath, assemblyName.Name + ".dll" ) );
+            // A missing file gives null too, so the domain's later handlers (039's dynamic
+            // ObjectDataSource assembly) still get their turn.
+            string strFile = Path.Combine( this.AssemblyPath, assemblyName.Name + ".dll" );
+            return File.Exists( strFile ) ? Assembly.LoadFile( strFile ) : null;
         }
 
         private void CurrentDomain_DomainUnload( object sender, EventArgs e )

@@ -58,6 +58,10 @@ namespace LANNEVEL.BrariZo.Web.UI
       // Selecting always passes the select arguments in as an extra parameter, which the emitted
       // wrapper method takes as its last argument so it can sort.
       e.InputParameters["DataSourceSelectArguments"] = e.Arguments;
+      // Mono's parameters ignore DbType, so a Guid (an id from the query string) arrives as text.
+      foreach (Parameter par in SelectParameters)
+        if (par.DbType == System.Data.DbType.Guid && e.InputParameters[par.Name] is string)
+          e.InputParameters[par.Name] = new Guid((string)e.InputParameters[par.Name]);
       if (_bResolvedDataSource)
         return;
       // The wrapper type is resolved only once per control instance, because TypeName is swapped

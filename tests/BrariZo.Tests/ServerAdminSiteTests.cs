@@ -76,6 +76,7 @@ namespace BrariZo.Tests
             HttpWebRequest oRequest = (HttpWebRequest)WebRequest.Create(_strUrl + page);
             oRequest.Timeout = oRequest.ReadWriteTimeout = 120000;
             oRequest.CookieContainer = _oCookies;
+            oRequest.KeepAlive = false;
             if (fields != null)
             {
                 byte[] aForm = Encoding.UTF8.GetBytes(fields);
@@ -99,9 +100,9 @@ namespace BrariZo.Tests
                     return strPage;
                 }
             }
-            catch (WebException e) when (e.Response != null)
+            catch (WebException e)
             {
-                throw new Exception(page + ": " + new StreamReader(e.Response.GetResponseStream()).ReadToEnd(), e);
+                throw new Exception(page + ": " + (e.Response == null ? e.Message : new StreamReader(e.Response.GetResponseStream()).ReadToEnd()), e);
             }
         }
 
@@ -141,6 +142,12 @@ namespace BrariZo.Tests
             "Default.aspx", "Error/Default.aspx", "Error/Exception.aspx", "Error/FileNotFound.aspx", "Error/NoAccess.aspx",
             "Users/Default.aspx", "Users/UserList.aspx", "Users/EditUser.aspx", "Users/RoleList.aspx", "Users/EditRole.aspx",
             "Users/PermissionList.aspx", "Users/EditPermission.aspx", "Users/ModeratedUserList.aspx", "Users/Blacklist.aspx", "Users/Signup.aspx",
+            "Newsgroups/Default.aspx", "Newsgroups/EditNewsgroup.aspx",
+            "Filtering/Default.aspx", "Filtering/EditFilter.aspx", "Filtering/EditRule.aspx", "Filtering/EditAction.aspx",
+            "Moderation/Default.aspx", "Moderation/RuleList.aspx", "Moderation/EditRule.aspx", "Moderation/Queue.aspx",
+            "Delete/Default.aspx", "Delete/ViewArticle.aspx", "Delete/RuleList.aspx", "Delete/EditRule.aspx",
+            "MailingLists/Default.aspx", "MailingLists/EditMailingList.aspx", "MailingLists/IpAddress.aspx", "Notifications/Default.aspx",
+            "Logging/Default.aspx", "Nntp/Default.aspx", "Web/Default.aspx", "Web/IpAddress.aspx", "Web/Template.aspx",
         };
     }
 }
