@@ -1,8 +1,10 @@
 namespace LANNEVEL.Common.Scripting
 {
     /// <summary>
-    /// Name and description of one plug-in type, as the admin sites list them.
+    /// Name and description of one plug-in type, as the admin sites list them (from their own
+    /// application domain, so it travels by value).
     /// </summary>
+    [System.Serializable]
     public class PluginDetails
     {
         private string _strName;

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -6,6 +8,12 @@ using System.Text.RegularExpressions;
 using System.Web;
 using LANNEVEL.BrariZo.AccessControl;
 using LANNEVEL.BrariZo.Common;
+using FilteringModule = LANNEVEL.BrariZo.Filtering.FilteringModule;
+using LANNEVEL.BrariZo.Logging;
+using LANNEVEL.BrariZo.MailGateway;
+using LANNEVEL.BrariZo.Moderation;
+using LANNEVEL.BrariZo.Removal;
+using WebModule = LANNEVEL.BrariZo.Web.WebModule;
 using LANNEVEL.Common.AspNetHandler;
 using EndPoint = LANNEVEL.Common.TcpServer.EndPoint;
 using Xunit;
@@ -25,6 +33,16 @@ namespace BrariZo.Tests
         private readonly string _strUrl;
         private readonly CookieContainer _oCookies = new CookieContainer();
         private string _strError;
+        // One instance of each for the whole class, as the service has: a log file stays open
+        // while its module lives.
+        private static readonly IModuleServer[] _aModules = { new FilteringModule(), new LoggingModule(), new MailGatewayModule(), new ModerationModule(), new RemovalModule(), new WebModule() };
+
+        private static bool _bLoaded;
+
+        private static IList<IModuleServer> CoreModules
+        {
+            get { return (IList<IModuleServer>)typeof(CoreService).GetField("_oModules", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CoreService.Current); }
+        }
 
         public ServerAdminSiteTests(CoreFixture core)
         {
@@ -39,7 +57,37 @@ namespace BrariZo.Tests
             oBoss.Username = "boss";
             oBoss.SetPassword("secret");
             _oSetting.UserDatabase.Add(oBoss);
+            DefaultGroup oEveryone = _oSetting.CreateGroup();
+            oEveryone.Name = "Everyone";
+            oEveryone.Default = true;
+            _oSetting.Groups.Add(oEveryone);
+            _oSetting.UserDatabase.Add(_oSetting.CreateGenericPrincipal());
+            DefaultPermission oPermission = _oSetting.CreatePermission();
+            oPermission.Read = oPermission.Post = oPermission.Reply = true;
+            oPermission.Wildmat = "site.*";
+            oPermission.Roles.Add("Everyone");
+            _oSetting.Permissions.Add(oPermission);
             _oSetting.Load();
+            Directory.CreateDirectory(Path.Combine(Modules.InstallPath, "Web Templates", "Default"));
+            if (!_bLoaded)
+            {
+                foreach (IModuleServer oLicensed in _aModules)
+                {
+                    oLicensed.Settings.Load();
+                }
+                // Another class's logging module keeps today's file in "Log Files" open.
+                ((LoggingModule)_aModules[1]).LoggingSettings.LogPath = "Site Log Files";
+                _bLoaded = true;
+            }
+            foreach (IModuleServer oLicensed in _aModules)
+            {
+                // Licensed: joined as CoreService.AddModule would.
+                lock (CoreModules)
+                {
+                    CoreModules.Add(oLicensed);
+                }
+                oLicensed.ServerStarted(_oCore.Server);
+            }
 
             int iPort = Loopback.FreePort();
             _oServer = new IpAspNetServer();
@@ -62,6 +110,11 @@ namespace BrariZo.Tests
         public void Dispose()
         {
             _oServer.Stop();
+            foreach (IModuleServer oModule in _aModules)
+            {
+                oModule.ServerStopped(_oCore.Server);
+                CoreService.Current.DeleteModule(oModule.GetType());
+            }
             CoreService.Current.DeleteModule(typeof(AccessControlModule));
             File.Delete(Path.Combine(_oCore.Server.VirtualPath, "Users.idx"));
             File.Delete(Path.Combine(_oCore.Server.VirtualPath, "PendingUsers.idx"));
@@ -125,6 +178,120 @@ namespace BrariZo.Tests
             string strLogin = Open("login.aspx", null, false);
             Assert.Contains("boss", PostBack("login.aspx?ReturnUrl=%2f%7etest%2fDefault.aspx", strLogin,
                 "ctl00%24BodyPlaceHolder%24Login%24UserName=boss&ctl00%24BodyPlaceHolder%24Login%24Password=secret&ctl00%24BodyPlaceHolder%24Login%24LoginButton=Log+In"));
+        }
+
+        private static string Field(string name, string value)
+        {
+            return "ctl00%24BodyPlaceHolder%24" + HttpUtility.UrlEncode(name).Replace("%24", "$").Replace("$", "%24") + "=" + HttpUtility.UrlEncode(value) + "&";
+        }
+
+        /// <summary>
+        /// An article posted by an anonymous newsreader to this server, through the joined
+        /// modules' hooks as the NNTP session calls them.
+        /// </summary>
+        private ResponseData Post(string group, string messageId)
+        {
+            ConnectionData oConnection = new ConnectionData(IPAddress.Loopback, IPAddress.Loopback, _oCore.Server);
+            CoreService.Current.ConnectUser(oConnection);
+            oConnection.CurrentCommand = new CommandData("POST");
+            oConnection.CurrentCommand.PostedArticle = new NewsArticle(_oCore.Server, "From: Ann <ann@example.org>\r\nNewsgroups: " + group +
+                "\r\nSubject: Words\r\nMessage-ID: " + messageId + "\r\nDate: " + DateTime.UtcNow.ToString("r") + "\r\n\r\nText\r\n");
+            foreach (IModuleServer oModule in _aModules)
+            {
+                oModule.BeforeExecuteCommand(oConnection);
+            }
+            CoreService.Current.ProcessCommand(oConnection);
+            foreach (IModuleServer oModule in _aModules)
+            {
+                oModule.AfterExecuteCommand(oConnection);
+            }
+            CoreService.Current.DisconnectUser(oConnection);
+            return oConnection.CurrentResponse;
+        }
+
+        private void Group(string name, GroupStatus status)
+        {
+            _oCore.Server.Newsgroups.Add(CoreService.Current.NewsgroupCache.Add(name, "Site test", status));
+        }
+
+        [Fact]
+        public void HeldArticleIsReviewedAndApproved()
+        {
+            Group("site.held", GroupStatus.Moderated);
+            Assert.Equal("Article posted OK - awaiting moderator approval", Post("site.held", "<held.site@example.org>").ResponseLine);
+            Assert.Null(CoreService.Current.Storage.Load("<held.site@example.org>"));
+            LogIn();
+            string strQueue = PostBack("Moderation/Queue.aspx", Open("Moderation/Queue.aspx", null), Field("NewsgroupsDropDownList", "site.held"));
+            string strReview = HttpUtility.HtmlDecode(Regex.Match(strQueue, "ReviewArticle\\.aspx\\?newsgroup=[^\"']+").Value);
+            string strPage = Open("Moderation/" + strReview, null);
+            Assert.Contains("Words", strPage);
+            PostBack("Moderation/" + strReview, strPage, Field("ApproveButton", "Approve"));
+            Assert.NotNull(CoreService.Current.Storage.Load("<held.site@example.org>"));
+        }
+
+        [Fact]
+        public void ArticleIsRemoved()
+        {
+            Group("site.talk", GroupStatus.Active);
+            Assert.Equal(ResponseCode.ArticlePosted, Post("site.talk", "<talk.site@example.org>").ResponseCode);
+            LogIn();
+            string strPage = Open("Delete/ViewArticle.aspx?id=talk.site%40example.org", null);
+            Assert.Contains("site.talk", strPage);
+            PostBack("Delete/ViewArticle.aspx?id=talk.site%40example.org", strPage, Field("DeleteButton", "Delete the article"));
+            Assert.Null(CoreService.Current.Storage.Load("<talk.site@example.org>"));
+        }
+
+        [Fact]
+        public void NewsgroupIsEdited()
+        {
+            Group("site.edit", GroupStatus.Active);
+            LogIn();
+            PostBack("Newsgroups/EditNewsgroup.aspx?name=site.edit", Open("Newsgroups/EditNewsgroup.aspx?name=site.edit", null),
+                Field("nameTextBox", "site.edit") + Field("friendlyNameTextBox", "Edited") + Field("descriptionTextBox", "Now moderated") +
+                Field("Status", "moderatedRadioButton") + Field("Type", "forumRadioButton") + Field("saveButton", "Save"));
+            Newsgroup oGroup = CoreService.Current.NewsgroupCache["site.edit"];
+            Assert.Equal("Edited", oGroup.FriendlyName);
+            Assert.Equal(GroupStatus.Moderated, oGroup.Status);
+        }
+
+        [Fact]
+        public void AddressIsBlacklisted()
+        {
+            LogIn();
+            PostBack("Users/Blacklist.aspx", Open("Users/Blacklist.aspx", null),
+                Field("UltraWebGrid$new_0", "10.1.2.0") + Field("UltraWebGrid$new_1", "255.255.255.0") + Field("saveButton", "Save"));
+            Assert.True(_oSetting.BlacklistAddresses.IsInRange(IPAddress.Parse("10.1.2.3")));
+            Assert.False(_oSetting.BlacklistAddresses.IsInRange(IPAddress.Parse("10.1.3.3")));
+        }
+
+        [Fact]
+        public void SignupSettingsChange()
+        {
+            LogIn();
+            PostBack("Users/Signup.aspx", Open("Users/Signup.aspx", null),
+                Field("EnableSignupsCheckBox", "on") + Field("FromAddressTextBox", "news@example.org") + Field("FromNameTextBox", "News") + Field("saveButton", "Save"));
+            Assert.True(_oSetting.EnableSignups);
+            Assert.Equal("news@example.org", _oSetting.SignupFromAddress);
+            Assert.Equal("News", _oSetting.SignupFromName);
+        }
+
+        [Fact]
+        public void DayLogIsDownloaded()
+        {
+            Group("site.logged", GroupStatus.Active);
+            Post("site.logged", "<logged.site@example.org>");
+            LogIn();
+            string strDate = DateTime.Today.ToShortDateString();
+            Assert.Contains(">" + strDate + "<", Open("Logging/Default.aspx", null));
+            Assert.Contains("<logged.site@example.org>", Open("Logging/Download.ashx?Date=" + HttpUtility.UrlEncode(strDate), null));
+        }
+
+        [Fact]
+        public void WebInterfaceSettingsChange()
+        {
+            LogIn();
+            PostBack("Web/Default.aspx", Open("Web/Default.aspx", null), Field("RequireWindowsAuthCheckBox", "on") + Field("saveButton", "Save"));
+            Assert.True(((LANNEVEL.BrariZo.Web.WebServerSettings)_aModules[5].Settings[_oCore.Server]).RequireWindowsAuth);
         }
 
         [Fact]

@@ -10,5 +10,5 @@
     <igtbl:UltraGridColumn Key="Details" AllowUpdate="No" />
   </Columns></igtbl:UltraGridBand></Bands>
 </igtbl:UltraWebGrid>
-<brz:ObjectDataSource ID="ObjectDataSource" runat="server" TypeName="UsersService" SelectMethod="GetGroupList" OnObjectCreating="ObjectDataSource1_ObjectCreating" />
+<brz:ObjectDataSource ID="ObjectDataSource" runat="server" TypeName="UsersService" SelectMethod="GetGroupList" />
 </asp:Content>
