@@ -115,6 +115,11 @@ namespace BrariZo.Tests
                 oModule.ServerStopped(_oCore.Server);
                 CoreService.Current.DeleteModule(oModule.GetType());
             }
+            // What the site saved goes, so the next test (and class) starts from nothing.
+            _oSetting.Groups.Clear();
+            _oSetting.Permissions.Clear();
+            _oSetting.BlacklistAddresses.Clear();
+            CoreService.Current.SaveSettings(typeof(AccessControlModule), _oCore.Server);
             CoreService.Current.DeleteModule(typeof(AccessControlModule));
             File.Delete(Path.Combine(_oCore.Server.VirtualPath, "Users.idx"));
             File.Delete(Path.Combine(_oCore.Server.VirtualPath, "PendingUsers.idx"));
