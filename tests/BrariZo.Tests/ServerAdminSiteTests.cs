@@ -71,12 +71,12 @@ namespace BrariZo.Tests
             Directory.CreateDirectory(Path.Combine(Modules.InstallPath, "Web Templates", "Default"));
             if (!_bLoaded)
             {
+                // Another class's logging module keeps today's file in "Log Files" open.
+                ((LoggingModule)_aModules[1]).LoggingSettings.LogPath = "Site Log Files";
                 foreach (IModuleServer oLicensed in _aModules)
                 {
                     oLicensed.Settings.Load();
                 }
-                // Another class's logging module keeps today's file in "Log Files" open.
-                ((LoggingModule)_aModules[1]).LoggingSettings.LogPath = "Site Log Files";
                 _bLoaded = true;
             }
             foreach (IModuleServer oLicensed in _aModules)
@@ -115,6 +115,9 @@ namespace BrariZo.Tests
                 oModule.ServerStopped(_oCore.Server);
                 CoreService.Current.DeleteModule(oModule.GetType());
             }
+            // The moderation queue's groups stay on disk for the next module otherwise.
+            if (Directory.Exists(Path.Combine(_oCore.Server.VirtualPath, "Moderation Queue")))
+                Directory.Delete(Path.Combine(_oCore.Server.VirtualPath, "Moderation Queue"), true);
             // What the site saved goes, so the next test (and class) starts from nothing.
             _oSetting.Groups.Clear();
             _oSetting.Permissions.Clear();
