@@ -151,11 +151,15 @@ public class LoggingService : System.Web.Services.WebService
 }
 
 /// <summary>
-/// Serializable copy of one log entry returned by the web service; the parameterless constructor is
-/// absent, so only the full constructor builds one.
+/// Serializable copy of one log entry returned by the web service; the XML serializer needs the
+/// parameterless constructor, the service builds each with the full one.
 /// </summary>
 public class ActivityLogEntry
 {
+    public ActivityLogEntry()
+    {
+    }
+
     private DateTime _dtDate;
     private System.Diagnostics.EventLogEntryType _eSeverity;
     private LogType _eType;

@@ -322,7 +322,7 @@ namespace BrariZo.Tests
             "Moderation/Default.aspx", "Moderation/RuleList.aspx", "Moderation/EditRule.aspx", "Moderation/Queue.aspx",
             "Delete/Default.aspx", "Delete/ViewArticle.aspx", "Delete/RuleList.aspx", "Delete/EditRule.aspx",
             "MailingLists/Default.aspx", "MailingLists/EditMailingList.aspx", "MailingLists/IpAddress.aspx", "Notifications/Default.aspx",
-            "Logging/Default.aspx", "Nntp/Default.aspx", "Web/Default.aspx", "Web/IpAddress.aspx", "Web/Template.aspx",
+            "Logging/Default.aspx", "Nntp/Default.aspx", "Web/Default.aspx", "Web/IpAddress.aspx", "Web/Template.aspx","WebServices/ArticlesService.asmx","WebServices/FilteringService.asmx","WebServices/LoggingService.asmx","WebServices/MailGatewayService.asmx","WebServices/ModerationService.asmx","WebServices/NewsgroupService.asmx","WebServices/NntpService.asmx","WebServices/RemovalService.asmx","WebServices/ServerDetailsService.asmx","WebServices/UsersService.asmx","WebServices/WebInterfaceService.asmx",
         };
     }
 }
