@@ -23,7 +23,9 @@ namespace BrariZo.Tests
     [Collection("Core")]
     public class MailGatewayTests
     {
-        private static readonly MailGatewayModule _oModule = new MailGatewayModule();
+        // The gateway registers its newsgroup item factory for its first instance only, so every
+        // test that joins one uses this one.
+        internal static readonly MailGatewayModule _oModule = new MailGatewayModule();
         private readonly CoreFixture _oCore;
         private readonly MailGatewaySettings.ServerSetting _oSetting;
 

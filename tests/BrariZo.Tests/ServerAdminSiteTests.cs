@@ -35,7 +35,7 @@ namespace BrariZo.Tests
         private string _strError;
         // One instance of each for the whole class, as the service has: a log file stays open
         // while its module lives.
-        private static readonly IModuleServer[] _aModules = { new FilteringModule(), new LoggingModule(), new MailGatewayModule(), new ModerationModule(), new RemovalModule(), new WebModule() };
+        private static readonly IModuleServer[] _aModules = { new FilteringModule(), new LoggingModule(), MailGatewayTests._oModule, new ModerationModule(), new RemovalModule(), new WebModule() };
 
         private static bool _bLoaded;
 
