@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -20,6 +21,7 @@ namespace BrariZo5Svc
 	public class BrariZo5Svc : ServiceBase
 	{
 		private IpAspNetServer _oAdminServer;
+		private HashSet<string> _oServerAdmins = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 		private string _strInstallPath = Path.GetDirectoryName(typeof(BrariZo5Svc).Assembly.Location);
 
 		public BrariZo5Svc()
@@ -130,11 +132,9 @@ namespace BrariZo5Svc
 				_oAdminServer.BindTo(oEndPoint);
 			}
 
-			foreach (VirtualServer oServer in CoreService.Current.VirtualServerCache)
-			{
-				AddServerAdmin(oServer);
-			}
-			CoreService.Current.VirtualServerCache.ServerAdded += delegate(object sender, VirtualServerEventArgs e) { AddServerAdmin(e.Server); };
+			// A storage change starts a new virtual server cache, whose servers are watched in turn.
+			WatchServers(CoreService.Current.VirtualServerCache);
+			VirtualServerCache.CacheStarted += delegate(object sender, EventArgs e) { WatchServers((VirtualServerCache)sender); };
 
 			IpAspNetModule<LANNEVEL.BrariZo.Common.AspNetHandler> oHostAdmin = new IpAspNetModule<LANNEVEL.BrariZo.Common.AspNetHandler>();
 			oHostAdmin.VirtualDir = "/";
@@ -145,8 +145,25 @@ namespace BrariZo5Svc
 			_oAdminServer.Start();
 		}
 
+		private void WatchServers(VirtualServerCache cache)
+		{
+			foreach (VirtualServer oServer in cache)
+			{
+				AddServerAdmin(oServer);
+			}
+			cache.ServerAdded += delegate(object sender, VirtualServerEventArgs e) { AddServerAdmin(e.Server); };
+		}
+
+		/// <summary>
+		/// Serves the admin site of a server at "/~name/", once per name.
+		/// </summary>
 		private void AddServerAdmin(VirtualServer server)
 		{
+			if (!_oServerAdmins.Add(server.Name))
+			{
+				return;
+			}
+
 			VirtualServerAspNetModule oServerAdmin = new VirtualServerAspNetModule();
 			oServerAdmin.VirtualDir = "/~" + server.Name + "/";
 			oServerAdmin.Path = Path.Combine(_strInstallPath, "ServerAdmin");
