@@ -170,7 +170,7 @@ namespace BrariZo.Tests
         }
 
         [Fact]
-        public void PushFeedOffersOurPostsByIHaveAndSkipsThoseThatCameThroughThePeer()
+        public void PushFeedOffersOurPostsByIHaveRetriesA436AndSkipsThoseThatCameThroughThePeer()
         {
             Group("feeds.push");
             using (NntpPeer oPeer = new NntpPeer(null))
@@ -180,6 +180,8 @@ namespace BrariZo.Tests
                 oFeed.PushFeed.WorkerCount = 1;
                 oFeed.PushFeed.Wildmat = "feeds.push";
                 oFeed.PushFeed.Path = "peer.example";
+                oFeed.PushFeed.RetryDelay = 0;
+                oPeer.Refuse = 1;
                 NewsFeedsModule oModule = Module(oFeed);
                 Join(oModule, _oCore.Server);
                 try
@@ -193,18 +195,20 @@ namespace BrariZo.Tests
                 {
                     Leave(oModule, _oCore.Server);
                 }
-                Assert.Equal(new[] { "<1.push@example.org>" }, oPeer.Offered.ToArray());
+                Assert.Equal(new[] { "<1.push@example.org>", "<1.push@example.org>" }, oPeer.Offered.ToArray());
+                Assert.Single(oPeer.Received);
                 Assert.Contains("Message-ID: <1.push@example.org>", oPeer.Received[0]);
             }
         }
 
         [Fact]
-        public void PeersStreamAndOfferArticlesThroughTheNntpListener()
+        public void PeersStreamAndOfferArticlesThroughTheNntpListenerAndTheXrefMasterNumbersThem()
         {
             Group("feeds.transit");
             int iPort = Loopback.FreePort();
             NNTPModule oListener = new TradIndexSessionTests(_oCore).StartNewsreader(iPort);
             NewsFeedsModule oModule = Module(null);
+            ((NewsFeedsSettings)oModule.Settings).XrefMaster = "master.*";
             Join(oModule, _oCore.Server);
             try
             {
@@ -232,6 +236,9 @@ namespace BrariZo.Tests
                     Assert.StartsWith("335 ", oReader.ReadLine());
                     oWriter.Write(Article("<2.transit@peer.example>", "feeds.transit", "") + ".\r\n");
                     Assert.StartsWith("235 ", oReader.ReadLine());
+
+                    oWriter.Write("TAKETHIS <3.transit@peer.example>\r\n" + Article("<3.transit@peer.example>", "feeds.transit", "Xref: master.example feeds.transit:7\r\n") + ".\r\n");
+                    Assert.StartsWith("239 <3.transit@peer.example>", oReader.ReadLine());
                 }
             }
             finally
@@ -240,12 +247,35 @@ namespace BrariZo.Tests
                 oListener.ServerStopped(_oCore.Server);
             }
             Assert.Equal("peer.example", CoreService.Current.Storage.Load("<1.transit@peer.example>").GetSingleHeaderString(Headers.Path).Split('!')[1]);
-            Assert.Equal(2, CoreService.Current.NewsgroupCache["feeds.transit"].LastMessageID);
+            Assert.Equal("<2.transit@peer.example>", CoreService.Current.NewsgroupCache["feeds.transit"].Articles[2].MessageID);
+            Assert.Equal("<3.transit@peer.example>", CoreService.Current.NewsgroupCache["feeds.transit"].Articles[7].MessageID);
+        }
+
+        /// <summary>
+        /// A newgroup control article with an X-PGP-Sig over its Control and Message-ID headers
+        /// and body, signed in the throwaway key ring in home.
+        /// </summary>
+        private static string SignedNewgroup(string home, string messageId, string group)
+        {
+            string strArticle = Article(messageId, "feeds.control", "Control: newgroup " + group + "\r\n");
+            string strText = Path.Combine(home, "signed.txt");
+            File.WriteAllText(strText, "X-Signed-Headers: Control,Message-ID\r\nControl: newgroup " + group + "\r\nMessage-ID: " + messageId +
+                "\r\n\r\n" + new NewsArticle(strArticle).Body + "\r\n");
+            CommonNetTests.Gpg(home, "--yes --armor --textmode --detach-sign --output " + strText + ".asc " + strText);
+            string[] strArmour = File.ReadAllLines(strText + ".asc");
+            int iStart = Array.IndexOf(strArmour, "") + 1;
+            return strArticle.Replace("\r\n\r\n", "\r\nX-PGP-Sig: 1 Control,Message-ID " +
+                string.Join(" ", strArmour, iStart, strArmour.Length - iStart - 1) + "\r\n\r\n");
         }
 
         [Fact]
-        public void NewgroupAndRmgroupApplyThroughTheFirstFilterThatAccepts()
+        public void NewgroupAndRmgroupApplyThroughTheFirstFilterThatAcceptsAndGpgChecksSignatures()
         {
+            string strHome = Path.Combine(Path.GetTempPath(), "gpg-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(strHome);
+            CommonNetTests.Gpg(strHome, "--quick-gen-key \"Control <control@example.org>\" ed25519 sign never");
+            CommonNetTests.Gpg(strHome, "--armor --output " + strHome + "/ring.asc --export");
+
             NewsFeedsModule oModule = Module(null);
             NewsFeedsSettings.ControlMessageFilters oFilters = ((NewsFeedsSettings)oModule.Settings).ControlFilters;
             ControlMessageFilter oSigned = oFilters.CreateNew();
@@ -253,7 +283,7 @@ namespace BrariZo.Tests
             oSigned.Sender = "*";
             oSigned.NewGroup = true;
             oSigned.RequirePGP = true;
-            oSigned.PGPKeyRing = Path.Combine(Path.GetTempPath(), "no-such-keyring.asc");
+            oSigned.PGPKeyRing = Path.Combine(strHome, "ring.asc");
             oSigned.VirtualServers.Add(_oCore.Server);
             oFilters.Add(oSigned);
             ControlMessageFilter oPlain = oFilters.CreateNew();
@@ -268,20 +298,24 @@ namespace BrariZo.Tests
                 ConnectionData oConnection = ConnectionData.CreateInternalConnection();
                 Run(oConnection, "TAKETHIS <1.control@example.org>", Article("<1.control@example.org>", "feeds.control",
                     "Control: newgroup feeds.created moderated\r\n") + "For your newsgroups file:\r\nfeeds.created\tMade by control (Moderated)\r\n");
-                Run(oConnection, "TAKETHIS <2.control@example.org>", Article("<2.control@example.org>", "feeds.control",
-                    "Control: newgroup feeds.signed.group\r\nX-PGP-Sig: 2.6.2 Subject,Control,Message-ID iQBVAwUBNotasignature\r\n"));
+                Run(oConnection, "TAKETHIS <2.control@example.org>", SignedNewgroup(strHome, "<2.control@example.org>", "feeds.signed.group"));
+                string strForged = SignedNewgroup(strHome, "<3.control@example.org>", "feeds.signed.x").Replace("newgroup feeds.signed.x", "newgroup feeds.signed.forged");
+                Run(oConnection, "TAKETHIS <3.control@example.org>", strForged);
                 Newsgroup oCreated = _oCore.Server.Newsgroups["feeds.created"];
                 Assert.NotNull(oCreated);
                 Assert.Equal(GroupStatus.Moderated, oCreated.Status);
                 Assert.Equal("Made by control", oCreated.Description);
-                Assert.Null(CoreService.Current.NewsgroupCache["feeds.signed.group"]);
+                Assert.NotNull(_oCore.Server.Newsgroups["feeds.signed.group"]);
+                Assert.Null(CoreService.Current.NewsgroupCache["feeds.signed.forged"]);
 
-                Run(oConnection, "TAKETHIS <3.control@example.org>", Article("<3.control@example.org>", "feeds.control", "Subject: cmsg rmgroup feeds.created\r\n"));
+                Run(oConnection, "TAKETHIS <4.control@example.org>", Article("<4.control@example.org>", "feeds.control", "Subject: cmsg rmgroup feeds.created\r\n"));
                 Assert.Null(_oCore.Server.Newsgroups["feeds.created"]);
             }
             finally
             {
                 Leave(oModule, _oCore.Server);
+                Process.Start("gpgconf", "--homedir " + strHome + " --kill gpg-agent").WaitForExit(30000);
+                Directory.Delete(strHome, true);
             }
         }
     }
@@ -289,7 +323,7 @@ namespace BrariZo.Tests
     /// <summary>
     /// A scripted NNTP peer on 127.0.0.1: it serves its articles, numbered from 1, in one group by
     /// GROUP, XHDR Message-ID, XOVER and ARTICLE (by number or message-id), and keeps what is
-    /// offered to it by IHAVE.
+    /// offered to it by IHAVE (after answering 436 to the first Refuse of them).
     /// </summary>
     internal class NntpPeer : IDisposable
     {
@@ -300,6 +334,8 @@ namespace BrariZo.Tests
         public int Port { get; private set; }
         public List<string> Offered = new List<string>();
         public List<string> Received = new List<string>();
+        /// <summary>How many of the next articles offered by IHAVE are answered 436.</summary>
+        public int Refuse;
 
         public NntpPeer(string group, params string[] articles)
         {
@@ -390,6 +426,12 @@ namespace BrariZo.Tests
                             while ((strLine = oReader.ReadLine()) != ".")
                             {
                                 oArticle.Append(strLine + "\r\n");
+                            }
+                            if (Refuse > 0)
+                            {
+                                Refuse--;
+                                oWriter.WriteLine("436 try again later");
+                                break;
                             }
                             lock (Received)
                             {

@@ -72,6 +72,7 @@ namespace BrariZo.Tests
             HttpWebRequest oRequest = (HttpWebRequest)WebRequest.Create(url);
             oRequest.Timeout = oRequest.ReadWriteTimeout = 60000;
             oRequest.CookieContainer = _oCookies;
+            // One connection a request: a kept-alive one was seen to fail on its second request.
             oRequest.KeepAlive = false;
             if (form != null)
             {
@@ -189,6 +190,10 @@ namespace BrariZo.Tests
                     string strThread = Page(strUrl + strLink);
                     Assert.Contains("First body", strThread);
                     Assert.Contains("Second body", strThread);
+                    // A bare article number is sent on to the readable address of its subject.
+                    Assert.Contains("Second body", Page(strUrl + "web.talk/2"));
+                    // A reply found by its words links to the start of its thread.
+                    Assert.Contains("<a href=\"web.talk/1/Opening-words.html\">Re: Opening words</a>", Page(strUrl + "Search.aspx?q=body"));
 
                     string strType;
                     using (Bitmap oAvatar = new Bitmap(new MemoryStream(Request(strUrl + "web.talk/1/metadata/avatar.png", null, out strType))))

@@ -34,20 +34,17 @@ namespace BrariZo.Tests
             Directory.Delete(Root, true);
         }
 
-        public string Run(string program, string arguments)
+        public void Run(string program, string arguments)
         {
             ProcessStartInfo oStart = new ProcessStartInfo("mono", "\"" + Path.Combine(App, program) + "\" " + arguments);
             oStart.UseShellExecute = false;
-            oStart.RedirectStandardOutput = true;
             oStart.WorkingDirectory = App;
             oStart.EnvironmentVariables["MONO_IOMAP"] = "all";
             oStart.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
             oStart.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(Root, "eventlog");
             using (Process oProcess = Process.Start(oStart))
             {
-                string strOutput = oProcess.StandardOutput.ReadToEnd();
                 Assert.True(oProcess.WaitForExit(60000));
-                return strOutput;
             }
         }
 
@@ -92,9 +89,9 @@ namespace BrariZo.Tests
             _oInstall.Dispose();
         }
 
-        private string Run(string program, string arguments)
+        private void Run(string program, string arguments)
         {
-            return _oInstall.Run(program, arguments);
+            _oInstall.Run(program, arguments);
         }
 
         private XElement RegistryKey(string path)
@@ -125,6 +122,9 @@ namespace BrariZo.Tests
         [Fact]
         public void ServiceStartsWithTradIndexAndServesTheAdminEndPoint()
         {
+            // The admin end point comes from "BrariZo Core.xml" in the install folder.
+            int iPort = Loopback.FreePort();
+            File.WriteAllText(Path.Combine(App, "BrariZo Core.xml"), "<Settings><EndPoints><EndPoint><IPAddress>127.0.0.1</IPAddress><Port>" + iPort + "</Port><Ssl>false</Ssl></EndPoint></EndPoints></Settings>");
             Run("InstallUtil.exe", "installmodule \"" + Path.Combine(App, "LANNEVEL.BrariZo.Storage.dll") + "\" installmodule \"" + Path.Combine(App, "LANNEVEL.BrariZo.CoreCommands.dll") + "\"");
             Run("BrariZoControl.exe", "start");
             try
@@ -134,7 +134,7 @@ namespace BrariZo.Tests
                 {
                     try
                     {
-                        using (TcpClient oClient = Loopback.Connect(1234))
+                        using (TcpClient oClient = Loopback.Connect(iPort))
                         {
                             StreamWriter oWriter = new StreamWriter(oClient.GetStream());
                             oWriter.Write("GET / HTTP/1.0\r\nHost: 127.0.0.1\r\n\r\n");
@@ -162,7 +162,7 @@ namespace BrariZo.Tests
             {
                 Run("BrariZoControl.exe", "stop waitforstop");
             }
-            Assert.Throws<SocketException>(() => Loopback.Connect(1234));
+            Assert.Throws<SocketException>(() => Loopback.Connect(iPort));
         }
     }
 }
