@@ -16,6 +16,7 @@ namespace BrariZo.Tests
     /// its administrator, who logs in, opens every page and runs the jobs whose modules the
     /// running program loads.
     /// </summary>
+    [Collection("Service")]
     public class HostAdminSiteTests : IDisposable
     {
         /// <summary>

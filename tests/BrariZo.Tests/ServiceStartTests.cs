@@ -76,8 +76,10 @@ namespace BrariZo.Tests
     }
 
     /// <summary>
-    /// The programs as the README runs them.
+    /// The programs as the README runs them. The tests that start the service share its admin end
+    /// point and lock file, so they run one at a time.
     /// </summary>
+    [Collection("Service")]
     public class ServiceStartTests : IDisposable
     {
         private readonly InstallFolder _oInstall = new InstallFolder();
