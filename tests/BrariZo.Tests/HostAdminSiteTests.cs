@@ -3,10 +3,16 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
+using LANNEVEL.BrariZo.AccessControl;
+using LANNEVEL.BrariZo.Common;
+using LANNEVEL.BrariZo.Filtering;
+using LANNEVEL.BrariZo.NewsFeeds;
+using LANNEVEL.Common.AspNetHandler;
 using Xunit;
 
 namespace BrariZo.Tests
@@ -122,16 +128,22 @@ namespace BrariZo.Tests
         /// <summary>
         /// A browser's part: cookies, redirects, and posting a page's form back with some fields set.
         /// </summary>
-        private class Site
+        internal class Site
         {
             private readonly Dictionary<string, string> _oCookies = new Dictionary<string, string>();
+            private readonly string _strRoot;
+
+            public Site(string root = "http://127.0.0.1:1234/")
+            {
+                _strRoot = root;
+            }
 
             public string Url;
             public string Body;
 
             public string Get(string path)
             {
-                return Send(new Uri(new Uri("http://127.0.0.1:1234/"), path.TrimStart('/')).ToString(), null);
+                return Send(new Uri(new Uri(_strRoot), path.TrimStart('/')).ToString(), null);
             }
 
             /// <summary>
@@ -256,6 +268,124 @@ namespace BrariZo.Tests
                 Match oMatch = Regex.Match(attributes, "\\b" + name + "=\"([^\"]*)\"");
                 return oMatch.Success ? HttpUtility.HtmlDecode(oMatch.Groups[1].Value) : null;
             }
+        }
+    }
+
+    /// <summary>
+    /// The host admin site's pages of two modules that the licence check keeps out of the running
+    /// program, on a core where they are joined as CoreService.AddModule would join them: a
+    /// filter rule and a pull feed made on their pages reach the modules' settings.
+    /// </summary>
+    [Collection("Core")]
+    public class HostAdminModulePagesTests : IDisposable
+    {
+        private readonly CoreFixture _oCore;
+        private readonly AccessControlSettings.ServerSetting _oHost;
+        private readonly IModuleServer[] _aModules = { new FilteringModule(), new NewsFeedsModule() };
+        private readonly IpAspNetServer _oServer = new IpAspNetServer();
+        private readonly string _strRoot;
+
+        private static IList<IModuleServer> CoreModules
+        {
+            get { return (IList<IModuleServer>)typeof(CoreService).GetField("_oModules", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CoreService.Current); }
+        }
+
+        public HostAdminModulePagesTests(CoreFixture core)
+        {
+            _oCore = core;
+            CoreService.Current.AddModule(typeof(AccessControlModule));
+            _oHost = (AccessControlSettings.ServerSetting)CoreService.Current.GetModuleSettings(typeof(AccessControlModule))[CoreService.Current.VirtualServerCache.MainServer];
+            DefaultGroup oAdministrators = _oHost.CreateGroup();
+            oAdministrators.Name = "Administrators";
+            _oHost.Groups.Add(oAdministrators);
+            GenericPrincipal oAdmin = _oHost.CreateGenericPrincipal();
+            oAdministrators.AddMember(oAdmin);
+            oAdmin.Username = "host";
+            oAdmin.SetPassword("secret");
+            _oHost.UserDatabase.Add(oAdmin);
+            _oHost.Load();
+            foreach (IModuleServer oLicensed in _aModules)
+            {
+                oLicensed.Settings.Load();
+                lock (CoreModules)
+                {
+                    CoreModules.Add(oLicensed);
+                }
+                oLicensed.ServerStarted(_oCore.Server);
+            }
+
+            int iPort = Loopback.FreePort();
+            LANNEVEL.Common.TcpServer.EndPoint oEndPoint = new LANNEVEL.Common.TcpServer.EndPoint();
+            oEndPoint.IPAddress = "127.0.0.1";
+            oEndPoint.Port = iPort;
+            _oServer.BindTo(oEndPoint);
+            IpAspNetModule<LANNEVEL.BrariZo.Common.AspNetHandler> oSite = new IpAspNetModule<LANNEVEL.BrariZo.Common.AspNetHandler>();
+            oSite.VirtualDir = "/";
+            oSite.Path = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "out", "WebAdmin"));
+            oSite.SetStatic(typeof(CoreService).GetProperty("Current"), CoreService.Current);
+            oSite.SetStatic(typeof(CommonSettings).GetProperty("Current"), CommonSettings.Current);
+            _oServer.AddModule(oSite);
+            _oServer.Start();
+            _strRoot = "http://127.0.0.1:" + iPort + "/";
+        }
+
+        public void Dispose()
+        {
+            _oServer.Stop();
+            // What the pages saved goes, so the other tests' modules load without it.
+            FilteringSettings oFiltering = (FilteringSettings)CoreService.Current.GetModuleSettings(typeof(FilteringModule));
+            foreach (Filter oFilter in new System.Collections.ArrayList(oFiltering.GlobalFilterSettings.Filters))
+            {
+                if (oFilter.Name == "No spam")
+                    oFiltering.GlobalFilterSettings.Filters.Remove(oFilter);
+            }
+            CoreService.Current.SaveSettings(typeof(FilteringModule));
+            ((NewsFeedsSettings)CoreService.Current.GetModuleSettings(typeof(NewsFeedsModule))).Feeds.Clear();
+            CoreService.Current.SaveSettings(typeof(NewsFeedsModule));
+            foreach (IModuleServer oModule in _aModules)
+            {
+                oModule.ServerStopped(_oCore.Server);
+                CoreService.Current.DeleteModule(oModule.GetType());
+            }
+            _oHost.Groups.Clear();
+            CoreService.Current.SaveSettings(typeof(AccessControlModule));
+            CoreService.Current.DeleteModule(typeof(AccessControlModule));
+            File.Delete(Path.Combine(Modules.InstallPath, "Users.idx"));
+            File.Delete(Path.Combine(Modules.InstallPath, "PendingUsers.idx"));
+        }
+
+        [Fact]
+        public void FilterRuleAndPullFeedReachTheModules()
+        {
+            HostAdminSiteTests.Site oAdmin = new HostAdminSiteTests.Site(_strRoot);
+            Assert.True(oAdmin.LogIn("host", "secret"));
+
+            // A new filter with one rule of the first kind, saved from the session.
+            oAdmin.Get("/Filtering/EditFilter.aspx?id=" + Guid.Empty);
+            oAdmin.Post("AddRuleButton", "NameTextBox", "No spam");
+            Assert.EndsWith("/Filtering/EditRule.aspx", oAdmin.Url);
+            oAdmin.Post("saveButton");
+            Assert.EndsWith("/Filtering/EditFilter.aspx", oAdmin.Url);
+            oAdmin.Post("saveButton");
+            FilteringSettings oFiltering = (FilteringSettings)CoreService.Current.GetModuleSettings(typeof(FilteringModule));
+            Filter oFilter = null;
+            foreach (Filter oCandidate in oFiltering.GetFilters(_oCore.Server))
+            {
+                if (oCandidate.Name == "No spam")
+                    oFilter = oCandidate;
+            }
+            Assert.Single(oFilter.Rules);
+
+            // A feed, then its pull settings.
+            oAdmin.Get("/NewsFeeds/EditFeed.aspx");
+            oAdmin.Post("saveButton", "NameTextBox", "upstream", "ServerTextBox", "127.0.0.1", "PortTextBox", "119");
+            NewsFeed oFeed = ((NewsFeedsSettings)CoreService.Current.GetModuleSettings(typeof(NewsFeedsModule))).Feeds[0];
+            Assert.Equal("upstream", oFeed.Name);
+            oAdmin.Get("/NewsFeeds/EditPullFeed.aspx?id=" + oFeed.ID);
+            oAdmin.Post("saveButton", "IntervalTextBox", "45", "Method", "OverviewOnlyRadioButton");
+            oFeed = ((NewsFeedsSettings)CoreService.Current.GetModuleSettings(typeof(NewsFeedsModule))).Feeds[0];
+            Assert.Equal(45, oFeed.PullFeed.Interval);
+            Assert.Equal(PullFeed.PullMethod.OverviewOnly, oFeed.PullFeed.Method);
         }
     }
 }
