@@ -58,6 +58,10 @@ namespace LANNEVEL.BrariZo.Web
 				if (oResponseCookie != null && Int32.TryParse(oResponseCookie.Value, out key))
 				{
 					connection = WebConnectionCache.Current.GetConnection(key);
+					// A storage change starts the virtual server cache again with new server
+					// objects, so a connection made before it belongs to no current server.
+					if (connection != null && connection.VirtualServer != (VirtualServer.Current ?? CoreService.Current.VirtualServerCache.MainServer))
+						connection = null;
 				}
 				// A missing, unparsable or expired key all end here: a fresh connection is opened
 				// and its key written to both request and response, so later reads in this request

@@ -131,6 +131,8 @@ namespace Infragistics.WebUI.UltraWebGrid
 				changedCells.Clear();
 				DataBind();
 				LoadRows(rows, posted);
+				foreach (UltraGridRow row in addedRows)
+					rows.Add(row);
 			}
 		}
 

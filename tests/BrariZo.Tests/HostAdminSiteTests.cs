@@ -58,17 +58,16 @@ namespace BrariZo.Tests
                     Thread.Sleep(500);
                 }
 
-                // A fresh install goes to the wizard, which needs no log-in.
-                Site oWizard = new Site();
-                oWizard.Get("/Default.aspx");
-                Assert.EndsWith("/ConfigWizard/Default.aspx", oWizard.Url);
-                oWizard.Post("StartNextButton", "ServerNameTextBox", "news1");
-                oWizard.Post("StepNextButton", "NNTPPortTextBox", Loopback.FreePort().ToString(), "HTTPPortTextBox", Loopback.FreePort().ToString());
-                oWizard.Post("StepNextButton", "NewsgroupsUltraWebGrid$new_0", "test.one", "NewsgroupsUltraWebGrid$new_1", "Test one", "NewsgroupsUltraWebGrid$new_2", "Forum");
-                oWizard.Post("FinishButton", "SMTPServerTextBox", "127.0.0.1", "AdminUsernameTextBox", "admin", "AdminPasswordTextBox", "secret");
-                Assert.Contains("The server is set up", oWizard.Body);
-
+                // A fresh install goes to the wizard, which needs no log-in; the administrator it
+                // makes then logs in from the same browser.
                 Site oAdmin = new Site();
+                oAdmin.Get("/Default.aspx");
+                Assert.EndsWith("/ConfigWizard/Default.aspx", oAdmin.Url);
+                oAdmin.Post("StartNextButton", "ServerNameTextBox", "news1");
+                oAdmin.Post("StepNextButton", "NNTPPortTextBox", Loopback.FreePort().ToString(), "HTTPPortTextBox", Loopback.FreePort().ToString());
+                oAdmin.Post("StepNextButton", "NewsgroupsUltraWebGrid$new_0", "test.one", "NewsgroupsUltraWebGrid$new_1", "Test one", "NewsgroupsUltraWebGrid$new_2", "Forum");
+                oAdmin.Post("FinishButton", "SMTPServerTextBox", "127.0.0.1", "AdminUsernameTextBox", "admin", "AdminPasswordTextBox", "secret");
+                Assert.Contains("The server is set up", oAdmin.Body);
                 Assert.True(oAdmin.LogIn("admin", "secret"));
                 Assert.False(new Site().LogIn("admin", "wrong"));
 
