@@ -60,7 +60,8 @@ namespace LANNEVEL.BrariZo.Web
 					connection = WebConnectionCache.Current.GetConnection(key);
 					// A storage change starts the virtual server cache again with new server
 					// objects, so a connection made before it belongs to no current server.
-					if (connection != null && connection.VirtualServer != (VirtualServer.Current ?? CoreService.Current.VirtualServerCache.MainServer))
+					VirtualServerCache oServers = CoreService.Current.VirtualServerCache;
+					if (connection != null && connection.VirtualServer != oServers.MainServer && connection.VirtualServer != oServers[connection.VirtualServer.ID])
 						connection = null;
 				}
 				// A missing, unparsable or expired key all end here: a fresh connection is opened
