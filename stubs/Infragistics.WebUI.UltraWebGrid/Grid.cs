@@ -1,9 +1,11 @@
 // Stands in for the vendor's UltraWebGrid server control (Infragistics.WebUI.UltraWebGrid): a
 // small working grid compiled into part 005. It keeps bands, columns and rows, binds to a data
 // source (raising InitializeRow), renders a plain HTML table with form inputs for editable cells,
-// keeps its rows in view state and on postback raises UpdateCell, AddRow, DeleteRow, header
-// sorting (through the data source's SortExpression) and PageIndexChanged. The vendor's client
-// script, its renderer and XML-HTTP loading are not rebuilt.
+// keeps its rows (and its columns' defaults and value lists) in view state and on postback raises
+// UpdateCell, AddRow, DeleteRow, header sorting (through the data source's SortExpression) and
+// PageIndexChanged; a grid bound through a data source control binds again on postback, with the
+// posted edits applied to the fresh rows. The vendor's client script, its renderer and XML-HTTP
+// loading are not rebuilt.
 using System;
 using System.Collections;
 using System.ComponentModel;
