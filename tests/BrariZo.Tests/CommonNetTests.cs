@@ -50,7 +50,7 @@ namespace BrariZo.Tests
             Assert.Equal(0, DateTimeTZ.GetCurrentTime(new UtcTimeZone()).TimeZoneBias);
         }
 
-        private static SmtpServer StartSmtpServer(int port, List<string> received)
+        internal static SmtpServer StartSmtpServer(int port, List<string> received)
         {
             SmtpServer oServer = new SmtpServer();
             LANNEVEL.Common.TcpServer.EndPoint oEndPoint = new LANNEVEL.Common.TcpServer.EndPoint();
