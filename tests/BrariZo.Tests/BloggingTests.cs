@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Xml;
+using LANNEVEL.BrariZo.AccessControl;
 using LANNEVEL.BrariZo.Blogging;
 using LANNEVEL.BrariZo.Common;
 using LANNEVEL.BrariZo.Web;
@@ -25,13 +26,6 @@ namespace BrariZo.Tests
     [Collection("Core")]
     public class BloggingTests
     {
-        private const string HANDLERS =
-            "<configuration><system.web><httpHandlers>" +
-            "<add verb=\"*\" path=\"rss/*\" type=\"LANNEVEL.BrariZo.Blogging.RSS.RSS, LANNEVEL.BrariZo.Blogging\" />" +
-            "<add verb=\"*\" path=\"atom1.0/*\" type=\"LANNEVEL.BrariZo.Blogging.Atom1.Atom1, LANNEVEL.BrariZo.Blogging\" />" +
-            "<add verb=\"*\" path=\"metaweblog.api/*\" type=\"LANNEVEL.BrariZo.Blogging.RSS.MetaWeblog, LANNEVEL.BrariZo.Blogging\" />" +
-            "</httpHandlers></system.web></configuration>";
-
         private const string RSS_DOCUMENT =
             "<?xml version=\"1.0\"?><rss version=\"2.0\"><channel><title>Far blog</title>" +
             "<item><title>First item</title><guid>http://blog.example/1</guid><pubDate>Sun, 13 Dec 2026 09:00:00 GMT</pubDate><description>One</description></item>" +
@@ -126,10 +120,33 @@ namespace BrariZo.Tests
             return oDocument.SelectNodes(path, oNamespaces).Cast<XmlNode>().Select(n => n.InnerText).ToArray();
         }
 
+        /// <summary>
+        /// The reader template, as the build leaves it in out/Web Templates/Default, maps the feed
+        /// handlers; it is served by the Web module (not Basic either) with Access Control set up
+        /// as the setup wizard does: a default Public group, here holding ann, may read and post.
+        /// </summary>
         [Fact]
         public void PulledItemsAndAMetaWeblogPostAreListedInTheGroupsRssAndAtomFeeds()
         {
             const string GROUP = "blog.pulled";
+            CoreService.Current.AddModule(typeof(AccessControlModule));
+            AccessControlSettings.ServerSetting oAccess = (AccessControlSettings.ServerSetting)CoreService.Current.GetModuleSettings(typeof(AccessControlModule))[_oCore.Server];
+            DefaultGroup oPublic = oAccess.CreateGroup();
+            oPublic.Name = "Public";
+            oPublic.Default = true;
+            oAccess.Groups.Add(oPublic);
+            oAccess.UserDatabase.Add(oAccess.CreateGenericPrincipal());
+            GenericPrincipal oAnn = oAccess.CreateGenericPrincipal();
+            oPublic.AddMember(oAnn);
+            oAnn.Username = "ann";
+            oAnn.SetPassword("secret");
+            oAccess.UserDatabase.Add(oAnn);
+            DefaultPermission oPermission = oAccess.CreatePermission();
+            oPermission.Read = oPermission.Post = oPermission.Reply = true;
+            oPermission.Wildmat = "blog.*";
+            oPermission.Roles.Add("Public");
+            oAccess.Permissions.Add(oPermission);
+            oAccess.Load();
             _oCore.Server.Newsgroups.Add(CoreService.Current.NewsgroupCache.Add(GROUP, "Pulled blog", GroupStatus.Active));
             Newsgroup oGroup = _oCore.Server.Newsgroups[GROUP];
             using (BlogServer oBlog = new BlogServer(path => RSS_DOCUMENT))
@@ -141,17 +158,25 @@ namespace BrariZo.Tests
                 oFeed.PullFeed.Format = BlogFeedFormat.RSS;
                 BloggingModule oModule = Join(oFeed);
 
-                // The web site, served by the Web module, maps the feed handlers.
+                string strTemplate = AppDomain.CurrentDomain.BaseDirectory;
+                while (!Directory.Exists(Path.Combine(strTemplate, "out", "Web Templates", "Default")))
+                {
+                    strTemplate = Path.GetDirectoryName(strTemplate.TrimEnd(Path.DirectorySeparatorChar));
+                }
+                strTemplate = Path.Combine(strTemplate, "out", "Web Templates", "Default");
+                string strSite = CoreService.Current.VirtualServerCache.ResolveVirtualPath(_oCore.Server, "(root)\\Web Site");
+                foreach (string strFile in Directory.GetFiles(strTemplate, "*", SearchOption.AllDirectories))
+                {
+                    string strTarget = Path.Combine(strSite, strFile.Substring(strTemplate.Length + 1));
+                    Directory.CreateDirectory(Path.GetDirectoryName(strTarget));
+                    File.Copy(strFile, strTarget);
+                }
                 int iPort = Loopback.FreePort();
-                string strSite = CoreService.Current.VirtualServerCache.ResolveVirtualPath(_oCore.Server, "(root)\\Blog Site");
-                Directory.Move(AspNetHostTests.MakeSite(""), strSite);
-                File.WriteAllText(Path.Combine(strSite, "web.config"), HANDLERS);
-                File.Copy(typeof(VirtualServer).Assembly.Location, Path.Combine(strSite, "bin", "LANNEVEL.BrariZo.Common.dll"));
                 WebModule oWeb = new WebModule();
                 WebServerSettings oSettings = new WebServerSettings();
                 oSettings.Server = _oCore.Server.ID;
                 oSettings.EndPoints.Add("127.0.0.1", iPort, false);
-                oSettings.TemplatePath = "(root)\\Blog Site";
+                oSettings.TemplatePath = "(root)\\Web Site";
                 oWeb.WebSettings[_oCore.Server] = oSettings;
                 oWeb.ServerStarted(_oCore.Server);
                 string strUrl = "http://127.0.0.1:" + iPort + "/";
@@ -188,14 +213,17 @@ namespace BrariZo.Tests
                     Assert.Equal("Posted by XML-RPC", CoreService.Current.Storage.Load(strId).Subject);
 
                     string[] oExpected = { "First item", "Second item", "Posted by XML-RPC" };
-                    Assert.Equal(oExpected, Titles(strUrl + "rss/" + GROUP, "/rss/channel/item/title", ""));
-                    Assert.Equal(oExpected, Titles(strUrl + "atom1.0/" + GROUP, "/a:feed/a:entry/a:title", "http://www.w3.org/2005/Atom"));
+                    Assert.Equal(oExpected, Titles(strUrl + "rss.api/" + GROUP, "/rss/channel/item/title", ""));
+                    Assert.Equal(oExpected, Titles(strUrl + "atom.api/" + GROUP, "/a:feed/a:entry/a:title", "http://www.w3.org/2005/Atom"));
                 }
                 finally
                 {
                     oWeb.ServerStopped(_oCore.Server);
                     Leave(oModule);
                     Directory.Delete(strSite, true);
+                    CoreService.Current.DeleteModule(typeof(AccessControlModule));
+                    File.Delete(Path.Combine(_oCore.Server.VirtualPath, "Users.idx"));
+                    File.Delete(Path.Combine(_oCore.Server.VirtualPath, "PendingUsers.idx"));
                 }
                 Assert.Equal("/feed.rss", oBlog.Requests[0][0]);
             }
