@@ -111,10 +111,36 @@ namespace BrariZo.Tests
             }
         }
 
+        /// <summary>
+        /// A GET, or a POST of the XML when one is given; one connection a request, as
+        /// ReaderSiteTests found a kept-alive one to fail.
+        /// </summary>
+        private static string Request(string url, string xml)
+        {
+            HttpWebRequest oRequest = (HttpWebRequest)WebRequest.Create(url);
+            oRequest.Timeout = oRequest.ReadWriteTimeout = 60000;
+            oRequest.KeepAlive = false;
+            if (xml != null)
+            {
+                oRequest.Method = "POST";
+                oRequest.ContentType = "text/xml";
+                byte[] aBody = Encoding.UTF8.GetBytes(xml);
+                using (Stream oBody = oRequest.GetRequestStream())
+                {
+                    oBody.Write(aBody, 0, aBody.Length);
+                }
+            }
+            using (WebResponse oResponse = oRequest.GetResponse())
+            using (StreamReader oReader = new StreamReader(oResponse.GetResponseStream()))
+            {
+                return oReader.ReadToEnd();
+            }
+        }
+
         private static string[] Titles(string url, string path, string ns)
         {
             XmlDocument oDocument = new XmlDocument();
-            oDocument.LoadXml(AspNetHostTests.Fetch(url, null));
+            oDocument.LoadXml(Request(url, null));
             XmlNamespaceManager oNamespaces = new XmlNamespaceManager(oDocument.NameTable);
             oNamespaces.AddNamespace("a", ns);
             return oDocument.SelectNodes(path, oNamespaces).Cast<XmlNode>().Select(n => n.InnerText).ToArray();
@@ -126,7 +152,7 @@ namespace BrariZo.Tests
         /// as the setup wizard does: a default Public group, here holding ann, may read and post.
         /// </summary>
         [Fact]
-        public void PulledItemsAndAMetaWeblogPostAreListedInTheGroupsRssAndAtomFeeds()
+        public void PulledItemsAndPostsOverMetaWeblogAtomAndCommentApiAreListedInTheGroupsFeeds()
         {
             const string GROUP = "blog.pulled";
             CoreService.Current.AddModule(typeof(AccessControlModule));
@@ -195,25 +221,21 @@ namespace BrariZo.Tests
                         "<member><name>title</name><value><string>Posted by XML-RPC</string></value></member>" +
                         "<member><name>description</name><value><string>Hello</string></value></member>" +
                         "</struct></value></param><param><value><boolean>1</boolean></value></param></params></methodCall>";
-                    HttpWebRequest oRequest = (HttpWebRequest)WebRequest.Create(strUrl + "metaweblog.api/" + GROUP);
-                    oRequest.Timeout = oRequest.ReadWriteTimeout = 60000;
-                    oRequest.Method = "POST";
-                    oRequest.ContentType = "text/xml";
-                    byte[] aCall = Encoding.UTF8.GetBytes(strCall);
-                    using (Stream oBody = oRequest.GetRequestStream())
-                    {
-                        oBody.Write(aCall, 0, aCall.Length);
-                    }
                     XmlDocument oResponse = new XmlDocument();
-                    using (WebResponse oAnswer = oRequest.GetResponse())
-                    {
-                        oResponse.Load(oAnswer.GetResponseStream());
-                    }
+                    oResponse.LoadXml(Request(strUrl + "metaweblog.api/" + GROUP, strCall));
                     string strId = oResponse.SelectSingleNode("/methodResponse/params/param/value/string").InnerText;
                     Assert.Equal("Posted by XML-RPC", CoreService.Current.Storage.Load(strId).Subject);
 
-                    string[] oExpected = { "First item", "Second item", "Posted by XML-RPC" };
+                    Request(strUrl + "atom.api/" + GROUP, "<entry xmlns=\"http://www.w3.org/2005/Atom\"><title type=\"text\">Posted over Atom</title>" +
+                        "<author><name>Ann</name><email>ann@example.org</email></author><id>urn:entry:1</id>" +
+                        "<updated>2026-12-13T10:00:00Z</updated><content type=\"text\">Atom text</content></entry>");
+                    // A comment on article 1 replies to it.
+                    Request(strUrl + "comment.api/" + GROUP + "/1", "<item><title>A comment</title><author>Bob &lt;bob@example.org&gt;</author><description>Nice</description></item>");
+                    Assert.Equal(oGroup.Articles[1].MessageID, oGroup.Articles[5].GetSingleHeaderString(Headers.References));
+
+                    string[] oExpected = { "First item", "Second item", "Posted by XML-RPC", "Posted over Atom", "A comment" };
                     Assert.Equal(oExpected, Titles(strUrl + "rss.api/" + GROUP, "/rss/channel/item/title", ""));
+                    Assert.Equal(oExpected, Titles(strUrl + "atom0.3.api/" + GROUP, "/a:feed/a:entry/a:title", "http://purl.org/atom/ns#"));
                     Assert.Equal(oExpected, Titles(strUrl + "atom.api/" + GROUP, "/a:feed/a:entry/a:title", "http://www.w3.org/2005/Atom"));
                 }
                 finally

@@ -33,7 +33,7 @@ namespace LANNEVEL.BrariZo.Blogging.Atom
 			if(newsgroup == null)
 			{
 				context.Response.StatusCode = 400;
-				context.Response.Status = "No newsgroup specified";
+				context.Response.StatusDescription = "No newsgroup specified";
 				return;
 			}
 
@@ -41,7 +41,7 @@ namespace LANNEVEL.BrariZo.Blogging.Atom
 			if(grp == null)
 			{
 				context.Response.StatusCode = 400;
-				context.Response.Status = "Invalid newsgroup specified";
+				context.Response.StatusDescription = "Invalid newsgroup specified";
 				return;
 			}
 
@@ -58,13 +58,13 @@ namespace LANNEVEL.BrariZo.Blogging.Atom
 				if(BrariZoSession.Current.CurrentResponse.ResponseCode != ResponseCode.ArticlePosted)
 				{
 					context.Response.StatusCode = 400;
-					context.Response.Status = BrariZoSession.Current.CurrentResponse.ResponseLine;
+					context.Response.StatusDescription = BrariZoSession.Current.CurrentResponse.ResponseLine;
 				}
 			}
 			catch(Exception)
 			{
 				context.Response.StatusCode = 400;
-				context.Response.Status = "Incorrectly formatted entry";
+				context.Response.StatusDescription = "Incorrectly formatted entry";
 			}
 		}
 

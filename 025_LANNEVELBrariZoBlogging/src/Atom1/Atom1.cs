@@ -52,7 +52,7 @@ namespace LANNEVEL.BrariZo.Blogging.Atom1 {
                 string newsgroup = fullPath.Substring(fullPath.IndexOf('/', 1) + 1);
                 if(newsgroup == null) {
                     context.Response.StatusCode = 400;
-                    context.Response.Status = "No newsgroup specified";
+                    context.Response.StatusDescription = "No newsgroup specified";
                     return;
                 }
 
@@ -61,7 +61,7 @@ namespace LANNEVEL.BrariZo.Blogging.Atom1 {
                 Newsgroup group = VirtualServer.Current.Newsgroups[newsgroup];
                 if(group == null) {
                     context.Response.StatusCode = 400;
-                    context.Response.Status = "Invalid newsgroup specified";
+                    context.Response.StatusDescription = "Invalid newsgroup specified";
                     return;
                 }
 
@@ -83,12 +83,12 @@ namespace LANNEVEL.BrariZo.Blogging.Atom1 {
                     if(session.CurrentResponse.ResponseCode != ResponseCode.ArticlePosted) {
                         context.Response.StatusCode = 400;
                         // The rejection line from the news server becomes the HTTP status text.
-                        context.Response.Status = session.CurrentResponse.ResponseLine;
+                        context.Response.StatusDescription = session.CurrentResponse.ResponseLine;
                     }
                 }
                 catch(Exception) {
                     context.Response.StatusCode = 400;
-                    context.Response.Status = "Incorrectly formatted entry";
+                    context.Response.StatusDescription = "Incorrectly formatted entry";
                 }
             }
         }
@@ -363,7 +363,8 @@ namespace LANNEVEL.BrariZo.Blogging.Atom1 {
                 throw new ArgumentException("No author defined", "defaultAuthor");
             }
 
-            NewsArticle article = new NewsArticle(VirtualServerCache.Current.MainServer);
+            // Through the core: a web site's domain holds no cache of its own.
+            NewsArticle article = new NewsArticle(CoreService.Current.VirtualServerCache.MainServer);
             article.From = MessageEncoder.EscapeHeader(String.Format("\"{0}\" <{1}>", author.name, author.email), false);
             article.Subject = MessageEncoder.EscapeHeader(System.Text.Encoding.UTF8.GetString(Atom1.DecodeBodyPart(entry.title)), false);
             article.MessageID = BloggingParser.GetMessageID(entry.id);

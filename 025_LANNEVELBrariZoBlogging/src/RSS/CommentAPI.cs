@@ -110,14 +110,14 @@ namespace LANNEVEL.BrariZo.Blogging.RSS {
 			if (strNewsgroup == null) {
 				// No newsgroup name specified
 				context.Response.StatusCode = 400;
-				context.Response.Status = "No newsgroup specified";
+				context.Response.StatusDescription = "No newsgroup specified";
 				return;
 			}
 			Newsgroup oNewsgroup = VirtualServer.Current.Newsgroups[strNewsgroup];
 			if (oNewsgroup == null) {
 				// Newsgroup not found
 				context.Response.StatusCode = 404;
-				context.Response.Status = "No newsgroup specified";
+				context.Response.StatusDescription = "No newsgroup specified";
 				return;
 			}
 			int iRefArticle;
@@ -129,14 +129,14 @@ namespace LANNEVEL.BrariZo.Blogging.RSS {
 			if (iRefArticle == -1) {
 				// No reference article specified
 				context.Response.StatusCode = 400;
-				context.Response.Status = "No parent article specified";
+				context.Response.StatusDescription = "No parent article specified";
 				return;
 			}
 			NewsArticle oRefArticle = oNewsgroup.Articles[iRefArticle];
 			if (oRefArticle == null) {
 				// Reference article not found
 				context.Response.StatusCode = 404;
-				context.Response.Status = "No parent article specified";
+				context.Response.StatusDescription = "No parent article specified";
 				return;
 			}
 			try {
@@ -153,12 +153,12 @@ namespace LANNEVEL.BrariZo.Blogging.RSS {
 				if (BrariZoSession.Current.CurrentResponse.ResponseCode != ResponseCode.ArticlePosted) {
 					// Failed to post article
 					context.Response.StatusCode = 400;
-					context.Response.Status = BrariZoSession.Current.CurrentResponse.ResponseLine;
+					context.Response.StatusDescription = BrariZoSession.Current.CurrentResponse.ResponseLine;
 				}
 			} catch (Exception) {
 				// Failed to parse XML packet
 				context.Response.StatusCode = 400;
-				context.Response.Status = "Incorrectly formatted entry";
+				context.Response.StatusDescription = "Incorrectly formatted entry";
 			}
 		}
 
