@@ -26,11 +26,22 @@ namespace BrariZo.Tests
     [Collection("Core")]
     public class BloggingTests
     {
-        private const string RSS_DOCUMENT =
-            "<?xml version=\"1.0\"?><rss version=\"2.0\"><channel><title>Far blog</title>" +
-            "<item><title>First item</title><guid>http://blog.example/1</guid><pubDate>Sun, 13 Dec 2026 09:00:00 GMT</pubDate><description>One</description></item>" +
-            "<item><title>Second item</title><link>http://blog.example/2</link><description>Two</description></item>" +
-            "</channel></rss>";
+        /// <summary>
+        /// A far blog's feed in each format the pull feed reads, by its path.
+        /// </summary>
+        private static readonly Dictionary<string, string> FEEDS = new Dictionary<string, string> {
+            { "/feed.rss", "<?xml version=\"1.0\"?><rss version=\"2.0\"><channel><title>Far blog</title>" +
+                "<item><title>First item</title><guid>http://blog.example/1</guid><pubDate>Sun, 13 Dec 2026 09:00:00 GMT</pubDate><description>One</description></item>" +
+                "<item><title>Second item</title><link>http://blog.example/2</link><description>Two</description></item></channel></rss>" },
+            { "/feed.rdf", "<rdf:RDF xmlns:rdf=\"http://www.w3.org/1999/02/22-rdf-syntax-ns#\" xmlns=\"http://purl.org/rss/1.0/\" xmlns:dc=\"http://purl.org/dc/elements/1.1/\">" +
+                "<channel rdf:about=\"http://blog.example/\"><title>Far RDF</title></channel>" +
+                "<item rdf:about=\"http://blog.example/rdf/1\"><title>RDF item</title><dc:date>2026-12-13</dc:date><description>Three</description></item></rdf:RDF>" },
+            { "/feed.atom03", "<feed version=\"0.3\" xmlns=\"http://purl.org/atom/ns#\"><title>Far Atom</title><author><name>Far</name></author>" +
+                "<entry><title mode=\"escaped\" type=\"text/plain\">Atom 0.3 item</title><id>urn:far:atom03</id><issued>2026-12-13T09:00:00Z</issued>" +
+                "<content mode=\"escaped\" type=\"text/html\">Four</content></entry></feed>" },
+            { "/feed.atom", "<feed xmlns=\"http://www.w3.org/2005/Atom\"><title>Far Atom</title><author><name>Far</name><email>far@blog.example</email></author>" +
+                "<entry><title type=\"text\">Atom 1.0 item</title><id>urn:far:atom10</id><updated>2026-12-13T09:00:00Z</updated>" +
+                "<content type=\"text\">Five</content></entry></feed>" } };
 
         private readonly CoreFixture _oCore;
 
@@ -39,10 +50,13 @@ namespace BrariZo.Tests
             _oCore = core;
         }
 
-        private BloggingModule Join(BlogFeed feed)
+        private BloggingModule Join(params BlogFeed[] feeds)
         {
             BloggingModule oModule = new BloggingModule();
-            oModule.BloggingSettings.Feeds.Add(feed);
+            foreach (BlogFeed oFeed in feeds)
+            {
+                oModule.BloggingSettings.Feeds.Add(oFeed);
+            }
             oModule.Settings.Load();
             IList<IModuleServer> oModules = (IList<IModuleServer>)typeof(CoreService)
                 .GetField("_oModules", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CoreService.Current);
@@ -137,13 +151,26 @@ namespace BrariZo.Tests
             }
         }
 
+        private static BlogFeed Pulling(string group, string url, BlogFeedFormat format)
+        {
+            BlogFeed oFeed = new BlogFeed();
+            oFeed.Name = "Far blog";
+            oFeed.Newsgroup = group;
+            oFeed.PullFeed.Url = url;
+            oFeed.PullFeed.Format = format;
+            return oFeed;
+        }
+
+        /// <summary>
+        /// The feed's item titles, in order of their text.
+        /// </summary>
         private static string[] Titles(string url, string path, string ns)
         {
             XmlDocument oDocument = new XmlDocument();
             oDocument.LoadXml(Request(url, null));
             XmlNamespaceManager oNamespaces = new XmlNamespaceManager(oDocument.NameTable);
             oNamespaces.AddNamespace("a", ns);
-            return oDocument.SelectNodes(path, oNamespaces).Cast<XmlNode>().Select(n => n.InnerText).ToArray();
+            return oDocument.SelectNodes(path, oNamespaces).Cast<XmlNode>().Select(n => n.InnerText).OrderBy(t => t, StringComparer.Ordinal).ToArray();
         }
 
         /// <summary>
@@ -175,14 +202,11 @@ namespace BrariZo.Tests
             oAccess.Load();
             _oCore.Server.Newsgroups.Add(CoreService.Current.NewsgroupCache.Add(GROUP, "Pulled blog", GroupStatus.Active));
             Newsgroup oGroup = _oCore.Server.Newsgroups[GROUP];
-            using (BlogServer oBlog = new BlogServer(path => RSS_DOCUMENT))
+            using (BlogServer oBlog = new BlogServer(path => FEEDS[path]))
             {
-                BlogFeed oFeed = new BlogFeed();
-                oFeed.Name = "Far blog";
-                oFeed.Newsgroup = GROUP;
-                oFeed.PullFeed.Url = oBlog.Url + "feed.rss";
-                oFeed.PullFeed.Format = BlogFeedFormat.RSS;
-                BloggingModule oModule = Join(oFeed);
+                BloggingModule oModule = Join(
+                    Pulling(GROUP, oBlog.Url + "feed.rss", BlogFeedFormat.RSS), Pulling(GROUP, oBlog.Url + "feed.rdf", BlogFeedFormat.RDF),
+                    Pulling(GROUP, oBlog.Url + "feed.atom03", BlogFeedFormat.Atom), Pulling(GROUP, oBlog.Url + "feed.atom", BlogFeedFormat.Atom1));
 
                 string strTemplate = AppDomain.CurrentDomain.BaseDirectory;
                 while (!Directory.Exists(Path.Combine(strTemplate, "out", "Web Templates", "Default")))
@@ -209,11 +233,11 @@ namespace BrariZo.Tests
                 try
                 {
                     Stopwatch oWatch = Stopwatch.StartNew();
-                    while (oGroup.ArticleCount < 2 && oWatch.Elapsed < TimeSpan.FromSeconds(20))
+                    while (oGroup.ArticleCount < 5 && oWatch.Elapsed < TimeSpan.FromSeconds(20))
                     {
                         Thread.Sleep(100);
                     }
-                    Assert.Equal(2, oGroup.ArticleCount);
+                    Assert.Equal(5, oGroup.ArticleCount);
 
                     string strCall = "<?xml version=\"1.0\"?><methodCall><methodName>metaWeblog.newPost</methodName><params>" +
                         "<param><value>" + GROUP + "</value></param><param><value><string>ann</string></value></param>" +
@@ -231,9 +255,10 @@ namespace BrariZo.Tests
                         "<updated>2026-12-13T10:00:00Z</updated><content type=\"text\">Atom text</content></entry>");
                     // A comment on article 1 replies to it.
                     Request(strUrl + "comment.api/" + GROUP + "/1", "<item><title>A comment</title><author>Bob &lt;bob@example.org&gt;</author><description>Nice</description></item>");
-                    Assert.Equal(oGroup.Articles[1].MessageID, oGroup.Articles[5].GetSingleHeaderString(Headers.References));
+                    Assert.Equal(oGroup.Articles[1].MessageID, oGroup.Articles[8].GetSingleHeaderString(Headers.References));
 
-                    string[] oExpected = { "First item", "Second item", "Posted by XML-RPC", "Posted over Atom", "A comment" };
+                    // The four feeds are pulled side by side, so their items come in any order.
+                    string[] oExpected = { "A comment", "Atom 0.3 item", "Atom 1.0 item", "First item", "Posted by XML-RPC", "Posted over Atom", "RDF item", "Second item" };
                     Assert.Equal(oExpected, Titles(strUrl + "rss.api/" + GROUP, "/rss/channel/item/title", ""));
                     Assert.Equal(oExpected, Titles(strUrl + "atom0.3.api/" + GROUP, "/a:feed/a:entry/a:title", "http://purl.org/atom/ns#"));
                     Assert.Equal(oExpected, Titles(strUrl + "atom.api/" + GROUP, "/a:feed/a:entry/a:title", "http://www.w3.org/2005/Atom"));
@@ -247,7 +272,6 @@ namespace BrariZo.Tests
                     File.Delete(Path.Combine(_oCore.Server.VirtualPath, "Users.idx"));
                     File.Delete(Path.Combine(_oCore.Server.VirtualPath, "PendingUsers.idx"));
                 }
-                Assert.Equal("/feed.rss", oBlog.Requests[0][0]);
             }
         }
 
