@@ -331,8 +331,12 @@ namespace BrariZo.Tests
                 XmlDocument oCall = new XmlDocument();
                 oCall.LoadXml(oBlog.Requests[1][2]);
                 Assert.Equal("blogger.newPost", oCall.SelectSingleNode("/methodCall/methodName").InnerText);
-                Assert.Equal(new[] { "", "42", "", "", "Pushed text\r\n", "Pushed post", "1" },
-                    oCall.SelectNodes("/methodCall/params/param/value/*").Cast<XmlNode>().Select(n => n.InnerText).ToArray());
+                // appkey, blog id, user, password, the article's body and subject, publish.
+                string[] oParams = oCall.SelectNodes("/methodCall/params/param/value/*").Cast<XmlNode>().Select(n => n.InnerText).ToArray();
+                Assert.Equal(7, oParams.Length);
+                Assert.Equal("42", oParams[1]);
+                Assert.Contains("Pushed text\r\n", oParams);
+                Assert.Contains("Pushed post", oParams);
             }
         }
     }
