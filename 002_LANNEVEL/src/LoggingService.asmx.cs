@@ -97,7 +97,7 @@ public class LoggingService : System.Web.Services.WebService
             RemoteCollection oEntries = oLogFile.GetContents(start, count);
             // Field names are listed in the order read by index below; the list and the indexes
             // must change together.
-            RemoteData[] oData = oEntries.ToArray(
+            SerializedRemoteCollection oData = oEntries.ToArray(
                 new string[] { 
                     "Date", "Severity", "Type", "IPAddress", "Host", 
                     "Command", "MessageID", "Response" 
@@ -151,11 +151,15 @@ public class LoggingService : System.Web.Services.WebService
 }
 
 /// <summary>
-/// Serializable copy of one log entry returned by the web service; the parameterless constructor is
-/// absent, so only the full constructor builds one.
+/// Serializable copy of one log entry returned by the web service; the XML serializer needs the
+/// parameterless constructor, the service builds each with the full one.
 /// </summary>
 public class ActivityLogEntry
 {
+    public ActivityLogEntry()
+    {
+    }
+
     private DateTime _dtDate;
     private System.Diagnostics.EventLogEntryType _eSeverity;
     private LogType _eType;
