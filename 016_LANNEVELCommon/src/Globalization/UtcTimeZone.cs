@@ -5,7 +5,6 @@ namespace LANNEVEL.Common.Globalization
 {
     /// <summary>
     /// Coordinated Universal Time: no offset and no daylight time.
-    /// Serializable, since an article made in a web site's domain hands its date to the core's.
     /// </summary>
     [Serializable]
     public class UtcTimeZone : TimeZone

@@ -6,7 +6,6 @@ namespace LANNEVEL.Common.Globalization
     /// <summary>
     /// One of the system's time zones. Its StandardName is the zone's id, which names one zone
     /// only (the zone abbreviations that Linux gives are shared by several zones).
-    /// Serializable, since an article made in a web site's domain hands its date to the core's.
     /// </summary>
     [Serializable]
     public class Win32TimeZone : TimeZone
