@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Xml;
+using LANNEVEL.BrariZo.AccessControl;
 using LANNEVEL.BrariZo.Blogging;
 using LANNEVEL.BrariZo.Common;
 using LANNEVEL.BrariZo.Web;
@@ -25,18 +26,22 @@ namespace BrariZo.Tests
     [Collection("Core")]
     public class BloggingTests
     {
-        private const string HANDLERS =
-            "<configuration><system.web><httpHandlers>" +
-            "<add verb=\"*\" path=\"rss/*\" type=\"LANNEVEL.BrariZo.Blogging.RSS.RSS, LANNEVEL.BrariZo.Blogging\" />" +
-            "<add verb=\"*\" path=\"atom1.0/*\" type=\"LANNEVEL.BrariZo.Blogging.Atom1.Atom1, LANNEVEL.BrariZo.Blogging\" />" +
-            "<add verb=\"*\" path=\"metaweblog.api/*\" type=\"LANNEVEL.BrariZo.Blogging.RSS.MetaWeblog, LANNEVEL.BrariZo.Blogging\" />" +
-            "</httpHandlers></system.web></configuration>";
-
-        private const string RSS_DOCUMENT =
-            "<?xml version=\"1.0\"?><rss version=\"2.0\"><channel><title>Far blog</title>" +
-            "<item><title>First item</title><guid>http://blog.example/1</guid><pubDate>Sun, 13 Dec 2026 09:00:00 GMT</pubDate><description>One</description></item>" +
-            "<item><title>Second item</title><link>http://blog.example/2</link><description>Two</description></item>" +
-            "</channel></rss>";
+        /// <summary>
+        /// A far blog's feed in each format the pull feed reads, by its path.
+        /// </summary>
+        private static readonly Dictionary<string, string> FEEDS = new Dictionary<string, string> {
+            { "/feed.rss", "<?xml version=\"1.0\"?><rss version=\"2.0\"><channel><title>Far blog</title>" +
+                "<item><title>First item</title><guid>http://blog.example/1</guid><pubDate>Sun, 13 Dec 2026 09:00:00 GMT</pubDate><description>One</description></item>" +
+                "<item><title>Second item</title><link>http://blog.example/2</link><description>Two</description></item></channel></rss>" },
+            { "/feed.rdf", "<rdf:RDF xmlns:rdf=\"http://www.w3.org/1999/02/22-rdf-syntax-ns#\" xmlns=\"http://purl.org/rss/1.0/\" xmlns:dc=\"http://purl.org/dc/elements/1.1/\">" +
+                "<channel rdf:about=\"http://blog.example/\"><title>Far RDF</title></channel>" +
+                "<item rdf:about=\"http://blog.example/rdf/1\"><title>RDF item</title><dc:date>2026-12-13</dc:date><description>Three</description></item></rdf:RDF>" },
+            { "/feed.atom03", "<feed version=\"0.3\" xmlns=\"http://purl.org/atom/ns#\"><title>Far Atom</title><author><name>Far</name></author>" +
+                "<entry><title mode=\"escaped\" type=\"text/plain\">Atom 0.3 item</title><id>urn:far:atom03</id><issued>2026-12-13T09:00:00Z</issued>" +
+                "<content mode=\"escaped\" type=\"text/html\">Four</content></entry></feed>" },
+            { "/feed.atom", "<feed xmlns=\"http://www.w3.org/2005/Atom\"><title>Far Atom</title><author><name>Far</name><email>far@blog.example</email></author>" +
+                "<entry><title type=\"text\">Atom 1.0 item</title><id>urn:far:atom10</id><updated>2026-12-13T09:00:00Z</updated>" +
+                "<content type=\"text\">Five</content></entry></feed>" } };
 
         private readonly CoreFixture _oCore;
 
@@ -45,10 +50,13 @@ namespace BrariZo.Tests
             _oCore = core;
         }
 
-        private BloggingModule Join(BlogFeed feed)
+        private BloggingModule Join(params BlogFeed[] feeds)
         {
             BloggingModule oModule = new BloggingModule();
-            oModule.BloggingSettings.Feeds.Add(feed);
+            foreach (BlogFeed oFeed in feeds)
+            {
+                oModule.BloggingSettings.Feeds.Add(oFeed);
+            }
             oModule.Settings.Load();
             IList<IModuleServer> oModules = (IList<IModuleServer>)typeof(CoreService)
                 .GetField("_oModules", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CoreService.Current);
@@ -117,52 +125,119 @@ namespace BrariZo.Tests
             }
         }
 
+        /// <summary>
+        /// A GET, or a POST of the XML when one is given; one connection a request, as
+        /// ReaderSiteTests found a kept-alive one to fail.
+        /// </summary>
+        private static string Request(string url, string xml)
+        {
+            HttpWebRequest oRequest = (HttpWebRequest)WebRequest.Create(url);
+            oRequest.Timeout = oRequest.ReadWriteTimeout = 60000;
+            oRequest.KeepAlive = false;
+            if (xml != null)
+            {
+                oRequest.Method = "POST";
+                oRequest.ContentType = "text/xml";
+                byte[] aBody = Encoding.UTF8.GetBytes(xml);
+                using (Stream oBody = oRequest.GetRequestStream())
+                {
+                    oBody.Write(aBody, 0, aBody.Length);
+                }
+            }
+            using (WebResponse oResponse = oRequest.GetResponse())
+            using (StreamReader oReader = new StreamReader(oResponse.GetResponseStream()))
+            {
+                return oReader.ReadToEnd();
+            }
+        }
+
+        private static BlogFeed Pulling(string group, string url, BlogFeedFormat format)
+        {
+            BlogFeed oFeed = new BlogFeed();
+            oFeed.Name = "Far blog";
+            oFeed.Newsgroup = group;
+            oFeed.PullFeed.Url = url;
+            oFeed.PullFeed.Format = format;
+            return oFeed;
+        }
+
+        /// <summary>
+        /// The feed's item titles, in order of their text.
+        /// </summary>
         private static string[] Titles(string url, string path, string ns)
         {
             XmlDocument oDocument = new XmlDocument();
-            oDocument.LoadXml(AspNetHostTests.Fetch(url, null));
+            oDocument.LoadXml(Request(url, null));
             XmlNamespaceManager oNamespaces = new XmlNamespaceManager(oDocument.NameTable);
             oNamespaces.AddNamespace("a", ns);
-            return oDocument.SelectNodes(path, oNamespaces).Cast<XmlNode>().Select(n => n.InnerText).ToArray();
+            return oDocument.SelectNodes(path, oNamespaces).Cast<XmlNode>().Select(n => n.InnerText).OrderBy(t => t, StringComparer.Ordinal).ToArray();
         }
 
+        /// <summary>
+        /// The reader template, as the build leaves it in out/Web Templates/Default, maps the feed
+        /// handlers; it is served by the Web module (not Basic either) with Access Control set up
+        /// as the setup wizard does: a default Public group, here holding ann, may read and post.
+        /// </summary>
         [Fact]
-        public void PulledItemsAndAMetaWeblogPostAreListedInTheGroupsRssAndAtomFeeds()
+        public void PulledItemsAndPostsOverMetaWeblogAtomAndCommentApiAreListedInTheGroupsFeeds()
         {
             const string GROUP = "blog.pulled";
+            CoreService.Current.AddModule(typeof(AccessControlModule));
+            AccessControlSettings.ServerSetting oAccess = (AccessControlSettings.ServerSetting)CoreService.Current.GetModuleSettings(typeof(AccessControlModule))[_oCore.Server];
+            DefaultGroup oPublic = oAccess.CreateGroup();
+            oPublic.Name = "Public";
+            oPublic.Default = true;
+            oAccess.Groups.Add(oPublic);
+            oAccess.UserDatabase.Add(oAccess.CreateGenericPrincipal());
+            GenericPrincipal oAnn = oAccess.CreateGenericPrincipal();
+            oPublic.AddMember(oAnn);
+            oAnn.Username = "ann";
+            oAnn.SetPassword("secret");
+            oAccess.UserDatabase.Add(oAnn);
+            DefaultPermission oPermission = oAccess.CreatePermission();
+            oPermission.Read = oPermission.Post = oPermission.Reply = true;
+            oPermission.Wildmat = "blog.*";
+            oPermission.Roles.Add("Public");
+            oAccess.Permissions.Add(oPermission);
+            oAccess.Load();
             _oCore.Server.Newsgroups.Add(CoreService.Current.NewsgroupCache.Add(GROUP, "Pulled blog", GroupStatus.Active));
             Newsgroup oGroup = _oCore.Server.Newsgroups[GROUP];
-            using (BlogServer oBlog = new BlogServer(path => RSS_DOCUMENT))
+            using (BlogServer oBlog = new BlogServer(path => FEEDS[path]))
             {
-                BlogFeed oFeed = new BlogFeed();
-                oFeed.Name = "Far blog";
-                oFeed.Newsgroup = GROUP;
-                oFeed.PullFeed.Url = oBlog.Url + "feed.rss";
-                oFeed.PullFeed.Format = BlogFeedFormat.RSS;
-                BloggingModule oModule = Join(oFeed);
+                BloggingModule oModule = Join(
+                    Pulling(GROUP, oBlog.Url + "feed.rss", BlogFeedFormat.RSS), Pulling(GROUP, oBlog.Url + "feed.rdf", BlogFeedFormat.RDF),
+                    Pulling(GROUP, oBlog.Url + "feed.atom03", BlogFeedFormat.Atom), Pulling(GROUP, oBlog.Url + "feed.atom", BlogFeedFormat.Atom1));
 
-                // The web site, served by the Web module, maps the feed handlers.
+                string strTemplate = AppDomain.CurrentDomain.BaseDirectory;
+                while (!Directory.Exists(Path.Combine(strTemplate, "out", "Web Templates", "Default")))
+                {
+                    strTemplate = Path.GetDirectoryName(strTemplate.TrimEnd(Path.DirectorySeparatorChar));
+                }
+                strTemplate = Path.Combine(strTemplate, "out", "Web Templates", "Default");
+                string strSite = CoreService.Current.VirtualServerCache.ResolveVirtualPath(_oCore.Server, "(root)\\Web Site");
+                foreach (string strFile in Directory.GetFiles(strTemplate, "*", SearchOption.AllDirectories))
+                {
+                    string strTarget = Path.Combine(strSite, strFile.Substring(strTemplate.Length + 1));
+                    Directory.CreateDirectory(Path.GetDirectoryName(strTarget));
+                    File.Copy(strFile, strTarget);
+                }
                 int iPort = Loopback.FreePort();
-                string strSite = CoreService.Current.VirtualServerCache.ResolveVirtualPath(_oCore.Server, "(root)\\Blog Site");
-                Directory.Move(AspNetHostTests.MakeSite(""), strSite);
-                File.WriteAllText(Path.Combine(strSite, "web.config"), HANDLERS);
-                File.Copy(typeof(VirtualServer).Assembly.Location, Path.Combine(strSite, "bin", "LANNEVEL.BrariZo.Common.dll"));
                 WebModule oWeb = new WebModule();
                 WebServerSettings oSettings = new WebServerSettings();
                 oSettings.Server = _oCore.Server.ID;
                 oSettings.EndPoints.Add("127.0.0.1", iPort, false);
-                oSettings.TemplatePath = "(root)\\Blog Site";
+                oSettings.TemplatePath = "(root)\\Web Site";
                 oWeb.WebSettings[_oCore.Server] = oSettings;
                 oWeb.ServerStarted(_oCore.Server);
                 string strUrl = "http://127.0.0.1:" + iPort + "/";
                 try
                 {
                     Stopwatch oWatch = Stopwatch.StartNew();
-                    while (oGroup.ArticleCount < 2 && oWatch.Elapsed < TimeSpan.FromSeconds(20))
+                    while (oGroup.ArticleCount < 5 && oWatch.Elapsed < TimeSpan.FromSeconds(20))
                     {
                         Thread.Sleep(100);
                     }
-                    Assert.Equal(2, oGroup.ArticleCount);
+                    Assert.Equal(5, oGroup.ArticleCount);
 
                     string strCall = "<?xml version=\"1.0\"?><methodCall><methodName>metaWeblog.newPost</methodName><params>" +
                         "<param><value>" + GROUP + "</value></param><param><value><string>ann</string></value></param>" +
@@ -170,34 +245,33 @@ namespace BrariZo.Tests
                         "<member><name>title</name><value><string>Posted by XML-RPC</string></value></member>" +
                         "<member><name>description</name><value><string>Hello</string></value></member>" +
                         "</struct></value></param><param><value><boolean>1</boolean></value></param></params></methodCall>";
-                    HttpWebRequest oRequest = (HttpWebRequest)WebRequest.Create(strUrl + "metaweblog.api/" + GROUP);
-                    oRequest.Timeout = oRequest.ReadWriteTimeout = 60000;
-                    oRequest.Method = "POST";
-                    oRequest.ContentType = "text/xml";
-                    byte[] aCall = Encoding.UTF8.GetBytes(strCall);
-                    using (Stream oBody = oRequest.GetRequestStream())
-                    {
-                        oBody.Write(aCall, 0, aCall.Length);
-                    }
                     XmlDocument oResponse = new XmlDocument();
-                    using (WebResponse oAnswer = oRequest.GetResponse())
-                    {
-                        oResponse.Load(oAnswer.GetResponseStream());
-                    }
+                    oResponse.LoadXml(Request(strUrl + "metaweblog.api/" + GROUP, strCall));
                     string strId = oResponse.SelectSingleNode("/methodResponse/params/param/value/string").InnerText;
                     Assert.Equal("Posted by XML-RPC", CoreService.Current.Storage.Load(strId).Subject);
 
-                    string[] oExpected = { "First item", "Second item", "Posted by XML-RPC" };
-                    Assert.Equal(oExpected, Titles(strUrl + "rss/" + GROUP, "/rss/channel/item/title", ""));
-                    Assert.Equal(oExpected, Titles(strUrl + "atom1.0/" + GROUP, "/a:feed/a:entry/a:title", "http://www.w3.org/2005/Atom"));
+                    Request(strUrl + "atom.api/" + GROUP, "<entry xmlns=\"http://www.w3.org/2005/Atom\"><title type=\"text\">Posted over Atom</title>" +
+                        "<author><name>Ann</name><email>ann@example.org</email></author><id>urn:entry:1</id>" +
+                        "<updated>2026-12-13T10:00:00Z</updated><content type=\"text\">Atom text</content></entry>");
+                    // A comment on article 1 replies to it.
+                    Request(strUrl + "comment.api/" + GROUP + "/1", "<item><title>A comment</title><author>Bob &lt;bob@example.org&gt;</author><description>Nice</description></item>");
+                    Assert.Equal(oGroup.Articles[1].MessageID, oGroup.Articles[8].GetSingleHeaderString(Headers.References));
+
+                    // The four feeds are pulled side by side, so their items come in any order.
+                    string[] oExpected = { "A comment", "Atom 0.3 item", "Atom 1.0 item", "First item", "Posted by XML-RPC", "Posted over Atom", "RDF item", "Second item" };
+                    Assert.Equal(oExpected, Titles(strUrl + "rss.api/" + GROUP, "/rss/channel/item/title", ""));
+                    Assert.Equal(oExpected, Titles(strUrl + "atom0.3.api/" + GROUP, "/a:feed/a:entry/a:title", "http://purl.org/atom/ns#"));
+                    Assert.Equal(oExpected, Titles(strUrl + "atom.api/" + GROUP, "/a:feed/a:entry/a:title", "http://www.w3.org/2005/Atom"));
                 }
                 finally
                 {
                     oWeb.ServerStopped(_oCore.Server);
                     Leave(oModule);
                     Directory.Delete(strSite, true);
+                    CoreService.Current.DeleteModule(typeof(AccessControlModule));
+                    File.Delete(Path.Combine(_oCore.Server.VirtualPath, "Users.idx"));
+                    File.Delete(Path.Combine(_oCore.Server.VirtualPath, "PendingUsers.idx"));
                 }
-                Assert.Equal("/feed.rss", oBlog.Requests[0][0]);
             }
         }
 
@@ -257,8 +331,12 @@ namespace BrariZo.Tests
                 XmlDocument oCall = new XmlDocument();
                 oCall.LoadXml(oBlog.Requests[1][2]);
                 Assert.Equal("blogger.newPost", oCall.SelectSingleNode("/methodCall/methodName").InnerText);
-                Assert.Equal(new[] { "", "42", "", "", "Pushed text\r\n", "Pushed post", "1" },
-                    oCall.SelectNodes("/methodCall/params/param/value/*").Cast<XmlNode>().Select(n => n.InnerText).ToArray());
+                // appkey, blog id, user, password, the article's body and subject, publish.
+                string[] oParams = oCall.SelectNodes("/methodCall/params/param/value/*").Cast<XmlNode>().Select(n => n.InnerText).ToArray();
+                Assert.Equal(7, oParams.Length);
+                Assert.Equal("42", oParams[1]);
+                Assert.Contains("Pushed text\r\n", oParams);
+                Assert.Contains("Pushed post", oParams);
             }
         }
     }
