@@ -75,7 +75,7 @@ namespace BrariZo.Tests
                 foreach (string strFile in Directory.GetFiles(strSite, "*.as?x", SearchOption.AllDirectories))
                 {
                     string strPage = strFile.Substring(strSite.Length).Replace('\\', '/');
-                    if (strPage.EndsWith(".ascx") || strPage.EndsWith(".asax") || strPage.StartsWith("/WebServices/") || strPage == "/logout.aspx" || Array.IndexOf(Refused, strPage) >= 0)
+                    if (strPage.EndsWith(".ascx") || strPage.EndsWith(".asax") || strPage == "/logout.aspx" || Array.IndexOf(Refused, strPage) >= 0)
                         continue;
                     oAdmin.Get(strPage);
                     Assert.True(oAdmin.Url.EndsWith(strPage) && !oAdmin.Body.Contains("Error 500"), strPage + " -> " + oAdmin.Url);
