@@ -121,7 +121,17 @@ namespace LANNEVEL.Common.AspNetHandler
         {
             try
             {
-                GetHandler().ProcessRequest( request );
+                try
+                {
+                    GetHandler().ProcessRequest( request );
+                }
+                catch ( AppDomainUnloadedException )
+                {
+                    // The domain unloaded before its ReloadRequired reached this module: a new
+                    // domain serves the request.
+                    Handler_ReloadRequired( this, EventArgs.Empty );
+                    GetHandler().ProcessRequest( request );
+                }
             }
             catch ( Exception e )
             {
