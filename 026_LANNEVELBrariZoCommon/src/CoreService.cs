@@ -843,6 +843,34 @@ namespace LANNEVEL.BrariZo.Common
         #region Simple properties
         private static CoreService _oCurrent;
         /// <summary>
+        /// Creates the performance counter categories, as InstallUtil installperf makes them, when
+        /// they are missing. Mono keeps them per process, so a program that runs the core makes
+        /// them before it first uses Current.
+        /// </summary>
+        public static void CreateCounterCategories()
+        {
+            if (!PerformanceCounterCategory.Exists("BrariZo Clients"))
+            {
+                CounterCreationDataCollection ccdc = new CounterCreationDataCollection();
+                ccdc.Add(new CounterCreationData("Connected clients", "Number of currently connected clients", PerformanceCounterType.NumberOfItems32));
+                ccdc.Add(new CounterCreationData("New clients/sec", "Number of clients connecting per second", PerformanceCounterType.RateOfCountsPerSecond32));
+                ccdc.Add(new CounterCreationData("Articles read/sec", "Number of articles per second read by clients", PerformanceCounterType.RateOfCountsPerSecond32));
+                ccdc.Add(new CounterCreationData("Articles posted/sec", "Number of articles per second posted by clients", PerformanceCounterType.RateOfCountsPerSecond32));
+                PerformanceCounterCategory.Create("BrariZo Clients", "Provides information about clients connected to the server", PerformanceCounterCategoryType.SingleInstance, ccdc);
+            }
+
+            if (!PerformanceCounterCategory.Exists("BrariZo Feeds"))
+            {
+                CounterCreationDataCollection ccdc = new CounterCreationDataCollection();
+                ccdc.Add(new CounterCreationData("Pull feed bytes/sec", "Number of bytes per second transferred through a pull feed", PerformanceCounterType.RateOfCountsPerSecond32));
+                ccdc.Add(new CounterCreationData("Pull feed articles/sec", "Number of articles per second transferred through a pull feed", PerformanceCounterType.RateOfCountsPerSecond32));
+                ccdc.Add(new CounterCreationData("Push feed bytes/sec", "Number of bytes per second transferred through a push feed", PerformanceCounterType.RateOfCountsPerSecond32));
+                ccdc.Add(new CounterCreationData("Push feed articles/sec", "Number of articles per second transferred through a push feed", PerformanceCounterType.RateOfCountsPerSecond32));
+                PerformanceCounterCategory.Create("BrariZo Feeds", "Provides throughput information about news feeds", PerformanceCounterCategoryType.MultiInstance, ccdc);
+            }
+        }
+
+        /// <summary>
         /// Creates the instance lazily and without a lock. Setting it stops and saves the old
         /// instance first.
         /// </summary>

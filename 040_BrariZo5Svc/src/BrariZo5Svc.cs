@@ -38,7 +38,7 @@ namespace BrariZo5Svc
 		{
 			Modules.CreateBaseKey(_strInstallPath);
 
-			CreateCounters();
+			CoreService.CreateCounterCategories();
 
 			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CoreService.Current.LogUnhandledException);
 
@@ -60,33 +60,6 @@ namespace BrariZo5Svc
 		{
 			_oAdminServer.Stop();
 			CoreService.Shutdown();
-		}
-
-		/// <summary>
-		/// Mono keeps performance counter categories per process, so they are made here, as
-		/// InstallUtil installperf makes them.
-		/// </summary>
-		private static void CreateCounters()
-		{
-			if (!PerformanceCounterCategory.Exists("BrariZo Clients"))
-			{
-				CounterCreationDataCollection ccdc = new CounterCreationDataCollection();
-				ccdc.Add(new CounterCreationData("Connected clients", "Number of currently connected clients", PerformanceCounterType.NumberOfItems32));
-				ccdc.Add(new CounterCreationData("New clients/sec", "Number of clients connecting per second", PerformanceCounterType.RateOfCountsPerSecond32));
-				ccdc.Add(new CounterCreationData("Articles read/sec", "Number of articles per second read by clients", PerformanceCounterType.RateOfCountsPerSecond32));
-				ccdc.Add(new CounterCreationData("Articles posted/sec", "Number of articles per second posted by clients", PerformanceCounterType.RateOfCountsPerSecond32));
-				PerformanceCounterCategory.Create("BrariZo Clients", "Provides information about clients connected to the server", PerformanceCounterCategoryType.SingleInstance, ccdc);
-			}
-
-			if (!PerformanceCounterCategory.Exists("BrariZo Feeds"))
-			{
-				CounterCreationDataCollection ccdc = new CounterCreationDataCollection();
-				ccdc.Add(new CounterCreationData("Pull feed bytes/sec", "Number of bytes per second transferred through a pull feed", PerformanceCounterType.RateOfCountsPerSecond32));
-				ccdc.Add(new CounterCreationData("Pull feed articles/sec", "Number of articles per second transferred through a pull feed", PerformanceCounterType.RateOfCountsPerSecond32));
-				ccdc.Add(new CounterCreationData("Push feed bytes/sec", "Number of bytes per second transferred through a push feed", PerformanceCounterType.RateOfCountsPerSecond32));
-				ccdc.Add(new CounterCreationData("Push feed articles/sec", "Number of articles per second transferred through a push feed", PerformanceCounterType.RateOfCountsPerSecond32));
-				PerformanceCounterCategory.Create("BrariZo Feeds", "Provides throughput information about news feeds", PerformanceCounterCategoryType.MultiInstance, ccdc);
-			}
 		}
 
 		/// <summary>

@@ -30,15 +30,7 @@ namespace BrariZo.Tests
                 oKey.SetValue("Install Path", strRoot);
             }
 
-            CounterCreationDataCollection oClients = new CounterCreationDataCollection();
-            oClients.Add(new CounterCreationData("Connected clients", "Number of currently connected clients", PerformanceCounterType.NumberOfItems32));
-            oClients.Add(new CounterCreationData("New clients/sec", "Number of clients connecting per second", PerformanceCounterType.RateOfCountsPerSecond32));
-            oClients.Add(new CounterCreationData("Articles read/sec", "Number of articles per second read by clients", PerformanceCounterType.RateOfCountsPerSecond32));
-            oClients.Add(new CounterCreationData("Articles posted/sec", "Number of articles per second posted by clients", PerformanceCounterType.RateOfCountsPerSecond32));
-            if (!PerformanceCounterCategory.Exists("BrariZo Clients"))
-            {
-                PerformanceCounterCategory.Create("BrariZo Clients", "Provides information about clients connected to the server", PerformanceCounterCategoryType.SingleInstance, oClients);
-            }
+            CoreService.CreateCounterCategories();
 
             AppDomain.CurrentDomain.UnhandledException += CoreService.Current.LogUnhandledException;
             Start();
