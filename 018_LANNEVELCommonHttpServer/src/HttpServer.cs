@@ -372,11 +372,14 @@ namespace LANNEVEL.Common.HttpServer
 
 		private void CheckForKeepAlive()
 		{
+			// An HTTP/1.1 connection stays open unless the client asks to close it; clients reuse it
+			// without saying so again.
+			_bKeepAlive=_strVersion=="HTTP/1.1";
 			string sKeepAlive=GetRequestHeader("Connection");
 			if (sKeepAlive==null)
 				return;
 
-			string[] parts=sKeepAlive.Split(new char[]{' '});
+			string[] parts=sKeepAlive.Split(new char[]{' ',','},StringSplitOptions.RemoveEmptyEntries);
 			foreach (string part in parts)
 			{
 				if (string.Compare(part,"Keep-Alive",StringComparison.InvariantCultureIgnoreCase)==0)
@@ -384,6 +387,8 @@ namespace LANNEVEL.Common.HttpServer
 					_bKeepAlive=true;
 					return;
 				}
+				if (string.Compare(part,"close",StringComparison.InvariantCultureIgnoreCase)==0)
+					_bKeepAlive=false;
 			}
 		}
 

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -118,6 +119,41 @@ namespace BrariZo.Tests
 
                 string sForm = Field(sPage, "__VIEWSTATE") + Field(sPage, "__EVENTVALIDATION") + "Name=World&Go=Go";
                 Assert.Contains("Hello World", Fetch(sUrl + "Default.aspx", sForm));
+            }
+            finally
+            {
+                oServer.Stop();
+                Directory.Delete(sSite, true);
+            }
+        }
+
+        [Fact]
+        public void AnHttp11ConnectionServesOneRequestAfterAnother()
+        {
+            int iPort = Loopback.FreePort();
+            string sSite = MakeSite(SettingPage);
+            IpAspNetServer oServer = Serve(sSite, iPort);
+            try
+            {
+                using (TcpClient oClient = Loopback.Connect(iPort))
+                {
+                    StreamReader oReader = new StreamReader(oClient.GetStream());
+                    for (int i = 0; i < 2; i++)
+                    {
+                        byte[] aRequest = Encoding.ASCII.GetBytes("GET /Default.aspx HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
+                        oClient.GetStream().Write(aRequest, 0, aRequest.Length);
+                        Assert.StartsWith("HTTP/1.1 200", oReader.ReadLine());
+                        int iLength = 0;
+                        string sLine;
+                        while ((sLine = oReader.ReadLine()) != "")
+                        {
+                            if (sLine.StartsWith("Content-Length:"))
+                                iLength = int.Parse(sLine.Substring(15).Trim());
+                        }
+                        char[] aBody = new char[iLength];
+                        oReader.ReadBlock(aBody, 0, iLength);
+                    }
+                }
             }
             finally
             {
