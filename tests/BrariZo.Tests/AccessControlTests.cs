@@ -23,13 +23,11 @@ namespace BrariZo.Tests
     /// and then removes the module and its user files, so the other core tests run without it.
     /// </summary>
     [Collection("Core")]
-    public class AccessControlTests : IDisposable
+    public class AccessControlTests : NntpClientTests, IDisposable
     {
         private readonly CoreFixture _oCore;
         private readonly AccessControlSettings.ServerSetting _oSetting;
         private readonly GenericPrincipal _oAnn;
-        private StreamReader _oReader;
-        private StreamWriter _oWriter;
 
         public AccessControlTests(CoreFixture core)
         {
@@ -73,34 +71,6 @@ namespace BrariZo.Tests
             CoreService.Current.DeleteModule(typeof(AccessControlModule));
             File.Delete(Path.Combine(_oCore.Server.VirtualPath, "Users.idx"));
             File.Delete(Path.Combine(_oCore.Server.VirtualPath, "PendingUsers.idx"));
-        }
-
-        private TcpClient Connect(int port)
-        {
-            TcpClient oClient = Loopback.Connect(port);
-            _oReader = new StreamReader(oClient.GetStream(), Encoding.UTF8);
-            _oWriter = new StreamWriter(oClient.GetStream(), new UTF8Encoding(false));
-            _oWriter.NewLine = "\r\n";
-            _oWriter.AutoFlush = true;
-            Assert.StartsWith("200 ", _oReader.ReadLine());
-            return oClient;
-        }
-
-        private string Send(string line)
-        {
-            _oWriter.WriteLine(line);
-            return _oReader.ReadLine();
-        }
-
-        private List<string> Block()
-        {
-            List<string> oLines = new List<string>();
-            string strLine;
-            while ((strLine = _oReader.ReadLine()) != ".")
-            {
-                oLines.Add(strLine);
-            }
-            return oLines;
         }
 
         [Fact]

@@ -208,28 +208,9 @@ namespace BrariZo.Tests
                     Pulling(GROUP, oBlog.Url + "feed.rss", BlogFeedFormat.RSS), Pulling(GROUP, oBlog.Url + "feed.rdf", BlogFeedFormat.RDF),
                     Pulling(GROUP, oBlog.Url + "feed.atom03", BlogFeedFormat.Atom), Pulling(GROUP, oBlog.Url + "feed.atom", BlogFeedFormat.Atom1));
 
-                string strTemplate = AppDomain.CurrentDomain.BaseDirectory;
-                while (!Directory.Exists(Path.Combine(strTemplate, "out", "Web Templates", "Default")))
-                {
-                    strTemplate = Path.GetDirectoryName(strTemplate.TrimEnd(Path.DirectorySeparatorChar));
-                }
-                strTemplate = Path.Combine(strTemplate, "out", "Web Templates", "Default");
-                string strSite = CoreService.Current.VirtualServerCache.ResolveVirtualPath(_oCore.Server, "(root)\\Web Site");
-                foreach (string strFile in Directory.GetFiles(strTemplate, "*", SearchOption.AllDirectories))
-                {
-                    string strTarget = Path.Combine(strSite, strFile.Substring(strTemplate.Length + 1));
-                    Directory.CreateDirectory(Path.GetDirectoryName(strTarget));
-                    File.Copy(strFile, strTarget);
-                }
-                int iPort = Loopback.FreePort();
-                WebModule oWeb = new WebModule();
-                WebServerSettings oSettings = new WebServerSettings();
-                oSettings.Server = _oCore.Server.ID;
-                oSettings.EndPoints.Add("127.0.0.1", iPort, false);
-                oSettings.TemplatePath = "(root)\\Web Site";
-                oWeb.WebSettings[_oCore.Server] = oSettings;
-                oWeb.ServerStarted(_oCore.Server);
-                string strUrl = "http://127.0.0.1:" + iPort + "/";
+                string strSite;
+                string strUrl;
+                WebModule oWeb = ReaderSiteTests.ServeTemplate(_oCore.Server, out strSite, out strUrl);
                 try
                 {
                     Stopwatch oWatch = Stopwatch.StartNew();

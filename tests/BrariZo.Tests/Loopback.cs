@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using Xunit;
 
 namespace BrariZo.Tests
 {
@@ -24,6 +28,44 @@ namespace BrariZo.Tests
             oClient.ReceiveTimeout = oClient.SendTimeout = 10000;
             oClient.Connect(IPAddress.Loopback, port);
             return oClient;
+        }
+    }
+
+    /// <summary>
+    /// The tests that talk NNTP as a newsreader: Connect reads the greeting, Send writes a command
+    /// line and reads the answer's first line, Block reads a multi-line answer up to ".".
+    /// </summary>
+    public abstract class NntpClientTests
+    {
+        protected StreamReader _oReader;
+        protected StreamWriter _oWriter;
+
+        protected TcpClient Connect(int port)
+        {
+            TcpClient oClient = Loopback.Connect(port);
+            _oReader = new StreamReader(oClient.GetStream(), Encoding.UTF8);
+            _oWriter = new StreamWriter(oClient.GetStream(), new UTF8Encoding(false));
+            _oWriter.NewLine = "\r\n";
+            _oWriter.AutoFlush = true;
+            Assert.StartsWith("200 ", _oReader.ReadLine());
+            return oClient;
+        }
+
+        protected string Send(string line)
+        {
+            _oWriter.WriteLine(line);
+            return _oReader.ReadLine();
+        }
+
+        protected List<string> Block()
+        {
+            List<string> oLines = new List<string>();
+            string strLine;
+            while ((strLine = _oReader.ReadLine()) != ".")
+            {
+                oLines.Add(strLine);
+            }
+            return oLines;
         }
     }
 }

@@ -116,6 +116,37 @@ namespace BrariZo.Tests
             return oForm.ToString();
         }
 
+        /// <summary>
+        /// Copies the reader template to "(root)\Web Site", as the setup wizard does, and serves it
+        /// with WebModule, created behind the licence check, on 127.0.0.1.
+        /// </summary>
+        internal static WebModule ServeTemplate(VirtualServer server, out string site, out string url)
+        {
+            string strTemplate = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(strTemplate, "out", "Web Templates", "Default")))
+            {
+                strTemplate = Path.GetDirectoryName(strTemplate.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            strTemplate = Path.Combine(strTemplate, "out", "Web Templates", "Default");
+            site = CoreService.Current.VirtualServerCache.ResolveVirtualPath(server, "(root)\\Web Site");
+            foreach (string strFile in Directory.GetFiles(strTemplate, "*", SearchOption.AllDirectories))
+            {
+                string strTarget = Path.Combine(site, strFile.Substring(strTemplate.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(strTarget));
+                File.Copy(strFile, strTarget);
+            }
+            int iPort = Loopback.FreePort();
+            WebModule oWeb = new WebModule();
+            WebServerSettings oSettings = new WebServerSettings();
+            oSettings.Server = server.ID;
+            oSettings.EndPoints.Add("127.0.0.1", iPort, false);
+            oSettings.TemplatePath = "(root)\\Web Site";
+            oWeb.WebSettings[server] = oSettings;
+            oWeb.ServerStarted(server);
+            url = "http://127.0.0.1:" + iPort + "/";
+            return oWeb;
+        }
+
         [Fact]
         public void ReaderSiteListsReadsAndPostsOverTheCore()
         {
@@ -143,28 +174,9 @@ namespace BrariZo.Tests
             oNntp.ServerStarted(_oCore.Server);
 
             // The setup wizard copies <Install Path>/Web Templates/Default to "(root)\Web Site".
-            string strTemplate = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(strTemplate, "out", "Web Templates", "Default")))
-            {
-                strTemplate = Path.GetDirectoryName(strTemplate.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            strTemplate = Path.Combine(strTemplate, "out", "Web Templates", "Default");
-            string strSite = CoreService.Current.VirtualServerCache.ResolveVirtualPath(_oCore.Server, "(root)\\Web Site");
-            foreach (string strFile in Directory.GetFiles(strTemplate, "*", SearchOption.AllDirectories))
-            {
-                string strTarget = Path.Combine(strSite, strFile.Substring(strTemplate.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(strTarget));
-                File.Copy(strFile, strTarget);
-            }
-            int iWebPort = Loopback.FreePort();
-            WebModule oWeb = new WebModule();
-            WebServerSettings oSettings = new WebServerSettings();
-            oSettings.Server = _oCore.Server.ID;
-            oSettings.EndPoints.Add("127.0.0.1", iWebPort, false);
-            oSettings.TemplatePath = "(root)\\Web Site";
-            oWeb.WebSettings[_oCore.Server] = oSettings;
-            oWeb.ServerStarted(_oCore.Server);
-            string strUrl = "http://127.0.0.1:" + iWebPort + "/";
+            string strSite;
+            string strUrl;
+            WebModule oWeb = ServeTemplate(_oCore.Server, out strSite, out strUrl);
             try
             {
                 using (TcpClient oClient = Loopback.Connect(iNntpPort))

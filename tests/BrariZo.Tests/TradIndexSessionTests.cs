@@ -13,15 +13,13 @@ using Xunit;
 namespace BrariZo.Tests
 {
     [Collection("Core")]
-    public class TradIndexSessionTests
+    public class TradIndexSessionTests : NntpClientTests
     {
         private const string GROUP = "tradindex.session";
         private const string FIRST = "<1.session@example.org>";
         private const string REPLY = "<2.session@example.org>";
 
         private readonly CoreFixture _oCore;
-        private StreamReader _oReader;
-        private StreamWriter _oWriter;
 
         public TradIndexSessionTests(CoreFixture core)
         {
@@ -42,37 +40,6 @@ namespace BrariZo.Tests
             oModule.Settings.Load();
             oModule.ServerStarted(_oCore.Server);
             return oModule;
-        }
-
-        private TcpClient Connect(int port)
-        {
-            TcpClient oClient = Loopback.Connect(port);
-            _oReader = new StreamReader(oClient.GetStream(), Encoding.UTF8);
-            _oWriter = new StreamWriter(oClient.GetStream(), new UTF8Encoding(false));
-            _oWriter.NewLine = "\r\n";
-            _oWriter.AutoFlush = true;
-            Assert.StartsWith("200 ", _oReader.ReadLine());
-            return oClient;
-        }
-
-        private string Send(string line)
-        {
-            _oWriter.WriteLine(line);
-            return _oReader.ReadLine();
-        }
-
-        /// <summary>
-        /// The lines of a multi-line answer, up to the "." line.
-        /// </summary>
-        private List<string> Block()
-        {
-            List<string> oLines = new List<string>();
-            string strLine;
-            while ((strLine = _oReader.ReadLine()) != ".")
-            {
-                oLines.Add(strLine);
-            }
-            return oLines;
         }
 
         private void Post(string messageId, string references, string subject)
