@@ -221,9 +221,8 @@ public class FilterItemEditor : UserControl, ICallbackEventHandler
             {
                 if (((TextBox)oControl).TextMode == TextBoxMode.MultiLine)
                 {
-                    // Splitting on both CR and LF leaves an empty entry between each pair of CRLF,
-                    // so "a\r\nb" becomes "a", "", "b".
-                    oResult = ((TextBox)oControl).Text.Split(new char[] { '\r', '\n' } );
+                    // One entry per non-empty line, whether the lines end in CRLF or LF.
+                    oResult = ((TextBox)oControl).Text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                 }
                 else
                 {

@@ -48,9 +48,8 @@ public class MailingLists_Subscribers : System.Web.UI.Page
     {
         MailGatewayService service = new MailGatewayService();
         Guid id = new Guid(Request["id"]);
-        // Splitting on both '\r' and '\n' turns "a\r\nb" into "a", "", "b". Empty entries are
-        // passed through to Subscribe.
-        service.Subscribe(id, false, SubscribeTextBox.Text.Split(new char[] { '\r', '\n' }));
+        // One address per non-empty line, whether the lines end in CRLF or LF.
+        service.Subscribe(id, false, SubscribeTextBox.Text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
         SubscribeTextBox.Text = "";
 
         // Rebinding shows the new subscribers at once, without another round trip.
@@ -60,7 +59,7 @@ public class MailingLists_Subscribers : System.Web.UI.Page
     {
         MailGatewayService service = new MailGatewayService();
         Guid id = new Guid(Request["id"]);
-        service.Subscribe(id, true, DigestTextBox.Text.Split(new char[] { '\r', '\n' }));
+        service.Subscribe(id, true, DigestTextBox.Text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
         DigestTextBox.Text = "";
 
         DigestUltraWebGrid.DataBind();

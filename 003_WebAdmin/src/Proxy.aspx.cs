@@ -32,9 +32,8 @@ public partial class General_Proxy : System.Web.UI.Page
         service.UpdateProxyAddress(ServerTextBox.Text);
         service.UpdateProxyPort(int.Parse(PortTextBox.Text));
         
-        // Splitting on both CR and LF leaves an empty entry between each pair of lines; an empty
-        // box stores null instead of a list.
-        service.UpdateProxyExcludeList(!string.IsNullOrEmpty(ExcludeListTextBox.Text) ? ExcludeListTextBox.Text.Split("\r\n".ToCharArray()) : null);
+        // One entry per non-empty line; an empty box stores null instead of a list.
+        service.UpdateProxyExcludeList(!string.IsNullOrEmpty(ExcludeListTextBox.Text) ? ExcludeListTextBox.Text.Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries) : null);
         service.UpdateBypassProxyOnLocal(BypassOnLocalCheckBox.Checked);
 
         service.UpdateProxyUsername(UsernameTextBox.Text);

@@ -69,9 +69,6 @@ namespace LANNEVEL.BrariZo.Common
 		}
 
 		/// <summary>
-		/// The installation path where the BrariZo is installed.
-		/// </summary>
-		/// <summary>
 		/// Creates the base key with the install path when it is missing, as the Windows installer
 		/// did; the module lists and settings are kept under it.
 		/// </summary>
@@ -84,6 +81,9 @@ namespace LANNEVEL.BrariZo.Common
 			}
 		}
 
+		/// <summary>
+		/// The installation path where the BrariZo is installed.
+		/// </summary>
 		public static string InstallPath
 		{
 			get

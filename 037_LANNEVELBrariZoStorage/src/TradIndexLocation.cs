@@ -49,9 +49,8 @@ namespace LANNEVEL.BrariZo.Storage
 						}
 						foreach (string strDirectory in Directory.GetDirectories(_strRootDirectory))
 						{
-							// This relies on Substring leaving no leading separator. Path.Combine
-							// would drop the new root if the remainder were rooted.
-							Directory.Move(strDirectory, Path.Combine(value, strDirectory.Substring(_strRootDirectory.Length)));
+							// Each subfolder keeps its own name under the new root.
+							Directory.Move(strDirectory, Path.Combine(value, Path.GetFileName(strDirectory)));
 						}
 					}
 				}

@@ -4,7 +4,7 @@
 // keeps its rows (and its columns' defaults and value lists) in view state and on postback raises
 // UpdateCell, AddRow, DeleteRow, header sorting (through the data source's SortExpression) and
 // PageIndexChanged; a grid bound through a data source control binds again on postback, with the
-// posted edits applied to the fresh rows. The vendor's client script, its renderer and XML-HTTP
+// posted edits applied to the fresh rows and the rows deleted in the browser left out. The vendor's client script, its renderer and XML-HTTP
 // loading are not rebuilt.
 using System;
 using System.Collections;
@@ -33,6 +33,7 @@ namespace Infragistics.WebUI.UltraWebGrid
 		private ArrayList changedCells = new ArrayList();
 		private ArrayList addedRows = new ArrayList();
 		private bool bound;
+		private Hashtable boundKeys = new Hashtable();
 		private System.Collections.Specialized.NameValueCollection posted;
 
 		public UltraWebGrid()
@@ -195,10 +196,38 @@ namespace Infragistics.WebUI.UltraWebGrid
 						cell.Value = property.GetValue(item);
 					row.Cells.Add(cell);
 				}
+				boundKeys[row] = RowKey(row);
 				rows.Add(row);
 				if (InitializeRow != null)
 					InitializeRow(this, new RowEventArgs(row, item));
 			}
+			// A row deleted on an earlier postback stays deleted while the data source still gives it.
+			foreach (string key in Deleted)
+				foreach (UltraGridRow row in rows)
+					if (key == (string)boundKeys[row])
+					{
+						rows.Remove(row);
+						break;
+					}
+		}
+
+		/// <summary>The bound values of the rows deleted in the browser, one text a row.</summary>
+		private ArrayList Deleted
+		{
+			get
+			{
+				if (ViewState["Deleted"] == null)
+					ViewState["Deleted"] = new ArrayList();
+				return (ArrayList)ViewState["Deleted"];
+			}
+		}
+
+		private static string RowKey(UltraGridRow row)
+		{
+			string[] values = new string[row.Cells.Count];
+			for (int i = 0; i < values.Length; i++)
+				values[i] = Convert.ToString(row.Cells[i].Value, System.Globalization.CultureInfo.InvariantCulture);
+			return string.Join("\n", values);
 		}
 
 		protected override void OnPreRender(EventArgs e)
@@ -339,7 +368,11 @@ namespace Infragistics.WebUI.UltraWebGrid
 					if (DeleteRow != null)
 						DeleteRow(this, args);
 					if (!args.Cancel)
+					{
 						row.OwnerCollection.Remove(row);
+						if (boundKeys[row] != null)
+							Deleted.Add(boundKeys[row]);
+					}
 					break;
 				case "Sort":
 					SortExpression = SortExpression == argument ? argument + " DESC" : argument;

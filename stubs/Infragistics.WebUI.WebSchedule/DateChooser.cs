@@ -24,16 +24,16 @@ namespace Infragistics.WebUI.WebSchedule
 		{
 		}
 
-		/// <summary>The chosen date (a DateTime), or null when none is.</summary>
+		/// <summary>The chosen date (a DateTime), or DateTime.MinValue, the pages' "no date", when none is.</summary>
 		public object Value
 		{
-			get { return ViewState["Value"]; }
+			get { return ViewState["Value"] ?? DateTime.MinValue; }
 			set { ViewState["Value"] = value; }
 		}
 
 		public string Text
 		{
-			get { return Value == null ? string.Empty : ((DateTime)Value).ToString(Format, CultureInfo.InvariantCulture); }
+			get { return DateTime.MinValue.Equals(Value) ? string.Empty : ((DateTime)Value).ToString(Format, CultureInfo.InvariantCulture); }
 		}
 
 		protected override void AddAttributesToRender(HtmlTextWriter writer)
@@ -48,7 +48,7 @@ namespace Infragistics.WebUI.WebSchedule
 		{
 			string text = (postCollection[postDataKey] ?? string.Empty).Trim();
 			DateTime date;
-			object value = null;
+			object value = DateTime.MinValue;
 			if (DateTime.TryParseExact(text, Format, CultureInfo.InvariantCulture, DateTimeStyles.None, out date)
 				|| DateTime.TryParse(text, CultureInfo.CurrentCulture, DateTimeStyles.None, out date))
 				value = date;

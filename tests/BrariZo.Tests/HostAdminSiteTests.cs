@@ -86,6 +86,9 @@ namespace BrariZo.Tests
                 oAdmin.Post("saveButton", "nameTextBox", "test.two", "friendlyNameTextBox", "Test two", "descriptionTextBox", "Second group");
                 Assert.Contains("test.two", oAdmin.Get("/Newsgroups/Default.aspx"));
                 Assert.Contains("Created new newsgroup test.two", oAdmin.Get("/EventLog/Default.aspx"));
+                oAdmin.Get("/Newsgroups/EditNewsgroup.aspx?name=test.two");
+                oAdmin.Post("saveButton", "descriptionTextBox", "Edited group");
+                Assert.Contains("Edited group", oAdmin.Get("/Newsgroups/Default.aspx"));
 
                 // A user added to the Administrators group may log in; a permission for the group
                 // is kept under the group's name.
@@ -147,7 +150,7 @@ namespace BrariZo.Tests
 
             /// <summary>
             /// Posts the form of the last page with the named fields (matched by the end of their
-            /// name) set and the named button pressed.
+            /// name) set and the named button pressed (none for a field's own postback).
             /// </summary>
             public string Post(string button, params string[] values)
             {
@@ -161,7 +164,8 @@ namespace BrariZo.Tests
                 {
                     oFields[oNames.Find(n => n.EndsWith("$" + values[i]) || n == values[i])] = values[i + 1];
                 }
-                oFields[oNames.Find(n => n.EndsWith("$" + button))] = button;
+                if (button != null)
+                    oFields[oNames.Find(n => n.EndsWith("$" + button))] = button;
                 StringBuilder oForm = new StringBuilder();
                 foreach (KeyValuePair<string, string> oField in oFields)
                 {
@@ -179,7 +183,8 @@ namespace BrariZo.Tests
 
             /// <summary>
             /// Cookies are kept by name and redirects are followed here, so that the cookies they set are
-            /// kept too.
+            /// kept too; each response is closed before the next request (Mono allows two connections
+            /// to a server at once).
             /// </summary>
             private string Send(string url, string form)
             {
@@ -204,6 +209,7 @@ namespace BrariZo.Tests
                     }
                 }
                 HttpWebResponse oResponse;
+                string strRedirect = null;
                 try
                 {
                     oResponse = (HttpWebResponse)oRequest.GetResponse();
@@ -226,9 +232,9 @@ namespace BrariZo.Tests
                             _oCookies[oCookie.Groups[1].Value] = oCookie.Groups[2].Value;
                     }
                     if ((int)oResponse.StatusCode / 100 == 3)
-                        return Send(new Uri(oResponse.ResponseUri, oResponse.Headers["Location"]).ToString(), null);
+                        strRedirect = new Uri(oResponse.ResponseUri, oResponse.Headers["Location"]).ToString();
                 }
-                return Body;
+                return strRedirect == null ? Body : Send(strRedirect, null);
             }
 
             /// <summary>

@@ -9,6 +9,7 @@ using System.Web;
 using LANNEVEL.BrariZo.AccessControl;
 using LANNEVEL.BrariZo.Common;
 using FilteringModule = LANNEVEL.BrariZo.Filtering.FilteringModule;
+using FilteringSettings = LANNEVEL.BrariZo.Filtering.FilteringSettings;
 using LANNEVEL.BrariZo.Logging;
 using LANNEVEL.BrariZo.MailGateway;
 using LANNEVEL.BrariZo.Moderation;
@@ -52,16 +53,26 @@ namespace BrariZo.Tests
             DefaultGroup oAdministrators = _oSetting.CreateGroup();
             oAdministrators.Name = "Administrators";
             _oSetting.Groups.Add(oAdministrators);
-            GenericPrincipal oBoss = _oSetting.CreateGenericPrincipal();
-            oAdministrators.AddMember(oBoss);
-            oBoss.Username = "boss";
-            oBoss.SetPassword("secret");
-            _oSetting.UserDatabase.Add(oBoss);
             DefaultGroup oEveryone = _oSetting.CreateGroup();
             oEveryone.Name = "Everyone";
             oEveryone.Default = true;
             _oSetting.Groups.Add(oEveryone);
-            _oSetting.UserDatabase.Add(_oSetting.CreateGenericPrincipal());
+            // An administrator as the EditUser form makes one: also in the default group, which
+            // the anonymous principal is in too (as the wizard's Public group).
+            GenericPrincipal oBoss = _oSetting.CreateGenericPrincipal();
+            oAdministrators.AddMember(oBoss);
+            oEveryone.AddMember(oBoss);
+            oBoss.Username = "boss";
+            oBoss.SetPassword("secret");
+            _oSetting.UserDatabase.Add(oBoss);
+            GenericPrincipal oReader = _oSetting.CreateGenericPrincipal();
+            oEveryone.AddMember(oReader);
+            oReader.Username = "reader";
+            oReader.SetPassword("secret");
+            _oSetting.UserDatabase.Add(oReader);
+            GenericPrincipal oAnonymous = _oSetting.CreateGenericPrincipal();
+            oEveryone.AddMember(oAnonymous);
+            _oSetting.UserDatabase.Add(oAnonymous);
             DefaultPermission oPermission = _oSetting.CreatePermission();
             oPermission.Read = oPermission.Post = oPermission.Reply = true;
             oPermission.Wildmat = "site.*";
@@ -197,13 +208,13 @@ namespace BrariZo.Tests
         /// An article posted by an anonymous newsreader to this server, through the joined
         /// modules' hooks as the NNTP session calls them.
         /// </summary>
-        private ResponseData Post(string group, string messageId)
+        private ResponseData Post(string group, string messageId, string text = "Text")
         {
             ConnectionData oConnection = new ConnectionData(IPAddress.Loopback, IPAddress.Loopback, _oCore.Server);
             CoreService.Current.ConnectUser(oConnection);
             oConnection.CurrentCommand = new CommandData("POST");
             oConnection.CurrentCommand.PostedArticle = new NewsArticle(_oCore.Server, "From: Ann <ann@example.org>\r\nNewsgroups: " + group +
-                "\r\nSubject: Words\r\nMessage-ID: " + messageId + "\r\nDate: " + DateTime.UtcNow.ToString("r") + "\r\n\r\nText\r\n");
+                "\r\nSubject: Words\r\nMessage-ID: " + messageId + "\r\nDate: " + DateTime.UtcNow.ToString("r") + "\r\n\r\n" + text + "\r\n");
             foreach (IModuleServer oModule in _aModules)
             {
                 oModule.BeforeExecuteCommand(oConnection);
@@ -263,13 +274,53 @@ namespace BrariZo.Tests
         }
 
         [Fact]
-        public void AddressIsBlacklisted()
+        public void AdministratorInTheDefaultGroupLogsInAndAReaderIsRefused()
         {
             LogIn();
-            PostBack("Users/Blacklist.aspx", Open("Users/Blacklist.aspx", null),
-                Field("UltraWebGrid$new_0", "10.1.2.0") + Field("UltraWebGrid$new_1", "255.255.255.0") + Field("saveButton", "Save"));
+            Assert.False(new HostAdminSiteTests.Site(_strUrl).LogIn("reader", "secret"));
+        }
+
+        [Fact]
+        public void AddressIsBlacklistedAndADeletedRowStaysDeleted()
+        {
+            LogIn();
+            foreach (string strAddress in new[] { "10.1.2.0", "10.9.9.0" })
+            {
+                PostBack("Users/Blacklist.aspx", Open("Users/Blacklist.aspx", null),
+                    Field("UltraWebGrid$new_0", strAddress) + Field("UltraWebGrid$new_1", "255.255.255.0") + Field("saveButton", "Save"));
+            }
             Assert.True(_oSetting.BlacklistAddresses.IsInRange(IPAddress.Parse("10.1.2.3")));
             Assert.False(_oSetting.BlacklistAddresses.IsInRange(IPAddress.Parse("10.1.3.3")));
+
+            // Delete on the first row, then Save.
+            string strDeleted = PostBack("Users/Blacklist.aspx", Open("Users/Blacklist.aspx", null), "__EVENTTARGET=ctl00%24BodyPlaceHolder%24UltraWebGrid&__EVENTARGUMENT=Delete%3a0&");
+            PostBack("Users/Blacklist.aspx", strDeleted, Field("saveButton", "Save"));
+            Assert.False(_oSetting.BlacklistAddresses.IsInRange(IPAddress.Parse("10.1.2.3")));
+            Assert.True(_oSetting.BlacklistAddresses.IsInRange(IPAddress.Parse("10.9.9.9")));
+        }
+
+        [Fact]
+        public void FilterWithKeywordsOnTwoLinesRejectsOnlyArticlesHoldingOne()
+        {
+            Group("site.fruit", GroupStatus.Active);
+            HostAdminSiteTests.Site oAdmin = new HostAdminSiteTests.Site(_strUrl);
+            Assert.True(oAdmin.LogIn("boss", "secret"));
+            oAdmin.Get("Filtering/EditFilter.aspx?id=" + Guid.Empty);
+            oAdmin.Post("AddRuleButton", "NameTextBox", "Fruit", "MessageTextBox", "No stinkfruit either");
+            oAdmin.Post(null, "RuleTypeDropDownList", "LANNEVEL.BrariZo.Filtering.KeywordRule", "__EVENTTARGET", "ctl00$BodyPlaceHolder$RuleTypeDropDownList");
+            oAdmin.Post("saveButton", "Keywords", "durian\r\nstinkfruit");
+            oAdmin.Post("saveButton");
+            FilteringSettings.ServerFilteringSetting oFilters = (FilteringSettings.ServerFilteringSetting)_aModules[0].Settings[_oCore.Server];
+            try
+            {
+                Assert.Equal(ResponseCode.ArticlePosted, Post("site.fruit", "<innocent.site@example.org>").ResponseCode);
+                Assert.Equal("No stinkfruit either", Post("site.fruit", "<stinky.site@example.org>", "Ripe stinkfruit").ResponseLine);
+            }
+            finally
+            {
+                oFilters.Filters.Clear();
+                CoreService.Current.SaveSettings(typeof(FilteringModule), _oCore.Server);
+            }
         }
 
         [Fact]
@@ -290,7 +341,9 @@ namespace BrariZo.Tests
             Post("site.logged", "<logged.site@example.org>");
             LogIn();
             string strDate = DateTime.Today.ToShortDateString();
-            Assert.Contains(">" + strDate + "<", Open("Logging/Default.aspx", null));
+            string strDay = PostBack("Logging/Default.aspx", Open("Logging/Default.aspx", null), Field("DateListBox", strDate));
+            Assert.Contains("logged.site@example.org", strDay);
+            Assert.Contains("href=\"Download.ashx?Date=" + strDate + "\"", strDay);
             Assert.Contains("<logged.site@example.org>", Open("Logging/Download.ashx?Date=" + HttpUtility.UrlEncode(strDate), null));
         }
 

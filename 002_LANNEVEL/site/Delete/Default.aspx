@@ -1,4 +1,4 @@
-<%@ Page Language="C#" MasterPageFile="~/admin.master" Inherits="LANNEVEL.BrariZo.Web.Delete_Default" Title="Remove articles" %>
+<%@ Page Language="C#" MasterPageFile="~/admin.master" Inherits="LANNEVEL.BrariZo.Web.Delete_Default" Title="Remove articles" ValidateRequest="false" %>
 <%@ Register TagPrefix="uc" TagName="WildmatEditor" Src="~/Controls/WildmatEditor.ascx" %>
 <asp:Content ContentPlaceHolderID="BodyPlaceHolder" runat="server">
 <p>Message-ID <asp:TextBox ID="MessageIDTextBox" runat="server" /><br />

@@ -6,8 +6,8 @@
 <asp:Table ID="Table1" runat="server">
   <asp:TableRow><asp:TableCell>User name</asp:TableCell><asp:TableCell><asp:TextBox ID="usernameTextBox" runat="server" /></asp:TableCell></asp:TableRow>
   <asp:TableRow><asp:TableCell>Password</asp:TableCell><asp:TableCell><asp:TextBox ID="passwordTextBox" runat="server" TextMode="Password" /></asp:TableCell></asp:TableRow>
-  <asp:TableRow><asp:TableCell>IP address</asp:TableCell><asp:TableCell><igtxt:WebMaskEdit ID="netAddressWebMaskEdit" runat="server" /></asp:TableCell></asp:TableRow>
-  <asp:TableRow><asp:TableCell>Subnet mask</asp:TableCell><asp:TableCell><igtxt:WebMaskEdit ID="subnetMaskWebMaskEdit" runat="server" /></asp:TableCell></asp:TableRow>
+  <asp:TableRow><asp:TableCell>IP address</asp:TableCell><asp:TableCell><igtxt:WebMaskEdit ID="netAddressWebMaskEdit" runat="server" Text="255.255.255.255" /></asp:TableCell></asp:TableRow>
+  <asp:TableRow><asp:TableCell>Subnet mask</asp:TableCell><asp:TableCell><igtxt:WebMaskEdit ID="subnetMaskWebMaskEdit" runat="server" Text="0.0.0.0" /></asp:TableCell></asp:TableRow>
   <asp:TableRow><asp:TableCell>Host name</asp:TableCell><asp:TableCell><asp:TextBox ID="hostNameTextBox" runat="server" /></asp:TableCell></asp:TableRow>
 </asp:Table>
 <igtbl:UltraWebGrid ID="RolesUltraWebGrid" runat="server" DataSourceID="RolesObjectDataSource" OnInitializeRow="RolesUltraWebGrid_InitializeRow">

@@ -1,7 +1,7 @@
 <%@ Page Language="C#" MasterPageFile="~/admin.master" Inherits="Expiry_Default" Title="Expiry" %>
 <asp:Content ContentPlaceHolderID="BodyPlaceHolder" runat="server">
 <p><asp:CheckBox ID="AutoExpireCheckBox" runat="server" Text="Expire automatically" /></p>
-<p>Interval (minutes) <asp:TextBox ID="ExpiryIntervalTextBox" runat="server" /></p>
+<p>Interval (hours) <asp:TextBox ID="ExpiryIntervalTextBox" runat="server" /></p>
 <asp:RequiredFieldValidator ID="ExpiryIntervalRequiredFieldValidator" runat="server" ControlToValidate="ExpiryIntervalTextBox" ErrorMessage="Required" />
 <asp:RegularExpressionValidator ID="ExpiryIntervalRegularExpressionValidator" runat="server" ControlToValidate="ExpiryIntervalTextBox" ValidationExpression="^[0-9]+$" ErrorMessage="Enter a number" />
 <asp:Button ID="saveButton" runat="server" Text="Save" OnClick="saveButton_Click" />

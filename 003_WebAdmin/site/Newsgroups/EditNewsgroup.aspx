@@ -18,6 +18,7 @@
 
 <div id="deleteOptions" runat="server">
 <asp:Button ID="deleteButton" runat="server" Text="Delete" OnClick="deleteButton_Click" CausesValidation="false" />
+<p>Move messages to <uc:WildmatEditor ID="wildmatEditor" runat="server" SingleGroup="true" /></p>
 <asp:Button ID="deleteWithMoveButton" runat="server" Text="Delete and move messages" OnClick="deleteWithMoveButton_Click" CausesValidation="false" />
 <asp:CustomValidator ID="moveValidator" runat="server" OnServerValidate="moveValidator_ServerValidate" ErrorMessage="Choose an existing newsgroup" />
 </div>

@@ -7,8 +7,8 @@
   <SelectParameters>
     <asp:Parameter Name="start" Type="Int32" DefaultValue="0" />
     <asp:Parameter Name="count" Type="Int32" DefaultValue="1000" />
-    <asp:ControlParameter Name="username" ControlID="UsernameTextBox" PropertyName="Text" Type="String" ConvertEmptyStringToNull="false" />
-    <asp:ControlParameter Name="email" ControlID="EmailAddressTextBox" PropertyName="Text" Type="String" ConvertEmptyStringToNull="false" />
+    <asp:ControlParameter Name="username" ControlID="UsernameTextBox" PropertyName="Text" Type="String" />
+    <asp:ControlParameter Name="email" ControlID="EmailAddressTextBox" PropertyName="Text" Type="String" />
   </SelectParameters>
 </bz:ObjectDataSource>
 <igtbl:UltraWebGrid ID="UltraWebGrid1" runat="server" DataSourceID="ObjectDataSource1" OnInitializeRow="UltraWebGrid1_InitializeRow" OnUpdateCell="UltraWebGrid1_UpdateCell" OnDeleteRow="UltraWebGrid1_DeleteRow">

@@ -197,7 +197,8 @@ namespace LANNEVEL.Common.Collections
         }
 
         /// <summary>
-        /// The item type: the type of the most derived int indexer.
+        /// The item type: the type of the most derived int indexer, or in an untyped collection
+        /// the type of its first item.
         /// </summary>
         private Type ItemType
         {
@@ -215,7 +216,7 @@ namespace LANNEVEL.Common.Collections
                     }
                 }
 
-                return oIndexer.PropertyType;
+                return oIndexer.PropertyType == typeof(object) && Count > 0 ? this[0].GetType() : oIndexer.PropertyType;
             }
         }
     }

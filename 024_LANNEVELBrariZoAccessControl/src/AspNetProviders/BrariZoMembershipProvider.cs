@@ -4,6 +4,7 @@ namespace LANNEVEL.BrariZo.AccessControl.AspNetProviders
 	using LANNEVEL.Common;
 	using System;
 	using System.IO;
+	using System.Linq;
 	using System.Configuration.Provider;
 	using System.Security.Principal;
 	using System.Web.Security;
@@ -598,7 +599,9 @@ namespace LANNEVEL.BrariZo.AccessControl.AspNetProviders
 			if (blnMatch == false)
 				oList.Clear();
 
-			return oList.ToArray ();
+			// A role is listed once, though the anonymous principal and the user may both hold it
+			// (a default group such as Public).
+			return oList.Distinct ().ToArray ();
 		}
 
 		/// <summary>
