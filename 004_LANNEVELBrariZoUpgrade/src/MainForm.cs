@@ -1075,14 +1075,20 @@ namespace LANNEVEL.BrariZo.Upgrade
 					using (SelectMailFeedServerForm form = new SelectMailFeedServerForm(element))
 					{
 						form.ShowDialog(this);
+						// The file is split by version 4 ID later, so the chosen server's version 4 ID
+						// is written.
+						int intServerID = form.SelectedServer.ID;
+						foreach (KeyValuePair<int, int> mapping in _oVirtualServerIDMappings)
+							if (mapping.Value == form.SelectedServer.ID)
+								intServerID = mapping.Key;
 
-						XmlElement node = (XmlElement)settings.SelectSingleNode(@"/MailGatewaySettings/Settings/ServerSetting[Server/text()='" + form.SelectedServer.ID.ToString() + "']");
+						XmlElement node = (XmlElement)settings.SelectSingleNode(@"/MailGatewaySettings/Settings/ServerSetting[Server/text()='" + intServerID.ToString() + "']");
 						if (node == null)
 						{
 							node = settings.CreateElement("ServerSetting");
 
 							XmlElement idNode = settings.CreateElement("Server");
-							idNode.InnerText = form.SelectedServer.ID.ToString();
+							idNode.InnerText = intServerID.ToString();
 							node.AppendChild(idNode);
 
 							XmlElement feedsNode = settings.CreateElement("Feeds");
@@ -1092,7 +1098,7 @@ namespace LANNEVEL.BrariZo.Upgrade
 						}
 
 						element.ParentNode.RemoveChild(element);
-						settings.SelectSingleNode(@"/MailGatewaySettings/Settings/ServerSetting[Server/text()='" + form.SelectedServer.ID.ToString() + "']/Feeds").AppendChild(element);
+						settings.SelectSingleNode(@"/MailGatewaySettings/Settings/ServerSetting[Server/text()='" + intServerID.ToString() + "']/Feeds").AppendChild(element);
 					}
 				}
 				settings.Save(filename);

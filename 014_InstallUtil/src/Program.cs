@@ -230,8 +230,13 @@ namespace InstallUtil
 					// The source "BrariZo" is written to its own "BrariZo" log on the local machine.
 					EventLog el = new EventLog("BrariZo", ".", "BrariZo");
 					el.WriteEntry("BrariZo installed");
-					// With OverwriteAsNeeded the retention days must be 0.
-					el.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 0);
+					// With OverwriteAsNeeded the retention days must be 0. Mono's local event log
+					// keeps no policy and refuses to set one.
+					try
+					{
+						el.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 0);
+					}
+					catch (NotSupportedException) { }
 					el.Close();
 				}
 				else if (args[i] == "upgradeig")
@@ -242,6 +247,8 @@ namespace InstallUtil
 					// fails partway, the old value stays and the next run repeats the upgrade.
 					if (arg != currentVersion)
 					{
+						// Mono keeps the counter categories per process, and the core needs them.
+						CoreService.CreateCounterCategories();
 						foreach (string filename in Modules.ModuleList)
 						{
 							Assembly assembly = null;
@@ -275,6 +282,8 @@ namespace InstallUtil
 						CoreService.Current.AddModule(typeof(WebModule));
 
 						WebSettings ws = (WebSettings)CoreService.Current.GetModuleSettings(typeof(WebModule));
+						// Web access refused by the licence check serves no reader site to upgrade.
+						if (ws != null)
 						foreach (VirtualServer vs in CoreService.Current.VirtualServerCache)
 						{
 							WebServerSettings wss = (WebServerSettings)ws[vs];

@@ -296,10 +296,9 @@ namespace BrariZoControl
                                 try
                                 {
                                     // The connection only proves the server is listening. It is
-                                    // closed at once, before the browser is opened.
+                                    // closed at once, before the browser is opened below.
                                     TcpClient client = new TcpClient(ipAddress, port);
                                     client.Close();
-                                    System.Diagnostics.Process.Start(string.Format("http{2}://{0}:{1}/", ipAddress, port, ssl ? "s" : ""));
                                     break;
                                 }
                                 catch
@@ -329,6 +328,13 @@ namespace BrariZoControl
                                     }
                                 }
                             }
+                            // Windows opens a URL itself; elsewhere the desktop's opener (freedesktop's
+                            // xdg-open) does. A failure to open it ends the command with its error.
+                            string url = string.Format("http{2}://{0}:{1}/", ipAddress, port, ssl ? "s" : "");
+                            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                                System.Diagnostics.Process.Start("xdg-open", url);
+                            else
+                                System.Diagnostics.Process.Start(url);
                         }
                     }
                     catch (Exception exc)

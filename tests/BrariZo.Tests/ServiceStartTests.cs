@@ -34,10 +34,13 @@ namespace BrariZo.Tests
             Directory.Delete(Root, true);
         }
 
-        public void Run(string program, string arguments)
+        /// <summary>Runs a program of the install folder and gives its exit code; path goes before the PATH.</summary>
+        public int Run(string program, string arguments, string path = null)
         {
             ProcessStartInfo oStart = new ProcessStartInfo("mono", "\"" + Path.Combine(App, program) + "\" " + arguments);
             oStart.UseShellExecute = false;
+            if (path != null)
+                oStart.EnvironmentVariables["PATH"] = path + ":" + oStart.EnvironmentVariables["PATH"];
             oStart.WorkingDirectory = App;
             oStart.EnvironmentVariables["MONO_IOMAP"] = "all";
             oStart.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
@@ -45,6 +48,7 @@ namespace BrariZo.Tests
             using (Process oProcess = Process.Start(oStart))
             {
                 Assert.True(oProcess.WaitForExit(60000));
+                return oProcess.ExitCode;
             }
         }
 
@@ -91,9 +95,9 @@ namespace BrariZo.Tests
             _oInstall.Dispose();
         }
 
-        private void Run(string program, string arguments)
+        private void Run(string program, string arguments, string path = null)
         {
-            _oInstall.Run(program, arguments);
+            _oInstall.Run(program, arguments, path);
         }
 
         private XElement RegistryKey(string path)
@@ -119,6 +123,15 @@ namespace BrariZo.Tests
             XElement oModule = RegistryKey("tradindex");
             Assert.Equal(strModule, Value(oModule, ""));
             Assert.Equal("1", Value(oModule, "Enabled"));
+        }
+
+        [Fact]
+        public void InstallPerfEndsNormallyAndUpgradeIgRecordsTheVersion()
+        {
+            Run("InstallUtil.exe", "installmodule \"" + Path.Combine(App, "LANNEVEL.BrariZo.Storage.dll") + "\"");
+            Assert.Equal(0, _oInstall.Run("InstallUtil.exe", "installperf"));
+            Assert.Equal(0, _oInstall.Run("InstallUtil.exe", "upgradeig 9.1.20091.2000"));
+            Assert.Equal("9.1.20091.2000", Value(RegistryKey(""), "InfragisticsVersion"));
         }
 
         [Fact]
@@ -159,6 +172,14 @@ namespace BrariZo.Tests
                 }
                 Assert.Contains("Started virtual server cache", strLog);
                 Assert.Contains("Started newsgroup cache", strLog);
+
+                // showconfig opens the admin end point with the desktop's URL opener.
+                string strOpener = Path.Combine(_oInstall.Root, "xdg-open");
+                File.WriteAllText(strOpener, "#!/bin/sh\necho \"$@\" > \"$0.tmp\" && mv \"$0.tmp\" \"$0.url\"\n");
+                Process.Start("chmod", "+x " + strOpener).WaitForExit();
+                Run("BrariZoControl.exe", "showconfig", _oInstall.Root);
+                NewsFeedTests.WaitFor(() => File.Exists(strOpener + ".url"));
+                Assert.Equal("http://127.0.0.1:" + iPort + "/", File.ReadAllText(strOpener + ".url").Trim());
             }
             finally
             {

@@ -17,7 +17,7 @@ namespace BrariZo.Tests
     /// The upgrade wizard as a user runs it, on an X server of its own (Xvfb), against the
     /// plainest stand-in of a BrariZo 4 install: a folder with its settings files, the registry key
     /// that points at it, and one tiny assembly holding the version 4 types the wizard reflects
-    /// on (two virtual servers, no newsgroups). A driver clicks the wizard's own buttons.
+    /// on (two virtual servers numbered 3 and 7, no newsgroups). A driver clicks the wizard's own buttons.
     /// In the Core collection: the database test shares brarizo_test with DatabaseSessionTests.
     /// </summary>
     [Collection("Core")]
@@ -62,8 +62,8 @@ namespace LANNEVEL.BrariZo.Common {
     public static VirtualServerCache Current { get; private set; }
     public static void Startup() {
       Current = new VirtualServerCache();
-      Current.Add(new VirtualServer(1, ""news.one"", @""ONEROOT""));
-      Current.Add(new VirtualServer(2, ""news.two"", """"));
+      Current.Add(new VirtualServer(3, ""news.one"", @""ONEROOT""));
+      Current.Add(new VirtualServer(7, ""news.two"", """"));
     }
     public static void Shutdown() {}
   }
@@ -218,10 +218,10 @@ static class Driver {
             string strXsi = "xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance'";
             File.WriteAllText(Path.Combine(Old, "Access Control.xml"),
                 "<AccessControlSettings " + strXsi + "><GeneralSettings><Groups /><Permissions /></GeneralSettings><ServerSettings>" +
-                "<ServerSetting><Server>1</Server><Principals><DefaultPrincipal xsi:type='GenericPrincipal'><ID>11111111-1111-1111-1111-111111111111</ID><MemberOf />" +
+                "<ServerSetting><Server>3</Server><Principals><DefaultPrincipal xsi:type='GenericPrincipal'><ID>11111111-1111-1111-1111-111111111111</ID><MemberOf />" +
                 "<Username>ann</Username></DefaultPrincipal></Principals><Groups /><Permissions><DefaultPermission><Name>Readers</Name>" +
                 "<MemberIDs><guid>11111111-1111-1111-1111-111111111111</guid></MemberIDs></DefaultPermission></Permissions></ServerSetting>" +
-                "<ServerSetting><Server>2</Server><Principals><DefaultPrincipal xsi:type='GenericPrincipal'><ID>22222222-2222-2222-2222-222222222222</ID><MemberOf />" +
+                "<ServerSetting><Server>7</Server><Principals><DefaultPrincipal xsi:type='GenericPrincipal'><ID>22222222-2222-2222-2222-222222222222</ID><MemberOf />" +
                 "<Username>bob</Username></DefaultPrincipal></Principals><Groups /><Permissions /></ServerSetting>" +
                 "</ServerSettings></AccessControlSettings>");
             File.WriteAllText(Path.Combine(Old, "Mail Gateway.xml"),
@@ -274,7 +274,7 @@ static class Driver {
             using (MySqlConnection oConnection = new MySqlConnection(DATABASE))
             {
                 oConnection.Open();
-                MySqlCommand oCommand = new MySqlCommand("INSERT INTO Servers (ID, Name, VirtualPath, Newsgroups, TimeZoneName) VALUES (1, 'news.one', @one, '*', @zone), (2, 'news.two', @two, '*', @zone)", oConnection);
+                MySqlCommand oCommand = new MySqlCommand("INSERT INTO Servers (ID, Name, VirtualPath, Newsgroups, TimeZoneName) VALUES (3, 'news.one', @one, '*', @zone), (7, 'news.two', @two, '*', @zone)", oConnection);
                 oCommand.Parameters.AddWithValue("@one", OneRoot);
                 oCommand.Parameters.AddWithValue("@two", Path.Combine(App, "Settings", "news.two"));
                 oCommand.Parameters.AddWithValue("@zone", TimeZone.CurrentTimeZone.StandardName);
