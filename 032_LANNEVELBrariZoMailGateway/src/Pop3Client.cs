@@ -34,6 +34,7 @@ namespace LANNEVEL.BrariZo.MailGateway
 
 			_oReader = new BinaryLineReader(stream);
 			_oWriter = new StreamWriter(stream);
+			_oWriter.NewLine = "\r\n";
 			// AutoFlush sends each command immediately. Without it, reading the reply would wait
 			// on a command still held in the buffer.
 			_oWriter.AutoFlush = true;

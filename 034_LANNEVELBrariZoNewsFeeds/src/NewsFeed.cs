@@ -430,6 +430,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 				stream = new InstrumentedStream(counter, stream);
 			reader = new BinaryLineReader(stream);
 			writer = new StreamWriter(stream);
+			writer.NewLine = "\r\n";
 			// AutoFlush makes each WriteLine reach the server before the matching ReadStringLine,
 			// so a command is never left in the buffer while its reply is awaited.
 			writer.AutoFlush = true;

@@ -21,9 +21,14 @@ namespace BrariZo.Tests
 
         public VirtualServer Server { get; set; }
 
-        public CoreFixture()
+        public CoreFixture() : this(Path.Combine(Path.GetTempPath(), "brarizo-tests-" + Process.GetCurrentProcess().Id))
         {
-            string strRoot = _strRoot = Path.Combine(Path.GetTempPath(), "brarizo-tests-" + Process.GetCurrentProcess().Id);
+        }
+
+        /// <summary>The core with its install folder at root.</summary>
+        internal CoreFixture(string root)
+        {
+            string strRoot = _strRoot = root;
             Directory.CreateDirectory(Path.Combine(strRoot, "Settings", "test"));
             using (RegistryKey oKey = Registry.LocalMachine.CreateSubKey(@"Software\BrariZo5"))
             {

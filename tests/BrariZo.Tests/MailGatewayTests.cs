@@ -112,6 +112,7 @@ namespace BrariZo.Tests
                 // An interval of 0 makes the one pull come at once.
                 oFeed.PullFeed.Interval = 0;
                 WithList(oFeed, 0, () => NewsFeedTests.WaitFor(() => oPeer.Deleted));
+                Assert.True(oPeer.Deleted);
                 Assert.Equal(new[] { "USER user", "PASS secret" }, oPeer.Logon.GetRange(0, 2));
             }
             Assert.Equal("By POP3", CoreService.Current.Storage.Load("<1.pop3@example.org>").Subject);
@@ -273,7 +274,8 @@ namespace BrariZo.Tests
 
     /// <summary>
     /// A scripted POP3 server on 127.0.0.1 holding one message until it is deleted; it serves one
-    /// session at a time and keeps the USER and PASS lines.
+    /// session at a time, keeps the USER and PASS lines and ends the session at a command that does
+    /// not end in CRLF.
     /// </summary>
     internal class Pop3Peer : IDisposable
     {
@@ -300,13 +302,12 @@ namespace BrariZo.Tests
                 while (true)
                 {
                     TcpClient oClient = _oListener.AcceptTcpClient();
-                    StreamReader oReader = new StreamReader(oClient.GetStream(), Encoding.UTF8);
                     StreamWriter oWriter = new StreamWriter(oClient.GetStream(), new UTF8Encoding(false));
                     oWriter.NewLine = "\r\n";
                     oWriter.AutoFlush = true;
                     oWriter.WriteLine("+OK ready");
                     string strLine;
-                    while ((strLine = oReader.ReadLine()) != null)
+                    while ((strLine = ReadLine(oClient.GetStream())) != null)
                     {
                         string strCommand = strLine.Split(' ')[0];
                         if (strCommand == "USER" || strCommand == "PASS")
@@ -339,6 +340,18 @@ namespace BrariZo.Tests
             catch (SocketException)
             {
             }
+        }
+
+        /// <summary>The next command, or null at the end of the session or at a line without CRLF.</summary>
+        private static string ReadLine(Stream stream)
+        {
+            StringBuilder oLine = new StringBuilder();
+            int iByte;
+            while ((iByte = stream.ReadByte()) >= 0 && iByte != '\n')
+            {
+                oLine.Append((char)iByte);
+            }
+            return iByte < 0 || oLine.Length == 0 || oLine[oLine.Length - 1] != '\r' ? null : oLine.ToString(0, oLine.Length - 1);
         }
 
         public void Dispose()

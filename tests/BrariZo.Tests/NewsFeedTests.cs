@@ -117,8 +117,10 @@ namespace BrariZo.Tests
         public void PullFeedCopiesThePeersNewArticles()
         {
             Group("feeds.pull");
-            using (NntpPeer oPeer = new NntpPeer("feeds.pull", Article("<1.pull@peer.example>", "feeds.pull", ""), Article("<2.pull@peer.example>", "feeds.pull", "")))
+            using (PeerServer oPeer = new PeerServer("feeds.pull"))
             {
+                oPeer.Post(Article("<1.pull@peer.example>", "feeds.pull", ""));
+                oPeer.Post(Article("<2.pull@peer.example>", "feeds.pull", ""));
                 NewsFeed oFeed = Feed("pull", oPeer.Port);
                 oFeed.CreatePullFeed();
                 oFeed.PullFeed.WorkerCount = 1;
@@ -198,6 +200,31 @@ namespace BrariZo.Tests
                 Assert.Equal(new[] { "<1.push@example.org>", "<1.push@example.org>" }, oPeer.Offered.ToArray());
                 Assert.Single(oPeer.Received);
                 Assert.Contains("Message-ID: <1.push@example.org>", oPeer.Received[0]);
+            }
+        }
+
+        [Fact]
+        public void PushFeedCarriesAPostToThePeersNntpListener()
+        {
+            Group("feeds.across");
+            using (PeerServer oPeer = new PeerServer("feeds.across"))
+            {
+                NewsFeed oFeed = Feed("across", oPeer.Port);
+                oFeed.CreatePushFeed();
+                oFeed.PushFeed.WorkerCount = 1;
+                oFeed.PushFeed.Wildmat = "feeds.across";
+                NewsFeedsModule oModule = Module(oFeed);
+                Join(oModule, _oCore.Server);
+                try
+                {
+                    Assert.Equal(ResponseCode.ArticlePostedOk, Run(ConnectionData.CreateInternalConnection(), "POST", Article("<1.across@example.org>", "feeds.across", "")).ResponseCode);
+                    WaitFor(() => oPeer.Body("<1.across@example.org>") != null);
+                }
+                finally
+                {
+                    Leave(oModule, _oCore.Server);
+                }
+                Assert.Equal("Body of <1.across@example.org>", oPeer.Body("<1.across@example.org>").TrimEnd());
             }
         }
 
@@ -316,6 +343,86 @@ namespace BrariZo.Tests
                 Leave(oModule, _oCore.Server);
                 Process.Start("gpgconf", "--homedir " + strHome + " --kill gpg-agent").WaitForExit(30000);
                 Directory.Delete(strHome, true);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A second news server in an application domain of its own, with its own registry and install
+    /// folder: the core on TradIndex with one group, Newsreader access listening on 127.0.0.1 and
+    /// News feeds (which takes IHAVE), created behind the licence check as the tests create them.
+    /// </summary>
+    public class PeerServer : IDisposable
+    {
+        private readonly AppDomain _oDomain = AppDomain.CreateDomain("peer", null, AppDomain.CurrentDomain.SetupInformation);
+        private readonly Core _oCore;
+
+        public int Port { get; private set; }
+
+        public PeerServer(string group)
+        {
+            _oCore = (Core)_oDomain.CreateInstanceAndUnwrap(typeof(Core).Assembly.FullName, typeof(Core).FullName);
+            Port = _oCore.Start(group);
+        }
+
+        public void Post(string article)
+        {
+            _oCore.Post(article);
+        }
+
+        public string Body(string messageId)
+        {
+            return _oCore.Body(messageId);
+        }
+
+        public void Dispose()
+        {
+            _oCore.Stop();
+            AppDomain.Unload(_oDomain);
+        }
+
+        internal class Core : MarshalByRefObject
+        {
+            private readonly string _strRoot = Path.Combine(Path.GetTempPath(), "brarizo-peer-" + Guid.NewGuid().ToString("N"));
+            private CoreFixture _oCore;
+            private NNTPModule _oListener;
+            private NewsFeedsModule _oFeeds;
+
+            public int Start(string group)
+            {
+                // Mono keeps HKLM where MONO_REGISTRY_PATH says, read once in each domain.
+                typeof(Microsoft.Win32.Registry).Assembly.GetType("Microsoft.Win32.KeyHandler").GetField("machine_store", BindingFlags.Static | BindingFlags.NonPublic)
+                    .SetValue(null, Path.Combine(_strRoot, "registry"));
+                _oCore = new CoreFixture(_strRoot);
+                _oCore.Server.Newsgroups.Add(CoreService.Current.NewsgroupCache.Add(group, "Peer", GroupStatus.Active));
+                int iPort = Loopback.FreePort();
+                _oListener = new TradIndexSessionTests(_oCore).StartNewsreader(iPort);
+                _oFeeds = new NewsFeedsModule();
+                NewsFeedTests.Join(_oFeeds, _oCore.Server);
+                return iPort;
+            }
+
+            public void Post(string article)
+            {
+                new NewsArticle(_oCore.Server, article).Save(ConnectionData.CreateInternalConnection());
+            }
+
+            public string Body(string messageId)
+            {
+                NewsArticle oArticle = CoreService.Current.Storage.Load(messageId);
+                return oArticle == null ? null : oArticle.Body;
+            }
+
+            public void Stop()
+            {
+                NewsFeedTests.Leave(_oFeeds, _oCore.Server);
+                _oListener.ServerStopped(_oCore.Server);
+                _oCore.Dispose();
+            }
+
+            public override object InitializeLifetimeService()
+            {
+                return null;
             }
         }
     }
