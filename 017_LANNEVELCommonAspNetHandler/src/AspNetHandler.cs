@@ -243,9 +243,19 @@ namespace LANNEVEL.Common.AspNetHandler
             AssemblyName assemblyName = new AssemblyName( args.Name );
 
             // A missing file gives null too, so the domain's later handlers (039's dynamic
-            // ObjectDataSource assembly) still get their turn.
+            // ObjectDataSource assembly) still get their turn. An assembly the domain holds is
+            // handed back, and one from the folder is loaded from its bytes: Mono shares a file's
+            // image with the domain that loaded it before, and with it that domain's copies of the
+            // assemblies it references (a second LANNEVEL.BrariZo.Common beside bin/'s).
             string strFile = Path.Combine( this.AssemblyPath, assemblyName.Name + ".dll" );
-            return File.Exists( strFile ) ? Assembly.LoadFile( strFile ) : null;
+            foreach ( Assembly oLoaded in AppDomain.CurrentDomain.GetAssemblies() )
+            {
+                if ( oLoaded.GetName().Name == assemblyName.Name )
+                {
+                    return oLoaded;
+                }
+            }
+            return File.Exists( strFile ) ? Assembly.Load( File.ReadAllBytes( strFile ) ) : null;
         }
 
         private void CurrentDomain_DomainUnload( object sender, EventArgs e )

@@ -176,7 +176,8 @@ namespace BrariZo.Tests
         /// <summary>
         /// The reader template, as the build leaves it in out/Web Templates/Default, maps the feed
         /// handlers; it is served by the Web module (not Basic either) with Access Control set up
-        /// as the setup wizard does: a default Public group, here holding ann, may read and post.
+        /// as the setup wizard does: a default Public group, here holding ann, may read and post,
+        /// but only ann's Bloggers group may post to blog.closed.
         /// </summary>
         [Fact]
         public void PulledItemsAndPostsOverMetaWeblogAtomAndCommentApiAreListedInTheGroupsFeeds()
@@ -191,17 +192,25 @@ namespace BrariZo.Tests
             oAccess.UserDatabase.Add(oAccess.CreateGenericPrincipal());
             GenericPrincipal oAnn = oAccess.CreateGenericPrincipal();
             oPublic.AddMember(oAnn);
+            DefaultGroup oBloggers = oAccess.CreateGroup();
+            oBloggers.Name = "Bloggers";
+            oAccess.Groups.Add(oBloggers);
+            oBloggers.AddMember(oAnn);
             oAnn.Username = "ann";
             oAnn.SetPassword("secret");
             oAccess.UserDatabase.Add(oAnn);
-            DefaultPermission oPermission = oAccess.CreatePermission();
-            oPermission.Read = oPermission.Post = oPermission.Reply = true;
-            oPermission.Wildmat = "blog.*";
-            oPermission.Roles.Add("Public");
-            oAccess.Permissions.Add(oPermission);
+            foreach (string strRole in new[] { "Public", "Bloggers" })
+            {
+                DefaultPermission oPermission = oAccess.CreatePermission();
+                oPermission.Read = oPermission.Post = oPermission.Reply = true;
+                oPermission.Wildmat = strRole == "Public" ? "blog.*,!blog.closed" : "blog.closed";
+                oPermission.Roles.Add(strRole);
+                oAccess.Permissions.Add(oPermission);
+            }
             oAccess.Load();
             _oCore.Server.Newsgroups.Add(CoreService.Current.NewsgroupCache.Add(GROUP, "Pulled blog", GroupStatus.Active));
             Newsgroup oGroup = _oCore.Server.Newsgroups[GROUP];
+            _oCore.Server.Newsgroups.Add(CoreService.Current.NewsgroupCache.Add("blog.closed", "Ann's blog", GroupStatus.Active));
             using (BlogServer oBlog = new BlogServer(path => FEEDS[path]))
             {
                 BloggingModule oModule = Join(
@@ -221,25 +230,30 @@ namespace BrariZo.Tests
                     Assert.Equal(5, oGroup.ArticleCount);
 
                     string strCall = "<?xml version=\"1.0\"?><methodCall><methodName>metaWeblog.newPost</methodName><params>" +
-                        "<param><value>" + GROUP + "</value></param><param><value><string>ann</string></value></param>" +
+                        "<param><value>blog.closed</value></param><param><value><string>ann</string></value></param>" +
                         "<param><value><string>secret</string></value></param><param><value><struct>" +
                         "<member><name>title</name><value><string>Posted by XML-RPC</string></value></member>" +
                         "<member><name>description</name><value><string>Hello</string></value></member>" +
                         "</struct></value></param><param><value><boolean>1</boolean></value></param></params></methodCall>";
                     XmlDocument oResponse = new XmlDocument();
-                    oResponse.LoadXml(Request(strUrl + "metaweblog.api/" + GROUP, strCall));
+                    oResponse.LoadXml(Request(strUrl + "metaweblog.api/blog.closed", strCall));
                     string strId = oResponse.SelectSingleNode("/methodResponse/params/param/value/string").InnerText;
                     Assert.Equal("Posted by XML-RPC", CoreService.Current.Storage.Load(strId).Subject);
+                    Assert.Equal(1, _oCore.Server.Newsgroups["blog.closed"].ArticleCount);
+                    // With a wrong password the caller is anonymous, which may not post there.
+                    oResponse.LoadXml(Request(strUrl + "metaweblog.api/blog.closed", strCall.Replace("secret", "wrong")));
+                    Assert.NotNull(oResponse.SelectSingleNode("/methodResponse/fault"));
+                    Assert.Equal(1, _oCore.Server.Newsgroups["blog.closed"].ArticleCount);
 
                     Request(strUrl + "atom.api/" + GROUP, "<entry xmlns=\"http://www.w3.org/2005/Atom\"><title type=\"text\">Posted over Atom</title>" +
                         "<author><name>Ann</name><email>ann@example.org</email></author><id>urn:entry:1</id>" +
                         "<updated>2026-12-13T10:00:00Z</updated><content type=\"text\">Atom text</content></entry>");
                     // A comment on article 1 replies to it.
                     Request(strUrl + "comment.api/" + GROUP + "/1", "<item><title>A comment</title><author>Bob &lt;bob@example.org&gt;</author><description>Nice</description></item>");
-                    Assert.Equal(oGroup.Articles[1].MessageID, oGroup.Articles[8].GetSingleHeaderString(Headers.References));
+                    Assert.Equal(oGroup.Articles[1].MessageID, oGroup.Articles[7].GetSingleHeaderString(Headers.References));
 
                     // The four feeds are pulled side by side, so their items come in any order.
-                    string[] oExpected = { "A comment", "Atom 0.3 item", "Atom 1.0 item", "First item", "Posted by XML-RPC", "Posted over Atom", "RDF item", "Second item" };
+                    string[] oExpected = { "A comment", "Atom 0.3 item", "Atom 1.0 item", "First item", "Posted over Atom", "RDF item", "Second item" };
                     Assert.Equal(oExpected, Titles(strUrl + "rss.api/" + GROUP, "/rss/channel/item/title", ""));
                     Assert.Equal(oExpected, Titles(strUrl + "atom0.3.api/" + GROUP, "/a:feed/a:entry/a:title", "http://purl.org/atom/ns#"));
                     Assert.Equal(oExpected, Titles(strUrl + "atom.api/" + GROUP, "/a:feed/a:entry/a:title", "http://www.w3.org/2005/Atom"));
