@@ -1,7 +1,10 @@
 <%@ Page Language="C#" %>
 <%@ Import Namespace="LANNEVEL.BrariZo.Common" %>
+<%@ Import Namespace="LANNEVEL.BrariZo.AccessControl" %>
+<%@ Import Namespace="LANNEVEL.BrariZo.Web" %>
 <script runat="server">
-  // Search.aspx?q=<words>: articles of this server's groups whose text holds the words.
+  // Search.aspx?q=<words>: articles of the groups this reader may read (as the forum list shows
+  // them) whose text holds the words.
   protected void Page_Load(object sender, EventArgs e)
   {
     string strWords = Request.QueryString["q"];
@@ -9,7 +12,12 @@
     {
       Words.Text = strWords;
       // Made by the engine, so that the query lives beside the index in the service's domain.
-      SearchQuery oQuery = CoreService.Current.SearchEngine.CreateQuery(VirtualServer.Current);
+      AccessControlModule oAccess = (AccessControlModule)CoreService.Current.GetModule(typeof(AccessControlModule));
+      LANNEVEL.Common.Collections.RemoteCollection<Newsgroup> oReadable = oAccess.GetAllowedNewsgroups(BrariZoSession.Current, NewsgroupPermission.Read, "*");
+      Newsgroup[] aGroups = new Newsgroup[oReadable.Count];
+      for (int i = 0; i < aGroups.Length; i++)
+        aGroups[i] = oReadable[i];
+      SearchQuery oQuery = CoreService.Current.SearchEngine.CreateQuery(aGroups);
       oQuery.SearchBody(strWords);
       Results.Query = oQuery;
     }

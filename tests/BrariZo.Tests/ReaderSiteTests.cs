@@ -18,7 +18,8 @@ namespace BrariZo.Tests
     /// <summary>
     /// The reader template as the build leaves it in out/Web Templates/Default, copied where the
     /// setup wizard puts it and served by the Web access module over the TradIndex storage, with
-    /// Access Control set up as the wizard does (a default Public group that may read and post).
+    /// Access Control set up as the wizard does (a default Public group that may read and post),
+    /// and web.hidden only for ann's Members group.
     /// </summary>
     [Collection("Core")]
     public class ReaderSiteTests : IDisposable
@@ -38,16 +39,25 @@ namespace BrariZo.Tests
             oPublic.Default = true;
             oSetting.Groups.Add(oPublic);
             oSetting.UserDatabase.Add(oSetting.CreateGenericPrincipal());
+            DefaultGroup oMembers = oSetting.CreateGroup();
+            oMembers.Name = "Members";
+            oSetting.Groups.Add(oMembers);
             GenericPrincipal oAnn = oSetting.CreateGenericPrincipal();
             oPublic.AddMember(oAnn);
+            oMembers.AddMember(oAnn);
             oAnn.Username = "ann";
             oAnn.SetPassword("secret");
+            oAnn.EnableMetaData = true;
+            oAnn.DisplayName = "Ann Example";
             oSetting.UserDatabase.Add(oAnn);
-            DefaultPermission oPermission = oSetting.CreatePermission();
-            oPermission.Read = oPermission.Post = oPermission.Reply = true;
-            oPermission.Wildmat = "web.*";
-            oPermission.Roles.Add("Public");
-            oSetting.Permissions.Add(oPermission);
+            foreach (string strRole in new[] { "Public", "Members" })
+            {
+                DefaultPermission oPermission = oSetting.CreatePermission();
+                oPermission.Read = oPermission.Post = oPermission.Reply = true;
+                oPermission.Wildmat = strRole == "Public" ? "web.*,!web.hidden" : "web.hidden";
+                oPermission.Roles.Add(strRole);
+                oSetting.Permissions.Add(oPermission);
+            }
             oSetting.Load();
         }
 
@@ -151,6 +161,9 @@ namespace BrariZo.Tests
         public void ReaderSiteListsReadsAndPostsOverTheCore()
         {
             _oCore.Server.Newsgroups.Add(CoreService.Current.NewsgroupCache.Add("web.talk", "Talk about the web", GroupStatus.Active));
+            _oCore.Server.Newsgroups.Add(CoreService.Current.NewsgroupCache.Add("web.hidden", "Members only", GroupStatus.Active));
+            new NewsArticle(_oCore.Server, "From: Ann <ann@example.org>\r\nNewsgroups: web.hidden\r\nSubject: Keeper's log\r\n" +
+                "Message-ID: <hidden.web@example.org>\r\n\r\nThe lighthouse lamp\r\n").Save(ConnectionData.CreateInternalConnection());
             string strFace;
             using (Bitmap oFace = new Bitmap(48, 48))
             {
@@ -206,6 +219,7 @@ namespace BrariZo.Tests
                     Assert.Contains("Second body", Page(strUrl + "web.talk/2"));
                     // A reply found by its words links to the start of its thread.
                     Assert.Contains("<a href=\"web.talk/1/Opening-words.html\">Re: Opening words</a>", Page(strUrl + "Search.aspx?q=body"));
+                    Assert.DoesNotContain("Keeper", Page(strUrl + "Search.aspx?q=lighthouse"));
 
                     string strType;
                     using (Bitmap oAvatar = new Bitmap(new MemoryStream(Request(strUrl + "web.talk/1/metadata/avatar.png", null, out strType))))
@@ -232,6 +246,7 @@ namespace BrariZo.Tests
                     // A logged-in reader posts without one.
                     string strLogin = Page(strUrl + "Users/Login.aspx");
                     Page(strUrl + "Users/Login.aspx", Form(strLogin, "UserName", "ann", "Password", "secret", "LogIn", "Log in"));
+                    Assert.Contains("Keeper", Page(strUrl + "Search.aspx?q=lighthouse"));
                     strPost = Page(strUrl + "Post.aspx?group=web.talk&replyto=" + Uri.EscapeDataString("<2.web@example.org>"));
                     Assert.DoesNotContain("CaptchaImage.ashx", strPost);
                     Page(strUrl + "Post.aspx?group=web.talk&replyto=" + Uri.EscapeDataString("<2.web@example.org>"),
@@ -248,6 +263,10 @@ namespace BrariZo.Tests
                     Assert.Contains("Subject: Re: Opening words", oArticle);
                     Assert.Contains(oArticle, l => l.StartsWith("References: ") && l.Contains("<1.web@example.org>") && l.Contains("<2.web@example.org>"));
                     Assert.Contains("Posted on the web", oArticle);
+
+                    // ann's name in the thread links to her profile.
+                    string strProfile = Regex.Match(Page(strUrl + "web.talk/1/Opening-words.html"), "href=\"([^\"]*Users/Profile.aspx\\?id=[^\"]*)\"").Groups[1].Value;
+                    Assert.Contains("<h1>Ann Example</h1>", Page(new Uri(new Uri(strUrl + "web.talk/1/"), WebUtility.HtmlDecode(strProfile)).AbsoluteUri));
                 }
             }
             finally
