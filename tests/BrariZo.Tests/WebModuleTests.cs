@@ -48,7 +48,8 @@ namespace BrariZo.Tests
                 Directory.Delete(strSite, true);
             }
 
-            Assert.ThrowsAny<WebException>(() => AspNetHostTests.Fetch(strUrl + "Default.aspx", null));
+            // Nothing listens any more (a kept-alive connection of the pool would still be served).
+            Assert.Throws<System.Net.Sockets.SocketException>(() => Loopback.Connect(iPort));
         }
     }
 }
