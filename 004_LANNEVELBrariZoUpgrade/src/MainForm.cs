@@ -931,18 +931,18 @@ namespace LANNEVEL.BrariZo.Upgrade
 			if (_bServerUsersOnly)
 				return;
 
-			SeparateVirtualServerSettings("Activity Logging.xml");
+			SeparateVirtualServerSettings("Activity Logging.xml", "Activity logging.xml");
 			SeparateVirtualServerSettings("Bandwidth Limiter.xml");
 			SeparateVirtualServerSettings("Blogging.xml");
 			SeparateVirtualServerSettings("Expiry.xml");
 			SeparateVirtualServerSettings("Filtering.xml");
-			SeparateVirtualServerSettings("Mail Gateway.xml");
+			SeparateVirtualServerSettings("Mail Gateway.xml", "Mail gateway.xml");
 			SeparateVirtualServerSettings("Moderation.xml");
 			SeparateVirtualServerSettings("BrariZo Core.xml");
-			SeparateVirtualServerSettings("News Feeds.xml");
-			SeparateVirtualServerSettings("Newsreader Access.xml");
+			SeparateVirtualServerSettings("News Feeds.xml", "News feeds.xml");
+			SeparateVirtualServerSettings("Newsreader Access.xml", "Newsreader access.xml");
 			SeparateVirtualServerSettings("Removal.xml");
-			SeparateVirtualServerSettings("Web Access.xml");
+			SeparateVirtualServerSettings("Web Access.xml", "Web access.xml");
 
 			// The bandwidth file is converted again under its version 5 name "Resource
 			// Limiter.xml".
@@ -991,9 +991,18 @@ namespace LANNEVEL.BrariZo.Upgrade
 
 		private void SeparateVirtualServerSettings(string filename)
 		{
+			SeparateVirtualServerSettings(filename, filename);
+		}
+
+		/// <summary>
+		/// The version 4 file is read under its own name and written as "<module name>.xml", the
+		/// name the core reads; some differ in case only, which matters where file names do.
+		/// </summary>
+		private void SeparateVirtualServerSettings(string filename, string v5Filename)
+		{
 			Log("Converting " + Path.GetFileNameWithoutExtension(filename) + " module settings");
 
-			ConvertSettings(filename, filename);
+			ConvertSettings(filename, v5Filename);
 
 			Log("Converted " + Path.GetFileNameWithoutExtension(filename) + " module settings");
 		}
@@ -1049,7 +1058,7 @@ namespace LANNEVEL.BrariZo.Upgrade
 			{
 				File.Copy(v4Filename, v5Filename, true);
 
-				if (Path.GetFileName(v5Filename) == "Mail Gateway.xml")
+				if (Path.GetFileName(v4Filename) == "Mail Gateway.xml")
 					MoveGlobalMailingListsToVirtualServer(v5Filename);
 
 				ExtractVirtualServerSettings(v5Filename);

@@ -6,7 +6,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
+using LANNEVEL.BrariZo.Common;
 using LANNEVEL.BrariZo.Database;
+using LANNEVEL.BrariZo.MailGateway;
 using Mono.Data.Sqlite;
 using MySql.Data.MySqlClient;
 using Xunit;
@@ -79,7 +81,8 @@ namespace LANNEVEL.BrariZo.Common {
 
         /// <summary>
         /// Runs the wizard's own Main with a timer that clicks Next whenever it is enabled (not
-        /// starting the service at Finish) and OK in the mailing-list dialog; with a second
+        /// starting the service at Finish) and OK in the mailing-list dialog, with the first server
+        /// chosen for the first list, the second for the next; with a second
         /// argument it keeps the database instead of copying to TradIndex.
         /// </summary>
         private const string DRIVER = @"
@@ -87,6 +90,7 @@ using System;
 using System.Reflection;
 using System.Windows.Forms;
 static class Driver {
+  static int lists;
   static object Field(object form, string name) {
     return form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
   }
@@ -97,7 +101,11 @@ static class Driver {
     timer.Interval = 250;
     timer.Tick += delegate {
       foreach (Form form in Application.OpenForms) {
-        if (form.GetType().Name == ""SelectMailFeedServerForm"") { ((Button)form.AcceptButton).PerformClick(); return; }
+        if (form.GetType().Name != ""SelectMailFeedServerForm"") continue;
+        ListBox servers = (ListBox)Field(form, ""serverListBox"");
+        servers.SelectedIndex = lists++ % servers.Items.Count;
+        ((Button)form.AcceptButton).PerformClick();
+        return;
       }
       foreach (Form form in Application.OpenForms) {
         if (form.GetType().Name != ""MainForm"") continue;
@@ -204,7 +212,8 @@ static class Driver {
 
         /// <summary>
         /// The stand-in BrariZo 4 install: its assembly, settings files (users ann on news.one
-        /// and bob on news.two, a global mailing list) and registry keys, and the driver.
+        /// and bob on news.two, two global mailing lists and one of news.two) and registry keys,
+        /// and the driver.
         /// </summary>
         private void InstallV4(string connectionType, string connectionString)
         {
@@ -225,7 +234,8 @@ static class Driver {
                 "<Username>bob</Username></DefaultPrincipal></Principals><Groups /><Permissions /></ServerSetting>" +
                 "</ServerSettings></AccessControlSettings>");
             File.WriteAllText(Path.Combine(Old, "Mail Gateway.xml"),
-                "<MailGatewaySettings><GlobalLists><Feeds><MailFeed><Name>list</Name></MailFeed></Feeds></GlobalLists><Settings /></MailGatewaySettings>");
+                "<MailGatewaySettings><GlobalLists><Feeds><MailFeed><Name>list</Name></MailFeed><MailFeed><Name>list2</Name></MailFeed></Feeds></GlobalLists>" +
+                "<Settings><ServerSetting><Server>7</Server><Feeds><MailFeed><Name>local</Name></MailFeed></Feeds></ServerSetting></Settings></MailGatewaySettings>");
             WriteRegistryValue(@"software\brarizo4\database access", "", Path.Combine(Old, "LANNEVEL.BrariZo.Database.dll"));
             WriteRegistryValue(@"software\brarizo5", "Install Path", App);
         }
@@ -244,8 +254,17 @@ static class Driver {
             // ann's permission became a group she is a member of.
             XElement oOne = XElement.Load(Path.Combine(OneRoot, "Access Control.xml"));
             Assert.Contains("Readers", oOne.Element("Groups").Value);
-            // The global mailing list went to the server chosen in the dialog (the first).
-            Assert.Contains("<Name>list</Name>", File.ReadAllText(Path.Combine(OneRoot, "Mail Gateway.xml")));
+            // Each global mailing list went to the server chosen in the dialog, in the file the
+            // core reads the Mail gateway module's settings from (it checks that the file exists,
+            // which MONO_IOMAP does not map).
+            string strMail = ((BrariZoModuleAttribute)typeof(MailGatewayModule).GetCustomAttributes(typeof(BrariZoModuleAttribute), false)[0]).Name + ".xml";
+            Assert.All(new[] { App, OneRoot, strTwoRoot }, f => Assert.True(File.Exists(Path.Combine(f, strMail)), f));
+            string strOne = File.ReadAllText(Path.Combine(OneRoot, strMail));
+            string strTwo = File.ReadAllText(Path.Combine(strTwoRoot, strMail));
+            Assert.Contains("<Name>list</Name>", strOne);
+            Assert.DoesNotContain("<Name>list2</Name>", strOne);
+            Assert.Contains("<Name>list2</Name>", strTwo);
+            Assert.Contains("<Name>local</Name>", strTwo);
             XElement oService = XElement.Load(Path.Combine(_strRoot, "registry", "LocalMachine", "system", "currentcontrolset", "services", "brarizo4svc", "values.xml"));
             Assert.Contains(oService.Elements("value"), v => (string)v.Attribute("name") == "Start" && v.Value == "4");
         }
