@@ -18,8 +18,16 @@
       for (int i = 0; i < aGroups.Length; i++)
         aGroups[i] = oReadable[i];
       SearchQuery oQuery = CoreService.Current.SearchEngine.CreateQuery(aGroups);
-      oQuery.SearchBody(strWords);
-      Results.Query = oQuery;
+      // Words the engine cannot parse give a FormatException, reported with no results.
+      try
+      {
+        oQuery.SearchBody(strWords);
+        Results.Query = oQuery;
+      }
+      catch (FormatException exception)
+      {
+        Problem.Text = "The words could not be searched: " + exception.Message;
+      }
     }
   }
 
@@ -35,6 +43,7 @@
 <form id="form1" runat="server">
 <p><a href="/Default.aspx">Forums</a></p>
 <p><asp:TextBox ID="Words" runat="server" /> <asp:Button ID="Find" runat="server" Text="Search" OnClick="Find_Click" /></p>
+<p><asp:Literal ID="Problem" runat="server" Mode="Encode" /></p>
 <bz:SearchResultsDisplay ID="Results" runat="server" />
 </form>
 </body>

@@ -50,6 +50,11 @@ namespace BrariZo.Tests
             oAnn.EnableMetaData = true;
             oAnn.DisplayName = "Ann Example";
             oSetting.UserDatabase.Add(oAnn);
+            // eve's profile is off: her posts link to her by user name.
+            GenericPrincipal oEve = oSetting.CreateGenericPrincipal();
+            oEve.Username = "eve";
+            oEve.EMailAddress = "eve@example.org";
+            oSetting.UserDatabase.Add(oEve);
             foreach (string strRole in new[] { "Public", "Members" })
             {
                 DefaultPermission oPermission = oSetting.CreatePermission();
@@ -220,6 +225,7 @@ namespace BrariZo.Tests
                     // A reply found by its words links to the start of its thread.
                     Assert.Contains("<a href=\"web.talk/1/Opening-words.html\">Re: Opening words</a>", Page(strUrl + "Search.aspx?q=body"));
                     Assert.DoesNotContain("Keeper", Page(strUrl + "Search.aspx?q=lighthouse"));
+                    Assert.Contains("could not be searched", Page(strUrl + "Search.aspx?q=("));
 
                     string strType;
                     using (Bitmap oAvatar = new Bitmap(new MemoryStream(Request(strUrl + "web.talk/1/metadata/avatar.png", null, out strType))))
@@ -264,9 +270,13 @@ namespace BrariZo.Tests
                     Assert.Contains(oArticle, l => l.StartsWith("References: ") && l.Contains("<1.web@example.org>") && l.Contains("<2.web@example.org>"));
                     Assert.Contains("Posted on the web", oArticle);
 
-                    // ann's name in the thread links to her profile.
-                    string strProfile = Regex.Match(Page(strUrl + "web.talk/1/Opening-words.html"), "href=\"([^\"]*Users/Profile.aspx\\?id=[^\"]*)\"").Groups[1].Value;
-                    Assert.Contains("<h1>Ann Example</h1>", Page(new Uri(new Uri(strUrl + "web.talk/1/"), WebUtility.HtmlDecode(strProfile)).AbsoluteUri));
+                    // ann's name in the thread links to her profile, eve's to her name.
+                    strThread = Page(strUrl + "web.talk/1/Opening-words.html");
+                    foreach (string[] oAuthor in new[] { new[] { "Ann", "Ann Example" }, new[] { "Eve", "eve" } })
+                    {
+                        string strProfile = Regex.Match(strThread, "href=\"([^\"]*Users/Profile.aspx\\?id=[^\"]*)\">" + oAuthor[0] + "<").Groups[1].Value;
+                        Assert.Contains("<h1>" + oAuthor[1] + "</h1>", Page(new Uri(new Uri(strUrl + "web.talk/1/"), WebUtility.HtmlDecode(strProfile)).AbsoluteUri));
+                    }
                 }
             }
             finally
