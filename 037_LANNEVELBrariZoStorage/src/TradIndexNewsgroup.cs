@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Linq;
 using LANNEVEL.Common.IO;
 using LANNEVEL.BrariZo.Common;
 
@@ -157,8 +158,10 @@ namespace LANNEVEL.BrariZo.Storage
 				fs.Write(ARTICLE_TERMINATOR, 0, ARTICLE_TERMINATOR.Length);
 			}
 
-			// save overview
-			if (!token.Existing)
+			// save overview, unless this group already lists the article: a stored article keeps
+			// the entries of the groups that hold it, and gets one in a group it is new to (moved
+			// there)
+			if (!token.Existing || !_oOverview.GetOverview(index, index).Any())
 			{
 				Overview overview;
 				overview.MessageID = Overview.MakeSafeOverviewData(article.GetSingleHeader(Headers.MessageID));

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.IO;
-using System.Threading;
 using LANNEVEL.BrariZo.Common;
 using LANNEVEL.BrariZo.CoreCommands;
 using LANNEVEL.BrariZo.Database;
@@ -75,16 +74,9 @@ namespace BrariZo.Tests
                 oServer.Start();
                 _oCore.Server = oServer;
 
+                // Its newsgroup, deleted with its articles moved, stays deleted after a restart.
                 new TradIndexSessionTests(_oCore).SessionSurvivesARestart(StartOnDatabase);
                 Assert.IsType<DatabaseStorage>(CoreService.Current.Storage);
-
-                // A deleted newsgroup stays deleted after a restart.
-                ManualResetEvent oDeleted = new ManualResetEvent(false);
-                CoreService.Current.NewsgroupCache.Delete(CoreService.Current.NewsgroupCache["tradindex.session"], delegate(int progress, Exception e) { if (progress == int.MaxValue) oDeleted.Set(); });
-                Assert.True(oDeleted.WaitOne(30000));
-                CoreService.Shutdown();
-                StartOnDatabase();
-                Assert.Null(CoreService.Current.NewsgroupCache["tradindex.session"]);
             }
             finally
             {

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using LANNEVEL.BrariZo.Common;
 using LANNEVEL.BrariZo.NNTP;
 using LANNEVEL.BrariZo.Storage;
@@ -168,6 +169,19 @@ namespace BrariZo.Tests
                     Assert.Equal("Body of Hello", oArticle[oArticle.Count - 1]);
                     Assert.Matches("^220 [0-9]+ " + REPLY, Send("ARTICLE " + REPLY));
                     Assert.Contains("References: " + FIRST, Block());
+
+                    // "Delete and move messages": the articles are listed in the group they moved to.
+                    Newsgroup oTarget = CoreService.Current.NewsgroupCache.Add(GROUP + ".moved", "Moved", GroupStatus.Active);
+                    _oCore.Server.Newsgroups.Add(oTarget);
+                    new NewsArticle(_oCore.Server, "From: ann@example.org\r\nSubject: Already there\r\nNewsgroups: " + oTarget.Name +
+                        "\r\nMessage-ID: <3.session@example.org>\r\n\r\nText\r\n").Save(ConnectionData.CreateInternalConnection());
+                    ManualResetEvent oMoved = new ManualResetEvent(false);
+                    CoreService.Current.NewsgroupCache.DeleteWithMove(CoreService.Current.NewsgroupCache[GROUP], oTarget, delegate(int progress, Exception e) { if (progress == int.MaxValue) oMoved.Set(); });
+                    Assert.True(oMoved.WaitOne(30000));
+                    Assert.StartsWith("211 ", Send("LISTGROUP " + oTarget.Name));
+                    Assert.Equal(3, Block().Count);
+                    Assert.StartsWith("224 ", Send("XOVER 1-"));
+                    Assert.Equal(new[] { "Already there", "Re: Hello", "Hello" }, Block().Select(l => l.Split('\t')[1]));
                     Assert.StartsWith("205 ", Send("QUIT"));
                 }
             }
@@ -175,6 +189,11 @@ namespace BrariZo.Tests
             {
                 oModule.ServerStopped(_oCore.Server);
             }
+
+            CoreService.Shutdown();
+            restart();
+            Assert.Equal(3, CoreService.Current.NewsgroupCache[GROUP + ".moved"].ArticleCount);
+            Assert.Null(CoreService.Current.NewsgroupCache[GROUP]);
         }
     }
 }
