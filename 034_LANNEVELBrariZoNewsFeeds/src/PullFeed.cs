@@ -22,6 +22,9 @@ namespace LANNEVEL.BrariZo.NewsFeeds {
 
         public PullFeed(NewsFeed feed) : this() {
             NewsFeed = feed;
+            // A new pull feed's group list is the one in memory: the list its first run saves must
+            // not be loaded over the groups selected since.
+            _bLoadedGroups = true;
         }
 
         public PullFeed() {

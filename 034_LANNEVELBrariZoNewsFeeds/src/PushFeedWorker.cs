@@ -243,6 +243,9 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 		}
 
 
+		/// <summary>
+		/// From, Subject and Newsgroups stay, since a posted article must carry them.
+		/// </summary>
 		private void RenameHeaders(NewsArticle article)
 		{
 			RenameHeader(article, Headers.Bytes);
@@ -253,9 +256,6 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 			RenameHeader(article, Headers.FollowUpTo);
 			RenameHeader(article, Headers.Expiration);
 			RenameHeader(article, Headers.References);
-			RenameHeader(article, Headers.Newsgroups);
-			RenameHeader(article, Headers.From);
-			RenameHeader(article, Headers.Subject);
 		}
 
 		private void RenameHeader(NewsArticle article, Headers header)

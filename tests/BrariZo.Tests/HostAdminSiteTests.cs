@@ -150,7 +150,8 @@ namespace BrariZo.Tests
 
             /// <summary>
             /// Posts the form of the last page with the named fields (matched by the end of their
-            /// name) set and the named button pressed (none for a field's own postback).
+            /// name, else added) set and the named button pressed (none for a field's own postback
+            /// or a callback).
             /// </summary>
             public string Post(string button, params string[] values)
             {
@@ -162,7 +163,7 @@ namespace BrariZo.Tests
                 }
                 for (int i = 0; i < values.Length; i += 2)
                 {
-                    oFields[oNames.Find(n => n.EndsWith("$" + values[i]) || n == values[i])] = values[i + 1];
+                    oFields[oNames.Find(n => n.EndsWith("$" + values[i]) || n == values[i]) ?? values[i]] = values[i + 1];
                 }
                 if (button != null)
                     oFields[oNames.Find(n => n.EndsWith("$" + button))] = button;
@@ -381,16 +382,35 @@ namespace BrariZo.Tests
             }
             Assert.Single(oFilter.Rules);
 
-            // A feed, then its pull settings.
-            oAdmin.Get("/NewsFeeds/EditFeed.aspx");
-            oAdmin.Post("saveButton", "NameTextBox", "upstream", "ServerTextBox", "127.0.0.1", "PortTextBox", "119");
-            NewsFeed oFeed = ((NewsFeedsSettings)CoreService.Current.GetModuleSettings(typeof(NewsFeedsModule))).Feeds[0];
-            Assert.Equal("upstream", oFeed.Name);
-            oAdmin.Get("/NewsFeeds/EditPullFeed.aspx?id=" + oFeed.ID);
-            oAdmin.Post("saveButton", "IntervalTextBox", "45", "Method", "OverviewOnlyRadioButton");
-            oFeed = ((NewsFeedsSettings)CoreService.Current.GetModuleSettings(typeof(NewsFeedsModule))).Feeds[0];
-            Assert.Equal(45, oFeed.PullFeed.Interval);
-            Assert.Equal(PullFeed.PullMethod.OverviewOnly, oFeed.PullFeed.Method);
+            // A feed from another of our servers, then its pull settings; the group ticked in the
+            // page's tree is pulled whole by the page's "Pull all messages" and "Pull now" (their
+            // callbacks).
+            using (PeerServer oPeer = new PeerServer("orchard.harvest"))
+            {
+                oPeer.Post(NewsFeedTests.Article("<1.harvest@peer.example>", "orchard.harvest", ""));
+                oAdmin.Get("/NewsFeeds/EditFeed.aspx");
+                oAdmin.Post("saveButton", "NameTextBox", "upstream", "ServerTextBox", "127.0.0.1", "PortTextBox", oPeer.Port.ToString());
+                NewsFeed oFeed = ((NewsFeedsSettings)CoreService.Current.GetModuleSettings(typeof(NewsFeedsModule))).Feeds[0];
+                Assert.Equal("upstream", oFeed.Name);
+                oAdmin.Get("/NewsFeeds/EditPullFeed.aspx?id=" + oFeed.ID);
+                oAdmin.Post("saveButton", "IntervalTextBox", "45", "Method", "OverviewOnlyRadioButton", "VirtualServersWebGrid$0_1", "on");
+                oFeed = ((NewsFeedsSettings)CoreService.Current.GetModuleSettings(typeof(NewsFeedsModule))).Feeds[0];
+                Assert.Equal(45, oFeed.PullFeed.Interval);
+                Assert.Equal(PullFeed.PullMethod.OverviewOnly, oFeed.PullFeed.Method);
+
+                NewsFeedTests.WaitFor(() => oFeed.PullFeed.GetRefreshProgress() == "Complete");
+                Assert.Contains("pullfeed_NodeChecked(", oAdmin.Get("/NewsFeeds/EditPullFeed.aspx?id=" + oFeed.ID));
+                foreach (string strCallback in new[] { "SelectGroup\torchard.harvest", "PullAllMessages\t*", "PullNow" })
+                {
+                    oAdmin.Get("/NewsFeeds/EditPullFeed.aspx?id=" + oFeed.ID);
+                    oAdmin.Post(null, "__CALLBACKID", "__Page", "__CALLBACKPARAM", strCallback);
+                    NewsFeedTests.WaitFor(() => _oCore.Server.Newsgroups["orchard.harvest"] != null);
+                }
+                Assert.True(oFeed.PullFeed.GetGroupDetails("orchard.harvest").Pull);
+                NewsFeedTests.WaitFor(() => CoreService.Current.Storage.Load("<1.harvest@peer.example>") != null);
+                oFeed.Stop();
+                Assert.NotNull(CoreService.Current.Storage.Load("<1.harvest@peer.example>"));
+            }
         }
     }
 }

@@ -213,18 +213,23 @@ namespace BrariZo.Tests
                 oFeed.CreatePushFeed();
                 oFeed.PushFeed.WorkerCount = 1;
                 oFeed.PushFeed.Wildmat = "feeds.across";
+                oFeed.PushFeed.Method = PushFeed.PushMethod.POST;
                 NewsFeedsModule oModule = Module(oFeed);
                 Join(oModule, _oCore.Server);
                 try
                 {
                     Assert.Equal(ResponseCode.ArticlePostedOk, Run(ConnectionData.CreateInternalConnection(), "POST", Article("<1.across@example.org>", "feeds.across", "")).ResponseCode);
-                    WaitFor(() => oPeer.Body("<1.across@example.org>") != null);
+                    WaitFor(() => oPeer.Article("<1.across@example.org>") != null);
                 }
                 finally
                 {
                     Leave(oModule, _oCore.Server);
                 }
-                Assert.Equal("Body of <1.across@example.org>", oPeer.Body("<1.across@example.org>").TrimEnd());
+                // Posted with its From, Subject and Newsgroups, into the peer's group.
+                string strArticle = oPeer.Article("<1.across@example.org>");
+                Assert.Contains("\r\nSubject: Feed test\r\n", strArticle);
+                Assert.Matches("\r\nXref: \\S+ feeds.across:1\r\n", strArticle);
+                Assert.EndsWith("\r\n\r\nBody of <1.across@example.org>\r\n", strArticle);
             }
         }
 
@@ -370,9 +375,9 @@ namespace BrariZo.Tests
             _oCore.Post(article);
         }
 
-        public string Body(string messageId)
+        public string Article(string messageId)
         {
-            return _oCore.Body(messageId);
+            return _oCore.Article(messageId);
         }
 
         public void Dispose()
@@ -407,10 +412,10 @@ namespace BrariZo.Tests
                 new NewsArticle(_oCore.Server, article).Save(ConnectionData.CreateInternalConnection());
             }
 
-            public string Body(string messageId)
+            public string Article(string messageId)
             {
                 NewsArticle oArticle = CoreService.Current.Storage.Load(messageId);
-                return oArticle == null ? null : oArticle.Body;
+                return oArticle == null ? null : Encoding.UTF8.GetString(oArticle.ToString(true, true));
             }
 
             public void Stop()

@@ -1,15 +1,22 @@
 <%@ Page Language="C#" MasterPageFile="~/admin.master" Inherits="NewsFeeds_EditPullFeed" Title="Pull feed" %>
 <asp:Content ContentPlaceHolderID="BodyPlaceHolder" runat="server">
 <p>Newsgroups to pull</p>
-<ignav:UltraWebTree ID="NewsgroupsWebTree" runat="server" CheckBoxes="true" OnDemandLoad="NewsgroupsWebTree_DemandLoad" />
+<ignav:UltraWebTree ID="NewsgroupsWebTree" runat="server" CheckBoxes="true" OnDemandLoad="NewsgroupsWebTree_DemandLoad">
+  <ClientSideEvents NodeChecked="pullfeed_NodeChecked" />
+</ignav:UltraWebTree>
 <p><asp:Button ID="RefreshButton" runat="server" Text="Refresh the group list" OnClientClick="pullfeed_Call('Refresh'); return false;" />
-<asp:Button ID="PullAllMessagesButton" runat="server" Text="Pull all messages" OnClientClick="return false;" />
+<asp:Button ID="PullAllMessagesButton" runat="server" Text="Pull all messages" OnClientClick="pullfeed_Call('PullAllMessages\t*'); return false;" />
 <asp:Button ID="PullNowButton" runat="server" Text="Pull now" OnClientClick="pullfeed_Call('PullNow'); return false;" />
 <asp:Button ID="RefreshStatusButton" runat="server" Text="Status" OnClientClick="pullfeed_Call('RefreshStatus'); return false;" /></p>
 <p><asp:Literal ID="StatusLiteral" runat="server" /> <span id="PullFeedResult"></span></p>
 <script type="text/javascript">
 function pullfeed_Call(argument) { <%= ClientScript.GetCallbackEventReference(this, "argument", "pullfeed_Result", null) %>; }
 function pullfeed_Result(result) { document.getElementById("PullFeedResult").innerHTML = result; }
+// A ticked group or branch (its wildmat, such as comp.lang.*) is selected for pulling, an unticked one deselected.
+function pullfeed_NodeChecked(treeId, nodeId) {
+  var node = document.getElementById(nodeId);
+  pullfeed_Call((node.getElementsByTagName("input")[0].checked ? "SelectGroup\t" : "DeselectGroup\t") + node.getAttribute("data-path"));
+}
 </script>
 <p>Interval (minutes) <asp:TextBox ID="IntervalTextBox" runat="server" /></p>
 <asp:RequiredFieldValidator ID="RequiredFieldValidator" runat="server" ControlToValidate="IntervalTextBox" ErrorMessage="Required" />
