@@ -290,6 +290,7 @@ namespace BrariZo.Tests
         private readonly IModuleServer[] _aModules = { new FilteringModule(), new NewsFeedsModule() };
         private readonly IpAspNetServer _oServer = new IpAspNetServer();
         private readonly string _strRoot;
+        private PeerServer _oPeer;
 
         private static IList<IModuleServer> CoreModules
         {
@@ -348,6 +349,9 @@ namespace BrariZo.Tests
             CoreService.Current.SaveSettings(typeof(FilteringModule));
             ((NewsFeedsSettings)CoreService.Current.GetModuleSettings(typeof(NewsFeedsModule))).Feeds.Clear();
             CoreService.Current.SaveSettings(typeof(NewsFeedsModule));
+            // Once the feeds have stopped and left it.
+            if (_oPeer != null)
+                _oPeer.Dispose();
             foreach (IModuleServer oModule in _aModules)
             {
                 oModule.ServerStopped(_oCore.Server);
@@ -385,32 +389,29 @@ namespace BrariZo.Tests
             // A feed from another of our servers, then its pull settings; the group ticked in the
             // page's tree is pulled whole by the page's "Pull all messages" and "Pull now" (their
             // callbacks).
-            using (PeerServer oPeer = new PeerServer("orchard.harvest"))
-            {
-                oPeer.Post(NewsFeedTests.Article("<1.harvest@peer.example>", "orchard.harvest", ""));
-                oAdmin.Get("/NewsFeeds/EditFeed.aspx");
-                oAdmin.Post("saveButton", "NameTextBox", "upstream", "ServerTextBox", "127.0.0.1", "PortTextBox", oPeer.Port.ToString());
-                NewsFeed oFeed = ((NewsFeedsSettings)CoreService.Current.GetModuleSettings(typeof(NewsFeedsModule))).Feeds[0];
-                Assert.Equal("upstream", oFeed.Name);
-                oAdmin.Get("/NewsFeeds/EditPullFeed.aspx?id=" + oFeed.ID);
-                oAdmin.Post("saveButton", "IntervalTextBox", "45", "Method", "OverviewOnlyRadioButton", "VirtualServersWebGrid$0_1", "on");
-                oFeed = ((NewsFeedsSettings)CoreService.Current.GetModuleSettings(typeof(NewsFeedsModule))).Feeds[0];
-                Assert.Equal(45, oFeed.PullFeed.Interval);
-                Assert.Equal(PullFeed.PullMethod.OverviewOnly, oFeed.PullFeed.Method);
+            _oPeer = new PeerServer("orchard.harvest");
+            _oPeer.Post(NewsFeedTests.Article("<1.harvest@peer.example>", "orchard.harvest", ""));
+            oAdmin.Get("/NewsFeeds/EditFeed.aspx");
+            oAdmin.Post("saveButton", "NameTextBox", "upstream", "ServerTextBox", "127.0.0.1", "PortTextBox", _oPeer.Port.ToString());
+            NewsFeed oFeed = ((NewsFeedsSettings)CoreService.Current.GetModuleSettings(typeof(NewsFeedsModule))).Feeds[0];
+            Assert.Equal("upstream", oFeed.Name);
+            oAdmin.Get("/NewsFeeds/EditPullFeed.aspx?id=" + oFeed.ID);
+            oAdmin.Post("saveButton", "IntervalTextBox", "45", "Method", "OverviewOnlyRadioButton", "VirtualServersWebGrid$0_1", "on");
+            oFeed = ((NewsFeedsSettings)CoreService.Current.GetModuleSettings(typeof(NewsFeedsModule))).Feeds[0];
+            Assert.Equal(45, oFeed.PullFeed.Interval);
+            Assert.Equal(PullFeed.PullMethod.OverviewOnly, oFeed.PullFeed.Method);
 
-                NewsFeedTests.WaitFor(() => oFeed.PullFeed.GetRefreshProgress() == "Complete");
-                Assert.Contains("pullfeed_NodeChecked(", oAdmin.Get("/NewsFeeds/EditPullFeed.aspx?id=" + oFeed.ID));
-                foreach (string strCallback in new[] { "SelectGroup\torchard.harvest", "PullAllMessages\t*", "PullNow" })
-                {
-                    oAdmin.Get("/NewsFeeds/EditPullFeed.aspx?id=" + oFeed.ID);
-                    oAdmin.Post(null, "__CALLBACKID", "__Page", "__CALLBACKPARAM", strCallback);
-                    NewsFeedTests.WaitFor(() => _oCore.Server.Newsgroups["orchard.harvest"] != null);
-                }
-                Assert.True(oFeed.PullFeed.GetGroupDetails("orchard.harvest").Pull);
-                NewsFeedTests.WaitFor(() => CoreService.Current.Storage.Load("<1.harvest@peer.example>") != null);
-                oFeed.Stop();
-                Assert.NotNull(CoreService.Current.Storage.Load("<1.harvest@peer.example>"));
+            NewsFeedTests.WaitFor(() => oFeed.PullFeed.GetRefreshProgress() == "Complete");
+            Assert.Contains("pullfeed_NodeChecked(", oAdmin.Get("/NewsFeeds/EditPullFeed.aspx?id=" + oFeed.ID));
+            foreach (string strCallback in new[] { "SelectGroup\torchard.harvest", "PullAllMessages\t*", "PullNow" })
+            {
+                oAdmin.Get("/NewsFeeds/EditPullFeed.aspx?id=" + oFeed.ID);
+                oAdmin.Post(null, "__CALLBACKID", "__Page", "__CALLBACKPARAM", strCallback);
+                NewsFeedTests.WaitFor(() => _oCore.Server.Newsgroups["orchard.harvest"] != null);
             }
+            Assert.True(oFeed.PullFeed.GetGroupDetails("orchard.harvest").Pull);
+            NewsFeedTests.WaitFor(() => CoreService.Current.Storage.Load("<1.harvest@peer.example>") != null);
+            Assert.NotNull(CoreService.Current.Storage.Load("<1.harvest@peer.example>"));
         }
     }
 }
