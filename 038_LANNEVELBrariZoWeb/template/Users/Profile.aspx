@@ -10,7 +10,7 @@
     string strKey = Request.QueryString["id"];
     AccessControlModule oAccess = (AccessControlModule)CoreService.Current.GetModule(typeof(AccessControlModule));
     DefaultPrincipal oUser = oAccess.GetUserMetaData(strKey, VirtualServer.Current) as DefaultPrincipal;
-    if (oUser == null && strKey != null)
+    if (oUser == null)
       foreach (System.Security.Principal.IPrincipal oPrincipal in oAccess.GetPrincipalsFromUsername(VirtualServer.Current, strKey))
         oUser = oPrincipal as DefaultPrincipal;
     if (oUser != null)
