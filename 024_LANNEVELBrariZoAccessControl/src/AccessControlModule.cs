@@ -450,6 +450,12 @@ namespace LANNEVEL.BrariZo.AccessControl {
 				return;
 			}
 			if(strType != "USER" && strType != "PASS" || oCommand.Parameters.Count < 2) {
+				if(strType == "PASS") {
+					// A PASS without a password leaves the connection anonymous, as a refused one does.
+					connection.UserName=null;
+					connection.Password=null;
+					connection.UserNameValid=false;
+				}
 				connection.CurrentResponse.ResponseCode=ResponseCode.SyntaxError;
 				return;
 			}

@@ -264,7 +264,8 @@ namespace BrariZo.Tests
                 }
                 foreach (Match oArea in Regex.Matches(html, "<textarea\\b[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
                 {
-                    oFields[HttpUtility.HtmlDecode(oArea.Groups[1].Value)] = HttpUtility.HtmlDecode(oArea.Groups[2].Value);
+                    // A browser drops the line break that opens the text.
+                    oFields[HttpUtility.HtmlDecode(oArea.Groups[1].Value)] = Regex.Replace(HttpUtility.HtmlDecode(oArea.Groups[2].Value), "^\r?\n", "");
                 }
                 return oFields;
             }

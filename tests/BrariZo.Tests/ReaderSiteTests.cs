@@ -249,8 +249,9 @@ namespace BrariZo.Tests
                         "Article$ArticleTextBox", "No captcha", "CaptchaText", "wrong", "Send", "Post"));
                     Assert.Contains("do not match", strPost);
 
-                    // A logged-in reader posts without one.
+                    // A logged-in reader posts without one; a refused empty password before does not spoil the log-in.
                     string strLogin = Page(strUrl + "Users/Login.aspx");
+                    strLogin = Page(strUrl + "Users/Login.aspx", Form(strLogin, "UserName", "ann", "Password", "", "LogIn", "Log in"));
                     Page(strUrl + "Users/Login.aspx", Form(strLogin, "UserName", "ann", "Password", "secret", "LogIn", "Log in"));
                     Assert.Contains("Keeper", Page(strUrl + "Search.aspx?q=lighthouse"));
                     strPost = Page(strUrl + "Post.aspx?group=web.talk&replyto=" + Uri.EscapeDataString("<2.web@example.org>"));

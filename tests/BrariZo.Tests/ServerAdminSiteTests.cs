@@ -281,6 +281,28 @@ namespace BrariZo.Tests
         }
 
         [Fact]
+        public void UserKeepsItsTwoLineTextsOverTwoSaves()
+        {
+            HostAdminSiteTests.Site oAdmin = new HostAdminSiteTests.Site(_strUrl);
+            Assert.True(oAdmin.LogIn("boss", "secret"));
+            oAdmin.Get("Users/EditUser.aspx");
+            oAdmin.Post("saveButton", "usernameTextBox", "dora", "descriptionTextBox", "Keeps bees\r\nand goats", "signatureTextBox", "-- \r\nDora");
+            Guid oId = Guid.Empty;
+            foreach (DefaultPrincipal oPrincipal in _oSetting.UserDatabase)
+            {
+                if (oPrincipal.Username == "dora")
+                    oId = oPrincipal.ID;
+            }
+            for (int i = 0; i < 2; i++)
+            {
+                oAdmin.Get("Users/EditUser.aspx?id=" + oId);
+                oAdmin.Post("saveButton");
+            }
+            Assert.Equal("Keeps bees\r\nand goats", _oSetting.UserDatabase[oId].Comments);
+            Assert.Equal("-- \r\nDora", _oSetting.UserDatabase[oId].Signature);
+        }
+
+        [Fact]
         public void AddressIsBlacklistedAndADeletedRowStaysDeleted()
         {
             LogIn();

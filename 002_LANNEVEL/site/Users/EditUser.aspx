@@ -33,8 +33,9 @@
   <asp:TableRow><asp:TableCell>Avatar</asp:TableCell><asp:TableCell><asp:RadioButton ID="gravatarRadioButton" runat="server" GroupName="Avatar" Text="Gravatar" /> <asp:RadioButton ID="avatarRadioButton" runat="server" GroupName="Avatar" Text="Picture at" Checked="true" /> <asp:TextBox ID="avatarTextBox" runat="server" /></asp:TableCell></asp:TableRow>
   <asp:TableRow><asp:TableCell>Home page</asp:TableCell><asp:TableCell><asp:TextBox ID="homepageTextBox" runat="server" /></asp:TableCell></asp:TableRow>
   <asp:TableRow><asp:TableCell>Role</asp:TableCell><asp:TableCell><asp:TextBox ID="roleTextBox" runat="server" /></asp:TableCell></asp:TableRow>
-  <asp:TableRow><asp:TableCell>Description</asp:TableCell><asp:TableCell><asp:TextBox ID="descriptionTextBox" runat="server" TextMode="MultiLine" /></asp:TableCell></asp:TableRow>
-  <asp:TableRow><asp:TableCell>Signature</asp:TableCell><asp:TableCell><asp:TextBox ID="signatureTextBox" runat="server" TextMode="MultiLine" /></asp:TableCell></asp:TableRow>
 </asp:Table>
+<%-- Outside the table, whose cells Mono's writer indents, so a multi-line text comes back as it was. --%>
+<p>Description <asp:TextBox ID="descriptionTextBox" runat="server" TextMode="MultiLine" /></p>
+<p>Signature <asp:TextBox ID="signatureTextBox" runat="server" TextMode="MultiLine" /></p>
 <asp:Button ID="saveButton" runat="server" Text="Save" OnClick="saveButton_Click" />
 </asp:Content>
