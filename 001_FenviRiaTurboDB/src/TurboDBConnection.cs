@@ -143,6 +143,7 @@ namespace FenviRia.TurboDB {
 		}
 		/// <include file='./Doc/XMLDoc.xml' path='XMLDocumentation/TurboDBConnection/IDbConnectionMember3/doc/*'/>
 		public void Close() {
+			ConnectionState oldState = state;
 			// Relations are closed before the session and the session before it is deleted; the
 			// handle is then reset so Open can run again.
 			TurboDBEngine.TdbSessCloseAllRelations(sessHdl);
@@ -150,6 +151,8 @@ namespace FenviRia.TurboDB {
 			TurboDBEngine.TdbSessDelete(sessHdl);
 			sessHdl = 0;
 			state = ConnectionState.Closed;
+			if (oldState != ConnectionState.Closed)
+				RaiseStateChange(oldState, state);
 		}
 		/// <include file='./Doc/XMLDoc.xml' path='XMLDocumentation/TurboDBConnection/IDbConnectionMember4/doc/*'/>
 		public IDbCommand CreateCommand() {
@@ -186,8 +189,12 @@ namespace FenviRia.TurboDB {
 			// The data source is made absolute, so a relative path resolves against the current
 			// directory at open time.
 			short retval = TurboDBEngine.TdbSessOpen(sessHdl, Path.GetFullPath(DataSource), flags);
-			if (retval != (short) TurboDBErrorCode.OK)
-				throw new TurboDBException(sessHdl, "Opening session", retval);
+			if (retval != (short) TurboDBErrorCode.OK) {
+				TurboDBException openError = new TurboDBException(sessHdl, "Opening session", retval);
+				TurboDBEngine.TdbSessDelete(sessHdl);
+				sessHdl = 0;
+				throw openError;
+			}
 			TurboDBEngine.NetParams netParams;
 			TurboDBEngine.TdbGetDefaultNetParams(out netParams);
 			TurboDBEngine.TdbSessSetNetParams(sessHdl, ref netParams);
@@ -196,7 +203,9 @@ namespace FenviRia.TurboDB {
 			passwordCallback = new TurboDBEngine.TdbPasswordCallback
 				(PasswordCallbackHandler);
 			TurboDBEngine.TdbSessSetPasswordCallback(sessHdl, passwordCallback);
+			ConnectionState oldState = state;
 			state = ConnectionState.Open;
+			RaiseStateChange(oldState, state);
 		}
 
 		[Browsable(false)]
