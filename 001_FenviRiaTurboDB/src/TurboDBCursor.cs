@@ -355,7 +355,7 @@ public class TurboDBCursor: MarshalByRefObject, System.Data.IDataReader
       EndTransfer();
     TurboDBEngine.TdbTableDelete(tableHdl);
     tableHdl = 0;
-    if ((commandBehavior & System.Data.CommandBehavior.CloseConnection)==System.Data.CommandBehavior.CloseConnection)
+    if (connection!=null && (commandBehavior & System.Data.CommandBehavior.CloseConnection)==System.Data.CommandBehavior.CloseConnection)
       connection.Close();
     connection = null;
   }
@@ -524,6 +524,7 @@ public class TurboDBCursor: MarshalByRefObject, System.Data.IDataReader
       else
         result = TurboDBEngine.TdbTableMoveBy(tableHdl, 1)>=0;
 
+      lastField = -1;
       if (result)
         ReadRecord();
     }
@@ -572,7 +573,7 @@ public class TurboDBCursor: MarshalByRefObject, System.Data.IDataReader
   /// </summary>
   public long GetBytes(int i, long fieldOffset, byte[] buffer, int bufferoffset, int length)
   {
-    if (currentTransferField>=0 && currentTransferField!=i)
+    if (currentTransferField>=0 && (currentTransferField!=i || (buffer!=null && currentTransferPos!=fieldOffset)))
       EndTransfer();
 
     if (currentTransferField<0)
@@ -700,7 +701,7 @@ public class TurboDBCursor: MarshalByRefObject, System.Data.IDataReader
   {
     double val = 0;
     int length = 0;
-    TurboDBEngine.TdbTableGetRecordField(tableHdl, buffer, i+1, (short)TFieldTypeList.fldtDOUBLE, out val, 4, out length);
+    TurboDBEngine.TdbTableGetRecordField(tableHdl, buffer, i+1, (short)TFieldTypeList.fldtDOUBLE, out val, 8, out length);
     lastField = i;
     wasNull = length==0;
     return (decimal)val;
@@ -710,7 +711,7 @@ public class TurboDBCursor: MarshalByRefObject, System.Data.IDataReader
   {
     double val = 0;
     int length = 0;
-    TurboDBEngine.TdbTableGetRecordField(tableHdl, buffer, i+1, (short)TFieldTypeList.fldtDOUBLE, out val, 4, out length);
+    TurboDBEngine.TdbTableGetRecordField(tableHdl, buffer, i+1, (short)TFieldTypeList.fldtDOUBLE, out val, 8, out length);
     lastField = i;
     wasNull = length==0;
     return val;
