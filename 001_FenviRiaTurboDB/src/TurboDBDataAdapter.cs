@@ -98,15 +98,19 @@ namespace FenviRia.TurboDB {
 			// CloseConnection ties the connection's life to the reader.
 			TurboDBDataReader reader = SelectCommand.ExecuteReader
 				(CommandBehavior.CloseConnection);
-			DataTable schemaTable = reader.GetSchemaTable();
-			// Each schema row is a result column; tables are made per BaseTableName and the column
-			// is added to its table, so the result set is split across several tables.
-			foreach (DataRow column in schemaTable.Rows) {
-				string tableName = column["BaseTableName"].ToString();
-				if (dataSet.Tables[tableName] == null)
-					dataSet.Tables.Add(tableName);
-				dataSet.Tables[tableName].Columns.Add((string) column["ColumnName"],
-					(Type) column["DataType"]);
+			try {
+				DataTable schemaTable = reader.GetSchemaTable();
+				// Each schema row is a result column; tables are made per BaseTableName and the column
+				// is added to its table, so the result set is split across several tables.
+				foreach (DataRow column in schemaTable.Rows) {
+					string tableName = column["BaseTableName"].ToString();
+					if (dataSet.Tables[tableName] == null)
+						dataSet.Tables.Add(tableName);
+					dataSet.Tables[tableName].Columns.Add((string) column["ColumnName"],
+						(Type) column["DataType"]);
+				}
+			} finally {
+				reader.Close();
 			}
 			// Only tables and columns are built here; no rows are loaded and zero is always
 			// returned.
