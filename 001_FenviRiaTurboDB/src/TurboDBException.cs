@@ -26,21 +26,21 @@ public class TurboDBException: ApplicationException
     System.Text.StringBuilder moreInfoBuffer = new System.Text.StringBuilder(255);
     // The reason code is fetched right away, before any later engine call on the session can
     // replace the last error.
-    reasonCode = TurboDBEngine.TdbSessGetLastError(sessHdl, out reasonCode, moreInfoBuffer, 255);
+    TurboDBEngine.TdbSessGetLastError(sessHdl, out reasonCode, moreInfoBuffer, 255);
   }
   public TurboDBException(short sessHdl, short stmtHdl, string context, short tdbResult):
     base(TurboDBEngine.BuildErrorMessage(sessHdl, stmtHdl, context, tdbResult))
   {
     errorCode = tdbResult;
     System.Text.StringBuilder moreInfoBuffer = new System.Text.StringBuilder(255);
-    reasonCode = TurboDBEngine.TdbSessGetLastError(sessHdl, out reasonCode, moreInfoBuffer, 255);
+    TurboDBEngine.TdbSessGetLastError(sessHdl, out reasonCode, moreInfoBuffer, 255);
   }
   public TurboDBException(short sessHdl, string context, short tdbResult, Exception inner):
     base(TurboDBEngine.BuildErrorMessage(sessHdl, context, tdbResult), inner)
   {
     errorCode = tdbResult;
     System.Text.StringBuilder moreInfoBuffer = new System.Text.StringBuilder(255);
-    reasonCode = TurboDBEngine.TdbSessGetLastError(sessHdl, out reasonCode, moreInfoBuffer, 255);
+    TurboDBEngine.TdbSessGetLastError(sessHdl, out reasonCode, moreInfoBuffer, 255);
   }
 
   public short ErrorCode { get { return errorCode; } }
