@@ -133,6 +133,7 @@ namespace FenviRia.TurboDB
 				throw new TurboDBException("Record set is not in edit mode");
 			}
 			editMode = EditMode.None;
+			currentDataRow.Invalidate();
 		}
 
 		/// <summary>
@@ -238,6 +239,12 @@ namespace FenviRia.TurboDB
 			TdbCheck(TurboDBEngine.TdbTableTranslateSQLFilter(tableHdl, SearchCondition, tdbFilter, 1023), "Finding record");
 			OnRecordMoving();
 			int found = TdbCheck(TurboDBEngine.TdbTableMark(tableHdl, tdbFilter.ToString(), 5, 0), "Finding record");
+			if (found > 0)
+			{
+				bof = false;
+				eof = false;
+			}
+			currentDataRow.Invalidate();
 			OnRecordMoved();
 			return found > 0;
 		}
@@ -1794,7 +1801,7 @@ namespace FenviRia.TurboDB
 
 			if (rowFilter != "" || wordFilter != "")
 			{
-				StringBuilder tdbFilter = new StringBuilder(512);
+				StringBuilder tdbFilter = new StringBuilder(1024);
 				if (rowFilter != "")
 				{
 					// The SQL WHERE text is translated into the engine's own filter syntax before
@@ -1817,10 +1824,10 @@ namespace FenviRia.TurboDB
 						throw new TurboDBException("There is no full-text index available for this record set");
 					}
 					// The first full-text index name is used as the index table for the search.
-					String [] tableNames = tdbFilter.ToString().Split(new char[] {','}, 1);
+					String [] tableNames = tdbFilter.ToString().Split(new char[] {','}, 2);
 					short indexRltnHdl = TurboDBEngine.TdbSessFindRltnHdl(this.SessionHdl, tableNames[0]);
 					TdbCheck(TurboDBEngine.TdbRltnFullTextIndexGetRelationNames(rltnHdl, indexRltnHdl, tdbFilter, 1023), "Retreiving relation names");
-					String [] relationNames = tdbFilter.ToString().Split(new char[] {','}, 1);
+					String [] relationNames = tdbFilter.ToString().Split(new char[] {','}, 2);
 					TurboDBEngine.FullTextSearch tdbSearch;
 					tdbSearch.IndexTable = tableNames[0];
 					tdbSearch.RelationList = relationNames[0];
@@ -1885,6 +1892,7 @@ namespace FenviRia.TurboDB
 				string [] arrFieldNames = sort.Split(new char[] {','});
 				for (int i = arrFieldNames.GetLowerBound(0); i <= arrFieldNames.GetUpperBound(0); i++)
 				{
+					arrFieldNames[i] = arrFieldNames[i].Trim();
 					int pos = arrFieldNames[i].IndexOf(" desc");
 					if (pos >= 0)
 					{
