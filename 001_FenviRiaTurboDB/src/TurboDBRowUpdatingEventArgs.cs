@@ -6,7 +6,7 @@ namespace FenviRia.TurboDB {
 	public sealed class TurboDBRowUpdatingEventArgs :
 		System.Data.Common.RowUpdatingEventArgs {
 		/// <summary>
-		/// Set by the adapter when it creates these args; Command reads UpdateCommand through it.
+		/// Set by the adapter when it creates these args.
 		/// </summary>
 		internal TurboDBDataAdapter turboDBDataAdapter;
 		/// <include file='./Doc/XMLDoc.xml' path='XMLDocumentation/TurboDBRowUpdatingEventArgs/TurboDBRowUpdatingEventArgs/doc/*'/>
@@ -18,9 +18,8 @@ namespace FenviRia.TurboDB {
 		/// <include file='./Doc/XMLDoc.xml' path='XMLDocumentation/TurboDBRowUpdatingEventArgs/Command/doc/*'/>
 
 		public TurboDBCommand Command {
-			// Gives the adapter's UpdateCommand whatever the statement type, not the command the
-			// base args were built with.
-			get { return turboDBDataAdapter.UpdateCommand; }
+			// Gives the command the base args were built with, which matches the statement type.
+			get { return (TurboDBCommand)base.Command; }
 		}
 	}
 }
