@@ -129,7 +129,11 @@ public class ArticlesService : System.Web.Services.WebService {
 
     [WebMethod]
     public byte[] GetAttachmentContentByID(string messageid, Attachment attachment) {
-        return GetAttachmentContent(VirtualServer.Current.Articles[messageid], attachment);
+        NewsArticle article = VirtualServer.Current.Articles[messageid];
+        if(article == null) {
+            return null;
+        }
+        return GetAttachmentContent(article, attachment);
     }
 
     private byte[] GetAttachmentContent(NewsArticle article, Attachment attachment) {
