@@ -22,7 +22,10 @@ public class Filtering_Default : System.Web.UI.Page
         System.Guid oGroupID = System.Guid.Empty;
         // An empty Guid in the link matches no stored filter, which makes the editor start a new
         // one.
-        AddNewHyperLink.NavigateUrl = AddNewHyperLink.NavigateUrl + "?id=" + oGroupID.ToString();
+        if (!IsPostBack)
+        {
+            AddNewHyperLink.NavigateUrl = AddNewHyperLink.NavigateUrl + "?id=" + oGroupID.ToString();
+        }
     }
 
     protected void UltraWebGrid_InitializeRow(object sender, RowEventArgs e)
