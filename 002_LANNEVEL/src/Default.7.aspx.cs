@@ -23,7 +23,7 @@ public partial class Newsgroups_Default : System.Web.UI.Page
 	{
 		if (e.Data == null) return;
 
-		e.Row.Cells.FromKey("Details").TargetURL = "EditNewsgroup.aspx?name=" + ((Newsgroup)e.Data).Name;
+		e.Row.Cells.FromKey("Details").TargetURL = "EditNewsgroup.aspx?name=" + HttpUtility.UrlEncode(((Newsgroup)e.Data).Name);
 		e.Row.Cells.FromKey("Details").Text = "Edit Newsgroup";
 	}
 
