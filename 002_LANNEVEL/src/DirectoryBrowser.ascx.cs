@@ -68,13 +68,13 @@ public class Controls_DirectoryBrowser : System.Web.UI.UserControl {
     public bool Required { get { return RequiredFieldValidator.Enabled; } set { RequiredFieldValidator.Enabled = value; } }
 
     protected void heirarchyWebTree_DemandLoad(object sender, WebTreeNodeEventArgs e) {
-        // The path is split on single backslashes, so with doubled separators empty parts appear
-        // between names.
+        // The path is split on single backslashes or slashes; the empty parts that doubled
+        // separators leave between names are dropped.
         string text = ((Leaf) e.Node).DataPath;
 
         if(VirtualServer.Current.VirtualFileSystem != null) {
             VirtualFileSystemInfo dir = VirtualServer.Current.VirtualFileSystem;
-            string[] parts = text.Split('\\');
+            string[] parts = text.Split(new char[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
             for(int i = 0; i < parts.Length; i++) {
                 // The first part must match the root name, ignoring case, or nothing is loaded.
                 if(i == 0 && StringComparer.InvariantCultureIgnoreCase.Compare(dir.Name, parts[i]) != 0) {
