@@ -87,6 +87,7 @@ public class Filtering_EditAction : System.Web.UI.Page
             else
             {
                 Session[ACTION] = oAction;
+                ViewState["ActionID"] = oAction.ID;
                 ActionTypeDropDownList.SelectedValue = oAction.Type;
 
                 UpdatePropertiesDisplay();
@@ -140,12 +141,14 @@ public class Filtering_EditAction : System.Web.UI.Page
 
         // Determine whether we're updating or creating a new action.
         bool bNew = true;
+        // An action opened for editing keeps its original ID even if its type was changed.
+        Guid oTargetId = ViewState["ActionID"] != null ? (Guid) ViewState["ActionID"] : _oEditor.FilterItem.ID;
         // The loop does not stop at the first match, so every action sharing the ID is replaced.
         for (int i = 0; i < oFilter.Actions.Length; i++)
         {
             FilterItem oAction = oFilter.Actions[i];
 
-            if (oAction.ID == _oEditor.FilterItem.ID)
+            if (oAction.ID == oTargetId)
             {
                 bNew = false;
 
