@@ -163,6 +163,11 @@ public partial class Filtering_EditFilter : System.Web.UI.Page
                 "<b>and</b> " +
                 Server.HtmlEncode(e.Row.Cells.FromKey("Description").Text);
         }
+        else
+        {
+            e.Row.Cells.FromKey("Description").Text =
+                Server.HtmlEncode(e.Row.Cells.FromKey("Description").Text);
+        }
     }
 
     protected void RulesUltraWebGrid_DeleteRow(object sender, RowEventArgs e)
@@ -218,6 +223,11 @@ public partial class Filtering_EditFilter : System.Web.UI.Page
         {
             e.Row.Cells.FromKey("Description").Text =
                 "<b>and</b> " +
+                Server.HtmlEncode(e.Row.Cells.FromKey("Description").Text);
+        }
+        else
+        {
+            e.Row.Cells.FromKey("Description").Text =
                 Server.HtmlEncode(e.Row.Cells.FromKey("Description").Text);
         }
     }
