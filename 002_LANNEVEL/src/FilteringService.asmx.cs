@@ -182,7 +182,7 @@ public class FilteringService : System.Web.Services.WebService {
             GetSettings().Filters.Add(realFilter);
 
         SaveSettings();
-        return filter.ID;
+        return realFilter.ID;
     }
 
     public Filter UpdateTempFilter(Filter filter)
