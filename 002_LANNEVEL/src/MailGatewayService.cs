@@ -453,6 +453,8 @@ public class MailGatewayService : System.Web.Services.WebService
 			{
 			}
 		}
+
+		this.SaveSettings();
 	}
 
 	[WebMethod]
@@ -478,6 +480,8 @@ public class MailGatewayService : System.Web.Services.WebService
 			{
 			}
 		}
+
+		this.SaveSettings();
 	}
 }
 
