@@ -91,6 +91,8 @@ public class ServerSiteMapProvider : SiteMapProvider
         }
         foreach (XmlNode childNode in data.ChildNodes)
         {
+            if (childNode.NodeType != XmlNodeType.Element)
+                continue;
             AddSiteMapNode(node, childNode);
         }
     }
@@ -136,10 +138,13 @@ public class ServerSiteMapProvider : SiteMapProvider
     public override SiteMapNodeCollection GetChildNodes(SiteMapNode node)
     {
         SiteMapNodeCollection c;
-        if (!_oChildNodes.TryGetValue(node, out c))
+        lock (_oChildNodes)
         {
-            c = new SiteMapNodeCollection();
-            _oChildNodes.Add(node, c);
+            if (!_oChildNodes.TryGetValue(node, out c))
+            {
+                c = new SiteMapNodeCollection();
+                _oChildNodes.Add(node, c);
+            }
         }
         return c;
     }
