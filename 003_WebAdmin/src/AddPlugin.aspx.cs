@@ -14,12 +14,12 @@ public partial class Users_AddPlugin : System.Web.UI.Page
 {
 	protected void Page_Load(object sender, EventArgs e)
 	{
-		TypeListUltraWebGrid.Visible = false;
 		SelectType.Visible = false;
 		ErrorText.Visible = false;
 
 		if (!Page.IsPostBack)
 		{
+			TypeListUltraWebGrid.Visible = false;
 			TypeDropDownList.DataSource = Enum.GetNames(typeof(PluginType));
 			TypeDropDownList.DataBind();
 			TypeDropDownList_SelectedIndexChanged(sender, e);
@@ -94,6 +94,7 @@ public partial class Users_AddPlugin : System.Web.UI.Page
                     break;
                 }
             }
+            TypeListUltraWebGrid.Visible = false;
         }
 
 		{
@@ -137,6 +138,7 @@ public partial class Users_AddPlugin : System.Web.UI.Page
 						try
 						{
 							oAssembly = Assembly.LoadFile(strRef);
+							oRef.Name = strRef;
 						}
 						catch
 						{
