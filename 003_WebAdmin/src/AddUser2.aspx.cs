@@ -183,6 +183,6 @@ public partial class Users_Default2 : Page
             url_post = "</a>";
         }
 
-        e.Row.Cells.FromKey("Description").Value = icon + edit_url + member.Description + url_post;
+        e.Row.Cells.FromKey("Description").Value = icon + edit_url + HttpUtility.HtmlEncode(member.Description) + url_post;
     }
 }
