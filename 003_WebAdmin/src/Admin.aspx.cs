@@ -70,6 +70,8 @@ public partial class General_Admin : Page
         {
             endpoint = new IPEndpoint();
             endpoint.Address = (string)binding.Cells.FromKey("Address").Value;
+            if (String.IsNullOrEmpty(endpoint.Address))
+                continue;
             endpoint.Port = (int)binding.Cells.FromKey("Port").Value;
             endpoint.Ssl = (bool)binding.Cells.FromKey("Ssl").Value;
             // Rows left without an address are dropped, so a blank new row in the grid does not
