@@ -90,6 +90,7 @@ public class AdminService : System.Web.Services.WebService
 	public void UpdateSslCertificate(string certificate)
 	{
 		GetSettings().AdminSslCertificate = certificate;
+		SaveSettings();
 	}
 
 	#endregion
