@@ -58,8 +58,19 @@ public class DatabaseService : WebService
 		}
 		catch( Exception e )
 		{
-			// Put back the old values if the save failed
-			UpdateConnectionDetails( oldDetails );
+			// Put back the old values if the save failed; they are saved once, and a failure of
+			// that save is not retried
+			settings.PreUpdate();
+			settings.ConnectionType			= oldDetails.ConnectionType;
+			settings.ConnectionString		= oldDetails.ConnectionString;
+			settings.NamedParameterPrefix	= oldDetails.NamedParameterPrefix;
+			try
+			{
+				SaveSettings();
+			}
+			catch( Exception )
+			{
+			}
 
 			// Get to the inner most exception, if any
 			while( e.InnerException != null ) { e = e.InnerException; }
