@@ -7,7 +7,10 @@ public partial class Filtering_Default : System.Web.UI.Page
 	protected void Page_Load(object sender, EventArgs e)
 	{
 		// Populate the URLs on hyperlink controls.
-		AddNewHyperLink.NavigateUrl += @"?id=" + Guid.Empty.ToString();
+		if (!IsPostBack)
+		{
+			AddNewHyperLink.NavigateUrl += @"?id=" + Guid.Empty.ToString();
+		}
 	}
 
 	protected void UltraWebGrid_InitializeRow(object sender, RowEventArgs e)
