@@ -370,7 +370,7 @@ public partial class ConfigWizard_Default : System.Web.UI.Page
         {
             // A successful connection means something already listens on this address and port;
             // any failure, including a refused or unreachable host, counts as free.
-            using (TcpClient tcp = new TcpClient(ipAddress, port))
+            using (TcpClient tcp = new TcpClient(ipAddress == IPAddress.Any.ToString() ? IPAddress.Loopback.ToString() : ipAddress, port))
             {
                 // Can connect to port, so it is in use. This isn't valid
                 tcp.Close();
