@@ -54,7 +54,14 @@ public partial class Controls_DirectoryBrowser : System.Web.UI.UserControl
 			Node node = e.Node.Nodes.Add(System.IO.Path.GetFileName(subDirPath));
 			node.DataPath = subDirPath.Replace("\\", "\\\\");
 			node.DataKey = subDirPath.Replace("\\", "\\\\");
-			node.ShowExpand = System.IO.Directory.GetDirectories(subDirPath).Length > 0 || (!string.IsNullOrEmpty(this.FileExtension) && System.IO.Directory.GetFiles(subDirPath, "*" + this.FileExtension).Length > 0);
+			try
+			{
+				node.ShowExpand = System.IO.Directory.GetDirectories(subDirPath).Length > 0 || (!string.IsNullOrEmpty(this.FileExtension) && System.IO.Directory.GetFiles(subDirPath, "*" + this.FileExtension).Length > 0);
+			}
+			catch(UnauthorizedAccessException)
+			{
+				node.ShowExpand = false;
+			}
 		}
 
 		if(!string.IsNullOrEmpty(this.FileExtension))
