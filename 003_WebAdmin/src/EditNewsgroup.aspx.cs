@@ -84,12 +84,16 @@ public partial class Newsgroups_EditNewsgroup : System.Web.UI.Page
         else
             newsgroup.Status = GroupStatus.Active;
 
-        // Only Forum and Blog are applied here; other choices keep the loaded type, or the default
-        // of a new Newsgroup.
+        // The checked type is applied; with none checked the loaded type, or the default of a new
+        // Newsgroup, is kept.
         if (forumRadioButton.Checked)
             newsgroup.Type = NewsgroupType.Forum;
         else if (blogRadioButton.Checked)
             newsgroup.Type = NewsgroupType.Blog;
+        else if (mediaLibraryRadioButton.Checked)
+            newsgroup.Type = NewsgroupType.MediaLibrary;
+        else if (binariesRadioButton.Checked)
+            newsgroup.Type = NewsgroupType.Binaries;
 
         newsgroupService.UpdateNewsgroup(newsgroup);
 
