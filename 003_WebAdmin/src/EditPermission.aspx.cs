@@ -189,6 +189,6 @@ public partial class Users_EditPermission : System.Web.UI.Page
 			strLinkEnd = "</a>";
 		}
 
-		e.Row.Cells.FromKey("Description").Value = strImage + strLinkStart + oMember.Description + strLinkEnd;
+		e.Row.Cells.FromKey("Description").Value = strImage + strLinkStart + HttpUtility.HtmlEncode(oMember.Description) + strLinkEnd;
 	}
 }
