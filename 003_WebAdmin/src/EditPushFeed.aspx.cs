@@ -84,11 +84,19 @@ public partial class NewsFeeds_EditPushFeed : System.Web.UI.Page, ICallbackEvent
                 pushFeed.NumberingServer = NumberingServerCheckBox.Checked;
                 pushFeed.Wildmat = WildmatEditor.Wildmat;
                 pushFeed.Path = PathTextBox.Text;
-                pushFeed.WorkerCount = int.Parse(WorkerCountTextBox.Text);
-                pushFeed.RetryLimit = int.Parse(RetryLimitTextBox.Text);
-                pushFeed.RetryDelay = int.Parse(RetryDelayTextBox.Text);
+                int workerCount, retryLimit, retryDelay;
+                if (!int.TryParse(WorkerCountTextBox.Text, out workerCount) ||
+                    !int.TryParse(RetryLimitTextBox.Text, out retryLimit) ||
+                    !int.TryParse(RetryDelayTextBox.Text, out retryDelay)) {
+                    ClientScript.RegisterStartupScript(GetType(), "InvalidNumber",
+                        "alert('Worker count, retry limit and retry delay must be whole numbers.');", true);
+                    return;
+                }
+                pushFeed.WorkerCount = workerCount;
+                pushFeed.RetryLimit = retryLimit;
+                pushFeed.RetryDelay = retryDelay;
 
-                // A malformed id or number raises FormatException before this call, so nothing is
+                // A malformed id raises FormatException before this call, so nothing is
                 // saved and the redirect below still runs.
                 newsFeedsService.UpdatePushFeed(id, pushFeed);
             } catch (FormatException) {
