@@ -401,7 +401,7 @@ public class FilteringService : WebService
         // until it runs.
         SaveSettings();
 
-        return filter.ID;
+        return stored.ID;
     }
 
     /// <summary>
