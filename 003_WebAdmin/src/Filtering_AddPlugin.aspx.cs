@@ -128,7 +128,7 @@ public partial class Filtering_AddPlugin : System.Web.UI.Page
 			plugin.Type = (PluginType)Enum.Parse(typeof(PluginType), this.TypeDropDownList.SelectedValue);
 			plugin.FileName = this.FileNameDirectoryBrowser.Path;
 			
-			if(this.TypeListUltraWebGrid.Visible)
+			if(this.TypeListUltraWebGrid.Rows.Count > 0)
 			{
 				foreach(UltraGridRow row in this.TypeListUltraWebGrid.Rows)
 				{
@@ -173,6 +173,7 @@ public partial class Filtering_AddPlugin : System.Web.UI.Page
 						try
 						{
 							assembly = Assembly.LoadFile(line);
+							reference.Name = line;
 						}
 						catch
 						{
