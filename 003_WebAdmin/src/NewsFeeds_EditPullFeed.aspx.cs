@@ -327,7 +327,8 @@ public class NewsFeeds_EditPullFeed : System.Web.UI.Page, System.Web.UI.ICallbac
 
 	/// <summary>
 	/// Each text box goes through int.Parse. A non-numeric value throws FormatException, the catch
-	/// swallows it, and nothing is saved. The redirect to the list happens either way.
+	/// shows a message in the status line, nothing is saved, and the page stays so the edits are
+	/// kept. Otherwise the page redirects to the list.
 	/// </summary>
 	protected void saveButton_Click(object sender, EventArgs e)
 	{
@@ -384,6 +385,8 @@ public class NewsFeeds_EditPullFeed : System.Web.UI.Page, System.Web.UI.ICallbac
 			}
 			catch(FormatException)
 			{
+				StatusLiteral.Text = "Settings not saved: please enter whole numbers in the numeric fields.";
+				return;
 			}
 		}
 
