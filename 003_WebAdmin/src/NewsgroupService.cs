@@ -406,15 +406,18 @@ public class Heirarchy
     public string Name
     {
         get { return _strName; }
+        set { _strName = value; }
     }
 
     public string ShortName
     {
         get { return _strShortName; }
+        set { _strShortName = value; }
     }
 
     public bool IsGroup
     {
         get { return _bIsGroup; }
+        set { _bIsGroup = value; }
     }
 }
