@@ -50,7 +50,7 @@ public class PluginsService : WebService
 
         // References are applied only when the configuration is a script configuration; other
         // kinds ignore them.
-        if (plugin.References.Length > 0)
+        if (plugin.References != null && plugin.References.Length > 0)
         {
             ScriptConfiguration script = config as ScriptConfiguration;
 
