@@ -101,7 +101,7 @@ namespace LANNEVEL.BrariZo.Upgrade.Converters
 
                 // GeneralSettings children are moved under the new GlobalSetting root. This has to
                 // happen before the old root is removed, because that would discard them.
-                foreach (XmlElement child in document.SelectNodes("AccessControlSettings/GeneralSettings/*"))
+                foreach (XmlElement child in document.SelectNodes("AccessControlSettings/GeneralSettings/*").Cast<XmlElement>().ToList())
                 {
                     child.ParentNode.RemoveChild(child);
                     root.AppendChild(child);
