@@ -491,14 +491,14 @@ namespace LANNEVEL.BrariZo.Upgrade
 					rootFilePathPropertyV4.SetValue(oVirtualServerV4, strRootPathV4, null);
 					updateMethodV4.Invoke(oVirtualServerV4, null);
 				}
-				else if (strRootPathV4.TrimEnd('/').ToLowerInvariant() == _strBrariZo4InstallPath.TrimEnd('/').ToLowerInvariant())
+				else if (strRootPathV4.TrimEnd('/', '\\').ToLowerInvariant() == _strBrariZo4InstallPath.TrimEnd('/', '\\').ToLowerInvariant())
 				{
 					strRootPathV4 = Path.Combine(Path.Combine(_strBrariZo5InstallPath, "Settings"), FileName.ReplaceInvalidChars(strVirtualServerNameV4, '_'));
 					Log(string.Format("Virtual server {0} uses the main BrariZo 4 folder as its root path - defaulting to {1}", strVirtualServerNameV4, strRootPathV4));
 					rootFilePathPropertyV4.SetValue(oVirtualServerV4, strRootPathV4, null);
 					updateMethodV4.Invoke(oVirtualServerV4, null);
 				}
-				else if (strRootPathV4.TrimEnd('/').ToLowerInvariant() == _strBrariZo5InstallPath.TrimEnd('/').ToLowerInvariant())
+				else if (strRootPathV4.TrimEnd('/', '\\').ToLowerInvariant() == _strBrariZo5InstallPath.TrimEnd('/', '\\').ToLowerInvariant())
 				{
 					strRootPathV4 = Path.Combine(Path.Combine(_strBrariZo5InstallPath, "Settings"), FileName.ReplaceInvalidChars(strVirtualServerNameV4, '_'));
 					Log(string.Format("Virtual server {0} uses the main BrariZo 5 folder as its root path - defaulting to {1}", strVirtualServerNameV4, strRootPathV4));
