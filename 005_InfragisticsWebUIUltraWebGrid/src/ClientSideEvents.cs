@@ -1833,6 +1833,21 @@ namespace Infragistics.WebUI.UltraWebGrid
 			// Only the properties listed in this method are transferred. Any handler property not
 			// assigned here keeps this instance's current value after the copy.
 			this.XmlHTTPResponseHandler = passin.XmlHTTPResponseHandler;
+			this.XmlVirtualScrollHandler = passin.XmlVirtualScrollHandler;
+			this.AfterSortColumnHandler = passin.AfterSortColumnHandler;
+			this.BeforeSortColumnHandler = passin.BeforeSortColumnHandler;
+			this.AfterXmlHttpResponseProcessed = passin.AfterXmlHttpResponseProcessed;
+			this.BeforeXmlHttpRequest = passin.BeforeXmlHttpRequest;
+			this.BeforeFilterPopulated = passin.BeforeFilterPopulated;
+			this.AfterFilterPopulated = passin.AfterFilterPopulated;
+			this.BeforeFilterDroppedDown = passin.BeforeFilterDroppedDown;
+			this.AfterFilterDroppedDown = passin.AfterFilterDroppedDown;
+			this.BeforeFilterClosed = passin.BeforeFilterClosed;
+			this.AfterFilterClosed = passin.AfterFilterClosed;
+			this.AfterRowFilterApplied = passin.AfterRowFilterApplied;
+			this.BeforeRowFilterApplied = passin.BeforeRowFilterApplied;
+			this.AfterRowUpdateHandler = passin.AfterRowUpdateHandler;
+			this.BeforeRowUpdateHandler = passin.BeforeRowUpdateHandler;
 
 			// Returning the same instance lets callers chain the copy with further assignments.
 			return this;
