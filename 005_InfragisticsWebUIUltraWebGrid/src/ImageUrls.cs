@@ -689,6 +689,9 @@ namespace Infragistics.WebUI.UltraWebGrid
 
 				if ( img != null )
 				{
+					// A full address with a scheme is used as given.
+					if ( img.IndexOf( "://" ) >= 0 )
+						return img;
 					// These prefixes mark a URL that already says where it lives, so
 					// ImageDirectory is not prepended. A bare name such as "plus.gif" does not
 					// match and falls through.
