@@ -181,7 +181,7 @@ namespace Infragistics.WebUI.WebSpellChecker
 
 				if (SpellOptions.AllowXML)
 				{
-					text = SpellChecker.convertHtmlEntities(text);
+					return SpellChecker.convertHtmlEntities(this.text);
 				}
 				return this.text;
 			}
@@ -424,7 +424,7 @@ namespace Infragistics.WebUI.WebSpellChecker
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void ResetBadWordStyle()
 		{
-			Style style = this.ViewState[BadWordStyleId] as Style;
+			Style style = this.subObjects == null ? null : this.subObjects[BadWordStyleId] as Style;
 			if(style!=null)
 			{
 				style.Reset();
@@ -435,7 +435,7 @@ namespace Infragistics.WebUI.WebSpellChecker
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		protected bool ShouldSerializeBadWordStyle()
 		{
-			Style style = (Style)this.ViewState[ BadWordStyleId ];
+			Style style = this.subObjects == null ? null : (Style)this.subObjects[ BadWordStyleId ];
 
 			if ( style == null )
 				return false;
@@ -974,12 +974,12 @@ namespace Infragistics.WebUI.WebSpellChecker
 			Text = (Page.Request.Form.Get("textToCheck") ) ;
 
 			// Before this call, the web page escape() function was used to escape the chars such as # = &...
-			Text = HttpUtility.UrlDecode(Text, Encoding.Default).Trim();
+			Text = HttpUtility.UrlDecode(this.text ?? "NULL", Encoding.Default).Trim();
 
 			// decoding or choosing this encoding causes an issue if it appears 2 times in the html.
 			// In this case "+" is appears three this in the string. The encoding decodes the second 
 			// plus and appends to the second ( instead of % in html ). So restore it.
-			Text = Text.Replace("%252B", "%2B");
+			Text = this.text.Replace("%252B", "%2B");
 
 			UserDictionaryFile = Page.Request.Form.Get("UserDictionaryFile");
 
@@ -1139,6 +1139,7 @@ namespace Infragistics.WebUI.WebSpellChecker
 			{
 				// restore the styles in the style repository
 				//
+				this.styleRepoReleased = false;
 				this.styleRepo = StyleRepository.Create();
 				this.styleRepo.RegisterControl( this );
 			}
