@@ -366,6 +366,7 @@ namespace InstallUtil
 			// removed first. Only the copy taken just before the latest change is kept.
 			if (File.Exists(bak))
 			{
+				File.SetAttributes(bak, File.GetAttributes(bak) & ~FileAttributes.ReadOnly);
 				File.Delete(bak);
 			}
 			File.Copy(path, bak);
