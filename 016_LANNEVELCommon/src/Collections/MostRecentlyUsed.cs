@@ -31,7 +31,7 @@ namespace LANNEVEL.Common.Collections
         {
             get
             {
-                _oLock.AcquireReaderLock(Timeout.Infinite);
+                _oLock.AcquireWriterLock(Timeout.Infinite);
 
                 try
                 {
@@ -54,7 +54,7 @@ namespace LANNEVEL.Common.Collections
                 }
                 finally
                 {
-                    _oLock.ReleaseReaderLock();
+                    _oLock.ReleaseWriterLock();
                 }
             }
             set
@@ -102,11 +102,16 @@ namespace LANNEVEL.Common.Collections
         }
 
         /// <summary>
-        /// Prepend runs before Dictionary.Add. A duplicate key throws ArgumentException from
-        /// Dictionary.Add.
+        /// Prepend runs before Dictionary.Add. A duplicate key throws ArgumentException before
+        /// Prepend.
         /// </summary>
         public void Add(object key, object value)
         {
+            if (Dictionary.Contains(key))
+            {
+                throw new ArgumentException("An item with the same key has already been added.");
+            }
+
             DoubleLinkedList.LinkItem item = _oList.Prepend(value);
 
             Dictionary.Add(key, item);
@@ -118,14 +123,23 @@ namespace LANNEVEL.Common.Collections
         /// </summary>
         public bool Contains(object key)
         {
-            bool contains = Dictionary.Contains(key);
+            _oLock.AcquireWriterLock(Timeout.Infinite);
 
-            if (contains == true)
+            try
             {
-                _oList.MoveToHead((DoubleLinkedList.LinkItem)Dictionary[key]);
-            }
+                bool contains = Dictionary.Contains(key);
 
-            return contains;
+                if (contains == true)
+                {
+                    _oList.MoveToHead((DoubleLinkedList.LinkItem)Dictionary[key]);
+                }
+
+                return contains;
+            }
+            finally
+            {
+                _oLock.ReleaseWriterLock();
+            }
         }
 
         public void Remove(object key)
