@@ -227,6 +227,18 @@ namespace LANNEVEL.Common.Collections
                 Reset();
             }
 
+            ~SerializedRemoteCollectionEnumerator()
+            {
+                // Drops every registration once the enumerator is no longer reachable.
+                try
+                {
+                    _oSponsor.Close();
+                }
+                catch (Exception)
+                {
+                }
+            }
+
             #region IEnumerator Members
 
             public void Reset()
