@@ -146,6 +146,8 @@ namespace LANNEVEL.Common.IO
                     _iOffset += iExcess;
                     count -= iExcess;
                     index += iExcess;
+
+                    return iExcess;
                 }
 			}
 
