@@ -176,7 +176,14 @@ namespace LANNEVEL.Common.Net
 
                     if (LogonUser(username, domain, password, LogonTypes.Network, LogonProviders.Default, out token))
                     {
-                        return new WindowsIdentity(token, "NTLM", WindowsAccountType.Normal, true);
+                        try
+                        {
+                            return new WindowsIdentity(token, "NTLM", WindowsAccountType.Normal, true);
+                        }
+                        finally
+                        {
+                            CloseHandle(token);
+                        }
                     }
                     else
                         return null;
