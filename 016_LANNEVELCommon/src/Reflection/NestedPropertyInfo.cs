@@ -56,6 +56,10 @@ namespace LANNEVEL.Common.Reflection
                 {
                     type = ((PropertyInfo)oProperty).PropertyType;
                 }
+                else if (oProperty.MemberType == MemberTypes.Field)
+                {
+                    type = ((FieldInfo)oProperty).FieldType;
+                }
                 else
                 {
                     type = ((MethodInfo)oProperty).ReturnType;
