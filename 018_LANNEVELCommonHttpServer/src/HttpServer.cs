@@ -113,6 +113,17 @@ namespace LANNEVEL.Common.HttpServer
 
 		private void ConnectionClosed(TcpConnection connection)
 		{
+			IDictionary<TcpConnection,LANNEVEL.Common.Net.UserValidation> oProcessors=_oNtlmProcessors;
+			if (oProcessors==null)
+				return;
+			LANNEVEL.Common.Net.UserValidation oUserValidation;
+			lock(oProcessors)
+			{
+				if (!oProcessors.TryGetValue(connection,out oUserValidation))
+					return;
+				oProcessors.Remove(connection);
+			}
+			oUserValidation.Dispose();
 		}
 
 
@@ -160,7 +171,7 @@ namespace LANNEVEL.Common.HttpServer
 							sChunkSize=sChunkSize.Substring(0,sChunkSize.Length-2);
 
 						int iSize;
-						if (!TryParseLength(sChunkSize,out iSize))
+						if (!TryParseChunkSize(sChunkSize,out iSize))
 							return new ReadData()
 								{
 									Type=ReadType.Disconnect,
@@ -257,6 +268,16 @@ namespace LANNEVEL.Common.HttpServer
 			return iMax<=0 || length<=iMax;
 		}
 
+		private bool TryParseChunkSize(string text, out int length)
+		{
+			int iExt=text.IndexOf(';');
+			if (iExt>=0)
+				text=text.Substring(0,iExt);
+			if (!int.TryParse(text.Trim(),System.Globalization.NumberStyles.HexNumber,System.Globalization.CultureInfo.InvariantCulture,out length))
+				return false;
+			return TryParseLength(length.ToString(System.Globalization.CultureInfo.InvariantCulture),out length);
+		}
+
 		private ReadData PromptNTLMAuth(LANNEVEL.Common.Net.UserValidation processor, TcpConnection connection)
 		{
 			string sServerChallenge="HTTP/1.0 401 Authentication Required\r\n";
@@ -298,7 +319,7 @@ namespace LANNEVEL.Common.HttpServer
 		{
 			_oConnection=connection;
 			_oQueryParams=new Dictionary<string,IList<string>>();
-			_oHeaders=new Dictionary<string,IList<string>>();
+			_oHeaders=new Dictionary<string,IList<string>>(StringComparer.OrdinalIgnoreCase);
 			_oCookies=new Dictionary<string,IList<string>>();
 			ParseHeaders(headers);
 			CheckForKeepAlive();
@@ -443,7 +464,7 @@ namespace LANNEVEL.Common.HttpServer
 		{
 			get
 			{
-				string sVal=GetRequestHeader("Content-Encoding");
+				string sVal=GetRequestHeader("Transfer-Encoding");
 				return sVal=="chunked";
 			}
 		}
@@ -469,6 +490,8 @@ namespace LANNEVEL.Common.HttpServer
 				_iNextChunkSize=value;
 				if (value==0)
 				{
+					if (_oChunkStream==null)
+						_oChunkStream=new System.IO.MemoryStream();
 					_oChunkStream.Seek(0,System.IO.SeekOrigin.Begin);
 					byte[] data=new byte[_oChunkStream.Length];
 					_oChunkStream.Read(data,0,data.Length);
