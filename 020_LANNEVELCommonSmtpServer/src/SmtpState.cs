@@ -292,6 +292,11 @@ namespace LANNEVEL.Common.SmtpServer
                 _eState = State.Hello;
                 return "501 " + ex.Message;
             }
+            finally
+            {
+                _strFrom = null;
+                _strTo = null;
+            }
         }
     }
 }
