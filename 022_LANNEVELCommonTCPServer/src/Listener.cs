@@ -20,8 +20,8 @@ namespace LANNEVEL.Common.TcpServer
         /// </summary>
         public Listener(TcpServer server, EndPoint endPoint)
         {
-            // Any failure looking up the certificate is swallowed, leaving _oCertificate null, and
-            // the endpoint then accepts plain connections even with Ssl set.
+            // A failure looking up the certificate throws out of the constructor; without a single
+            // match _oCertificate stays null and the endpoint accepts plain connections.
             if(endPoint.Ssl && server.Certificate != null)
             {
                 try
@@ -41,7 +41,9 @@ namespace LANNEVEL.Common.TcpServer
                         _oCertificate = col[0];
                     }
                 } catch(Exception)
-                {}
+                {
+                    throw;
+                }
             }
 
             _oServer   = server;
@@ -127,7 +129,7 @@ namespace LANNEVEL.Common.TcpServer
                         {
                             ((SslStream) stream).AuthenticateAsServer(
                                 _oCertificate, false,
-                                SslProtocols.Default, true);
+                                SslProtocols.Tls11 | SslProtocols.Tls12, true);
                         } catch(AuthenticationException)
                         {
                             stream.Close();
