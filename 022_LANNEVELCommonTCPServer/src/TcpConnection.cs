@@ -84,7 +84,20 @@ namespace LANNEVEL.Common.TcpServer
                     _oTimeout = null;
                 }
 
-                this.Server.ConnectionClosed.Invoke(this);
+                try
+                {
+                    this.Server.ConnectionClosed.Invoke(this);
+                } finally
+                {
+                    if(_oStream != null)
+                    {
+                        _oStream.Close();
+                    }
+                    if(_oSocket != null)
+                    {
+                        _oSocket.Close();
+                    }
+                }
             }
         }
 
