@@ -46,7 +46,7 @@ namespace LANNEVEL.BrariZo.AccessControl
                         using (System.IO.Stream oStream = oResponse.GetResponseStream())
                         using (Bitmap oBitmap = new Bitmap(oStream))
                         {
-                            if (oBitmap.Width == 1  &&  oBitmap.Height == 1  &&  oBitmap.GetPixel (0, 0) == Color.Transparent)
+                            if (oBitmap.Width == 1  &&  oBitmap.Height == 1  &&  oBitmap.GetPixel (0, 0).A == Color.Transparent.A)
                                 _strXFace = null;
                             else
                                 _strXFace = LANNEVEL.Common.Encoding.XFaceEncoder.EncodeXFace(oBitmap);
