@@ -297,10 +297,10 @@ namespace LANNEVEL.BrariZo.AccessControl {
 		[XmlIgnore]
 		public IPAddress SubnetMaskAddress {
 			get {
-				return _oNetAddress;
+				return _oSubnetMask;
 			}
 			set {
-				_oNetAddress=value;
+				_oSubnetMask=value;
 			}
 		}
 
@@ -335,7 +335,7 @@ namespace LANNEVEL.BrariZo.AccessControl {
 			}
 
 			if(!NetAddressAddress.Equals(IPAddress.Broadcast) ||
-				!SubnetMaskAddress.Equals(IPAddress.None)) {
+				!SubnetMaskAddress.Equals(IPAddress.Any)) {
 				strDescription+=string.Format(" matching IP mask ({0}/{1})", this.NetAddress, this.SubnetMask);
 			}
 			if(HostName != null && HostName != string.Empty) {
@@ -499,7 +499,8 @@ namespace LANNEVEL.BrariZo.AccessControl {
 				}
 				else {
 					DefaultPrincipal oPrincipal=Database[ID];
-					this._iNumberOfPosts=oPrincipal.NumberOfPosts;
+					int iNewPosts=Interlocked.Exchange(ref this._iNewPosts, 0);
+					this._iNumberOfPosts=oPrincipal.NumberOfPosts+iNewPosts;
 					Database.Update(this);
 				}
 			}
@@ -594,8 +595,10 @@ namespace LANNEVEL.BrariZo.AccessControl {
 		#region AuthenticateUsername
 		protected override bool AuthenticateUsername(ConnectionData connection) {
 			if(this.Username != null && this.Username != string.Empty) {
-				if(connection.UserName != this.Username ||
-					EncryptPassword(connection.Password) != this.Password) {
+				if(connection.UserName != this.Username) {
+					return false;
+				}
+				if(EncryptPassword(connection.Password) != this.Password) {
 					if(connection.Password == null || EncryptPasswordv3(connection.Password) != this.Password) {
 						return false;
 					}
