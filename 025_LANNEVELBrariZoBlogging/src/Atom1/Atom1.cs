@@ -380,8 +380,8 @@ namespace LANNEVEL.BrariZo.Blogging.Atom1 {
                 // Simple content
                 article.Body = System.Text.Encoding.UTF8.GetString(DecodeBodyPart(entry.content[0]));
 
-                // XHTML is labelled text/html, and a bare subtype gets a "text/" prefix, as in
-                // GetBodyPart.
+                // XHTML is labelled text/html, bare "text" becomes text/plain, bare "xhtml"
+                // becomes text/html, and any other bare subtype gets a "text/" prefix.
                 if(entry.content[0].type == "application/xhtml+xml") {
                     article.SetHeaderValue("Content-Type", "text/html; charset=utf-8");
                 }
@@ -389,7 +389,8 @@ namespace LANNEVEL.BrariZo.Blogging.Atom1 {
                     article.SetHeaderValue("Content-Type", entry.content[0].type + "; charset=utf-8");
                 }
                 else {
-                    article.SetHeaderValue("Content-Type", "text/" + entry.content[0].type + "; charset=utf-8");
+                    string subtype = (entry.content[0].type == "text" ? "plain" : (entry.content[0].type == "xhtml" ? "html" : entry.content[0].type));
+                    article.SetHeaderValue("Content-Type", "text/" + subtype + "; charset=utf-8");
                 }
             }
             else {
