@@ -85,7 +85,9 @@ namespace LANNEVEL.BrariZo.Blogging
 						XmlDocument doc = new XmlDocument();
 						doc.XmlResolver = null;
 						doc.Load(recvstream);
-						article.MessageID = BloggingParser.GetMessageID(doc.SelectSingleNode("/entry/id").InnerText);
+						XmlNamespaceManager nsmgr = new XmlNamespaceManager(doc.NameTable);
+						nsmgr.AddNamespace("a", doc.DocumentElement.NamespaceURI);
+						article.MessageID = BloggingParser.GetMessageID(doc.SelectSingleNode("/a:entry/a:id", nsmgr).InnerText);
 					}
 				}
 			}
