@@ -57,7 +57,7 @@ namespace LANNEVEL.BrariZo.Blogging
           postedDate = dateNode.InnerText;
           try
           {
-            DateTime dateTime = DateTime.ParseExact(postedDate, new string[] { "yyyy-MM-dd", "yyyy-MM", "yyyy" }, CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces);
+            DateTime dateTime = DateTime.ParseExact(postedDate, new string[] { "yyyy-MM-dd'T'HH:mm:ss.FFFFFFFK", "yyyy-MM-dd'T'HH:mm:ssK", "yyyy-MM-dd'T'HH:mmK", "yyyy-MM-dd", "yyyy-MM", "yyyy" }, CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces);
             postedDate = new DateTimeTZ(dateTime, (int)TimeZone.CurrentTimeZone.GetUtcOffset(dateTime).TotalMinutes).ToString();
           }
           catch (FormatException)
