@@ -346,8 +346,9 @@ namespace LANNEVEL.BrariZo.Common
 			{
 				if (_strReferences == null)
 				{
-					// Walks up the thread. Each pass appends the References of the article named
-					// last so far and then loads that article from the main server. The walk stops
+					// Walks up the thread. Each pass puts the References of the current article in
+					// front of those gathered so far and then loads the oldest article named so far
+					// from the main server. The walk stops
 					// at an article with no References, or when the lookup returns null.
 					NewsArticle lookup = _oArticle;
 					while (lookup != null)
@@ -360,15 +361,15 @@ namespace LANNEVEL.BrariZo.Common
 						else if (references.Length > 0)
 						{
 							string[] newArray = new string[_strReferences.Length + references.Length];
-							_strReferences.CopyTo(newArray, 0);
-							references.CopyTo(newArray, _strReferences.Length);
+							references.CopyTo(newArray, 0);
+							_strReferences.CopyTo(newArray, references.Length);
 							_strReferences = newArray;
 						}
 						if (references.Length == 0)
 						{
 							break;
 						}
-						lookup = CoreService.Current.VirtualServerCache.MainServer.Articles[_strReferences[_strReferences.Length-1]];
+						lookup = CoreService.Current.VirtualServerCache.MainServer.Articles[_strReferences[0]];
 					}
 				}
 				return _strReferences;
