@@ -298,6 +298,10 @@ namespace LANNEVEL.BrariZo.Common
 		{
 			get
 			{
+				if(_oClient == null)
+				{
+					return false;
+				}
 				return _oClient.Secure;
 			}
 		}
