@@ -279,7 +279,8 @@ namespace LANNEVEL.BrariZo.Common
 					{
 						// Dropped from the pending updates so the updater thread does not save a
 						// group that is being deleted.
-						NewsgroupCache.Current._oModifiedGroups.Remove(_oNewsgroup);
+						lock (NewsgroupCache.Current._oModifiedGroups.SyncRoot)
+							NewsgroupCache.Current._oModifiedGroups.Remove(_oNewsgroup);
 						NewsgroupCache.Current._oAllNewsgroups.Remove(_oNewsgroup);
 
 						foreach (Newsgroups newsgroups in NewsgroupCache.Current._oNewsgroupsByVirtualServer.Values)
