@@ -161,6 +161,10 @@ namespace LANNEVEL.BrariZo.Common
 
 			System.Collections.Generic.LinkedList<string> matchedLines = new System.Collections.Generic.LinkedList<string>();
 			
+			if(!File.Exists(this.FileName))
+			{
+				return coll;
+			}
 			using(TextReader reader = new StreamReader(new FileStream(this.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
 			{
 				string line;
