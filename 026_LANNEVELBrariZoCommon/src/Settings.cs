@@ -1028,8 +1028,7 @@ namespace LANNEVEL.BrariZo.Common
 				{
 					words.Add(word);
 				}
-				// The list is kept sorted case-insensitively, which IsCommonWord's binary search
-				// requires.
+				// The list is kept sorted case-insensitively.
 				words.Sort(CaseInsensitiveComparer.DefaultInvariant);
 				_oGlobalSettings.CommonWords = words;
 			}
@@ -1037,9 +1036,16 @@ namespace LANNEVEL.BrariZo.Common
 
 		public bool IsCommonWord(string word)
 		{
-			// Depends on the sort order set in CommonWords. The default list is not sorted by this
-			// setter, so lookups against it follow whatever order it has.
-			return _oGlobalSettings.CommonWords.BinarySearch(word, CaseInsensitiveComparer.DefaultInvariant) > -1;
+			// Scans the whole list, so the result does not depend on the order of the list.
+			RemoteCollection words = _oGlobalSettings.CommonWords;
+			for (int i=0;i<words.Count;i++)
+			{
+				if (CaseInsensitiveComparer.DefaultInvariant.Compare(word, words[i]) == 0)
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 
 		public int AutoCompactSearchInterval
