@@ -218,9 +218,10 @@ namespace LANNEVEL.BrariZo.Common
 			// GetFullPath collapses ".." segments before the prefix check, so "(root)\..\x"
 			// resolves outside root and is rejected.
 			string resolvedpath = Path.GetFullPath(Path.Combine(root, realpath));
-			// This is a plain string prefix test with the current culture's rules, and it does not
-			// require a separator after root.
-			if (resolvedpath.StartsWith(root))
+			// This is a plain string prefix test with the current culture's rules, and it requires
+			// the path to be root itself or to continue with a separator after root.
+			string rootdir = root.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+			if (resolvedpath == rootdir || resolvedpath.StartsWith(rootdir + Path.DirectorySeparatorChar))
 			{
 				return resolvedpath;
 			}
