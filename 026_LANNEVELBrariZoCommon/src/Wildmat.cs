@@ -88,7 +88,7 @@ namespace LANNEVEL.BrariZo.Common
 				sb.Append('^');
 				bool escaped = false;
 				// Regex specials are escaped, bracket classes pass through verbatim up to the
-				// closing bracket, and * and ? become .* and .?; so "comp.*" turns into
+				// closing bracket, and * and ? become .* and .; so "comp.*" turns into
 				// "^comp\..*$".
 				for(int index = 0;index < pattern.Length;index++)
 				{
@@ -129,7 +129,10 @@ namespace LANNEVEL.BrariZo.Common
 					else if(pattern[index] == '*' || pattern[index] == '?')
 					{
 						sb.Append('.');
-						sb.Append(pattern[index]);
+						if(pattern[index] == '*')
+						{
+							sb.Append('*');
+						}
 					}
 					else
 					{
