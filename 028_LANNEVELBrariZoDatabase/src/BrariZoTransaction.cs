@@ -62,7 +62,7 @@ namespace LANNEVEL.BrariZo.Database
 		{
 			try
 			{
-				// Failures are swallowed so Dispose never throws; the transaction is marked
+				// Failures are swallowed so a rollback never throws; the transaction is marked
 				// finished either way.
 				DatabaseFunctions.Current.RollbackTransaction(_oTransaction);
 			}
@@ -77,13 +77,14 @@ namespace LANNEVEL.BrariZo.Database
 		{
 			try
 			{
-				// A failed commit is swallowed as well, so the caller gets no sign that the work
-				// was not saved.
+				// A failed commit is passed on to the caller; CommitTransaction has already closed
+				// the connection and released the lock, so the transaction only counts as finished.
 				DatabaseFunctions.Current.CommitTransaction(_oTransaction);
 			}
 			catch
 			{
-				// ignore
+				_bFinished = true;
+				throw;
 			}
 			_bFinished = true;
 		}
