@@ -148,6 +148,7 @@ namespace LANNEVEL.BrariZo.Database
 							else
 							{
 								parent = pi;
+								pSID.Value = pi;
 							}
 						}
 					}
