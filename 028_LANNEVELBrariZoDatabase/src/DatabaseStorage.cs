@@ -132,6 +132,8 @@ namespace LANNEVEL.BrariZo.Database
     {
 			DatabaseStorageToken	result = new DatabaseStorageToken(article.MessageID, null);
 			BrariZoTransaction		trans = result.Transaction;
+			try
+			{
 
 			DateTimeTZ	dt;
 			try
@@ -271,6 +273,12 @@ namespace LANNEVEL.BrariZo.Database
 			// Nothing is committed here; the writes become visible only when Saved commits the
 			// token's transaction.
 			return result;
+			}
+			catch
+			{
+				result.Dispose();
+				throw;
+			}
     }
 
 		public void Saved(IStorageToken token)
