@@ -402,8 +402,8 @@ namespace LANNEVEL.BrariZo.Database.LAFS
             String strBlockID = key[1];
             String strOffset = key[2];
 
-            // The lock is on the ID table, but loading a block here also adds to _oBlocks, which
-            // GetBlock guards with a different lock.
+            // The lock is on the ID table, and loading a block here also takes the _oBlocks lock
+            // that GetBlock uses, since both collections are changed.
             lock (_oBlocksByID.SyncRoot)
             {
                 Block oBlock = (Block)_oBlocksByID[strBlockID];
@@ -419,9 +419,12 @@ namespace LANNEVEL.BrariZo.Database.LAFS
                     try
                     {
                         oBlock = new Block(this, strBlockFileName);
-                        _oBlocks.Add(oBlock);
-                        _oBlocksByID[oBlock.ID] = oBlock;
-                        _oUnloadedBlocks.Remove(strBlockFileName);
+                        lock (_oBlocks.SyncRoot)
+                        {
+                            _oBlocks.Add(oBlock);
+                            _oBlocksByID[oBlock.ID] = oBlock;
+                            _oUnloadedBlocks.Remove(strBlockFileName);
+                        }
                     }
                     catch (IOException x)
                     {
