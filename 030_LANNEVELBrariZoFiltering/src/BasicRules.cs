@@ -132,9 +132,9 @@ namespace LANNEVEL.BrariZo.Filtering
 			set 
 			{ 
 				_iMaxMessages = value;
-				// Setting the size throws away every stored hash, but the next write position is
-				// kept.
+				// Setting the size throws away every stored hash and restarts the write position.
 				_strRecentMessages = new string[MaxMessages]; 
+				_iNextMessage = 0;
 			}
 		}
 
