@@ -101,7 +101,7 @@ namespace LANNEVEL.BrariZo.Filtering
 
 			for (int i = 0 ; i < clientAddress.Length ; i++)
 			{
-				if (_oNetAddress == IPAddress.Any)
+				if (IPAddress.Any.Equals(_oNetAddress))
 				{
 					if ((clientAddress[i] & mask[i]) != clientAddress[i])
 					{
