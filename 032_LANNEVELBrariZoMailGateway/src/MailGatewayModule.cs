@@ -152,8 +152,7 @@ namespace LANNEVEL.BrariZo.MailGateway
 
 		public void AfterExecuteCommand(ConnectionData connection)
 		{
-			if (connection.CurrentCommand.PostedArticle != null &&
-				!connection.CurrentCommand.PostedArticle.Body.StartsWith("\x01\r\n"))
+			if (connection.CurrentCommand.PostedArticle != null)
 			{
 				string strMessageID = connection.CurrentCommand.PostedArticle.MessageID;
 				string strNewsgroups = null;
@@ -186,6 +185,11 @@ namespace LANNEVEL.BrariZo.MailGateway
                         }
                     }
                 }
+
+				if (connection.CurrentCommand.PostedArticle.Body.StartsWith("\x01\r\n"))
+				{
+					strNewsgroups = null;
+				}
 
 				if (strNewsgroups != null)
 				{
