@@ -238,9 +238,10 @@ namespace LANNEVEL.BrariZo.MailGateway
 		{
 			try
 			{
+				DateTime runTime = DateTime.Now;
 				lock(this._oDigestLock)
 				{
-					if(this._dtLastDigestSent < DateTime.Now - TimeSpan.FromDays(1) && _strDigest != string.Empty)
+					if(this._dtLastDigestSent < runTime - TimeSpan.FromDays(1) && _strDigest != string.Empty)
 					{
 						// build header
 						string header = string.Format("Subject: {0} Digest vol {1}", this.MailFeed.Name, ++this.DigestCount);
@@ -283,7 +284,7 @@ namespace LANNEVEL.BrariZo.MailGateway
 						}
 
 						// update last digest sent
-						this._dtLastDigestSent = DateTime.Now;
+						this._dtLastDigestSent = runTime;
 
 						// reset digest
 						this._strDigest = string.Empty;
