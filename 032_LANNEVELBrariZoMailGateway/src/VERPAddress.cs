@@ -86,11 +86,15 @@ namespace LANNEVEL.BrariZo.MailGateway
 
 			for (int i = 1; i < strSplit.Length; i++)
 			{
-				// Each segment after the first must contain '=', or Substring is given -1 and
-				// throws.
+				// The segment after the first must contain '=', or Substring is given -1 and
+				// throws; later segments without '=' belong to the value before them.
 				int iPos2 = strSplit[i].IndexOf('=');
 				string strKey = strSplit[i].Substring(0, iPos2);
 				string strValue = strSplit[i].Substring(iPos2 + 1);
+				while (i + 1 < strSplit.Length && strSplit[i + 1].IndexOf('=') < 0)
+				{
+					strValue += "+" + strSplit[++i];
+				}
 
 				oResult.AddParameter(strKey, strValue.Replace('#', '@'));
 			}
