@@ -742,6 +742,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds {
             clone.Groups.EndUpdate();
 
             clone.Interval = Interval;
+            clone.CheckExisting = CheckExisting;
             clone.LastNewGroupsCheck = LastNewGroupsCheck;
             clone.MaxAge = MaxAge;
             clone.MaxOverwrites = MaxOverwrites;
@@ -756,6 +757,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds {
 
         internal void Copy(PullFeed copy, bool resetGroupList) {
             this.Interval = copy.Interval;
+            this.CheckExisting = copy.CheckExisting;
             this.MaxAge = copy.MaxAge;
             this.MaxOverwrites = copy.MaxOverwrites;
             this.MaxTimeouts = copy.MaxTimeouts;
