@@ -70,7 +70,7 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 			_oRemoved = new ArrayList();
 			// Starts at zero so workers block in GetArticle until QueueArticle releases it.
 			_oSemaphore = new Semaphore(0, int.MaxValue);
-			_oSending = new ArrayList();
+			_oSending = ArrayList.Synchronized(new ArrayList());
 
 			_strWildmat = string.Empty;
 			_strPath = string.Empty;
@@ -264,9 +264,16 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 			if ( _oQueue.Count > 0 || _oSending.Count > 0 )
 			{
 				_oBacklog = new StringCollection();
+				lock ( _oQueue.SyncRoot ) lock ( _oRemoved.SyncRoot )
 				while ( _oQueue.Count > 0 )
 				{
+					_oSemaphore.WaitOne(0);
 					NewsArticle article = (NewsArticle) _oQueue.Dequeue();
+					if ( _oRemoved.Contains(article) )
+					{
+						_oRemoved.Remove(article);
+						continue;
+					}
 					_oBacklog.Add(article.MessageID);
 				}
 				foreach ( NewsArticle sending in _oSending )
@@ -402,7 +409,10 @@ namespace LANNEVEL.BrariZo.NewsFeeds
 				_oRetryAttempts.Add(article, 1);
 			}
 
-			_oQueue.Enqueue(article);
+			lock ( _oQueue.SyncRoot )
+			{
+				_oQueue.Enqueue(article);
+			}
 			// After a retry the article returns to the queue, so it is taken off the sending list
 			// to avoid listing it twice in the backlog.
 			_oSending.Remove(article);
