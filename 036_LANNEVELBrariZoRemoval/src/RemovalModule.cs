@@ -87,6 +87,9 @@ namespace LANNEVEL.BrariZo.Removal {
 				}
 				bool keyMatches = false;
 				foreach (string articleLock in articleLocks) {
+					if (articleLock.IndexOf(":") < 0) {
+						continue;
+					}
 					string lockType = articleLock.Substring(0, articleLock.IndexOf(":")).Trim();
 					string lockValue = articleLock.Substring(articleLock.IndexOf(":") + 1).Trim();
 					foreach (string computedLock in locks) {
@@ -267,7 +270,7 @@ namespace LANNEVEL.BrariZo.Removal {
 		}
 
 		private string ComputeCancelLock(string key) {
-			string prefix = key.Substring(0, key.IndexOf(":"));
+			string prefix = key.IndexOf(":") < 0 ? "" : key.Substring(0, key.IndexOf(":"));
 			string ckey = key.Substring(key.IndexOf(":") + 1);
 			lock (_oSHA1) {
 				ckey = Convert.ToBase64String(_oSHA1.ComputeHash(Encoding.UTF8.GetBytes(ckey)));
