@@ -248,6 +248,10 @@ namespace LANNEVEL.BrariZo.Storage
 
 		public ThreadOverview GetThreadFromArticle(int index)
 		{
+			// Reads move the shared file position, so they take the exclusive lock as the
+			// collections do.
+			using (new WriterLock(_oLock))
+			{
 			OverviewRecord original = ReadOverview(index);
 			// A root is its own thread, so it is not read twice.
 			OverviewRecord threadParent = original.Thread == index ? original : ReadOverview(original.Thread);
@@ -272,6 +276,7 @@ namespace LANNEVEL.BrariZo.Storage
 			// NumDecendents counts all replies in the thread, not only direct children.
 			result.NumReplies = threadParent.NumDecendents;
 			return result;
+			}
 		}
 
 		#endregion
@@ -396,6 +401,7 @@ namespace LANNEVEL.BrariZo.Storage
 						// same record.
 						threadOverview = ReadOverview(threadOverview.Overview.Index);
 						threadOverview.PrevSiblingByDate = _iLastThreadByReplyDate;
+						threadOverview.NextSiblingByDate = 0;
 						WriteOverview(threadOverview);
 
 						_iLastThreadByReplyDate = new_record.Thread;
@@ -578,9 +584,12 @@ namespace LANNEVEL.BrariZo.Storage
 					if (deleted.Parent != 0)
 					{
 						OverviewRecord deletedParent = ReadOverview(deleted.Parent);
-						// The parent's first child is set to the deleted record's next sibling.
-						deletedParent.FirstChild = deleted.NextSibling;
-						WriteOverview(deletedParent);
+						// If the deleted record was the parent's first child, its next sibling takes that place.
+						if (deletedParent.FirstChild == index)
+						{
+							deletedParent.FirstChild = deleted.NextSibling;
+							WriteOverview(deletedParent);
+						}
 						if (deleted.NextSibling != 0)
 						{
 							OverviewRecord deletedNextSibling = ReadOverview(deleted.NextSibling);
