@@ -348,13 +348,14 @@ namespace LANNEVEL.BrariZo.Storage
 				_oStorage				= storage;
 				_strNewsgroup			= newsgroup;
 
+				IArticleIndexLookup	oLookup	= _oStorage.ArticleLookup;
 				lock(_oStorage._oNewsgroupDetails)
 				{
 					if (!_oStorage._oNewsgroupDetails.TryGetValue(newsgroup, out _oNewsgroup))
 					{
 						// Creating the handle under the lock ensures only one TradIndexNewsgroup
 						// exists per group name.
-						_oNewsgroup = new TradIndexNewsgroup(_oStorage.GetDirectory(newsgroup), newsgroup, _oStorage.ArticleLookup);
+						_oNewsgroup = new TradIndexNewsgroup(_oStorage.GetDirectory(newsgroup), newsgroup, oLookup);
 						_oStorage._oNewsgroupDetails.Add(newsgroup, _oNewsgroup);
 					}
 					_oNewsgroup.UsageCount++;
