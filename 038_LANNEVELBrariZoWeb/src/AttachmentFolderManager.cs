@@ -133,7 +133,7 @@ namespace LANNEVEL.BrariZo.Web
 				path = path.Substring(VirtualRoot.Length);
 
 			string strValue = Path.GetFullPath(Path.Combine(PhysicalRoot, path));
-			if(strValue.StartsWith(PhysicalRoot))
+			if(strValue.StartsWith(PhysicalRoot + Path.DirectorySeparatorChar))
 				return strValue;
 			return null;
 		}
@@ -161,10 +161,9 @@ namespace LANNEVEL.BrariZo.Web
 			{
 				if (_oDirectoriesBySession.TryGetValue(session, out list))
 				{
-					// The folder is deleted only when the session has a list, even if the path is
-					// not in it.
-					list.Remove(path);
-					DeleteDirectoryAndFiles(physicalPath);
+					// The folder is deleted only when it is listed for the session.
+					if (list.Remove(physicalPath.Substring(PhysicalRoot.Length + 1)))
+						DeleteDirectoryAndFiles(physicalPath);
 				}
 			}
 		}
