@@ -215,7 +215,7 @@ namespace LANNEVEL.BrariZo.Web
 		private void PostAuthenticateRequest(Object sender, EventArgs e)
 		{
 			//Check to see if user has already logged in
-			if (HttpContext.Current.User != null && HttpContext.Current.User.Identity.Name != Current.UserName && HttpContext.Current.User.Identity.Name == "" && Current.UserName != null)
+			if (HttpContext.Current.User != null && HttpContext.Current.User.Identity.Name != Current.UserName && Current.UserName != null)
 			{
 				//Logged in with a mismatching user name, remove connection for session and restart over
 				HttpCookie oResponseCookie = HttpContext.Current.Request.Cookies[CONNECTION_NAME];
