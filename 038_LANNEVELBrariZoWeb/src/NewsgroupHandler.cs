@@ -170,12 +170,13 @@ namespace LANNEVEL.BrariZo.Web
 							switch (iResponseCode)
 							{
 							case ResponseCode.ArticleRetrieved: 
-								// The attachment path ends in "/attachments/N", never in the
-								// message number, so the redirect check below does not fire after
-								// an attachment is sent.
+								// The attachment path ends in "/attachments/N", which may equal
+								// the message number, so the request ends here once an
+								// attachment is sent.
 								if (iAttachmentIndex != -1) {
 									this.SendAttachment(oApplication, iAttachmentIndex);
 									oApplication.CompleteRequest();
+									return;
 								}
 								// A bare message address such as "/comp.lang/42" or
 								// "/comp.lang/42/" is redirected to "/comp.lang/42/Subject.html"
@@ -261,9 +262,9 @@ namespace LANNEVEL.BrariZo.Web
 		private void SendAttachment(HttpApplication app, int index)
 		{
 			NewsArticle oArticle = BrariZoSession.Current.CurrentResponse.RetrievedArticle;
-			// Attachment positions run from 0, so a count equal to the index still passes this
-			// check and reaches the indexer.
-			if (oArticle == null || oArticle.ClientArticle.Attachments.Count < index) {
+			// Attachment positions run from 0, so a count equal to the index is also out of
+			// range.
+			if (oArticle == null || oArticle.ClientArticle.Attachments.Count <= index) {
 				app.Context.Response.StatusCode = (int) System.Net.HttpStatusCode.NotFound;
 				return;
 			}
