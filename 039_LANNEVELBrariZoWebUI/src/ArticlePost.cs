@@ -145,11 +145,6 @@ namespace LANNEVEL.BrariZo.Web.UI
             this._oTextBox.Rows = 10;
             this._oTextBox.Attributes.Add("wrap", "hard");
             this.Controls.Add(this._oTextBox);
-
-            if (!this._bValid)
-            {
-                this.Controls.Add(new LiteralControl("<p style=\"color: red\">" + HttpUtility.HtmlEncode(this._strTimeoutMessage) + "</p>"));
-            }
         }
 
         protected override void OnPreRender(EventArgs e)
@@ -163,6 +158,10 @@ namespace LANNEVEL.BrariZo.Web.UI
             else
             {
                 this.Controls.Remove(this._oHtmlEditor);
+            }
+            if (!this._bValid)
+            {
+                this.Controls.Add(new LiteralControl("<p style=\"color: red\">" + HttpUtility.HtmlEncode(this._strTimeoutMessage) + "</p>"));
             }
             base.OnPreRender(e);
         }
@@ -256,7 +255,7 @@ namespace LANNEVEL.BrariZo.Web.UI
                 }
                 else
                 {
-                    x = value.ToString();
+                    x = Convert.ToString(value);
                 }
                 return HttpUtility.HtmlEncode(x);
             });
@@ -494,7 +493,7 @@ namespace LANNEVEL.BrariZo.Web.UI
                     // The Content-ID must match the "cid:" references written into the HTML. For
                     // example, a link ending in ".../pic%20a.png" becomes "cid:pic%20a.png", and
                     // the file "pic a.png" gets the Content-ID <pic%20a.png>.
-                    attachment.ContentID = "<" + HttpUtility.UrlEncode(attachment.FileName) + ">";
+                    attachment.ContentID = "<" + HttpUtility.UrlPathEncode(attachment.FileName) + ">";
                     attachment.Data = File.ReadAllBytes(file);
                     body.Parts.Add(attachment);
                 }
