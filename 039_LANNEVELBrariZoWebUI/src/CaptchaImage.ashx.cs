@@ -4,7 +4,7 @@ using System.Drawing;
 
 namespace LANNEVEL.BrariZo.Web.UI
 {
-	public class CaptchaImageHandler : IHttpHandler
+	public class CaptchaImageHandler : IHttpHandler, System.Web.SessionState.IReadOnlySessionState
 	{
 		public void ProcessRequest( HttpContext context )
 		{
