@@ -1,11 +1,12 @@
 using System;
 using System.Web;
 using System.IO;
+using System.Web.SessionState;
 using LANNEVEL.Common.Media;
 
 namespace LANNEVEL.BrariZo.Web.UI
 {
-	public class CaptchaSoundHandler : IHttpHandler
+	public class CaptchaSoundHandler : IHttpHandler, IReadOnlySessionState
 	{
 		public void ProcessRequest( HttpContext context )
 		{
