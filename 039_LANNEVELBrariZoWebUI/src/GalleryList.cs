@@ -222,6 +222,10 @@ namespace LANNEVEL.BrariZo.Web.UI
                                 // emitted as markup.
                                 subject = String.Format("<a href=\"{0}\">{1}</a>", uri, HttpUtility.HtmlEncode(subject));
                             }
+                            else
+                            {
+                                subject = HttpUtility.HtmlEncode(subject);
+                            }
 
                             cell = new UltraGridCell();
                             cell.Key = "LastPost";
