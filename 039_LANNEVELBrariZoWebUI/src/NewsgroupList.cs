@@ -72,7 +72,7 @@ namespace LANNEVEL.BrariZo.Web.UI
 				}
 			}
 			else if (iListType == NewsgroupGroupingType.Manual) {
-				for (int i = 1; i < strForumList.Length-1; i++) {
+				for (int i = 1; i < strForumList.Length-1; i += 2) {
 					_oGroups.Add(new NewsgroupGrouping(strForumList[i], strForumList[i+1]));
 				}
 			}
