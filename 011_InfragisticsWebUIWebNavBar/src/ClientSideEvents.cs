@@ -574,12 +574,26 @@ namespace Infragistics.WebUI.WebNavBar
 			if(passin == this)
 				return this;
 	
-			// Only these four values are copied. All the move, insert and delete handlers keep
-			// whatever this instance already held.
 			Click = passin.Click;
 			Initialize = passin.Initialize;
 			MouseOver = passin.MouseOver;
 			MouseOut = passin.MouseOut;
+			BeforeMoveToStart = passin.BeforeMoveToStart;
+			AfterMoveToStart = passin.AfterMoveToStart;
+			BeforeMoveBackward = passin.BeforeMoveBackward;
+			AfterMoveBackward = passin.AfterMoveBackward;
+			BeforeMovePrev = passin.BeforeMovePrev;
+			AfterMovePrev = passin.AfterMovePrev;
+			BeforeMoveNext = passin.BeforeMoveNext;
+			AfterMoveNext = passin.AfterMoveNext;
+			BeforeMoveForward = passin.BeforeMoveForward;
+			AfterMoveForward = passin.AfterMoveForward;
+			BeforeMoveToEnd = passin.BeforeMoveToEnd;
+			AfterMoveToEnd = passin.AfterMoveToEnd;
+			BeforeInsertRow = passin.BeforeInsertRow;
+			AfterInsertRow = passin.AfterInsertRow;
+			BeforeDeleteRow = passin.BeforeDeleteRow;
+			AfterDeleteRow = passin.AfterDeleteRow;
 
 			return this;
 		}
