@@ -1078,7 +1078,8 @@ namespace LANNEVEL.BrariZo.Upgrade
 			{
 				XmlDocument settings = new XmlDocument();
 				settings.Load(filename);
-				XmlNodeList nl = settings.SelectNodes(@"/MailGatewaySettings/GlobalLists/Feeds/MailFeed");
+				// A copy of the list, since each element is moved out of the document below.
+				List<XmlElement> nl = new List<XmlElement>(System.Linq.Enumerable.Cast<XmlElement>(settings.SelectNodes(@"/MailGatewaySettings/GlobalLists/Feeds/MailFeed")));
 				foreach (XmlElement element in nl)
 				{
 					using (SelectMailFeedServerForm form = new SelectMailFeedServerForm(element))
