@@ -53,9 +53,9 @@ namespace LANNEVEL.BrariZo.Upgrade.Converters
         {
             filename = Path.GetFullPath(filename);
             
-            // This is a plain string prefix test after normalisation. For example, with a V4 path
-            // of C:\Old, C:\Old\a.xml becomes the V5 path plus \a.xml.
-            if (filename.StartsWith(_strV4Path))
+            // This is a prefix test after normalisation that needs a separator after the V4 path.
+            // For example, with a V4 path of C:\Old, C:\Old\a.xml becomes the V5 path plus \a.xml.
+            if (filename == _strV4Path || filename.StartsWith(_strV4Path.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar))
             {
                 // Change the filename.
                 string converted = _strV5Path + filename.Substring(_strV4Path.Length);
