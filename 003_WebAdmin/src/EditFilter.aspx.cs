@@ -113,9 +113,11 @@ public partial class Filtering_EditFilter : System.Web.UI.Page
         e.Row.Cells.FromKey("Details").Text = "Edit Rule";
         
         // Every row after the first is prefixed with "and", since all rules or actions apply
-        // together; the existing text is HTML-encoded first.
+        // together; the existing text of every row is HTML-encoded.
         if (e.Row.Index > 0)
             e.Row.Cells.FromKey("Description").Text = "<b>and</b> " + System.Web.HttpUtility.HtmlEncode(e.Row.Cells.FromKey("Description").Text);
+        else
+            e.Row.Cells.FromKey("Description").Text = System.Web.HttpUtility.HtmlEncode(e.Row.Cells.FromKey("Description").Text);
     }
 
     protected void RulesUltraWebGrid_DeleteRow(object sender, Infragistics.WebUI.UltraWebGrid.RowEventArgs e)
@@ -158,6 +160,8 @@ public partial class Filtering_EditFilter : System.Web.UI.Page
         
         if (e.Row.Index > 0)
             e.Row.Cells.FromKey("Description").Text = "<b>and</b> " + System.Web.HttpUtility.HtmlEncode(e.Row.Cells.FromKey("Description").Text);
+        else
+            e.Row.Cells.FromKey("Description").Text = System.Web.HttpUtility.HtmlEncode(e.Row.Cells.FromKey("Description").Text);
     }
 
     protected void ActionsUltraWebGrid_DeleteRow(object sender, Infragistics.WebUI.UltraWebGrid.RowEventArgs e)
