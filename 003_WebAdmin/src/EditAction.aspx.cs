@@ -66,6 +66,7 @@ public partial class Filtering_EditAction : System.Web.UI.Page
             }
 
             Session[ACTION] = action;
+            ViewState["ActionID"] = action.ID;
             ActionTypeDropDownList.SelectedValue = action.Type;
 
             UpdatePropertiesDisplay();
@@ -108,10 +109,12 @@ public partial class Filtering_EditAction : System.Web.UI.Page
 
         Filter filter = (Filter)Session[FILTER];
         bool added = true;
+        // An action opened for editing keeps its original ID even if its type was changed.
+        Guid targetId = ViewState["ActionID"] != null ? (Guid)ViewState["ActionID"] : _oEditor.FilterItem.ID;
         for (int i = 0; i < filter.Actions.Length; i++)
         {
             FilterItem item = filter.Actions[i];
-            if (item.ID == _oEditor.FilterItem.ID)
+            if (item.ID == targetId)
             {
                 added = false;
                 filter.Actions[i] = _oEditor.FilterItem;
