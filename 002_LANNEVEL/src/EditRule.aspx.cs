@@ -91,6 +91,7 @@ public partial class Filtering_EditRule : System.Web.UI.Page
             {
                 // Edit the selected item
                 Session[RULE] = oItem;
+                ViewState["RuleID"] = oItem.ID;
                 // Selecting the type before building the editor keeps the dropdown in step with
                 // the edited rule; setting SelectedValue does not raise SelectedIndexChanged, so
                 // the rule is not replaced.
@@ -155,10 +156,12 @@ public partial class Filtering_EditRule : System.Web.UI.Page
         // Stays true only when no existing rule has this ID, meaning the rule was created on this
         // page and must be appended.
         bool bDone = true;
+        // A rule opened for editing keeps its original ID even if its type was changed.
+        Guid oTargetId = ViewState["RuleID"] != null ? (Guid) ViewState["RuleID"] : _oEditor.FilterItem.ID;
         for (int i = 0; i < oParent.Rules.Length; i++)
         {
             FilterItem oItem = oParent.Rules[i];
-            if (oItem.ID == _oEditor.FilterItem.ID)
+            if (oItem.ID == oTargetId)
             {
                 bDone = false;
                 oParent.Rules[i] = _oEditor.FilterItem;
