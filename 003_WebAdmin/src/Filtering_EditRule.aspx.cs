@@ -59,6 +59,7 @@ public partial class Filtering_EditRule : System.Web.UI.Page
 			}
 			
 			Session[RULE] = rule;
+			ViewState["RuleID"] = rule.ID;
 
 			this.RuleTypeDropDownList.SelectedValue = rule.Type;
 			
@@ -99,10 +100,12 @@ public partial class Filtering_EditRule : System.Web.UI.Page
 
 		Filter filter = (Filter)Session[FILTER];
 		bool found = true;
+		// A rule opened for editing keeps its original ID even if its type was changed.
+		Guid targetId = ViewState["RuleID"] != null ? (Guid)ViewState["RuleID"] : _oEditor.FilterItem.ID;
 		for(int i = 0 ; i < filter.Rules.Length; i++)
 		{
 			FilterItem item = filter.Rules[i];
-			if(item.ID == _oEditor.FilterItem.ID)
+			if(item.ID == targetId)
 			{
 				found = false;
 				filter.Rules[i] = _oEditor.FilterItem;
