@@ -122,6 +122,8 @@ public class HostSiteMapProvider : SiteMapProvider
 
         foreach (XmlNode child in data.ChildNodes)
         {
+            if (child.NodeType != XmlNodeType.Element)
+                continue;
             AddSiteMapNode(node, child);
         }
     }
@@ -166,10 +168,13 @@ public class HostSiteMapProvider : SiteMapProvider
     {
         SiteMapNodeCollection collection;
 
-        if (!_oChildNodes.TryGetValue(node, out collection))
+        lock (_oChildNodes)
         {
-            collection = new SiteMapNodeCollection();
-            _oChildNodes.Add(node, collection);
+            if (!_oChildNodes.TryGetValue(node, out collection))
+            {
+                collection = new SiteMapNodeCollection();
+                _oChildNodes.Add(node, collection);
+            }
         }
 
         return collection;
