@@ -104,7 +104,8 @@ public class ArticlesService : System.Web.Services.WebService {
     }
     public Article GetArticleByIndex(LANNEVEL.BrariZo.Common.Newsgroup newsgroup, int index) {
         // The index is an article number in the newsgroup's article collection.
-        return new Article(newsgroup.Articles[index]);
+        NewsArticle article = newsgroup.Articles[index];
+        return article == null ? null : new Article(article);
     }
 
     [WebMethod]
@@ -112,7 +113,8 @@ public class ArticlesService : System.Web.Services.WebService {
         return GetAttachmentContentByIndex(CoreService.Current.NewsgroupCache[newsgroup], index, attachment);
     }
     public byte[] GetAttachmentContentByIndex(LANNEVEL.BrariZo.Common.Newsgroup newsgroup, int index, Attachment attachment) {
-        return GetAttachmentContent(newsgroup.Articles[index], attachment);
+        NewsArticle article = newsgroup.Articles[index];
+        return article == null ? null : GetAttachmentContent(article, attachment);
     }
 
     [WebMethod]
