@@ -400,7 +400,7 @@ public partial class ConfigWizard_Default : System.Web.UI.Page
         {
             // Same connect probe as the NNTP validator; note it can block for the connect timeout
             // when nothing answers.
-            using (TcpClient tcp = new TcpClient(ipAddress, port))
+            using (TcpClient tcp = new TcpClient(ipAddress == IPAddress.Any.ToString() ? IPAddress.Loopback.ToString() : ipAddress, port))
             {
                 // Can connect to port, so it is in use. This isn't valid
                 tcp.Close();
