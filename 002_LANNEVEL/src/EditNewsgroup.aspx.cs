@@ -136,8 +136,7 @@ public class Newsgroups_EditNewsgroup : System.Web.UI.Page
         {
             group.Status = GroupStatus.Active;
         }
-        // Only Forum and Blog are written back. When media library or binaries is selected, the
-        // group keeps the type it was loaded with.
+        // The checked type is written back.
         if (forumRadioButton.Checked)
         {
             group.Type = NewsgroupType.Forum;
@@ -145,6 +144,14 @@ public class Newsgroups_EditNewsgroup : System.Web.UI.Page
         else if (blogRadioButton.Checked)
         {
             group.Type = NewsgroupType.Blog;
+        }
+        else if (mediaLibraryRadioButton.Checked)
+        {
+            group.Type = NewsgroupType.MediaLibrary;
+        }
+        else if (binariesRadioButton.Checked)
+        {
+            group.Type = NewsgroupType.Binaries;
         }
         newsgroups.UpdateNewsgroup(group);
 
