@@ -122,7 +122,12 @@ public class Controls_DirectoryBrowser : System.Web.UI.UserControl {
                 Node node = e.Node.Nodes.Add(System.IO.Path.GetFileName(d));
                 node.DataPath = d.Replace("\\", "\\\\");			// set a unique path value
                 node.DataKey = d.Replace("\\", "\\\\");			// setting Datakey is used to track the last loaded path, not required for unique path calculation
-                node.ShowExpand = Directory.GetDirectories(d).Length > 0 || (!string.IsNullOrEmpty(FileExtension) && Directory.GetFiles(d, "*" + FileExtension).Length > 0);	//determine if the node needs a collapse option.
+                try {
+                    node.ShowExpand = Directory.GetDirectories(d).Length > 0 || (!string.IsNullOrEmpty(FileExtension) && Directory.GetFiles(d, "*" + FileExtension).Length > 0);	//determine if the node needs a collapse option.
+                }
+                catch(UnauthorizedAccessException) {
+                    node.ShowExpand = false;
+                }
             }
             if(!string.IsNullOrEmpty(FileExtension)) {
                 foreach(string f in files) {
