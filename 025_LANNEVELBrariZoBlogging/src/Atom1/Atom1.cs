@@ -132,8 +132,9 @@ namespace LANNEVEL.BrariZo.Blogging.Atom1 {
         }
 
         private static string GetBodyPart(contentType content) {
-            // A bare type such as "html" becomes "text/html".
-            string msg = String.Format("Content-Type: {0}{1}{2}", (content.type.IndexOf("/") == -1 ? "text/" : String.Empty), content.type, "\r\n");
+            // A bare type such as "html" becomes "text/html"; bare "text" becomes text/plain and
+            // bare "xhtml" text/html.
+            string msg = String.Format("Content-Type: {0}{1}{2}", (content.type.IndexOf("/") == -1 ? "text/" : String.Empty), (content.type == "text" ? "plain" : (content.type == "xhtml" ? "html" : content.type)), "\r\n");
             msg += "Transfer-Encoding: base64\r\n\r\n";
 
             string encoded = Convert.ToBase64String(Atom1.DecodeBodyPart(content));
