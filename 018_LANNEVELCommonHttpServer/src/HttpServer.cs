@@ -465,7 +465,7 @@ namespace LANNEVEL.Common.HttpServer
 			get
 			{
 				string sVal=GetRequestHeader("Transfer-Encoding");
-				return sVal=="chunked";
+				return string.Equals(sVal,"chunked",StringComparison.OrdinalIgnoreCase);
 			}
 		}
 
