@@ -132,7 +132,7 @@ namespace LANNEVEL.BrariZo.Filtering
 		/// <returns>A string representation of the IP address rule</returns>
 		public override string ToString()
 		{
-			if (_oNetAddress == IPAddress.Any)
+			if (IPAddress.Any.Equals(_oNetAddress))
 			{
 				return "the user is connected from a computer not matching the IP mask " + IPMask.ToString();
 			}
