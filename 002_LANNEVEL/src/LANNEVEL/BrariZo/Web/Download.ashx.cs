@@ -36,7 +36,7 @@ namespace LANNEVEL.BrariZo.Web
 
 			string strFullName = oLogService.GetLogFileName(dtDate);
 
-			if (string.IsNullOrEmpty(strFullName))
+			if (string.IsNullOrEmpty(strFullName) || !System.IO.File.Exists(strFullName))
 			{
 				context.Response.StatusCode = 404;
 				return;
