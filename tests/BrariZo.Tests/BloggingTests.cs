@@ -228,6 +228,8 @@ namespace BrariZo.Tests
                         Thread.Sleep(100);
                     }
                     Assert.Equal(5, oGroup.ArticleCount);
+                    // Atom 1.0's bare "text" is plain text.
+                    Assert.StartsWith("text/plain", Enumerable.Range(1, 5).Select(i => oGroup.Articles[i]).Single(a => a.Subject == "Atom 1.0 item").GetSingleHeaderString("Content-Type"));
 
                     string strCall = "<?xml version=\"1.0\"?><methodCall><methodName>metaWeblog.newPost</methodName><params>" +
                         "<param><value>blog.closed</value></param><param><value><string>ann</string></value></param>" +
@@ -276,7 +278,7 @@ namespace BrariZo.Tests
             const string GROUP = "blog.pushed";
             _oCore.Server.Newsgroups.Add(CoreService.Current.NewsgroupCache.Add(GROUP, "Pushed blog", GroupStatus.Active));
             using (BlogServer oBlog = new BlogServer(path => path == "/atom"
-                ? "<entry><id>tag:blog.example,2026:7</id></entry>"
+                ? "<entry xmlns=\"http://purl.org/atom/ns#\"><id>tag:blog.example,2026:7</id></entry>"
                 : "<?xml version=\"1.0\"?><methodResponse><params><param><value><string>7</string></value></param></params></methodResponse>"))
             {
                 BlogFeed oAtom = new BlogFeed();

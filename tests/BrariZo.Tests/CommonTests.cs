@@ -170,9 +170,11 @@ namespace BrariZo.Tests
             oEndPoint.Port = iPort;
             oServer.BindTo(oEndPoint);
             string sPath = null;
+            string sBody = null;
             oServer.ProcessRequest = delegate(Request request)
             {
                 sPath = request.HttpVerb + " " + request.RawUrl;
+                sBody = request.RawData == null ? null : Encoding.ASCII.GetString(request.RawData);
                 request.SendData("HTTP/1.0 200 OK\r\nContent-Type: text/plain\r\nContent-Length: 5\r\n\r\nhello");
                 request.FlushResponse(true);
                 request.CloseConnection();
@@ -184,13 +186,24 @@ namespace BrariZo.Tests
                 {
                     Assert.Equal("hello", oClient.DownloadString("http://127.0.0.1:" + iPort + "/page?x=1"));
                 }
+                Assert.Equal("GET /page?x=1", sPath);
+
+                // A chunked body, its size in hex and its header name in lower case, reaches the
+                // request whole.
+                using (TcpClient oClient = new TcpClient("127.0.0.1", iPort))
+                {
+                    byte[] aRequest = Encoding.ASCII.GetBytes("POST /form HTTP/1.1\r\nHost: x\r\ntransfer-encoding: chunked\r\n\r\n" +
+                        "1a\r\nabcdefghijklmnopqrstuvwxyz\r\n0\r\n\r\n");
+                    oClient.GetStream().Write(aRequest, 0, aRequest.Length);
+                    Assert.EndsWith("hello", new StreamReader(oClient.GetStream()).ReadToEnd());
+                }
+                Assert.Equal("POST /form", sPath);
+                Assert.Equal("abcdefghijklmnopqrstuvwxyz", sBody);
             }
             finally
             {
                 oServer.Stop();
             }
-
-            Assert.Equal("GET /page?x=1", sPath);
         }
     }
 }

@@ -68,6 +68,11 @@ namespace BrariZo.Tests
 
             Assert.Equal(ResponseCode.NewsgroupList, oConnection.CurrentResponse.ResponseCode);
             Assert.Equal(new string[] { "comp.lang.csharp 0 1 y" }, oLines.Text.ToArray());
+
+            // "?" stands for exactly one character.
+            oLines = new Lines();
+            Run("LIST ACTIVE comp.os.linux?", oLines);
+            Assert.Empty(oLines.Text);
         }
     }
 }

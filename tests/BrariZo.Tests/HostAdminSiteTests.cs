@@ -87,8 +87,9 @@ namespace BrariZo.Tests
                 Assert.Contains("test.two", oAdmin.Get("/Newsgroups/Default.aspx"));
                 Assert.Contains("Created new newsgroup test.two", oAdmin.Get("/EventLog/Default.aspx"));
                 oAdmin.Get("/Newsgroups/EditNewsgroup.aspx?name=test.two");
-                oAdmin.Post("saveButton", "descriptionTextBox", "Edited group");
+                oAdmin.Post("saveButton", "descriptionTextBox", "Edited group", "Type", "mediaLibraryRadioButton");
                 Assert.Contains("Edited group", oAdmin.Get("/Newsgroups/Default.aspx"));
+                Assert.Contains("value=\"mediaLibraryRadioButton\" checked", oAdmin.Get("/Newsgroups/EditNewsgroup.aspx?name=test.two"));
 
                 // A user added to the Administrators group may log in; a permission for the group
                 // is kept under the group's name.

@@ -83,6 +83,7 @@ namespace BrariZo.Tests
             MailFeed oFeed = List("list", "mail.list", "list@example.org");
             oFeed.SubjectTag = "[list]";
             oFeed.PushFeed.Recipients.Add("gone@example.org");
+            oFeed.PushFeed.Recipients.Add("gone+tag@example.org");
             WithList(oFeed, iPort, () =>
             {
                 Smtp oClient = new Smtp("127.0.0.1", iPort, null, null);
@@ -91,6 +92,24 @@ namespace BrariZo.Tests
 
                 oClient.SendRaw("mailer-daemon@example.org", "list+bounce=gone#example.org@example.org", null, Mail("<3.list@example.org>", "Undeliverable"));
                 Assert.False(oFeed.PushFeed.Recipients.Contains("gone@example.org"));
+                oClient.SendRaw("mailer-daemon@example.org", "list+bounce=gone+tag#example.org@example.org", null, Mail("<5.list@example.org>", "Undeliverable"));
+                Assert.False(oFeed.PushFeed.Recipients.Contains("gone+tag@example.org"));
+
+                // In one session the second message has only its own recipients: with its one
+                // refused, DATA is out of sequence.
+                using (TcpClient oRaw = new TcpClient("127.0.0.1", iPort))
+                using (StreamReader oIn = new StreamReader(oRaw.GetStream()))
+                using (StreamWriter oOut = new StreamWriter(oRaw.GetStream()) { AutoFlush = true, NewLine = "\r\n" })
+                {
+                    string strReply = oIn.ReadLine();
+                    foreach (string strLine in new[] { "HELO test", "MAIL FROM:<bob@example.org>", "RCPT TO:<list@example.org>", "DATA",
+                        Mail("<4.list@example.org>", "Again") + ".", "MAIL FROM:<bob@example.org>", "RCPT TO:<other@example.org>", "DATA" })
+                    {
+                        oOut.WriteLine(strLine);
+                        strReply = oIn.ReadLine();
+                    }
+                    Assert.StartsWith("503", strReply);
+                }
             });
 
             NewsArticle oArticle = CoreService.Current.Storage.Load("<1.list@example.org>");

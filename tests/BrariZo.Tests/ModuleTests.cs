@@ -136,6 +136,7 @@ namespace BrariZo.Tests
                 oFilters.Add(Filter("crossposted", new CrossPostingRule { MaxNewsgroups = 2 }));
                 oFilters.Add(Filter("header", new HeaderRule { Header = "Subject", Value = "WIN", Comparison = LANNEVEL.BrariZo.Filtering.StringComparison.Contains }));
                 oFilters.Add(Filter("newsgroup", new NewsgroupRule { Newsgroups = "filter.banned" }));
+                oFilters.Add(Filter("ip", new IPAddressRule { NetworkAddress = "0.0.0.0" }));
                 Filter oEdit = Filter(null, new NewsgroupRule { Newsgroups = "filter.*" });
                 oEdit.Reject = false;
                 oEdit.Actions.Add(new AddHeaderAction { Header = "X-Filtered", Value = "yes" });

@@ -222,6 +222,9 @@ namespace BrariZo.Tests
                     Assert.Contains("Second body", strThread);
                     // A bare article number is sent on to the readable address of its subject.
                     Assert.Contains("Second body", Page(strUrl + "web.talk/2"));
+                    // An attachment past the article's last is not found.
+                    WebException oNoAttachment = Assert.Throws<WebException>(() => Page(strUrl + "web.talk/1/attachments/0"));
+                    Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)oNoAttachment.Response).StatusCode);
                     // A reply found by its words links to the start of its thread.
                     Assert.Contains("<a href=\"web.talk/1/Opening-words.html\">Re: Opening words</a>", Page(strUrl + "Search.aspx?q=body"));
                     Assert.DoesNotContain("Keeper", Page(strUrl + "Search.aspx?q=lighthouse"));

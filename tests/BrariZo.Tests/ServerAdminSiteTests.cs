@@ -267,10 +267,33 @@ namespace BrariZo.Tests
             LogIn();
             PostBack("Newsgroups/EditNewsgroup.aspx?name=site.edit", Open("Newsgroups/EditNewsgroup.aspx?name=site.edit", null),
                 Field("nameTextBox", "site.edit") + Field("friendlyNameTextBox", "Edited") + Field("descriptionTextBox", "Now moderated") +
-                Field("Status", "moderatedRadioButton") + Field("Type", "forumRadioButton") + Field("saveButton", "Save"));
+                Field("Status", "moderatedRadioButton") + Field("Type", "binariesRadioButton") + Field("saveButton", "Save"));
             Newsgroup oGroup = CoreService.Current.NewsgroupCache["site.edit"];
             Assert.Equal("Edited", oGroup.FriendlyName);
             Assert.Equal(GroupStatus.Moderated, oGroup.Status);
+            Assert.Equal(NewsgroupType.Binaries, oGroup.Type);
+        }
+
+        [Fact]
+        public void SubscriberAddedOnTheListPageIsSaved()
+        {
+            MailGatewaySettings.ServerSetting oLists = (MailGatewaySettings.ServerSetting)MailGatewayTests._oModule.Settings[_oCore.Server];
+            MailFeed oFeed = oLists.Feeds.CreateNew();
+            oFeed.Name = "saved";
+            oFeed.Newsgroup = "site.saved";
+            oLists.Feeds.Add(oFeed);
+            try
+            {
+                LogIn();
+                string strPage = "MailingLists/Subscribers.aspx?id=" + oFeed.ID;
+                PostBack(strPage, Open(strPage, null), Field("SubscribeTextBox", "sam@example.org") + Field("AddSubscriberButton", "Subscribe"));
+                Assert.Contains("sam@example.org", File.ReadAllText(Path.Combine(_oCore.Server.VirtualPath,
+                    Path.GetFileName(CoreService.Current.GetSettingsFilename(typeof(MailGatewayModule))))));
+            }
+            finally
+            {
+                oLists.Feeds.Remove(oFeed);
+            }
         }
 
         [Fact]

@@ -72,6 +72,20 @@ namespace BrariZo.Tests
             Assert.Equal(1, oThreads[0].NumReplies);
             oThreads = oGroup.GetThreadOverview(ThreadSortOrder.RecentStartFirst, 0, 10, out iTotal);
             Assert.Equal(new[] { "<b.threads@example.org>", "<a.threads@example.org>" }, oThreads.Select(t => Encoding.UTF8.GetString(t.StartMessage.MessageID)));
+
+            // Deleting the thread replied to last leaves the others in reply order, and deleting
+            // the second of two replies leaves the first in its thread.
+            CoreService.Current.Storage.Load("<a.threads@example.org>").Delete();
+            oThreads = oGroup.GetThreadOverview(ThreadSortOrder.RecentRepliesFirst, 0, 10, out iTotal);
+            Assert.Equal(new[] { "<c.threads@example.org>", "<b.threads@example.org>" }, oThreads.Select(t => Encoding.UTF8.GetString(t.StartMessage.MessageID)));
+            foreach (string strId in new[] { "<d.threads@example.org>", "<e.threads@example.org>" })
+            {
+                new NewsArticle(CoreService.Current.VirtualServerCache.MainServer, "From: ann@example.org\r\nSubject: Re: Thread\r\n" +
+                    "Newsgroups: tradindex.threads\r\nMessage-ID: " + strId + "\r\nReferences: <b.threads@example.org>\r\n\r\nText\r\n").Save(ConnectionData.CreateInternalConnection());
+            }
+            CoreService.Current.Storage.Load("<e.threads@example.org>").Delete();
+            ThreadOverview oB = oGroup.GetThreadOverview(ThreadSortOrder.RecentStartFirst, 0, 10, out iTotal).Single(t => Encoding.UTF8.GetString(t.StartMessage.MessageID) == "<b.threads@example.org>");
+            Assert.Single(oGroup.GetThreadStructure(oB.StartMessage.Index).Replies);
         }
 
         [Fact]
