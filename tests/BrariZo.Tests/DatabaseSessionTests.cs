@@ -11,7 +11,7 @@ using Xunit;
 namespace BrariZo.Tests
 {
     /// <summary>
-    /// W6's newsreader session on the Database storage, on the MariaDB server that .ci/mariadb.sh
+    /// The newsreader session on the Database storage, on the MariaDB server that .ci/mariadb.sh
     /// starts (database brarizo_test, user brarizo), through the product's MySQL path.
     /// </summary>
     [Collection("Core")]
