@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Threading;
 using System.Web.Hosting;
 using LANNEVEL.Common.HttpServer;
 
@@ -121,15 +122,22 @@ namespace LANNEVEL.Common.AspNetHandler
         {
             try
             {
+                T oHandler = GetHandler();
                 try
                 {
-                    GetHandler().ProcessRequest( request );
+                    oHandler.ProcessRequest( request );
                 }
-                catch ( AppDomainUnloadedException )
+                catch ( Exception e )
                 {
-                    // The domain unloaded before its ReloadRequired reached this module: a new
-                    // domain serves the request.
-                    Handler_ReloadRequired( this, EventArgs.Empty );
+                    // The runtime answers a page's own errors inside the domain, so what reaches
+                    // here is the domain failing: unloaded, or shutting down before its
+                    // ReloadRequired reached this module (Mono may pass on the thread abort or
+                    // fail a type load then). A new domain serves the request.
+                    if ( e is ThreadAbortException )
+                    {
+                        Thread.ResetAbort();
+                    }
+                    Handler_ReloadRequired( oHandler, EventArgs.Empty );
                     GetHandler().ProcessRequest( request );
                 }
             }
@@ -157,7 +165,11 @@ namespace LANNEVEL.Common.AspNetHandler
 
         private void Handler_ReloadRequired( object sender, EventArgs e )
         {
-            _oHandler = null;
+            // A domain that was already replaced leaves its successor in place.
+            if ( sender == (object)_oHandler )
+            {
+                _oHandler = null;
+            }
         }
     }
 }
