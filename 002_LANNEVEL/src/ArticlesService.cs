@@ -189,6 +189,7 @@ public class ArticlesService : System.Web.Services.WebService {
 
         return result;
     }
+    [WebMethod]
     public ArticleSearchResult[] FindArticles(string messageid, string newsgroups, string from, string subject, DateTime minDate, DateTime maxDate, string body) {
         IList<ArticleSearchResult> result = FindArticlesList(messageid, newsgroups, from, subject, minDate, maxDate, body);
         ArticleSearchResult[] array = new ArticleSearchResult[result.Count];

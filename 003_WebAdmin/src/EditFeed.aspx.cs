@@ -128,18 +128,18 @@ public partial class Blogging_EditFeed : Page, ICallbackEventHandler
 						intInterval = int.Parse(document.SelectSingleNode(@"/rss/channel/ttl").InnerText);
 					}
 				}
-				else if (document.SelectSingleNode(@"/rdf:RDF") != null)
+				else if (document.SelectSingleNode(@"/rdf:RDF", namespaceManager) != null)
 				{
 					// RSS 1.0 / RDF
 					namespaceManager.AddNamespace(@"", @"http://purl.org/rss/1.0/");
 
 					strFeedAutoConfigFormat = LANNEVEL.BrariZo.Blogging.BlogFeedFormat.RDF.ToString();
-					strTitle = document.SelectSingleNode(@"/rdf:RDF/rss:channel/rss:title").InnerText;
-					if (document.SelectSingleNode(@"/rdf:RDF/rss:channel/sy:updatePeriod") != null)
+					strTitle = document.SelectSingleNode(@"/rdf:RDF/rss:channel/rss:title", namespaceManager).InnerText;
+					if (document.SelectSingleNode(@"/rdf:RDF/rss:channel/sy:updatePeriod", namespaceManager) != null)
 					{
-						intInterval = int.Parse(document.SelectSingleNode(@"/rdf:RDF/rss:channel/sy:updateFrequency").InnerText);
+						intInterval = int.Parse(document.SelectSingleNode(@"/rdf:RDF/rss:channel/sy:updateFrequency", namespaceManager).InnerText);
 
-						string strUpdatePeriod = document.SelectSingleNode(@"/rdf:RDF/rss:channel/sy:updatePeriod").InnerText;
+						string strUpdatePeriod = document.SelectSingleNode(@"/rdf:RDF/rss:channel/sy:updatePeriod", namespaceManager).InnerText;
 						if (strUpdatePeriod == @"hourly")
 						{
 							intInterval *= 60;
@@ -162,17 +162,17 @@ public partial class Blogging_EditFeed : Page, ICallbackEventHandler
 						}
 					}
 				}
-				else if (document.SelectSingleNode(@"/atom:feed") != null)
+				else if (document.SelectSingleNode(@"/atom:feed", namespaceManager) != null)
 				{
 					// Atom 0.3
 					strFeedAutoConfigFormat = LANNEVEL.BrariZo.Blogging.BlogFeedFormat.Atom.ToString();
-					strTitle = document.SelectSingleNode(@"/atom:feed/atom:title").InnerText;
+					strTitle = document.SelectSingleNode(@"/atom:feed/atom:title", namespaceManager).InnerText;
 				}
-				else if (document.SelectSingleNode(@"/atom1:feed") != null)
+				else if (document.SelectSingleNode(@"/atom1:feed", namespaceManager) != null)
 				{
 					// Atom 1.0
 					strFeedAutoConfigFormat = LANNEVEL.BrariZo.Blogging.BlogFeedFormat.Atom1.ToString();
-					strTitle = document.SelectSingleNode(@"/atom1:feed/atom1:title").InnerText;
+					strTitle = document.SelectSingleNode(@"/atom1:feed/atom1:title", namespaceManager).InnerText;
 				}
 				else
 				{

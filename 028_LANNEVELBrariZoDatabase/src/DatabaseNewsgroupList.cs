@@ -18,7 +18,7 @@ namespace LANNEVEL.BrariZo.Database
         /// Filled only by GetEnumerator, so thread counts read before the first enumeration come
         /// back as zero.
         /// </summary>
-        private IDictionary<Newsgroup, Int32> _oThreadCount;
+        private IDictionary<Newsgroup, Int32> _oThreadCount = new Dictionary<Newsgroup, Int32>();
 
 		public DatabaseNewsgroupList(DatabaseStorage storage)
 		{

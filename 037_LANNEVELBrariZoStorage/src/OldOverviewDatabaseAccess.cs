@@ -863,7 +863,7 @@ namespace LANNEVEL.BrariZo.Storage
 				base.Write(raf);
 				Paged.WriteLong(raf, this.m_lLastThreadPage);
 				Paged.WriteLong(raf, this.m_lLastThreadByDate);
-				Paged.WriteLong(raf, this.m_iThreadCount);
+				Paged.WriteInt(raf, this.m_iThreadCount);
 			}
 		}
         

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Web.UI;
@@ -262,7 +262,8 @@ namespace LANNEVEL.BrariZo.Web.UI
 					iSearchFrom = oAttachmentCID.Index + oAttachmentCID.Length;
 				}
 
-				return strHtmlText;
+				// The poster's markup is cleaned of scripts and event handlers before it reaches the page.
+				return new Ganss.Xss.HtmlSanitizer().Sanitize( strHtmlText );
 			}
 			else
 			{

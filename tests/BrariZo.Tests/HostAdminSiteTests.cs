@@ -91,6 +91,12 @@ namespace BrariZo.Tests
                 Assert.Contains("Edited group", oAdmin.Get("/Newsgroups/Default.aspx"));
                 Assert.Contains("value=\"mediaLibraryRadioButton\" checked", oAdmin.Get("/Newsgroups/EditNewsgroup.aspx?name=test.two"));
 
+                // A blog feed's auto-configure reads an RDF feed's format and title.
+                string strFeed = Path.Combine(_oInstall.App, "feed.rdf");
+                File.WriteAllText(strFeed, "<rdf:RDF xmlns:rdf=\"http://www.w3.org/1999/02/22-rdf-syntax-ns#\" xmlns=\"http://purl.org/rss/1.0/\"><channel><title>Far RDF</title></channel></rdf:RDF>");
+                oAdmin.Get("/Blogging/EditFeed.aspx");
+                Assert.Contains("RDF\nFar RDF\n-1", oAdmin.Post(null, "__CALLBACKID", "__Page", "__CALLBACKPARAM", new Uri(strFeed).AbsoluteUri + "\n\n"));
+
                 // A user added to the Administrators group may log in; a permission for the group
                 // is kept under the group's name.
                 oAdmin.Get("/Users/EditUser.aspx");

@@ -206,7 +206,7 @@ namespace BrariZo.Tests
                     Assert.StartsWith("200 ", _oReader.ReadLine());
                     Assert.StartsWith("340 ", Send("POST"));
                     _oWriter.Write("From: Bob <bob@example.org>\r\nNewsgroups: web.talk\r\nSubject: Opening words\r\n" +
-                        "Message-ID: <1.web@example.org>\r\nX-Face: " + strFace + "\r\n\r\nFirst body\r\n.\r\n");
+                        "Message-ID: <1.web@example.org>\r\nX-Face: " + strFace + "\r\nContent-Type: text/html\r\n\r\n<p onclick=\"more()\">First body</p>\r\n.\r\n");
                     Assert.StartsWith("240 ", _oReader.ReadLine());
                     Assert.StartsWith("340 ", Send("POST"));
                     _oWriter.Write("From: Eve <eve@example.org>\r\nNewsgroups: web.talk\r\nSubject: Re: Opening words\r\n" +
@@ -220,6 +220,8 @@ namespace BrariZo.Tests
                     string strThread = Page(strUrl + strLink);
                     Assert.Contains("First body", strThread);
                     Assert.Contains("Second body", strThread);
+                    // The first article's HTML is shown without its event handler.
+                    Assert.DoesNotContain("more()", strThread);
                     // A bare article number is sent on to the readable address of its subject.
                     Assert.Contains("Second body", Page(strUrl + "web.talk/2"));
                     // An attachment past the article's last is not found.

@@ -408,6 +408,8 @@ namespace BrariZo.Tests
             {
                 Open(strPage, null);
             }
+            // The articles service offers its search.
+            Assert.Contains("FindArticles", Open("WebServices/ArticlesService.asmx", null));
         }
 
         private static readonly string[] Pages =

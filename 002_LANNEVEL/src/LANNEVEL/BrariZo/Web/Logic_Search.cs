@@ -494,6 +494,10 @@ namespace LANNEVEL.BrariZo.Web
 		private string   _strMessageID = null;
 		private string   _strSubject   = null;
 
+		public ArticleSearchResult()
+		{
+		}
+
 		public ArticleSearchResult(SearchResult result)
 		{
 			_strAuthor = result.Author;
