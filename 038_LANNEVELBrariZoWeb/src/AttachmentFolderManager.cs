@@ -13,10 +13,11 @@ namespace LANNEVEL.BrariZo.Web
 	{
 		/// <summary>
 		/// Maps a session ID to the folder names created for it, so they can be removed when the
-		/// session ends. Guarded by locking the dictionary itself.
+		/// session ends. One map serves every pooled instance of the application, since a session's
+		/// requests may reach any of them. Guarded by locking the dictionary itself.
 		/// </summary>
-		private IDictionary<string, IList<string>> _oDirectoriesBySession;
-		private string _strPhysicalRoot;
+		private static IDictionary<string, IList<string>> _oDirectoriesBySession = new Dictionary<string, IList<string>>();
+		private static string _strPhysicalRoot;
 
 		#region IHttpModule Members
 
@@ -40,7 +41,9 @@ namespace LANNEVEL.BrariZo.Web
 			{
 				module.End += new EventHandler(SessionModule_End);				
 			}
-			context.Disposed += new EventHandler(Application_Disposed);
+			// The runtime disposes pooled instances while the application runs; the folders go
+			// when the application's domain ends.
+			AppDomain.CurrentDomain.DomainUnload += new EventHandler(Application_Disposed);
 		}
 
 		private void Application_Disposed(object sender, EventArgs e)
@@ -62,7 +65,6 @@ namespace LANNEVEL.BrariZo.Web
 		/// </summary>
 		public AttachmentFolderManager()
 		{			
-			_oDirectoriesBySession = new Dictionary<string, IList<string>>();
 		}
 
 		/// <summary>

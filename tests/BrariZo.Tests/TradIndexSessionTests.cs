@@ -88,6 +88,27 @@ namespace BrariZo.Tests
             Assert.Single(oGroup.GetThreadStructure(oB.StartMessage.Index).Replies);
         }
 
+        /// <summary>
+        /// The old overview file's header, which the overview migration reads, keeps its thread
+        /// count over a close and reopen.
+        /// </summary>
+        [Fact]
+        public void OldOverviewHeaderKeepsItsThreadCount()
+        {
+            Type oType = typeof(TradIndex).Assembly.GetType("LANNEVEL.BrariZo.Storage.OldOverviewDatabase");
+            FileInfo oFile = new FileInfo(Path.GetTempFileName());
+            LANNEVEL.Common.Storage.Paged oOld = (LANNEVEL.Common.Storage.Paged)Activator.CreateInstance(oType, oFile);
+            oOld.Create();
+            oOld.PagedFileHeader.GetType().GetProperty("ThreadCount").SetValue(oOld.PagedFileHeader, 7);
+            oOld.Close();
+
+            oOld = (LANNEVEL.Common.Storage.Paged)Activator.CreateInstance(oType, oFile);
+            Assert.True(oOld.Open());
+            Assert.Equal(7, oOld.PagedFileHeader.GetType().GetProperty("ThreadCount").GetValue(oOld.PagedFileHeader));
+            oOld.Close();
+            oFile.Delete();
+        }
+
         [Fact]
         public void NewsreaderSessionOnTradIndexSurvivesARestart()
         {
