@@ -1123,9 +1123,9 @@ namespace LANNEVEL.BrariZo.CoreCommands
 			// number (LAST). It stops at the first article that exists.
 			if(next) targetMessage = connection.CurrentGroup.LastMessageID;
 			else targetMessage = connection.CurrentGroup.FirstMessageID;
-			// If the current article already sits at the bound, the loop body never runs and the
-			// "no next" or "no previous" code is sent.
-			for(int index = connection.CurrentMessage; index != targetMessage; )
+			// If the current article already sits at or past the bound (after expiry), the loop body
+			// never runs and the "no next" or "no previous" code is sent.
+			for(int index = connection.CurrentMessage; next ? index < targetMessage : index > targetMessage; )
 			{
 				NewsArticle		article;
 

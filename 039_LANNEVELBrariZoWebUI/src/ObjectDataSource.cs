@@ -99,8 +99,8 @@ namespace LANNEVEL.BrariZo.Web.UI
       str = selectingMethod.DeclaringType.FullName.Replace(".", "") + selectingMethod.Name + Guid.NewGuid().ToString("N");
       _oWrapperTypes[selectingMethod] = str;
       // The wrapper derives from the original type, so the select and count methods stay reachable
-      // on it.
-      TypeBuilder typeBuilder = _oModule.DefineType(str, TypeAttributes.NotPublic, type);
+      // on it; a sealed or static type cannot be derived from, so its wrapper derives from object.
+      TypeBuilder typeBuilder = _oModule.DefineType(str, TypeAttributes.NotPublic, type.IsSealed ? typeof(object) : type);
       typeBuilder.DefineDefaultConstructor(MethodAttributes.Public);
       MethodBuilder methodBuilder = typeBuilder.DefineMethod(this.SelectMethod, MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Virtual);
       List<Type> iList = new List<Type>();

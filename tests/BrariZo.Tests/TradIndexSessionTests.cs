@@ -177,6 +177,17 @@ namespace BrariZo.Tests
                     Assert.Equal(new[] { GROUP + " 2 1 y" }, Block());
                     Assert.StartsWith("230 ", Send("NEWNEWS tradindex.* " + strSince));
                     Assert.Equal(new[] { FIRST, REPLY }, Block());
+
+                    // LAST from an article that has since gone below the group's first number.
+                    Newsgroup oExpired = CoreService.Current.NewsgroupCache.Add(GROUP + ".expired", "Expired", GroupStatus.Active);
+                    _oCore.Server.Newsgroups.Add(oExpired);
+                    foreach (string strId in new[] { "<1.expired@example.org>", "<2.expired@example.org>" })
+                        new NewsArticle(_oCore.Server, "From: ann@example.org\r\nSubject: Expired\r\nNewsgroups: " + oExpired.Name +
+                            "\r\nMessage-ID: " + strId + "\r\n\r\nText\r\n").Save(ConnectionData.CreateInternalConnection());
+                    Assert.StartsWith("211 2 1 2 ", Send("GROUP " + oExpired.Name));
+                    CoreService.Current.Storage.Load("<1.expired@example.org>").Delete();
+                    Assert.StartsWith("422 ", Send("LAST"));
+                    Assert.StartsWith("223 2 ", Send("NEXT"));
                     Assert.StartsWith("205 ", Send("QUIT"));
                 }
             }
